@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace DentalConfig
+{
+    public interface IControlRegistrationHelperObservers
+    {
+        List<IUserControlRegistrationObserver> GetObservers(object control);
+    }
+}

@@ -1,0 +1,10 @@
+using System.Windows;
+
+namespace DentalConfig {
+    public interface IHostedContent {
+        /// <summary>
+        /// Getter only; the hosted element can't be replaced through this interface.
+        /// </summary>
+        UIElement HostedContent { get; }
+    }
+}

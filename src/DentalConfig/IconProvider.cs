@@ -1,0 +1,398 @@
+using DentalCommon.Extensions;
+using welnodor;
+using SolverenGraphical.Arguments;
+using SolverenGraphical.Controls;
+using MaterialDesignThemes.Wpf;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Printing.IndexedProperties;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security.AccessControl;
+using System.Security.Cryptography.X509Certificates;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Xml.Serialization;
+
+namespace DentalConfig
+{
+    [Serializable]
+    public class Icon
+    {
+        public string Keyword;
+        public string Image;
+        [NonSerialized, XmlIgnore]
+        public Stream readStream;
+        [NonSerialized, XmlIgnore]
+        public FrameworkElement frameworkElement;
+        [NonSerialized, XmlIgnore]
+        private System.Drawing.Bitmap bmp = null;
+        [NonSerialized, XmlIgnore]
+        private BitmapSource bmpWPF = null;
+
+
+        public Icon()
+        {
+            Keyword = "";
+            Image = "";
+        }
+
+        private Stream GetImageStream()
+        {
+            lock (this)
+            {
+                // The stream stays open and is reused, so every caller gets it rewound to the
+                // start; concurrent readers share one position, which is why access goes through
+                // this lock.
+                if (readStream != null)
+                {
+                    readStream.Seek(0, System.IO.SeekOrigin.Begin);
+                    return readStream;
+                }
+
+                Dictionary<string, bool> loadRestrictions = IconProviderImageLoadRestrictions.LoadFromResourceNotFromFile;
+                bool hasImageLoadRestriction = loadRestrictions.ContainsKey(Keyword);
+                // Resource fallback applies only to keywords listed in the restrictions: a false
+                // entry always forces the embedded resource, a true entry still falls back to it
+                // when the file is missing. Keywords not listed always open the file, so a missing
+                // file throws here.
+                if (hasImageLoadRestriction && loadRestrictions[Keyword] == false || hasImageLoadRestriction && !File.Exists(Image))
+                {
+                    // we need to go file resource as the definition 
+                    // is not allowed to be loaded from file system
+                    Assembly configAssembly = Assembly.GetEntryAssembly();
+                    // Manifest name is "<entry assembly name>.<Keyword>" plus ".xaml" or ".png",
+                    // e.g. keyword "Drill" with image "drill.XAML" gives "App.Drill.xaml". A
+                    // missing resource leaves readStream null and callers return null.
+                    string manifestPath = configAssembly.GetName().Name + "." + Keyword;
+                    manifestPath += Image.ToLowerInvariant().EndsWith(".xaml") ? ".xaml" : ".png";
+                    readStream = configAssembly.GetManifestResourceStream(manifestPath);
+                }
+                else
+                {
+                    readStream = File.OpenRead(Image);
+                }
+
+                return readStream;
+            }
+        }
+
+        public System.Drawing.Bitmap Bitmap
+        {
+            get
+            {
+                if (bmp == null)
+                {
+                    Stream readStream = GetImageStream();
+                    if (readStream != null)
+                    {
+                        // XAML icons go through the WPF render path, so this getter carries the
+                        // same UI-thread rules as BitmapWPF.
+                        if (Image.ToLowerInvariant().EndsWith(".xaml"))
+                        {
+                            bmp = BitmapWPFToBitmap(BitmapWPF);
+                        }
+                        else
+                        {
+                            bmp = new System.Drawing.Bitmap(readStream);
+                        }
+                    }
+                }
+                return bmp;
+            }
+            set
+            {
+                bmp = value;
+            }
+        }
+
+        public static System.Drawing.Bitmap BitmapWPFToBitmap(BitmapSource bitmap)
+        {
+            // In order to work correctly all tools with hover effect need a BMP as source, but WPF UI framework only supplies
+            // bitmap images and icons as BitmapSource directly (i.e as WPF BitmapImage object)
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            BitmapEncoder bitmapEncoder = encoder;
+            bitmapEncoder = encoder;
+            System.Drawing.Bitmap bmp = null;
+            using (MemoryStream memStream = new MemoryStream())
+            {
+                bitmapEncoder.Frames.Add(BitmapFrame.Create(bitmap));
+                bitmapEncoder.Save(memStream);
+                // The outer Bitmap copies the decoded image, so the result no longer depends on
+                // memStream, which is disposed when the using block ends.
+                bmp = new System.Drawing.Bitmap(new System.Drawing.Bitmap(memStream));
+            }
+            return bmp;
+        }
+
+        /// For improved quality/performance in some cases we can render in the requested dimensions 
+        /// see ToolItemHarmonizationController.SetToolStripSize for more details
+        public void RenderInSize(double width, double height)
+        {
+            // This replaces the cached WPF bitmap; a System.Drawing bitmap that was already cached
+            // is not regenerated.
+            this.bmpWPF = RenderXamlIcon(width, height);
+        }
+
+        /// <summary>
+        /// WPF BmpImage works only in the UI application thread.
+        /// Be carefull when accessing this property on a different thread.
+        /// It might leed to exception in some scenarios.
+        /// </summary>
+        public BitmapSource BitmapWPF
+        {
+            get
+            {
+                if (bmpWPF == null)
+                {
+                    Stream readStream = GetImageStream();
+                    if (readStream != null)
+                    {
+                        if (Image.ToLowerInvariant().EndsWith(".xaml"))
+                        {
+                            bmpWPF = RenderXamlIcon();
+                        }
+                        else
+                        {
+                            BitmapImage src = new BitmapImage();
+                            src.BeginInit();
+                            // With no caching, the decoded pixels come from the shared readStream,
+                            // which must therefore stay open for as long as this image is used.
+                            src.CacheOption = BitmapCacheOption.None;
+                            src.CreateOptions = BitmapCreateOptions.PreservePixelFormat;
+                            src.StreamSource = readStream;
+                            src.EndInit();
+
+                            // Freezing lets the image be read from threads other than the one that
+                            // created it.
+                            if (src.CanFreeze)
+                            {
+                                src.Freeze();
+                            }
+
+                            bmpWPF = src;
+                        }
+                    }
+                }
+                return bmpWPF;
+            }
+        }
+
+        public static void GetRenderXamlIconGlobalDPIValues(out double dpiX, out double dpiY, out double DPIX_DefaultScaling, out double DPIY_DefaultScaling)
+        {
+            // 96 dpi is the WPF unit size, so the ratio of screen DPI to this value gives the
+            // scale factor.
+            DPIX_DefaultScaling = 96.0;
+            DPIY_DefaultScaling = 96.0;
+
+            SolverenSystemHelper.GetDPISettingsMaximumOfAllScreens(out dpiX, out dpiY);
+        }
+        
+        /// <summary>
+        /// WPF BmpImage works only in the UI application thread.
+        /// Be carefull when accessing this property on a different thread.
+        /// It might leed to exception in some scenarios.
+        /// </summary>
+        public BitmapSource RenderXamlIcon(double? width = null, double? height = null)
+        {
+            if (ConfigBase.HasHardShutdownStarted)
+                return null;
+            
+            if (Application.Current != null && Application.Current.Dispatcher != null && !Application.Current.Dispatcher.CheckAccess())
+            {
+                // we need invoke for WPF rendering because redering is forbidden in background threads
+                int timeout = ConfigBase.ApplicationSettings.IconProviderRenderXamlIconBackgroundThreadTimeoutSeconds;
+                if (timeout < 0)
+                {
+                    System.Diagnostics.Trace.WriteLine("IconProviderWarning: RenderXamlIcon failed due to run on background thread for Keyword=" + this.Keyword );
+                    return null;
+                }
+                try
+                {
+                    // we need UI thread because WPF allows no rendering from background threads
+                    return Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        try
+                        {
+                            return RenderXamlIcon(width, height);
+                        }
+                        catch(Exception ex)
+                        {
+                            ErrorReporting.HandleException( new Exception( "RenderXamlIcon crashed when invoked on main thread from background thread", ex ), true);
+                            return null;
+                        }
+                    },
+                    System.Windows.Threading.DispatcherPriority.Send,
+                    new System.Threading.CancellationToken(),
+                    TimeSpan.FromSeconds(timeout));
+                }
+                catch(Exception ex)
+                {
+                    System.Diagnostics.Trace.WriteLine("IconProviderWarning: RenderXamlIcon failed due to run on background thread for Keyword=" + this.Keyword + " with exception:" + ex);
+                    return null;
+                }
+            }
+            else
+            {
+                try
+                {
+                    lock (this)
+                    {
+                        DateTime tsStart = DateTime.Now;
+                        bool freshLoad = false;
+                        if (frameworkElement == null)
+                        {
+                            freshLoad = true;
+
+                            if (ConfigBase.ApplicationSettings.IconLoadBenchmark)
+                            {
+                                System.Diagnostics.Trace.WriteLine( "Loading non-cached XAML icon: " + this.Keyword);
+                            }
+
+                            LoadXaml();
+                        }
+
+                        // Icons without an explicit Width and Height cannot be sized and yield no
+                        // bitmap; the same applies to the empty placeholder element LoadXaml
+                        // creates after a parse error.
+                        if (frameworkElement == null || Double.IsNaN(frameworkElement.Width) || Double.IsNaN(frameworkElement.Height) )
+                        {
+                            return null;
+                        }
+
+                        DateTime tsStartRender = DateTime.Now;
+                        Size size = new Size(frameworkElement.Width, frameworkElement.Height);
+                        frameworkElement.Measure(size);
+                        frameworkElement.Arrange(new Rect(size));
+
+                        tsStartRender = DateTime.Now;
+                        // LoadXaml always leaves frameworkElement inside a Viewbox, either the one
+                        // from the XAML or a new one, so this cast relies on LoadXaml having run
+                        // first.
+                        System.Windows.Controls.Viewbox viewBox = frameworkElement.Parent as System.Windows.Controls.Viewbox;
+
+                        double dpiX = 0, dpiY = 0, DPIX_DefaultScaling = 0, DPIY_DefaultScaling = 0;
+
+                        GetRenderXamlIconGlobalDPIValues(out dpiX, out dpiY, out DPIX_DefaultScaling, out DPIY_DefaultScaling);
+                        
+                        // Requested sizes override the element's own size; the Viewbox with Fill
+                        // stretches the drawing to exactly this box, even if that changes the
+                        // aspect ratio.
+                        double widthMinSize = width == null ? frameworkElement.Width : width.Value;
+                        double heightMinSize = height == null ? frameworkElement.Height : height.Value;
+                        viewBox.Width = widthMinSize;
+                        viewBox.Height = heightMinSize;
+                        viewBox.Stretch = Stretch.Fill;
+                        viewBox.InvalidateArrange();
+                        viewBox.InvalidateMeasure();
+                        viewBox.InvalidateVisual();
+                        viewBox.Measure(new Size(widthMinSize, heightMinSize));
+                        viewBox.Arrange(new Rect(new Size(widthMinSize, heightMinSize)));
+
+                        // Pixel size is the logical size scaled by the highest screen DPI, e.g. 16
+                        // x 16 at 144 dpi gives 24 x 24 pixels; the fractional part is truncated.
+                        int widthScaled = (int)(widthMinSize * dpiX / DPIX_DefaultScaling);
+                        int heightScaled = (int)(heightMinSize * dpiY / DPIY_DefaultScaling);
+
+                        tsStartRender = DateTime.Now;
+
+                        RenderTargetBitmap rtb = new RenderTargetBitmap(/*width: */widthScaled, /*height: */heightScaled, /*dpiX: */dpiX, /*dpiY: */dpiY, PixelFormats.Pbgra32);
+                        rtb.Render(viewBox);
+
+                        // we need to share this bmp between different threads we need to freeze it
+                        rtb.Freeze();
+
+                        if (ConfigBase.ApplicationSettings.IconLoadBenchmark)
+                        {
+                            if (freshLoad)
+                            {
+                                System.Diagnostics.Trace.WriteLine("IconProvider: Rendered icon from new XAML: " + Keyword + " time=" + (DateTime.Now - tsStart).TotalMilliseconds + " rt=" + (DateTime.Now - tsStartRender).TotalMilliseconds);
+                            }
+                            else
+                            {
+                                System.Diagnostics.Trace.WriteLine("IconProvider: Re-Renderered icon from existing XAML: " + Keyword + " time=" + (DateTime.Now - tsStart).TotalMilliseconds + " rt=" + (DateTime.Now - tsStartRender).TotalMilliseconds);
+
+                            }
+                        }
+
+                        return rtb;
+                    }
+                }
+                catch
+                {
+                    return null;
+                }
+            }
+        }
+
+        public void LoadXaml()
+        {
+            if (ConfigBase.HasHardShutdownStarted)
+                return;
+
+            // Parsing XAML creates WPF objects that belong to the calling thread, so only the UI
+            // thread may load them; RenderXamlIcon marshals to that thread before it calls this
+            // method.
+            if (Application.Current != null && Application.Current.Dispatcher != null && !Application.Current.Dispatcher.CheckAccess())
+                throw new Exception("LoadXaml cannot be called in background thread due to WPF restrictions. Calling code should make sure that this does not happen e.g. by using Invoke with a timeout on the Main UI thread");
+
+            DateTime tsStart = DateTime.Now;
+
+            if (ConfigBase.ApplicationSettings.IconLoadBenchmark)
+            {
+                System.Diagnostics.Trace.Write("IconProvider: LoadXaml ... " + Keyword);
+            }
+
+            using (MemoryStream stream = new MemoryStream())
+            {
+                // The XAML is copied into a private buffer so that parsing neither moves the
+                // shared stream's position nor depends on that stream afterwards.
+                GetImageStream().CopyTo(stream);
+                stream.Seek(0, SeekOrigin.Begin);
+                DateTime tsXamlLoadStart = DateTime.Now;
+
+                try
+                {
+                    frameworkElement = System.Windows.Markup.XamlReader.Load(stream) as FrameworkElement;
+                }
+                catch (Exception ex)
+                {
+                    ErrorReporting.HandleException(new Exception("Error loading Xaml Keyword=" + this.Keyword, ex), false);
+                    // An empty element stops the parse from being retried on every render; because
+                    // it has no Width or Height, rendering it returns null.
+                    frameworkElement = new FrameworkElement();
+                }
+            }
+            if (frameworkElement is System.Windows.Controls.Viewbox)
+            {
+                // When the XAML root is itself a Viewbox, its child becomes the cached element and
+                // the Viewbox stays reachable through Parent.
+                frameworkElement = ((System.Windows.Controls.Viewbox)frameworkElement).Child as FrameworkElement;
+            }
+            else
+            {
+                System.Windows.Controls.Viewbox viewBox = new System.Windows.Controls.Viewbox();
+                viewBox.Child = frameworkElement;
+            }
+
+            if (ConfigBase.ApplicationSettings.IconLoadBenchmark)
+            {
+                System.Diagnostics.Trace.WriteLine(" ... time=" + (DateTime.Now - tsStart).TotalMilliseconds);
+            }
+        }
+    }
+
+    [Serializable]
+    [welnodor.GenerateXmlSerializerInclude]
+    public class IconContainer
+    {
+        public List<Icon> Icons = new List<Icon>();
+        [XmlArrayItem("IncludeFile")]
+        public List<string> IncludeFiles = new List<string>();
+    }
+}

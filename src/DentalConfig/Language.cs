@@ -1,0 +1,95 @@
+using System;
+using System.Xml.Serialization;
+
+namespace DentalConfig
+{
+	/// <summary>
+	/// A language identified only by its short name. The display name comes from translation.
+	/// </summary>
+	public class Language
+	{
+		private Language() { }
+
+		public Language(string lang)
+		{
+			_shortName = lang;
+		}
+
+		/// <summary>
+		/// Instances are equal when their short names match exactly, with a case-sensitive
+		/// comparison.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			Language _cast = obj as Language;
+
+			if (_cast == null)
+			{
+				return false;
+			}
+			else if (object.ReferenceEquals(this, _cast) == true)
+			{
+				return true;
+			}
+			else
+			{
+				string _shortNameFirst = this._shortName;
+				string _shortNameSecond = _cast.ShortName;
+
+				if ((_shortNameFirst == null && _shortNameSecond != null)
+					|| (_shortNameFirst != null && _shortNameSecond == null))
+				{
+					return false;
+				}
+				else
+				{
+					return _shortNameFirst.Equals(_shortNameSecond);
+				}
+			}
+		}
+
+		public override int GetHashCode()
+		{
+			// A null short name hashes to 0, which keeps hashing in line with Equals.
+			if (ShortName != null)
+			{
+				return ShortName.GetHashCode();
+			}
+			else
+			{
+				return 0;
+			}
+		}
+
+		private string _shortName;
+		public virtual string ShortName
+		{
+			get
+			{
+				return _shortName;
+			}
+			set
+			{
+				_shortName = value;
+			}
+		}
+
+		/// <summary>
+		/// TRANSLATION
+		/// </summary>
+		[XmlIgnore]
+		public virtual string FullName
+		{
+			get
+			{
+				// Starts as ShortName, which is returned if TryTranslate leaves it unchanged. The
+				// lookup key is the short name followed by ".Language".
+				string languageString = this.ShortName;
+
+				ConfigBase.Translation.TryTranslate(ShortName + ".Language", ref languageString);
+
+				return languageString;
+			}
+		}
+	}
+}

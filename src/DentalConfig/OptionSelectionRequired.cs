@@ -1,0 +1,7 @@
+namespace DentalConfig
+{
+    /// <summary>
+    /// GENERIC DELEGATE
+    /// </summary>
+    public delegate bool OptionSelectionRequired(int selection);
+}

@@ -1,0 +1,19 @@
+namespace DentalConfig.RxForm.JsonSerialization.Model
+{
+    using System.Text.Json.Serialization;
+
+    /// <summary>
+    /// Serialized by name; renaming members breaks existing JSON.
+    /// </summary>
+    [JsonConverter(typeof(JsonStringEnumConverter))]
+    public enum PhotoSelection
+    {
+        No,
+
+        InitialPlan,
+
+        AlignmentPlan,
+
+        InitialAndAlignment
+    }
+}

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace DentalConfig
+{
+    public static class StringListUtils
+    {
+        public static int WhitelistFilter(ref List<string> keywords, Regex _keywordRestriction)
+        {
+            Dictionary<string, string> changedKeywords;
+            return WhitelistFilter(ref keywords, _keywordRestriction, out changedKeywords);
+        }
+
+        /// <summary>
+        /// Removes every part the regex matches from each keyword. Results that are empty or only
+        /// whitespace are dropped, and duplicates are merged. The order of the result is not
+        /// guaranteed.
+        /// </summary>
+        public static int WhitelistFilter(ref List<string> keywords, Regex _keywordRestriction, out Dictionary<string, string> changedKeywords)
+        {
+            int changed = 0;
+            changedKeywords = new Dictionary<string, string>();
+            HashSet<string> filtered = new HashSet<string>();
+            foreach (var vKeyword in keywords)
+            {
+                string newWord = _keywordRestriction.Replace(vKeyword, string.Empty);
+                if (!string.IsNullOrWhiteSpace(newWord))
+                {
+                    filtered.Add(newWord);
+                }
+                
+                if(newWord != vKeyword)
+                {
+                    changed++;
+                    // Throws ArgumentException when the input list holds the same changed keyword
+                    // twice.
+                    changedKeywords.Add(vKeyword, newWord);
+                }
+            }
+            keywords = filtered.ToList();
+            return changed;
+        }
+
+        /// <summary>
+        /// Appends each string but leaves out the leading part it shares with the text already
+        /// built, compared case-insensitively. For example, "abc" then "abcd" with "-" gives
+        /// "abc-d".
+        /// </summary>
+        public static string ConcatStringsWithoutRepeatingExistingPrefixes(IEnumerable<string> strings, string separator)
+        {
+            if (strings == null)
+            {
+                return null;
+            }
+
+            StringBuilder fullString = new StringBuilder();
+            foreach (string str in strings)
+            {
+                int repeatAlreadyOverappingCount = 0;
+                for (int i = fullString.Length - 1; i >= 0; i--)
+                {
+                    // Checks prefixes of the built text from longest to shortest. The full text
+                    // itself is never checked, because i starts at Length-1.
+                    if (str.ToLowerInvariant().StartsWith(fullString.ToString(0, i).ToLowerInvariant()))
+                    {
+                        repeatAlreadyOverappingCount = i;
+                        break;
+                    }
+                }
+
+                if (fullString.Length > 0)
+                {
+                    if (separator == null)
+                    {
+                        separator = "";
+                    }
+                    fullString.Append(separator);
+                }
+                fullString.Append(str.Substring(repeatAlreadyOverappingCount));
+            }
+            return fullString.ToString();
+        }
+
+        /// <summary>
+        /// Merges two messages that differ only in the middle. For example, "Tooth 12 missing" and
+        /// "Tooth 14 missing" give "Tooth 12, 14 missing". Returns null when either message is
+        /// blank or the two share nothing.
+        /// </summary>
+        public static string TryToCombineTheMiddleOfTwoStringsWithSamePrefixAndPostfix(string messageOldWhichIsTypicallyLongerAndStartsWithSamePrefixPosfix, string messageNewWhichIsTypicallySameLengthOrShorter, string separator = ", ")
+        {
+            var messageOld = messageOldWhichIsTypicallyLongerAndStartsWithSamePrefixPosfix;
+            var messageNew = messageNewWhichIsTypicallySameLengthOrShorter;
+            if (string.IsNullOrWhiteSpace(messageOld) || string.IsNullOrWhiteSpace(messageNew))
+            {
+                return null;
+            }
+
+            int minLen = Math.Min(messageOld.Length, messageNew.Length);
+            int maxPrefocIndex = -1;
+            int maxPostfocIndex = messageOld.Length;
+
+            for (int i = 0; i < minLen; i++)
+            {
+                if (messageOld[i] != messageNew[i])
+                {
+                    break;
+                }
+
+                maxPrefocIndex = i;
+            }
+
+            string strPrefixCut = null;
+            string strPostfixCut = null;
+
+            int dummyParseHelper;
+
+            //Sweitch prefix cut to previous full number if cut a few digits:
+            if (maxPrefocIndex >= 0 && maxPrefocIndex < messageNew.Length)
+            {
+                // The common prefix is shortened back to the last non-digit, so a shared leading
+                // digit like the "1" in 12 and 14 is not split off from its number.
+                strPrefixCut = messageNew.Substring(0, Math.Min(messageNew.Length, maxPrefocIndex + 1));
+                for (; strPrefixCut.Length > 0;
+                       strPrefixCut = strPrefixCut.Substring(0, strPrefixCut.Length - 1))
+                {
+                    bool isDigit = Int32.TryParse(strPrefixCut.Substring(strPrefixCut.Length - 1, 1),out dummyParseHelper);
+                    if (!isDigit)
+                    {
+                        break;
+                    }
+
+                    maxPrefocIndex--;
+                }
+            }
+
+            for (int i = 0; i < minLen; i++)
+            {
+                // The suffix search stops before it runs into the prefix, so the two never
+                // overlap.
+                if (messageNew.Length - i - 1 <= maxPrefocIndex || messageOld.Length - i - 1 <= maxPrefocIndex)
+                {
+                    break;
+                }
+
+                if (messageOld[messageOld.Length - i - 1] != messageNew[messageNew.Length - i - 1])
+                {
+                    break;
+                }
+
+                maxPostfocIndex = messageOld.Length - i - 1;
+            }
+
+            if (maxPostfocIndex < messageOld.Length)
+            {
+                //Sweitch postfix cut to previous full number if cut a few digits:
+                strPostfixCut = messageOld.Substring(maxPostfocIndex);
+                // Digits are removed from the front of the suffix so that numbers at the end stay
+                // whole in the middle parts.
+                for (; strPostfixCut.Length > 0;
+                       strPostfixCut = strPostfixCut.Substring(1))
+                {
+                    bool isDigit = Int32.TryParse(strPostfixCut.Substring(0, 1), out dummyParseHelper);
+                    if (!isDigit)
+                    {
+                        break;
+                    }
+
+                    maxPostfocIndex++;
+                }
+            }
+
+            if (!string.IsNullOrEmpty(strPrefixCut) || !string.IsNullOrEmpty(strPostfixCut))
+            {
+                if (strPrefixCut == null)
+                {
+                    strPrefixCut = "";
+                }
+
+                if (strPostfixCut == null)
+                {
+                    strPostfixCut = "";
+                }
+
+                // The prefix and suffix are measured on messageOld, but the same lengths are used
+                // to cut messageNew.
+                string strMidMessageOld = messageOld.Substring(strPrefixCut.Length, messageOld.Length - strPostfixCut.Length - strPrefixCut.Length);
+                string strMidMessageNew = messageNew.Substring(strPrefixCut.Length,
+                    messageNew.Length - strPostfixCut.Length - strPrefixCut.Length);
+
+                // When one middle part is blank, the other message already says everything, so it
+                // is returned unchanged.
+                if (string.IsNullOrWhiteSpace(strMidMessageNew))
+                {
+                    return messageOld;
+                }
+                else if (string.IsNullOrWhiteSpace(strMidMessageOld))
+                {
+                    return messageNew;
+                }
+                else
+                {
+                    // The first non-blank character of the separator, or ',' by default, is
+                    // trimmed from where the two middle parts meet, so separators do not double
+                    // up.
+                    char chSeparator = (separator.Trim().Length == 0 ? ',' : separator.Trim().ToCharArray()[0]);
+                    return strPrefixCut + strMidMessageOld.TrimEnd(' ', ',', chSeparator) + separator +
+                           strMidMessageNew.TrimStart(' ', ',', chSeparator) + strPostfixCut;
+                }
+            }
+
+            return null;
+        }
+    }
+}

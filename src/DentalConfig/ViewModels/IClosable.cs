@@ -1,0 +1,11 @@
+using DentalConfig.TypeExtensions;
+using System.Windows;
+
+namespace DentalConfig.ViewModels
+{
+    public interface IClosable
+    {
+        bool Close();
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace DentalGUIHelper
+{
+	/// <summary>
+	/// Clockwise is 0 and so the default direction.
+	/// </summary>
+	public enum BizzySpinnerDirection
+	{
+		Clockwise,
+		CounterClockwise
+	}
+}

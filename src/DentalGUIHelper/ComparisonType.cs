@@ -1,0 +1,9 @@
+namespace DentalGUIHelper
+{
+    public enum ComparisonType
+    {
+        LessThan,
+        GreaterThan,
+        Equal
+    }
+}

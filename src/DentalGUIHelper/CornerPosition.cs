@@ -1,0 +1,10 @@
+namespace DentalGUIHelper
+{
+    public enum CornerPosition
+    {
+        TopLeft,
+        TopRight,
+        BottomLeft,
+        BottomRight
+    }
+}

@@ -1,0 +1,7 @@
+namespace DentalGUIHelper
+{
+    public interface DentalToolWindowAllowHiddenWindowExecutionInterface
+    {
+        bool DentalToolWindowHideDuringExecution { get; }
+    }
+}

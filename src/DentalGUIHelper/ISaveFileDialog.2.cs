@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+
+namespace DentalGUIHelper;
+/// <summary>
+/// Mirrors the Windows Forms SaveFileDialog members so the dialog can be substituted.
+/// </summary>
+public interface ISaveFileDialog
+{
+    bool RestoreDirectory { get; set; }
+    string FileName { get; set; }
+    string Filter { get; set; }
+    bool OverwritePrompt { get; set; }
+    bool AddExtension { get; set; }
+    string Title { get; set; }
+    bool SupportMultiDottedExtensions { get; set; }
+    int FilterIndex { get; set; }
+    string InitialDirectory { get; set; }
+    string DefaultExt { get; set; }
+
+    void AddCustomPlace(string projectDir);
+    void AddCustomPlaces(IEnumerable<string> places);
+    /// <summary>
+    /// Returns bool instead of a DialogResult.
+    /// </summary>
+    bool ShowDialog();
+}

@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace DentalGUIHelper
+{
+    public interface IWorkflowHighlightableControl
+    {
+        FrameworkElement ActiveInnerControl { get; }
+    }
+}

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace DentalGUIHelper;
+/// <summary>
+/// Same signature as RoutedEventHandler, kept as its own delegate type.
+/// </summary>
+public delegate void MenuItemResetClickedEventHandler(object sender, RoutedEventArgs e);

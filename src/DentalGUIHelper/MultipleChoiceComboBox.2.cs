@@ -1,0 +1,4 @@
+namespace DentalGUIHelper
+{
+    public delegate void MultipleChoiceComboBoxEventHandler(object source, MultipleChoiceComboBoxEventArgs e);
+}

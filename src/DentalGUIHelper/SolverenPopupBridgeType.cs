@@ -1,0 +1,8 @@
+namespace DentalGUIHelper
+{
+    public enum SolverenPopupBridgeType
+    {
+        Normal,
+        TriangleTail
+    }
+}

@@ -1,0 +1,5 @@
+namespace DentalGUIHelper;
+/// <summary>
+/// Only the sender is passed, with no event args.
+/// </summary>
+public delegate void UpdateVisualRepresentationHandler(object sender);

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace DentalGUIHelper;
+/// <summary>
+/// Routed handler shape, with no value in the arguments.
+/// </summary>
+public delegate void ValueSliderChangeCompletedEventHandler(object sender, RoutedEventArgs e);

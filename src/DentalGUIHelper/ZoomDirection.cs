@@ -1,0 +1,8 @@
+namespace DentalGUIHelper
+{
+    public enum ZoomDirection
+    {
+        ZoomIn,
+        ZoomOut
+    }
+}

@@ -1,0 +1,7 @@
+namespace dorlaNia
+{
+    public interface IDieIdToDieDisplayIdConverter
+    {
+        string GetDisplayIdFromDieId(int dieId);
+    }
+}

@@ -1,0 +1,11 @@
+using DentalConfig.Logging;
+using System;
+
+namespace welnodor
+{
+    public enum PathVariableSubstitution
+    {
+        Environment,
+        RegistryOrEnvironment
+    }
+}
