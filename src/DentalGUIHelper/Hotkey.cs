@@ -4,6 +4,8 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using DentalConfig;
 using EnumerableExtensions;
+using System.Windows;
+using System.Windows.Input;
 
 namespace DentalGUIHelper;
 
