@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Collections.ObjectModel;
-using DentalConfig.Parameters;
-using DentalConfig.PresetsManager.Models;
 
 namespace DentalGUIHelper
 {
