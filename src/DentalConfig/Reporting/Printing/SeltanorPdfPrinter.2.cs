@@ -82,7 +82,11 @@ namespace DentalConfig.Reporting.Printing
                     XGraphics xgraphics = XGraphics.FromPdfPage(pdfPage);
 
                     // draw the visual (the document page) as an image on the graphics context
-                    XImage ximage = XImage.FromGdiPlusImage(ConvertToImage(page.Visual, dpiX, dpiY));
+                    // the page bitmap goes to PDFsharp as PNG
+                    MemoryStream pngStream = new MemoryStream();
+                    ConvertToImage(page.Visual, dpiX, dpiY).Save(pngStream, ImageFormat.Png);
+                    pngStream.Position = 0;
+                    XImage ximage = XImage.FromStream(pngStream);
                     // The image is stretched to the full page size, so the pixel count only sets
                     // sharpness, not layout.
                     xgraphics.DrawImage(ximage, new XRect(0, 0, XUnit.FromPresentation(page.Size.Width), XUnit.FromPresentation(page.Size.Height)));

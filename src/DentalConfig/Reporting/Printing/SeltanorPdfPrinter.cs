@@ -83,8 +83,13 @@ public class SeltanorPdfPrinter : IDocumentPrinter
                 document.AddPage(pdfPage);
 
                 var gfx = XGraphics.FromPdfPage(pdfPage);
-                var image = XImage.FromBitmapSource(
-                    ConvertToBitmapSource(documentPage.Visual, dpiX, dpiY));
+                // The page bitmap goes to PDFsharp as PNG.
+                PngBitmapEncoder png = new();
+                png.Frames.Add(BitmapFrame.Create(ConvertToBitmapSource(documentPage.Visual, dpiX, dpiY)));
+                MemoryStream pngStream = new();
+                png.Save(pngStream);
+                pngStream.Position = 0;
+                var image = XImage.FromStream(pngStream);
 
                 gfx.DrawImage(image, new XRect(0, 0,
                     XUnit.FromPresentation(documentPage.Size.Width),
