@@ -56,7 +56,7 @@ namespace DentalConfig
             // The delegate is called on every evaluation, with no caching at this level. XOR with
             // Negate inverts the whole result, so "!A" holds exactly when the un-negated check
             // fails.
-            return (_checkDelegate(FeatureName, out tempExpiryDate) && (!tempExpiryDate.HasValue || tempExpiryDate.Value < effectiveDate)) ^ Negate;
+            return (_checkDelegate(FeatureName, out tempExpiryDate) && (!tempExpiryDate.HasValue || tempExpiryDate.Value > effectiveDate)) ^ Negate;
         }
     }
 }
