@@ -56,6 +56,58 @@ namespace DentalConfig
     }
 
     /// <summary>
+    /// Mirrors the native WinVerifyTrust data structure: verify one file, without UI, with no
+    /// revocation check. The file info is copied into unmanaged memory that Dispose frees.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct WINTRUST_DATA : IDisposable
+    {
+        public uint cbStruct;
+        public IntPtr pPolicyCallbackData;
+        public IntPtr pSIPClientData;
+        public UiChoice dwUIChoice;
+        public RevocationCheckFlags fdwRevocationChecks;
+        public UnionChoice dwUnionChoice;
+        public IntPtr pInfoStruct;
+        public StateAction dwStateAction;
+        public IntPtr hWVTStateData;
+        /// <summary>
+        /// A pointer, not a string, so that writing this struct over raw memory frees nothing.
+        /// </summary>
+        public IntPtr pwszURLReference;
+        public TrustProviderFlags dwProvFlags;
+        public UIContext dwUIContext;
+
+        public WINTRUST_DATA(WINTRUST_FILE_INFO fileInfo)
+        {
+            cbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_DATA));
+            pPolicyCallbackData = IntPtr.Zero;
+            pSIPClientData = IntPtr.Zero;
+            dwUIChoice = UiChoice.NoUI;
+            fdwRevocationChecks = RevocationCheckFlags.None;
+            dwUnionChoice = UnionChoice.File;
+            pInfoStruct = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)));
+            Marshal.StructureToPtr(fileInfo, pInfoStruct, false);
+            dwStateAction = StateAction.Ignore;
+            hWVTStateData = IntPtr.Zero;
+            pwszURLReference = IntPtr.Zero;
+            dwProvFlags = TrustProviderFlags.Safer;
+            dwUIContext = UIContext.Execute;
+        }
+
+        public void Dispose()
+        {
+            if (pInfoStruct != IntPtr.Zero)
+            {
+                // Frees the copy of the file path string, then the block itself.
+                Marshal.DestroyStructure(pInfoStruct, typeof(WINTRUST_FILE_INFO));
+                Marshal.FreeHGlobal(pInfoStruct);
+                pInfoStruct = IntPtr.Zero;
+            }
+        }
+    }
+
+    /// <summary>
     /// A class to wrap an unmanaged pointer in a managed object
     /// to ensure it is released even if an exception occurs. Meant
     /// to be allocated in a using statement.

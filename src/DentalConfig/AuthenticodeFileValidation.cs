@@ -267,7 +267,7 @@ namespace DentalConfig
                 // This buffer is sized for a Guid and receives the action GUID, not the file info.
                 IntPtr pGuidActionV2 = pWinTrustFileInfo;
                 IntPtr pWVTData = pWinTrustData;
-                WINTRUST_DATA winTrustData = new WINTRUST_DATA(winTrustFileInfo);
+                using WINTRUST_DATA winTrustData = new WINTRUST_DATA(winTrustFileInfo);
                 Marshal.StructureToPtr(winTrustSubjectActionGenericVerifyV2, pGuidActionV2, true);
                 Marshal.StructureToPtr(winTrustData, pWVTData, true);
                 // The API reads both structures through these unmanaged copies, so both must be

@@ -51,6 +51,36 @@ namespace DentalConfig.ApplicationMonitoring
         private static DateTime _ErrorReportingUserInputUnidleActiveStartTime = DateTime.MinValue;
 
         /// <summary>
+        /// Sums of the finished idle and unidle periods; the running period is added on reading.
+        /// </summary>
+        private static TimeSpan _IdleTimeOverall = TimeSpan.Zero;
+        private static TimeSpan _UnidleTimeOverall = TimeSpan.Zero;
+
+        /// <summary>
+        /// Time the user has been idle since Initialize, including a running idle period.
+        /// </summary>
+        public static TimeSpan IdleTimeOverall
+        {
+            get
+            {
+                DateTime start = _ErrorReportingUserInputIdleActiveStartTime;
+                return _IdleTimeOverall + (_ErrorReportingUserInputIdleActive == true && start > DateTime.MinValue ? DateTime.UtcNow - start : TimeSpan.Zero);
+            }
+        }
+
+        /// <summary>
+        /// Time the user has been active since Initialize, including a running active period.
+        /// </summary>
+        public static TimeSpan UnidleTimeOverall
+        {
+            get
+            {
+                DateTime start = _ErrorReportingUserInputUnidleActiveStartTime;
+                return _UnidleTimeOverall + (_ErrorReportingUserInputIdleActive != true && start > DateTime.MinValue ? DateTime.UtcNow - start : TimeSpan.Zero);
+            }
+        }
+
+        /// <summary>
         /// The current active timer intervall in milliseconds used for idle time check.
         /// </summary>
         private static int? _IdleMonitorTimerIntervalMilliseconds = null;
@@ -449,6 +479,9 @@ namespace DentalConfig.ApplicationMonitoring
                             // Only active periods of 1 s up to under 36000 s go into statistics;
                             // the session event is written either way.
                             double UnidleTotalSeconds = (DateTime.UtcNow - _ErrorReportingUserInputUnidleActiveStartTime).TotalSeconds;
+                            // The active period ends where the idle period, back-dated to the last input, begins.
+                            if (_ErrorReportingUserInputIdleActiveStartTime > _ErrorReportingUserInputUnidleActiveStartTime)
+                                _UnidleTimeOverall += _ErrorReportingUserInputIdleActiveStartTime - _ErrorReportingUserInputUnidleActiveStartTime;
                             if (UnidleTotalSeconds >= 1.0 && UnidleTotalSeconds < 60.0 * 60.0 * 10)
                             {
                                 ErrorReporting.RegisterStatisticEvent("AppTimeUnidle", (UInt32)Math.Round(UnidleTotalSeconds), false, false);
@@ -485,6 +518,7 @@ namespace DentalConfig.ApplicationMonitoring
                         if (_ErrorReportingUserInputIdleActiveStartTime > DateTime.MinValue)
                         {
                             double IdleTotalSeconds = (DateTime.UtcNow - _ErrorReportingUserInputIdleActiveStartTime).TotalSeconds;
+                            _IdleTimeOverall += DateTime.UtcNow - _ErrorReportingUserInputIdleActiveStartTime;
                             // Only idle periods of 1 s up to under 1728000 s go into statistics.
                             // The idle start was back-dated by the idle time when idle was first
                             // seen. Example: threshold 300 s, first seen at 305 s idle, so the

@@ -151,7 +151,7 @@ public class ApplicationInteractionMonitorForStatistics : IDisposable
             if(unidleTime.TotalSeconds >= 0.01 && unidleTime.TotalSeconds < 365.0 * 24.0 * 60.0 * 60.0)
             {
                 // An explicitly set unit takes precedence over detection from the keyword.
-                ApplicationMonitoringTimeUnit timeUnit = (StatisticsKeywordTimeUnit == ApplicationMonitoringTimeUnit.Unspecified
+                ApplicationMonitoringTimeUnit timeUnit = (StatisticsKeywordTimeUnit == ApplicationMonitoringTimeUnit.AutoDetectByKeyword
                                                             ? ApplicationMonitoringTimeUnitDetect(tokenName)
                                                             : StatisticsKeywordTimeUnit);
 
@@ -191,9 +191,9 @@ public class ApplicationInteractionMonitorForStatistics : IDisposable
     public string? StatisticsKeyword { get; set; }
 
     /// <summary>
-    /// Defaults to Unspecified, which means the time unit will be deduced from the statisticsKeyword.
+    /// Defaults to AutoDetectByKeyword, which means the time unit will be deduced from the statisticsKeyword.
     /// </summary>
-    public ApplicationMonitoringTimeUnit StatisticsKeywordTimeUnit { get; set; } = ApplicationMonitoringTimeUnit.Unspecified;
+    public ApplicationMonitoringTimeUnit StatisticsKeywordTimeUnit { get; set; } = ApplicationMonitoringTimeUnit.AutoDetectByKeyword;
 
     public event EventHandler<StatisticsEmitNowEventArgs>? OnStatisticsEmitNow;
 
