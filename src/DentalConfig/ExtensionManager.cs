@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Controls.Primitives;
 using System.IO;
-using DentalConfig.Configuration;
 
 namespace DentalConfig
 {

@@ -1,4 +1,5 @@
 using System.Text;
+using System.Xml.Serialization;
 using DentalConfig;
 using DentalConfig.Compression;
 using Xunit;
@@ -29,5 +30,25 @@ public class ConfigPartTests
 
         Assert.True(packed.Length < data.Length);
         Assert.Equal(data, Compressor.DecompressBytes(packed));
+    }
+
+    [Fact]
+    public void GenericParametersCloneWithNameAndValueAndKeepUnsetBoundsOutOfTheXml()
+    {
+        var color = new ColorParameter { ShortName = "Gingiva", TypedValue = System.Drawing.Color.FromArgb(128, 255, 0, 0) };
+        var colorCopy = (ColorParameter)color.Clone();
+        Assert.Equal("Gingiva", colorCopy.ShortName);
+        Assert.Equal(System.Drawing.Color.FromArgb(128, 255, 0, 0).ToArgb(), colorCopy.TypedValue.ToArgb());
+
+        var vec = new Vec3Parameter(1.5, 0, 2, 2.5, double.NaN, double.NaN, 3.5, double.NaN, 9) { ShortName = "Offset" };
+        var serializer = new XmlSerializer(typeof(Vec3Parameter));
+        var xml = new StringWriter();
+        serializer.Serialize(xml, vec.Clone());
+        Assert.DoesNotContain("y_min", xml.ToString());
+
+        var read = (Vec3Parameter)serializer.Deserialize(new StringReader(xml.ToString()));
+        Assert.Equal("Offset", read.ShortName);
+        Assert.Equal((1.5, 0.0, 2.0, 2.5, 3.5, 9.0), (read.x, read.x_min, read.x_max, read.y, read.z, read.z_max));
+        Assert.True(double.IsNaN(read.y_min) && double.IsNaN(read.z_min));
     }
 }
