@@ -4,11 +4,6 @@ using System.Windows.Controls;
 
 
 namespace DentalConfig {
-    /// <summary>
-    /// Matches IsFeatureEnabled, so that method converts to this delegate.
-    /// </summary>
-    public delegate bool FeatureEnabledCheckDelegate(string featureName, out DateTime? ExpiringDate);
-
     public interface ICADWindow {
         void SetNavigationBarContent(object content);
         void RestoreNavigationBarContent();

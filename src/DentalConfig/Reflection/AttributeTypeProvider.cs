@@ -74,5 +74,28 @@ namespace DentalConfig.Reflection
 
 		/// <inheritdoc/>
 		public Type GetSZArrayType(Type elementType) => elementType.MakeArrayType();
+
+		/// <inheritdoc/>
+		public Type GetPrimitiveType(PrimitiveTypeCode typeCode) => typeCode switch
+		{
+			PrimitiveTypeCode.Boolean => typeof(bool),
+			PrimitiveTypeCode.Byte => typeof(byte),
+			PrimitiveTypeCode.Char => typeof(char),
+			PrimitiveTypeCode.Double => typeof(double),
+			PrimitiveTypeCode.Int16 => typeof(short),
+			PrimitiveTypeCode.Int32 => typeof(int),
+			PrimitiveTypeCode.Int64 => typeof(long),
+			PrimitiveTypeCode.IntPtr => typeof(IntPtr),
+			PrimitiveTypeCode.SByte => typeof(sbyte),
+			PrimitiveTypeCode.Single => typeof(float),
+			PrimitiveTypeCode.String => typeof(string),
+			PrimitiveTypeCode.TypedReference => typeof(TypedReference),
+			PrimitiveTypeCode.UInt16 => typeof(ushort),
+			PrimitiveTypeCode.UInt32 => typeof(uint),
+			PrimitiveTypeCode.UInt64 => typeof(ulong),
+			PrimitiveTypeCode.UIntPtr => typeof(UIntPtr),
+			PrimitiveTypeCode.Void => typeof(void),
+			_ => typeof(object)
+		};
 	}
 }

@@ -13,16 +13,4 @@ namespace DentalConfig.LegalDocs.Models
         public required string Hash { get; init;  }
         public string? Version { get; init; } = null;
     }
-
-    public enum LegalDocumentType
-    {
-        /// <summary>
-        /// Unknown is first, so it is the default value. Error items use it.
-        /// </summary>
-        Unknown,
-        Eula,
-        Privacy,
-        Cookies,
-        Terms
-    }
 }
