@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using welnodor;
 
-namespace DentalConfig
+namespace DentalConfig.RenderEffectSettings.Parameters
 {
     /// <summary>
     /// AGenericParameterBase

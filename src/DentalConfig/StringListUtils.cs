@@ -213,5 +213,55 @@ namespace DentalConfig
 
             return null;
         }
+
+        /// <summary>
+        /// Tells whether the search text matches the target text up to a few typos. Item2 is the
+        /// edit (Levenshtein) distance of the best match. compareMidString lets the match start
+        /// anywhere in the target, not only at its start; ignoreExtraCharacters compares the search
+        /// text only with target parts of its own length, so a longer target costs nothing extra;
+        /// without useAlgorithm only exact containment counts. typoStrictness is the share of the
+        /// search text's characters that must be right (1 = no typo, 0 = anything matches).
+        /// </summary>
+        public static (bool, int) IsStringSimilarityFuzzyMatch(string searchText, string targetText, bool compareMidString, bool ignoreExtraCharacters, bool useAlgorithm, double typoStrictness)
+        {
+            if (string.IsNullOrEmpty(searchText) || targetText == null)
+            {
+                return (false, int.MaxValue);
+            }
+
+            if (!useAlgorithm)
+            {
+                bool contained = compareMidString ? targetText.Contains(searchText) : targetText.StartsWith(searchText);
+                return (contained, contained ? 0 : int.MaxValue);
+            }
+
+            int bestDistance = int.MaxValue;
+            int lastStart = compareMidString ? Math.Max(0, targetText.Length - searchText.Length) : 0;
+            for (int start = 0; start <= lastStart; start++)
+            {
+                string part = ignoreExtraCharacters ? targetText.Substring(start, Math.Min(searchText.Length, targetText.Length - start)) : targetText.Substring(start);
+                bestDistance = Math.Min(bestDistance, LevenshteinDistance(searchText, part));
+            }
+
+            double correctShare = 1.0 - (double)bestDistance / searchText.Length;
+            return (correctShare >= typoStrictness, bestDistance);
+        }
+
+        private static int LevenshteinDistance(string a, string b)
+        {
+            int[] previous = Enumerable.Range(0, b.Length + 1).ToArray();
+            int[] current = new int[b.Length + 1];
+            for (int i = 1; i <= a.Length; i++)
+            {
+                current[0] = i;
+                for (int j = 1; j <= b.Length; j++)
+                {
+                    int substitution = previous[j - 1] + (a[i - 1] == b[j - 1] ? 0 : 1);
+                    current[j] = Math.Min(substitution, Math.Min(previous[j] + 1, current[j - 1] + 1));
+                }
+                (previous, current) = (current, previous);
+            }
+            return previous[b.Length];
+        }
     }
 }
