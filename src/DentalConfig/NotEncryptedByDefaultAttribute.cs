@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using static DentalConfig.TypeExtensions;
+using DentalConfig.TypeExtensions;
 
 namespace DentalConfig
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.Concurrent;
 using DentalConfig.TypeExtensions;
-using DentalConfig.Generic;
 
 namespace DentalConfig.GenericLibrary
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using DentalConfig.Generic;
 using DentalConfig.TypeExtensions;
 using System.Linq;
 using System.Reflection;

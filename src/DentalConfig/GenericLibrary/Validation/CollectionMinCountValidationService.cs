@@ -1,4 +1,3 @@
-using DentalConfig.GenericLibrary.Validation.Interfaces;
 using System.Collections;
 using System.Reflection;
 
