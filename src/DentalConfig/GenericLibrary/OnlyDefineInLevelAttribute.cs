@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections.Concurrent;
-using DentalConfig.TypeExtensions;
 
 namespace DentalConfig.GenericLibrary
 {
