@@ -3,6 +3,8 @@ using System.IO;
 using System.Windows;
 
 using System.Runtime.InteropServices;
+using DentalConfig.Ioc;
+using DentalConfig.Services.Interface;
 
 namespace DentalConfig {
   /// <summary>
@@ -204,6 +206,18 @@ namespace DentalConfig {
       }
     }
     
+    /// <summary>
+    /// Opens the manual file at manualPath on the target chapter through the registered PDF
+    /// service; without a service, or when it fails to open the file, the user is told.
+    /// </summary>
+    private void OpenUserManual(string manualPath, string targetChapter) {
+      var pdfService = DependencyLocator.GetDependency<IPDFService>();
+      if (pdfService == null || !pdfService.OpenPDFWithArguments(new PDFOpenParameters(true, targetChapter, 75, manualPath, string.IsNullOrEmpty(targetChapter)))) {
+        SolverenMessageBox.Show(ConfigBase.Translation["AdobeReaderNotInstalled.Description"],
+          ConfigBase.Translation["AdobeReaderNotInstalled.Caption"], MessageBoxButton.OK, MessageBoxImage.Error);
+      }
+    }
+
     /// <summary>
     /// Gets the localized manual path.
     /// </summary>
