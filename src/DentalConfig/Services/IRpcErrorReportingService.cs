@@ -17,7 +17,7 @@ namespace DentalConfig.Services
 		/// </param>
 		/// <param name="callerFilePath">The compiler helps to inject automatically the source file where the resp. RPC function is in.</param>
 		/// <param name="nameOfFunction">The compiler helps to inject automatically the parent name where the resp. RPC function is in.</param>
-	    void AddSessionEvent(RpcEventType type, List<(string,string)> data = null, [CallerFilePath] string callerFilePath = null, [CallerMemberName] string nameOfFunction = null);
+	    void AddSessionEvent(RpcEventType type, List<(string name, string value)> data = null, [CallerFilePath] string callerFilePath = null, [CallerMemberName] string nameOfFunction = null);
 
 		/// <summary>
 		/// Intensified session tracking to improve retrieval of critical problems.
@@ -28,7 +28,7 @@ namespace DentalConfig.Services
 		/// </param>
 		/// <param name="callerFilePath">The compiler helps to inject automatically the source file where the resp. RPC function is in.</param>
 		/// <param name="nameOfFunction">The compiler helps to inject automatically the parent name where the resp. RPC function is in.</param>
-        void AddSessionEvent(RpcErrorEventType type, List<(string, string)> data = null, [CallerFilePath] string callerFilePath = null, [CallerMemberName] string nameOfFunction = null);
+        void AddSessionEvent(RpcErrorEventType type, List<(string name, string value)> data = null, [CallerFilePath] string callerFilePath = null, [CallerMemberName] string nameOfFunction = null);
 
     }
 }

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight;
+using RelayCommand = GalaSoft.MvvmLight.Command.RelayCommand;
 using System.Windows.Markup;
 using System.Collections;
 using DentalConfig.SolverenDentalApplicationRegisterer.Win7;

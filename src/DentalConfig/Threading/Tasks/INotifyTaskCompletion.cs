@@ -1,10 +1,22 @@
 using System;
+using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 
 namespace DentalConfig.Threading.Tasks
 {
+    /// <summary>
+    /// Non-generic base of <see cref="INotifyTaskCompletion{TResult}"/>, for bindings that do not know the result type.
+    /// </summary>
+    public interface INotifyTaskCompletion : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// Gets the task.
+        /// </summary>
+        Task Task { get; }
+    }
+
     /// <summary>
     /// Interface for NotifyTaskCompletion, so that you can specifiy <see cref="NotifyTaskCompletion{TResult}"/>
     /// as DataContext and DependencyPropertys.
