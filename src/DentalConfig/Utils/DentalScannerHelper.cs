@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using DentalConfig.ZA.ConfigWPF.Views.Identify;
 
 namespace DentalConfig.Utils
 {

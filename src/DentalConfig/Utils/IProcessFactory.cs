@@ -1,4 +1,3 @@
-using DentalConfig.Utils.ToolWindows;
 using dorlaNia;
 using dorlaNia.Model;
 using Microsoft.Win32;
