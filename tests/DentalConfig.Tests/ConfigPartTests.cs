@@ -2,6 +2,7 @@ using System.Text;
 using System.Xml.Serialization;
 using DentalConfig;
 using DentalConfig.Compression;
+using DentalConfig.RenderEffectSettings.Parameters;
 using Xunit;
 
 namespace DentalConfig.Tests;
