@@ -57,7 +57,7 @@ namespace DentalGUIHelper
             this._type = NotificationType.Other;
             _timestamp = DateTime.UtcNow;
 
-            var solverenNotificationEnvironmentWindow = DentalGUIHelper.Windows.SolverenNotificationsWindow.SolverenNotificationEnvironment;
+            var solverenNotificationEnvironmentWindow = SolverenNotificationsWindow.SolverenNotificationEnvironment;
             // Here, we check that the solveren notification environment actually belongs to a loaded (or loading) project.
             // If this is not the case, we don't reference the solveren notification environment, as we are only
             //  interested in notifications which come from a loaded (or loading project), e.g. a digitalcase which
@@ -71,7 +71,7 @@ namespace DentalGUIHelper
             //
             if (solverenNotificationEnvironmentWindow?.IsProjectLoadedOrLoading ?? false)
             {
-                this._solverenNotificationEnvironment = DentalGUIHelper.Windows.SolverenNotificationsWindow.SolverenNotificationEnvironment;
+                this._solverenNotificationEnvironment = SolverenNotificationsWindow.SolverenNotificationEnvironment;
             }
         }
 
@@ -100,7 +100,7 @@ namespace DentalGUIHelper
             _forceShow = forceShow;
             _QRCodeContent = qrCodeContent;
 
-            var solverenNotificationEnvironmentWindow = DentalGUIHelper.Windows.SolverenNotificationsWindow.SolverenNotificationEnvironment;
+            var solverenNotificationEnvironmentWindow = SolverenNotificationsWindow.SolverenNotificationEnvironment;
             // Here, we check that the solveren notification environment actually belongs to a loaded (or loading) project.
             // If this is not the case, we don't reference the solveren notification environment, as we are only
             //  interested in notifications which come from a loaded (or loading project), e.g. a digitalcase which
@@ -114,7 +114,7 @@ namespace DentalGUIHelper
             //
             if (solverenNotificationEnvironmentWindow?.IsProjectLoadedOrLoading ?? false)
             {
-                this._solverenNotificationEnvironment = DentalGUIHelper.Windows.SolverenNotificationsWindow.SolverenNotificationEnvironment;
+                this._solverenNotificationEnvironment = SolverenNotificationsWindow.SolverenNotificationEnvironment;
             }
             
             // A null list keeps _commands null. A non-null list is stored by reference, so later
@@ -142,7 +142,7 @@ namespace DentalGUIHelper
             _forceShow = forceShow;
             _QRCodeContent = qrCodeContent;
 
-            var solverenNotificationEnvironmentWindow = DentalGUIHelper.Windows.SolverenNotificationsWindow.SolverenNotificationEnvironment;
+            var solverenNotificationEnvironmentWindow = SolverenNotificationsWindow.SolverenNotificationEnvironment;
             // Here, we check that the solveren notification environment actually belongs to a loaded (or loading) project.
             // If this is not the case, we don't reference the solveren notification environment, as we are only
             //  interested in notifications which come from a loaded (or loading project), e.g. a digitalcase which
@@ -156,7 +156,7 @@ namespace DentalGUIHelper
             //
             if (solverenNotificationEnvironmentWindow?.IsProjectLoadedOrLoading ?? false)
             {
-                this._solverenNotificationEnvironment = DentalGUIHelper.Windows.SolverenNotificationsWindow.SolverenNotificationEnvironment;
+                this._solverenNotificationEnvironment = SolverenNotificationsWindow.SolverenNotificationEnvironment;
             }
 
             if (commands != null)
@@ -194,7 +194,7 @@ namespace DentalGUIHelper
             _timestamp = DateTime.UtcNow;
             _QRCodeContent = qrCodeContent;
 
-            var solverenNotificationEnvironmentWindow = DentalGUIHelper.Windows.SolverenNotificationsWindow.SolverenNotificationEnvironment;
+            var solverenNotificationEnvironmentWindow = SolverenNotificationsWindow.SolverenNotificationEnvironment;
             // Here, we check that the solveren notification environment actually belongs to a loaded (or loading) project.
             // If this is not the case, we don't reference the solveren notification environment, as we are only
             //  interested in notifications which come from a loaded (or loading project), e.g. a digitalcase which
@@ -208,7 +208,7 @@ namespace DentalGUIHelper
             //
             if (solverenNotificationEnvironmentWindow?.IsProjectLoadedOrLoading ?? false)
             {
-                this._solverenNotificationEnvironment = DentalGUIHelper.Windows.SolverenNotificationsWindow.SolverenNotificationEnvironment;
+                this._solverenNotificationEnvironment = SolverenNotificationsWindow.SolverenNotificationEnvironment;
             }
         }
 

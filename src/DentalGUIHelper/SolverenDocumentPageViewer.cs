@@ -209,7 +209,7 @@ namespace DentalGUIHelper
         {
             int ZoomFlag = 0;
 
-            if (direction == ZoomDirection.In)
+            if (direction == ZoomDirection.ZoomIn)
                 ZoomFlag = 1;
             else
                 ZoomFlag = -1;
@@ -237,7 +237,7 @@ namespace DentalGUIHelper
         private void DoThumb(ThumbDirection direction)
         {
             int i = 0;
-            if (direction == ThumbDirection.Next)
+            if (direction == ThumbDirection.Forward)
                 i = 1;
             else
             {
@@ -257,7 +257,7 @@ namespace DentalGUIHelper
         /// </summary>
         private bool CanDoThumb(ThumbDirection direction)
         {
-            if (direction == ThumbDirection.Next)
+            if (direction == ThumbDirection.Forward)
             {
                 return MasterPageNumber + 1 < PageCount;
             }

@@ -511,6 +511,17 @@ namespace DentalGUIHelper
         public static ObservableCollection<Notification> HistoryWindowNotificationCollection
         { get { return _oldMessagesTranslated; } }
 
+        /// <summary>
+        /// Returns the current notifications
+        /// </summary>
+        /// <returns></returns>
+        public static ObservableCollection<Notification> GetNotifications()
+        {
+            // Returns the live collection, not a copy, so callers see later changes and can change
+            // it themselves.
+            return _oldMessagesTranslated;
+        }
+
         public static ObservableCollection<FrameworkElement> ImportNotifications
         {
             get { return _importNotifications; }
@@ -604,6 +615,31 @@ namespace DentalGUIHelper
                     return true;
                 }
 
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Called while populating the _oldMessages Notification list in order to
+        /// prevent notifications duplicates.
+        /// </summary>
+        /// <param name="newMessage"></param>
+        /// <returns></returns>
+        public static bool FindForDuplicates(Notification newMessage)
+        {
+            // Image is compared by reference, so equal pictures loaded from different sources do
+            // not count as duplicates.
+            for (var i = 0; i < _oldMessagesTranslated.Count; i++)
+            {
+                if (_oldMessagesTranslated[i].Title == newMessage.Title &&
+                    _oldMessagesTranslated[i].Message == newMessage.Message &&
+                    _oldMessagesTranslated[i].Image == newMessage.Image)
+                {
+                    // Removes only the first match and returns true, so the caller can add the new
+                    // copy without leaving two.
+                    _oldMessagesTranslated.Remove(_oldMessagesTranslated[i]);
+                    return true;
+                }
             }
             return false;
         }

@@ -1,5 +1,4 @@
 using DentalConfig;
-using DentalConfig.Styles;
 using welnodor.Maintenance;
 using System.Collections.Specialized;
 using System.Windows;
