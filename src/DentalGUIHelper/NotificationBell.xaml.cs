@@ -158,6 +158,10 @@ namespace DentalGUIHelper
         /// last one.
         /// </summary>
         public static NotificationBell InstanceBell;
+        /// <summary>
+        /// The bells that are loaded now; UpdateAllBadges refreshes each of them.
+        /// </summary>
+        private static readonly List<NotificationBell> LoadedBells = new List<NotificationBell>();
 
         public NotificationBell()
         {
@@ -185,6 +189,7 @@ namespace DentalGUIHelper
             _notificationCollection.CollectionChanged -= NotificationBuffer_CollectionChanged;
             _importNotificationCollection.CollectionChanged -= NotificationBuffer_CollectionChanged;
             PreviewMouseLeftButtonDown -= NotificationBell_PreviewMouseLeftButtonDown;
+            LoadedBells.Remove(this);
 
             //hack: clear out references in Tooltip to avoid memory leaks (tooltip is not tied to visual tree since it opens in a separate window and we do not close that window manually, therefore UserControl.Unloaded is not raised when NotificationBell is cleared from visual tree, the GarbageCollector gets the UserControl though, so if we do not clear the reference later, there might be memory leaks)
             ToolTip = null;
@@ -204,6 +209,7 @@ namespace DentalGUIHelper
             _notificationCollection.CollectionChanged += NotificationBuffer_CollectionChanged;
             _importNotificationCollection.CollectionChanged += NotificationBuffer_CollectionChanged;
             PreviewMouseLeftButtonDown += NotificationBell_PreviewMouseLeftButtonDown;
+            LoadedBells.Add(this);
             ToolTip = ConfigBase.Translation["NotificationBell.ToolTip"];
         }
 
@@ -251,6 +257,18 @@ namespace DentalGUIHelper
             mask.Children.Add(innerCircle);
             var painter = new GeometryDrawing(bb, new Pen(bb, 0), mask);
             return new DrawingBrush { Drawing = painter };
+        }
+
+        /// <summary>
+        /// Refreshes the badge of every loaded bell, e.g. after a notification was marked seen,
+        /// which changes no collection.
+        /// </summary>
+        public static void UpdateAllBadges()
+        {
+            foreach (NotificationBell bell in LoadedBells.ToList())
+            {
+                bell.UpdateBadge();
+            }
         }
 
         private void NotificationBuffer_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
