@@ -726,6 +726,16 @@ namespace DentalGUIHelper
             WindowState = WindowState.Minimized;
         }
 
+        /// <summary>
+        /// Shows the tool window modally and returns the DialogResult that its control set on
+        /// closing; OptionalCloseButtonWindow.ShowDialog itself returns nothing.
+        /// </summary>
+        public new bool? ShowDialog()
+        {
+            base.ShowDialog();
+            return DialogResult;
+        }
+
         private void CloseToolWindow(UIElement sender)
         {
             IDentalToolWindowDialogResult result = sender as IDentalToolWindowDialogResult;
