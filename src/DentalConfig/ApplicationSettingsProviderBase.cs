@@ -1,4 +1,3 @@
-using DentalConfig.Lookup;
 using DentalConfig.Utils;
 using DentalConfig.Utils.Benchmarks;
 using welnodor;
@@ -1787,6 +1786,74 @@ namespace DentalConfig
         /// </summary>
         public int SolverenNotificationCount = 100;
 
+        /// <summary>
+        /// Number of text lines a notification shows before its text is cut
+        /// </summary>
+        public int SolverenNotificationMaxDisplayLineCount = 5;
+
+        /// <summary>
+        /// Every notification without a QR code of its own gets one with the session, report and version data for the support
+        /// </summary>
+        public bool SolverenNotificationQRAlwaysShow = false;
+
+        /// <summary>
+        /// QR codes of notifications: on/off, the QR code version, the pixels per module and the maximal text length (the byte capacity of the version at error correction level H)
+        /// </summary>
+        public bool SolverenNotificationQRCodeEnabled = true;
+        public int SolverenNotificationQRCodeVersion = 10;
+        public int SolverenNotificationQRCodePixelPerModule = 4;
+        public int SolverenNotificationQRCodeMaxLetters = 119;
+
+        private string _solverenNotificationSoftwareVersionTitle;
+
+        /// <summary>
+        /// Software version shown in notifications, the product name and version if not set
+        /// </summary>
+        public string SolverenNotificationSoftwareVersionTitle
+        {
+            get { return string.IsNullOrWhiteSpace(_solverenNotificationSoftwareVersionTitle) ? VendorProductNameAndVersion : _solverenNotificationSoftwareVersionTitle; }
+            set { _solverenNotificationSoftwareVersionTitle = value; }
+        }
+
+        /// <summary>
+        /// Writes the text of every message box and notification to the trace
+        /// </summary>
+        public bool LogMessageBoxesAndNotificationsToTrace;
+
+        /// <summary>
+        /// The search window sizes its height to its content
+        /// </summary>
+        public bool AutoHeightSolverenSearchWindow = true;
+
+        /// <summary>
+        /// Separates a search item's category from the sub item in its text ("Category: Item")
+        /// </summary>
+        public string SolverenSearchItemAndSubItemCharacterSeparator = ":";
+        public bool SolverenSearchWindowActivateTextResultHighlighter = true;
+
+        /// <summary>
+        /// Milliseconds until the search window closes after a click on a result
+        /// </summary>
+        public int SolverenSearchWindowClickInteractionCloseWindowDelay = 200;
+
+        /// <summary>
+        /// Milliseconds until a submenu closes after the mouse left it
+        /// </summary>
+        public int SolverenSearchWindowCloseSubmenuDelay = 300;
+
+        /// <summary>
+        /// Fuzzy search tolerates typos: TypoStrictness is the share of the search text that must be right (1 = no typo)
+        /// </summary>
+        public bool SolverenSearchWindowFuzzySearchEnabled = true;
+        public bool SolverenSearchWindowFuzzySearchEnabledOnlyWhenFilterEmpty = true;
+        public double SolverenSearchWindowFuzzySearchTypoStrictness = 0.75;
+        public int SolverenSearchWindowRecentSearchMaxItemsCount = 5;
+
+        /// <summary>
+        /// Milliseconds after the last key stroke until the search runs
+        /// </summary>
+        public int SolverenSearchWindowTypingDelay = 300;
+
         public bool UseD3DInterop = false;
         public bool UseD3DInteropSoftwareFallback = false;
         public bool D3DInteropShowWatermark = IsInternalBuild;
@@ -2237,6 +2304,50 @@ namespace DentalConfig
             }
         }
 
+        [NonSerialized]
+        private int _authorizationDirFileCacheInvalidationNumber;
+        [NonSerialized]
+        private List<FileSystemWatcher> _authorizationDirWatchers;
+
+        /// <summary>
+        /// Rises whenever a file in the authorization directories changes, so caches of evaluated feature permissions know to evaluate again
+        /// </summary>
+        [XmlIgnore]
+        public int AuthorizationDirFileCacheInvalidationNumber
+        {
+            get
+            {
+                if (_authorizationDirWatchers == null)
+                {
+                    var watchers = new List<FileSystemWatcher>();
+                    foreach (var dir in new[] { AuthorizationDirUserOnly, AuthorizationDirSharedUsers }.Distinct(StringComparer.OrdinalIgnoreCase))
+                    {
+                        try
+                        {
+                            if (!Directory.Exists(dir))
+                            {
+                                continue;
+                            }
+                            var watcher = new FileSystemWatcher(dir) { IncludeSubdirectories = true };
+                            FileSystemEventHandler invalidate = (sender, e) => Interlocked.Increment(ref _authorizationDirFileCacheInvalidationNumber);
+                            watcher.Changed += invalidate;
+                            watcher.Created += invalidate;
+                            watcher.Deleted += invalidate;
+                            watcher.Renamed += (sender, e) => Interlocked.Increment(ref _authorizationDirFileCacheInvalidationNumber);
+                            watcher.EnableRaisingEvents = true;
+                            watchers.Add(watcher);
+                        }
+                        catch (Exception ex)
+                        {
+                            Trace.WriteLine("AuthorizationDirWatcherFailed(" + dir + "): " + ex.Message);
+                        }
+                    }
+                    _authorizationDirWatchers = watchers;
+                }
+                return _authorizationDirFileCacheInvalidationNumber;
+            }
+        }
+
         public string AuthorizationDirUserOnly
         {
             get
@@ -2419,6 +2530,43 @@ namespace DentalConfig
         public readonly bool IsImplantPlanningBuildSystem;
 
         public string LogFileName;
+
+        public string SoftwareLicenseCompanyId;
+        public string SoftwareLicenseProjectOrderId;
+        public int? ApplicationSettingCustomerID;
+
+        /// <summary>
+        /// Reading the "what's new" page: its address and what is appended to it as query parameters
+        /// </summary>
+        public string ViewMenuWhatsNewUrl;
+        public bool ViewMenuWhatsNewUrlAppendCurrentLanguage = true;
+        public bool ViewMenuWhatsNewUrlAppendProductName = true;
+        public bool ViewMenuWhatsNewUrlAppendVersion = true;
+        public bool ViewMenuWhatsNewUrlAppendBuildNumber = true;
+
+        /// <summary>
+        /// A wizard window taller than this share of its screen gets a warning
+        /// </summary>
+        public double WarnIfWizardWindowIsTooLargeOnScreenRatio = 0.95;
+
+        /// <summary>
+        /// The file content cache of subdirectories reads the files in parallel, with at most this many threads
+        /// </summary>
+        public bool FileContentInSubdirectoriesCache_UseMultiThreadingToCreateCache = true;
+        public int FileContentInSubdirectoriesCache_MaxThreadCount = Environment.ProcessorCount;
+
+        /// <summary>
+        /// The graphics card driver profile tool: it runs (from the program folder, certificate checked unless switched off) when vendor, renderer and driver version match the patterns, or always with ForceApply
+        /// </summary>
+        public bool GraphicsCardNVSettingsToolEnabled = true;
+        public string GraphicsCardNVSettingsToolExeName;
+        public string GraphicsCardNVSettingsCreateProfileToolArgs;
+        public bool? GraphicsCardNVSettingsToolExeNameCheckCertificate;
+        public bool GraphicsCardNVSettingsForceApply;
+        public bool GraphicsCardNVSettingsShowNonAdminWarning = true;
+        public string GraphicsCardNVSettingsDriverVendorRegex = "(?i)nvidia";
+        public string GraphicsCardNVSettingsDriverRendererRegex = ".*";
+        public string GraphicsCardNVSettingsDriverVersionRegex = ".*";
 
         /// <summary>
         /// This is for unit testing purposes. If set to not false and not null, error reports will be written to a file and nowhere else - the path is given as this settings value

@@ -17,8 +17,6 @@ using System.Windows.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using welnodor;
-using welnodor.Printing;
-using DentalConfig.AntennaBase;
 using DentalConfig.UI;
 
 
@@ -319,7 +317,20 @@ namespace DentalConfig {
 				return isWow64;
 			}
 
-
+			/// <summary>
+			/// Null where kernel32 has no IsWow64Process (then the process cannot be a WOW64 one).
+			/// </summary>
+			private static IsWow64ProcessDelegate GetIsWow64ProcessDelegate() {
+				IntPtr handle = LoadLibrary("kernel32");
+				if (handle == IntPtr.Zero) {
+					return null;
+				}
+				IntPtr fnPtr = GetProcAddress(handle, "IsWow64Process");
+				if (fnPtr == IntPtr.Zero) {
+					return null;
+				}
+				return (IsWow64ProcessDelegate)Marshal.GetDelegateForFunctionPointer(fnPtr, typeof(IsWow64ProcessDelegate));
+			}
 		}
 
 		public partial class Windows7OrLaterInterface {
@@ -447,6 +458,58 @@ namespace DentalConfig {
 				Raw = 2,
 			}
 
+			/// <summary>
+			/// The PROCESS_DPI_AWARENESS of this process (0 unaware, 1 system aware, 2 per-monitor
+			/// aware), read once through shcore.dll; null where that is missing (before Windows 8.1)
+			/// or the call fails.
+			/// </summary>
+			public static int? GetProcessDPIAwareness() {
+				if (_GetProcessDPIAwarenessCache != null) {
+					return _GetProcessDPIAwarenessCache;
+				}
+				try {
+					IntPtr shcore = LoadLibrary("shcore.dll");
+					if (shcore == IntPtr.Zero) {
+						return null;
+					}
+					IntPtr fnPtr = GetProcAddress(shcore, "GetProcessDpiAwareness");
+					if (fnPtr == IntPtr.Zero) {
+						return null;
+					}
+					var getProcessDpiAwareness = (GetProcessDPIAwarenessDelegate)Marshal.GetDelegateForFunctionPointer(fnPtr, typeof(GetProcessDPIAwarenessDelegate));
+					int awareness;
+					if (getProcessDpiAwareness(IntPtr.Zero, out awareness).ToInt64() == 0) {
+						_GetProcessDPIAwarenessCache = awareness;
+					}
+				} catch (Exception) {
+				}
+				return _GetProcessDPIAwarenessCache;
+			}
+
+			/// <summary>
+			/// shcore.dll's GetDpiForMonitor, looked up once; null where it is missing (before
+			/// Windows 8.1).
+			/// </summary>
+			public static GetDpiForMonitorDelegate GetDpiForMonitorFunction {
+				get {
+					if (_GetDpiForMonitorPtr == null) {
+						IntPtr fnPtr = IntPtr.Zero;
+						try {
+							IntPtr shcore = LoadLibrary("shcore.dll");
+							if (shcore != IntPtr.Zero) {
+								fnPtr = GetProcAddress(shcore, "GetDpiForMonitor");
+							}
+							if (fnPtr != IntPtr.Zero) {
+								_GetDpiForMonitorDelegate = (GetDpiForMonitorDelegate)Marshal.GetDelegateForFunctionPointer(fnPtr, typeof(GetDpiForMonitorDelegate));
+							}
+						} catch (Exception) {
+							_GetDpiForMonitorDelegate = null;
+						}
+						_GetDpiForMonitorPtr = fnPtr;
+					}
+					return _GetDpiForMonitorDelegate;
+				}
+			}
 		}
 		
 		public static readonly string NETCompileVersion = "NET6";

@@ -1,8 +1,11 @@
-using DentalConfig.Objects;
-using DentalConfig.Pages;
+using DentalConfig.ApplicationMonitoring;
 using DentalConfig.Utils;
-using DentalConfig.Utils.RESTApi;
 using System.Collections.Concurrent;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.Globalization;
+using System.Net.Http;
+using System.Text;
 
 namespace DentalConfig
 {
@@ -141,5 +144,684 @@ namespace DentalConfig
     }
 
     public bool IsWERException;
+  }
+
+  /// <summary>
+  /// Gathers what is known about the running session (metadata, session events, statistics) and
+  /// turns exceptions into error reports: each report is kept in ErrorReports, traced, handed to
+  /// the OnHandleException hooks and, for an unhandled exception, shown in an ErrorReportBox from
+  /// which the user may send it to ReportURL or by e-mail.
+  /// </summary>
+  public static class ErrorReporting
+  {
+    /// <summary>Invariant format of the UTC time stamps in reports and notifications.</summary>
+    public const string DateTimeStampStringFormat = "yyyy-MM-dd HH:mm:ss.fff";
+
+    /// <summary>Number of session events kept in memory and shown in a report.</summary>
+    public static int MaxSessionEvents = 500;
+
+    /// <summary>UTC start of this application session.</summary>
+    public static readonly DateTime StartTime = DateTime.UtcNow;
+
+    /// <summary>Identifies this application session in every report of it.</summary>
+    public static readonly string StartGuid = Guid.NewGuid().ToString();
+
+    public static bool IsEnabled = true;
+    public static string ReportURL;
+    public static bool ReportURLCheckCertificate = true;
+    public static string ErrorEmail;
+    public static bool OnlyHandleExceptionsButDontShowWindow;
+    public static bool IncludeLoadedOrUpdatedApplicationSettingValues = true;
+    public static bool SendURLCheckedByDefault = true;
+
+    /// <summary>When set, the error report box starts the e-mail as soon as it is shown.</summary>
+    public static bool SBFD;
+
+    /// <summary>Images shown in the error report box (PNG or other System.Drawing formats).</summary>
+    public static Stream WarningImageStream;
+    public static Stream ErrorOccuredInCurrentSessionImageStream;
+
+    /// <summary>The QR code of the error report box: on/off, QR version, module size and the text length cap.</summary>
+    public static bool QRCodeEnabled = true;
+    public static int QRCodeVersion = 10;
+    public static int QRCodePixelPerModule = 4;
+    public static int QRCodeMaxLetters = 119;
+
+    /// <summary>Raised for every report, so the host can add its own metadata to it.</summary>
+    public static event OnHandleExceptionGatherAdditionalMetaDataHandler OnHandleExceptionGatherAdditionalMetaData;
+
+    /// <summary>Raised for every report before it is shown; a handler may hand back an action that
+    /// the error report box runs as soon as it is open (e.g. saving the user's work).</summary>
+    public static event OnHandleExceptionEventHandler OnHandleException;
+
+    public static class WindowsErrorReportingInterface
+    {
+      /// <summary>True while the host runs its Windows Error Reporting recovery procedure: the
+      /// report box then runs its action at once instead of queueing it on the dispatcher.</summary>
+      public static bool RecoveryProcedureRunning { get; set; }
+    }
+
+    private static readonly object _lock = new object();
+    private static readonly ConcurrentDictionary<string, string> _metaData = new ConcurrentDictionary<string, string>();
+    private static readonly LinkedList<string> _sessionEvents = new LinkedList<string>();
+    private static readonly Dictionary<string, ulong> _statisticEvents = new Dictionary<string, ulong>();
+    private static readonly List<ErrorReportTraceability> _errorReports = new List<ErrorReportTraceability>();
+    private static readonly List<ApplicationIdleMonitorForStatistics> _idleMonitors = new List<ApplicationIdleMonitorForStatistics>();
+    private static bool _initialized;
+    private static string _logFileName;
+
+    /// <summary>File that every session event is appended to; null keeps them in memory only.</summary>
+    public static string LogFileName
+    {
+      get { return _logFileName; }
+      set
+      {
+        lock (_lock)
+        {
+          _logFileName = value;
+        }
+        AddSessionEvent("LogFileName(" + value + ")");
+      }
+    }
+
+    /// <summary>The reports of this session, oldest first (a copy).</summary>
+    public static List<ErrorReportTraceability> ErrorReports
+    {
+      get
+      {
+        lock (_lock)
+        {
+          return new List<ErrorReportTraceability>(_errorReports);
+        }
+      }
+    }
+
+    /// <summary>The session events in memory, oldest first (a copy).</summary>
+    public static List<string> SessionEvents
+    {
+      get
+      {
+        lock (_lock)
+        {
+          return _sessionEvents.ToList();
+        }
+      }
+    }
+
+    public static string ErrorReportHeader => Text("ErrorReportHeader", "Error report");
+    public static string ErrorReportSendQuestion => Text("ErrorReportSendQuestion", "Send this error report to the manufacturer");
+    public static string ErrorOccured => Text("ErrorOccured", "An error occurred:");
+    public static string ErrorAdditionalInfo => Text("ErrorAdditionalInfo", "What were you doing when the error occurred?");
+    public static string ErrorCorruptedDataHint => Text("ErrorCorruptedDataHint", "Please save your work under a new name: the data in memory might be corrupted.");
+    public static string ErrorReportOpenInExplorer => Text("ErrorReportOpenInExplorer", "Show report file");
+    public static string ErrorReportCopyToClipboard => Text("ErrorReportCopyToClipboard", "Copy");
+    public static string ErrorReportEmailButton => Text("ErrorReportEmailButton", "E-mail");
+
+    private static string Text(string keyword, string textIfNotTranslated)
+    {
+      try
+      {
+        if (ConfigBase.Translation.TryTranslate(keyword, out string translation) && !string.IsNullOrWhiteSpace(translation))
+        {
+          return translation;
+        }
+      }
+      catch (Exception)
+      {
+        // no translation available (yet)
+      }
+      return textIfNotTranslated;
+    }
+
+    /// <summary>
+    /// Called once from ConfigBase's static constructor: records the session's fixed metadata and
+    /// reports exceptions that nobody caught.
+    /// </summary>
+    public static void OnConfigBaseInitializeErrorReporting()
+    {
+      lock (_lock)
+      {
+        if (_initialized)
+        {
+          return;
+        }
+        _initialized = true;
+      }
+
+      AddMetaData("StartGuid", StartGuid);
+      AddMetaData("StartTimeUtc", StartTime.ToString(DateTimeStampStringFormat, CultureInfo.InvariantCulture));
+      AddMetaData("OSVersion", Environment.OSVersion.VersionString);
+      AddMetaData("CLRVersion", Environment.Version.ToString());
+      AddMetaData("Is64BitProcess", Environment.Is64BitProcess ? "true" : "false");
+      AddMetaData("ProcessorCount", Environment.ProcessorCount.ToString(CultureInfo.InvariantCulture));
+      AddMetaData("CommandLine", Environment.CommandLine);
+
+      AppDomain.CurrentDomain.UnhandledException += (sender, e) =>
+      {
+        if (e.ExceptionObject is Exception exception)
+        {
+          HandleException(exception, false, e.IsTerminating ? "UnhandledExceptionIsTerminating" : "UnhandledException");
+        }
+      };
+      TaskScheduler.UnobservedTaskException += (sender, e) =>
+      {
+        e.SetObserved();
+        HandleException(e.Exception, true, "UnobservedTaskException");
+      };
+    }
+
+    public static void AddMetaData(string key, string value)
+    {
+      if (key == null)
+      {
+        return;
+      }
+      _metaData[key] = value ?? "";
+    }
+
+    /// <summary>Null when the key was never added.</summary>
+    public static string GetMetaData(string key)
+    {
+      if (key != null && _metaData.TryGetValue(key, out string value))
+      {
+        return value;
+      }
+      return null;
+    }
+
+    /// <summary>
+    /// Adds a time-stamped line to the session's event log (in memory, the trace and LogFileName).
+    /// </summary>
+    public static void AddSessionEvent(string eventDescription)
+    {
+      var line = DateTime.UtcNow.ToString(DateTimeStampStringFormat, CultureInfo.InvariantCulture) + " " + eventDescription;
+      string logFileName;
+      lock (_lock)
+      {
+        _sessionEvents.AddLast(line);
+        while (_sessionEvents.Count > Math.Max(1, MaxSessionEvents))
+        {
+          _sessionEvents.RemoveFirst();
+        }
+        logFileName = _logFileName;
+      }
+
+      Trace.WriteLine("SessionEvent: " + eventDescription);
+
+      if (!string.IsNullOrWhiteSpace(logFileName))
+      {
+        try
+        {
+          lock (_sessionEvents)
+          {
+            File.AppendAllText(logFileName, line + Environment.NewLine);
+          }
+        }
+        catch (Exception ex)
+        {
+          Trace.WriteLine("ErrorReportingLogFileWriteFailed(" + logFileName + "): " + ex.Message);
+        }
+      }
+    }
+
+    /// <summary>
+    /// Counts a statistic event (a feature use, idle seconds, ...) for the reports of this session.
+    /// </summary>
+    public static void RegisterStatisticEvent(string featureName, uint count, bool alsoToSessionEventLog, bool alsoToTrace)
+    {
+      if (string.IsNullOrEmpty(featureName))
+      {
+        return;
+      }
+      lock (_lock)
+      {
+        _statisticEvents.TryGetValue(featureName, out ulong current);
+        _statisticEvents[featureName] = current + count;
+      }
+      if (alsoToSessionEventLog)
+      {
+        AddSessionEvent("Statistic(" + featureName + "," + count.ToString(CultureInfo.InvariantCulture) + ")");
+      }
+      if (alsoToTrace)
+      {
+        Trace.WriteLine("Statistic(" + featureName + "," + count.ToString(CultureInfo.InvariantCulture) + ")");
+      }
+    }
+
+    /// <summary>The summed count of a statistic event in this session, 0 if never registered.</summary>
+    public static ulong GetStatisticEventCount(string featureName)
+    {
+      lock (_lock)
+      {
+        return featureName != null && _statisticEvents.TryGetValue(featureName, out ulong count) ? count : 0;
+      }
+    }
+
+    public static void RegisterApplicationIdleMonitorForStatistics(ApplicationIdleMonitorForStatistics monitor)
+    {
+      if (monitor == null)
+      {
+        return;
+      }
+      lock (_lock)
+      {
+        if (!_idleMonitors.Contains(monitor))
+        {
+          _idleMonitors.Add(monitor);
+        }
+      }
+    }
+
+    public static void UnregisterApplicationIdleMonitorForStatistics(ApplicationIdleMonitorForStatistics monitor)
+    {
+      lock (_lock)
+      {
+        _idleMonitors.Remove(monitor);
+      }
+    }
+
+    public static void HandleException(Exception exception)
+    {
+      HandleException(exception, false, null);
+    }
+
+    public static void HandleException(Exception exception, bool wasHandled)
+    {
+      HandleException(exception, wasHandled, null);
+    }
+
+    /// <summary>
+    /// Makes an error report of the exception. wasHandled: a catch block caught it and the program
+    /// goes on, so the report is recorded but no window is shown (unless the setting
+    /// ErrorReportingShowAllExceptions asks for it). An unhandled exception shows the error report box.
+    /// </summary>
+    public static void HandleException(Exception exception, bool wasHandled, string additionalInformation)
+    {
+      if (exception == null)
+      {
+        return;
+      }
+
+      var metaData = new ErrorReportTraceabilityMetaData();
+      bool? forceOnline = IsCloudOrServerIssue(exception) ? true : (bool?)null;
+      NameValueCollection nv = null;
+      string errorString = null;
+      ErrorReportTraceability traceability = null;
+      try
+      {
+        AddMetaData("ErrorReportGuid", metaData.ErrorReportGuid);
+        nv = GatherReportData(metaData, wasHandled);
+        errorString = BuildErrorString(exception, wasHandled, additionalInformation, metaData);
+
+        var gather = OnHandleExceptionGatherAdditionalMetaData;
+        if (gather != null)
+        {
+          try
+          {
+            gather(errorString, exception, wasHandled, forceOnline, nv);
+          }
+          catch (Exception ex)
+          {
+            Trace.WriteLine("ErrorReportingGatherAdditionalMetaDataFailed: " + ex);
+          }
+        }
+
+        traceability = new ErrorReportTraceability(metaData, GetErrorMessage(exception), errorString, wasHandled, exception is solverenWERShutdownException, forceOnline);
+        lock (_lock)
+        {
+          _errorReports.Add(traceability);
+        }
+
+        AddSessionEvent("HandleException(ErrorReportGuid=" + metaData.ErrorReportGuid + ", WasHandled=" + wasHandled + ", Message=\"" + traceability.ErrorMessage + "\")");
+        Trace.WriteLine("ErrorReport: " + errorString);
+      }
+      catch (Exception ex)
+      {
+        // reporting must never throw into the code that reported
+        Trace.WriteLine("ErrorReportingFailed: " + ex + " while reporting " + exception);
+        return;
+      }
+
+      Action customSaveAction = null;
+      var handlers = OnHandleException;
+      if (handlers != null)
+      {
+        var args = new HandleExceptionEventArgs
+        {
+          ErrorReportTraceabilityMetaData = metaData,
+          ErrorReportTraceability = traceability,
+          WasHandled = wasHandled,
+          ForceOnlineReportDueToCloudOrServerIssue = forceOnline,
+        };
+        try
+        {
+          handlers(exception, wasHandled, forceOnline == true, errorString, args, ref customSaveAction);
+        }
+        catch (Exception ex)
+        {
+          Trace.WriteLine("ErrorReportingOnHandleExceptionFailed: " + ex);
+        }
+        traceability.WasHandled = args.WasHandled;
+        wasHandled = args.WasHandled;
+      }
+
+      var unitTestTarget = TryGetUnitTestReportTarget();
+      if (unitTestTarget != null)
+      {
+        WriteReportForUnitTests(unitTestTarget, errorString, nv);
+        if (!wasHandled)
+        {
+          Environment.Exit(1);
+        }
+        return;
+      }
+
+      if (!IsEnabled || OnlyHandleExceptionsButDontShowWindow || ConfigBaseShutdownStarted())
+      {
+        return;
+      }
+
+      if (!wasHandled || TryGetShowAllExceptions())
+      {
+        ShowErrorReportBox(metaData, errorString, nv, customSaveAction);
+      }
+    }
+
+    /// <summary>
+    /// Posts an error report's data and the user's text to ReportURL. True when the server took it.
+    /// </summary>
+    public static async Task<bool> DoPostErrorInformationManuallyAsync(NameValueCollection errorData, string userText)
+    {
+      if (string.IsNullOrWhiteSpace(ReportURL))
+      {
+        AddSessionEvent("ErrorReportPostSkipped(NoReportURL)");
+        return false;
+      }
+
+      var fields = new List<KeyValuePair<string, string>>();
+      var data = errorData ?? GatherReportData(null, true);
+      for (int i = 0; i < data.Count; i++)
+      {
+        fields.Add(new KeyValuePair<string, string>(data.GetKey(i) ?? "", data.Get(i) ?? ""));
+      }
+      fields.Add(new KeyValuePair<string, string>("UserText", userText ?? ""));
+      fields.Add(new KeyValuePair<string, string>("SessionEvents", string.Join(Environment.NewLine, SessionEvents)));
+
+      try
+      {
+        using (var handler = new HttpClientHandler())
+        {
+          if (!ReportURLCheckCertificate)
+          {
+            handler.ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator;
+          }
+          using (var client = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(60) })
+          using (var content = new FormUrlEncodedContent(fields))
+          using (var response = await client.PostAsync(ReportURL, content).ConfigureAwait(false))
+          {
+            AddSessionEvent("ErrorReportPost(ErrorReportGuid=" + data.Get("ErrorReportGuid") + ", Status=" + (int)response.StatusCode + ")");
+            return response.IsSuccessStatusCode;
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        AddSessionEvent("ErrorReportPostFailed(ErrorReportGuid=" + data.Get("ErrorReportGuid") + ", " + ex.Message + ")");
+        return false;
+      }
+    }
+
+    private static NameValueCollection GatherReportData(ErrorReportTraceabilityMetaData metaData, bool wasHandled)
+    {
+      var nv = new NameValueCollection();
+      if (metaData != null)
+      {
+        nv["ErrorReportGuid"] = metaData.ErrorReportGuid;
+        nv["NowTimeStampUtc"] = (metaData.ErrorReportNow ?? DateTime.Now).ToUniversalTime().ToString(DateTimeStampStringFormat, CultureInfo.InvariantCulture);
+        nv["WasHandled"] = wasHandled ? "true" : "false";
+      }
+      nv["StartGuid"] = StartGuid;
+      nv["StartTimeUtc"] = StartTime.ToString(DateTimeStampStringFormat, CultureInfo.InvariantCulture);
+      foreach (var pair in _metaData.OrderBy(p => p.Key, StringComparer.Ordinal))
+      {
+        if (nv[pair.Key] == null)
+        {
+          nv[pair.Key] = pair.Value;
+        }
+      }
+
+      lock (_lock)
+      {
+        foreach (var pair in _statisticEvents.OrderBy(p => p.Key, StringComparer.Ordinal))
+        {
+          nv["Statistic." + pair.Key] = pair.Value.ToString(CultureInfo.InvariantCulture);
+        }
+        foreach (var monitor in _idleMonitors)
+        {
+          try
+          {
+            var (applicationDuration, idleTime, unidleTime) = monitor.GetSnapshot();
+            nv[monitor.BuildCounterName("Duration")] = ApplicationIdleMonitorForStatistics.TimeSpanToUIntSeconds_Saturated(applicationDuration).ToString(CultureInfo.InvariantCulture);
+            nv[monitor.BuildCounterName("Idle")] = ApplicationIdleMonitorForStatistics.TimeSpanToUIntSeconds_Saturated(idleTime).ToString(CultureInfo.InvariantCulture);
+            nv[monitor.BuildCounterName("Unidle")] = ApplicationIdleMonitorForStatistics.TimeSpanToUIntSeconds_Saturated(unidleTime).ToString(CultureInfo.InvariantCulture);
+          }
+          catch (Exception ex)
+          {
+            Trace.WriteLine("ErrorReportingIdleMonitorSnapshotFailed: " + ex.Message);
+          }
+        }
+      }
+      return nv;
+    }
+
+    private static string BuildErrorString(Exception exception, bool wasHandled, string additionalInformation, ErrorReportTraceabilityMetaData metaData)
+    {
+      var sb = new StringBuilder();
+      sb.Append("ErrorReportGuid: ").Append(metaData.ErrorReportGuid).Append(Environment.NewLine);
+      sb.Append("Time (UTC): ").Append((metaData.ErrorReportNow ?? DateTime.Now).ToUniversalTime().ToString(DateTimeStampStringFormat, CultureInfo.InvariantCulture)).Append(Environment.NewLine);
+      sb.Append("StartGuid: ").Append(StartGuid).Append(Environment.NewLine);
+      sb.Append("WasHandled: ").Append(wasHandled).Append(Environment.NewLine);
+      sb.Append("Message: ").Append(GetErrorMessage(exception)).Append(Environment.NewLine);
+      if (!string.IsNullOrEmpty(additionalInformation))
+      {
+        sb.Append("AdditionalInformation: ").Append(additionalInformation).Append(Environment.NewLine);
+      }
+      sb.Append(Environment.NewLine).Append(exception).Append(Environment.NewLine);
+
+      var events = SessionEvents;
+      if (events.Count > 0)
+      {
+        sb.Append(Environment.NewLine).Append("Session events:").Append(Environment.NewLine);
+        foreach (var e in events)
+        {
+          sb.Append(e).Append(Environment.NewLine);
+        }
+      }
+      return sb.ToString();
+    }
+
+    private static string GetErrorMessage(Exception exception)
+    {
+      var messages = new List<string>();
+      for (var e = exception; e != null; e = e.InnerException)
+      {
+        messages.Add(e.GetType().Name + ": " + e.Message);
+      }
+      return string.Join(" -> ", messages);
+    }
+
+    private static bool IsCloudOrServerIssue(Exception exception)
+    {
+      for (var e = exception; e != null; e = e.InnerException)
+      {
+        if (e is HttpRequestException || e is TaskCanceledException && e.InnerException is TimeoutException || e is System.Net.WebException)
+        {
+          return true;
+        }
+      }
+      return false;
+    }
+
+    // The settings are read in methods of their own: code without a running ConfigBase (or without
+    // WPF) then still gets its reports.
+    private static string TryGetUnitTestReportTarget()
+    {
+      try
+      {
+        return ReadUnitTestReportTarget();
+      }
+      catch (Exception)
+      {
+        return null;
+      }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static string ReadUnitTestReportTarget()
+    {
+      return ConfigBase.ApplicationSettings.ErrorReportingWriteToFileAndExitForUnitTests;
+    }
+
+    private static bool TryGetShowAllExceptions()
+    {
+      try
+      {
+        return ReadShowAllExceptions();
+      }
+      catch (Exception)
+      {
+        return false;
+      }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static bool ReadShowAllExceptions()
+    {
+      return ConfigBase.ApplicationSettings.ErrorReportingShowAllExceptions;
+    }
+
+    private static bool ConfigBaseShutdownStarted()
+    {
+      try
+      {
+        return ReadHasHardShutdownStarted();
+      }
+      catch (Exception)
+      {
+        return false;
+      }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static bool ReadHasHardShutdownStarted()
+    {
+      return ConfigBase.HasHardShutdownStarted;
+    }
+
+    private static void WriteReportForUnitTests(string target, string errorString, NameValueCollection nv)
+    {
+      var sb = new StringBuilder(errorString);
+      for (int i = 0; i < nv.Count; i++)
+      {
+        sb.Append(nv.GetKey(i)).Append(':').Append(nv.Get(i)).Append(Environment.NewLine);
+      }
+      var text = sb.ToString();
+      try
+      {
+        switch (target.ToLowerInvariant())
+        {
+          case "stderr":
+            Console.Error.WriteLine(text);
+            break;
+          case "true":
+          case "1":
+          case "stdout":
+            Console.Out.WriteLine(text);
+            break;
+          default:
+            File.AppendAllText(target, text + Environment.NewLine);
+            break;
+        }
+      }
+      catch (Exception ex)
+      {
+        Trace.WriteLine("ErrorReportingWriteToFileForUnitTestsFailed(" + target + "): " + ex.Message);
+      }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static void ShowErrorReportBox(ErrorReportTraceabilityMetaData metaData, string errorString, NameValueCollection nv, Action customSaveAction)
+    {
+      void show()
+      {
+        try
+        {
+          string crashReportFile = null;
+          using (var box = new ErrorReportBox(metaData))
+          {
+            box.ErrorText = errorString;
+            box.nvData = nv;
+            box.SendURL = ReportURL;
+            box.SendURLChecked = SendURLCheckedByDefault && !string.IsNullOrWhiteSpace(ReportURL);
+            box.ActionToDoASAP = customSaveAction;
+            box.UpdateErrorContent();
+            box.Shown += (s, e) =>
+            {
+              crashReportFile = GetCrashReportFileName(metaData);
+              var text = box.ErrorText;
+              box.ShowWrittenCrashReportFileLocation(crashReportFile, true);
+              Task.Run(() =>
+              {
+                try
+                {
+                  Directory.CreateDirectory(Path.GetDirectoryName(crashReportFile));
+                  File.WriteAllText(crashReportFile, text);
+                  box.ShowWrittenCrashReportFileLocation(crashReportFile, false);
+                }
+                catch (Exception ex)
+                {
+                  Trace.WriteLine("ErrorReportFileWriteFailed(" + crashReportFile + "): " + ex.Message);
+                  box.ShowWrittenCrashReportFileLocation(null, false);
+                }
+              });
+            };
+            var result = box.ShowDialog();
+            AddSessionEvent("ErrorReportBoxClosed(ErrorReportGuid=" + metaData.ErrorReportGuid + ", Send=" + (result == System.Windows.Forms.DialogResult.OK) + ")");
+            if (result == System.Windows.Forms.DialogResult.OK)
+            {
+              var data = new NameValueCollection(nv);
+              data["ErrorText"] = box.ErrorText;
+              var userText = box.UserText;
+              Task.Run(() => DoPostErrorInformationManuallyAsync(data, userText));
+            }
+          }
+        }
+        catch (Exception ex)
+        {
+          Trace.WriteLine("ErrorReportBoxFailed: " + ex);
+        }
+      }
+
+      // the WinForms dialog needs a single threaded apartment
+      if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)
+      {
+        show();
+      }
+      else
+      {
+        var thread = new Thread(show) { IsBackground = true, Name = "ErrorReportBox" };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        thread.Join();
+      }
+    }
+
+    /// <summary>Report files go next to LogFileName, else into the temp folder.</summary>
+    private static string GetCrashReportFileName(ErrorReportTraceabilityMetaData metaData)
+    {
+      var dir = !string.IsNullOrWhiteSpace(LogFileName) ? Path.GetDirectoryName(Path.GetFullPath(LogFileName)) : Path.Combine(Path.GetTempPath(), "welnodor", "ErrorReports");
+      var time = (metaData.ErrorReportNow ?? DateTime.Now).ToUniversalTime().ToString("yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture);
+      return Path.Combine(dir, "ErrorReport-" + time + "-" + metaData.ErrorReportGuid + ".txt");
+    }
   }
 }

@@ -8,7 +8,7 @@ namespace DentalConfig {
         /// them.
         /// </summary>
         void HandleException(Exception exception);
-        void HandleException(Exception exception, bool wasHandled);
+        void HandleException(Exception exception, bool suppressExceptionWindow);
         void HandleException(Exception exception, bool wasHandled, string additionalInformation);
         string GetMetaData(string key);
     }

@@ -45,9 +45,12 @@ namespace DentalConfig
       ErrorReporting.HandleException(exception, wasHandled, additionalInformation);
     }
 
-    public void HandleException(Exception exception, bool wasHandled)
+    /// <summary>
+    /// A report without a window is the one of a handled exception.
+    /// </summary>
+    public void HandleException(Exception exception, bool suppressExceptionWindow)
     {
-      ErrorReporting.HandleException(exception, wasHandled);
+      ErrorReporting.HandleException(exception, suppressExceptionWindow);
     }
 
     public string GetMetaData(string key)

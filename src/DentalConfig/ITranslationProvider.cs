@@ -1,5 +1,4 @@
 using welnodor;
-using welnodor.Cluster;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,7 +29,10 @@ namespace DentalConfig
     /// </summary>
     String StringFormatInvariantCulture (String keyword, params Object[] args);
 
-    bool TryTranslate (string whatToTranslate, ref string translationIfExists);
+    /// <summary>
+    /// False, with translationIfExists null, when the keyword has no translation.
+    /// </summary>
+    bool TryTranslate (string whatToTranslate, out string translationIfExists);
 
     void Load (String filename);
 
@@ -63,5 +65,10 @@ namespace DentalConfig
     /// displaying it.
     /// </summary>
     List<String> AllKeywordListInAnyOrder { get; }
+
+    /// <summary>
+    /// Culture name (e.g. "de") for a LanguageId setting (e.g. "german").
+    /// </summary>
+    Dictionary<String, String> CultureNameForLanguageSetting { get; }
   }
 }

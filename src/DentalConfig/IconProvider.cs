@@ -1,8 +1,4 @@
-using DentalCommon.Extensions;
 using welnodor;
-using SolverenGraphical.Arguments;
-using SolverenGraphical.Controls;
-using MaterialDesignThemes.Wpf;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -394,5 +390,413 @@ namespace DentalConfig
         public List<Icon> Icons = new List<Icon>();
         [XmlArrayItem("IncludeFile")]
         public List<string> IncludeFiles = new List<string>();
+    }
+
+    /// <summary>
+    /// Keywords whose image comes from the entry assembly's resources: false always loads the
+    /// resource, true loads the file and falls back to the resource when the file is missing.
+    /// </summary>
+    public static class IconProviderImageLoadRestrictions
+    {
+        public static Dictionary<string, bool> LoadFromResourceNotFromFile = new Dictionary<string, bool>();
+    }
+
+    /// <summary>
+    /// The icons of the application by keyword, loaded from the icon dictionaries (IconContainer
+    /// XML files) of the icon directory, from resources and from single files.
+    /// </summary>
+    public class IconProvider : IIconProvider
+    {
+        /// <summary>The dictionaries that Load reads from the icon directory, in this order.</summary>
+        public static readonly string[] StandardDictionaryFileNames = { "DentalIconsStandard.dictionary", "DentalIconssmallStandard.dictionary", "DentalIconsStandardPng.dictionary", "DentalIconssmallStandardPng.dictionary" };
+
+        private readonly Dictionary<string, Icon> _icons = new Dictionary<string, Icon>(StringComparer.Ordinal);
+        private readonly Dictionary<string, BitmapSource> _fileIcons = new Dictionary<string, BitmapSource>(StringComparer.OrdinalIgnoreCase);
+        private bool _dictionaryInitialized;
+
+        /// <summary>Null when there is no icon for the index or it cannot be loaded.</summary>
+        public BitmapSource this[string index]
+        {
+            get
+            {
+                var icon = GetIcon(index);
+                if (icon == null)
+                {
+                    return null;
+                }
+                try
+                {
+                    return icon.BitmapWPF;
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine("IconProviderWarning: loading icon " + index + " failed: " + ex.Message);
+                    return null;
+                }
+            }
+        }
+
+        private Icon GetIcon(string index)
+        {
+            if (index == null)
+            {
+                return null;
+            }
+            lock (_icons)
+            {
+                return _icons.TryGetValue(index, out Icon icon) ? icon : null;
+            }
+        }
+
+        public System.Drawing.Bitmap GetBitmap(string index, bool scalePixelGraphicsAccordingToDisplayDPI = false, DpiScale? dpiScaleOfScreen = null)
+        {
+            var icon = GetIcon(index);
+            if (icon == null)
+            {
+                return null;
+            }
+            System.Drawing.Bitmap bitmap;
+            try
+            {
+                bitmap = icon.Bitmap;
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine("IconProviderWarning: loading bitmap " + index + " failed: " + ex.Message);
+                return null;
+            }
+            // XAML icons are rendered at screen resolution already
+            if (bitmap == null || !scalePixelGraphicsAccordingToDisplayDPI || icon.Image.ToLowerInvariant().EndsWith(".xaml"))
+            {
+                return bitmap;
+            }
+            double scaleX, scaleY;
+            if (dpiScaleOfScreen.HasValue)
+            {
+                scaleX = dpiScaleOfScreen.Value.DpiScaleX;
+                scaleY = dpiScaleOfScreen.Value.DpiScaleY;
+            }
+            else
+            {
+                SolverenSystemHelper.GetDPISettingsMaximumOfAllScreens(out double dpiX, out double dpiY);
+                scaleX = dpiX / 96.0;
+                scaleY = dpiY / 96.0;
+            }
+            if (Math.Abs(scaleX - 1.0) < 0.01 && Math.Abs(scaleY - 1.0) < 0.01)
+            {
+                return bitmap;
+            }
+            var scaled = new System.Drawing.Bitmap(Math.Max(1, (int)Math.Round(bitmap.Width * scaleX)), Math.Max(1, (int)Math.Round(bitmap.Height * scaleY)));
+            using (var g = System.Drawing.Graphics.FromImage(scaled))
+            {
+                g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                g.DrawImage(bitmap, 0, 0, scaled.Width, scaled.Height);
+            }
+            return scaled;
+        }
+
+        /// <summary>
+        /// A one pixel frame of frameColor around the icon, spacing pixels away from it; invertIcon
+        /// inverts the icon's colours (white becomes black).
+        /// </summary>
+        public System.Drawing.Bitmap AddFrameToIcon(System.Drawing.Bitmap b, int spacing, System.Drawing.Color frameColor, bool invertIcon)
+        {
+            if (b == null)
+            {
+                return null;
+            }
+            var icon = invertIcon ? MapPixels(b, c => System.Drawing.Color.FromArgb(c.A, 255 - c.R, 255 - c.G, 255 - c.B)) : b;
+            var result = new System.Drawing.Bitmap(b.Width + 2 * spacing + 2, b.Height + 2 * spacing + 2);
+            using (var g = System.Drawing.Graphics.FromImage(result))
+            using (var pen = new System.Drawing.Pen(frameColor, 1))
+            {
+                g.DrawImage(icon, spacing + 1, spacing + 1, b.Width, b.Height);
+                g.DrawRectangle(pen, 0, 0, result.Width - 1, result.Height - 1);
+            }
+            return result;
+        }
+
+        public System.Drawing.Bitmap AddMarginToIcon(System.Drawing.Bitmap b, int left, int top, int right, int bottom)
+        {
+            if (b == null)
+            {
+                return null;
+            }
+            var result = new System.Drawing.Bitmap(Math.Max(1, b.Width + left + right), Math.Max(1, b.Height + top + bottom));
+            using (var g = System.Drawing.Graphics.FromImage(result))
+            {
+                g.DrawImage(b, left, top, b.Width, b.Height);
+            }
+            return result;
+        }
+
+        /// <summary>Tints the icon: each pixel gets the colour, scaled by the pixel's brightness.</summary>
+        public System.Drawing.Bitmap ColorizeIcon(System.Drawing.Bitmap b, System.Drawing.Color color)
+        {
+            if (b == null)
+            {
+                return null;
+            }
+            return MapPixels(b, c =>
+            {
+                double brightness = (0.299 * c.R + 0.587 * c.G + 0.114 * c.B) / 255.0;
+                return System.Drawing.Color.FromArgb(c.A, (int)(color.R * brightness), (int)(color.G * brightness), (int)(color.B * brightness));
+            });
+        }
+
+        /// <summary>Paints every pixel in the colour, keeping the icon's transparency.</summary>
+        public System.Drawing.Bitmap RecolorIcon(System.Drawing.Bitmap b, System.Drawing.Color color)
+        {
+            if (b == null)
+            {
+                return null;
+            }
+            return MapPixels(b, c => System.Drawing.Color.FromArgb(c.A * color.A / 255, color.R, color.G, color.B));
+        }
+
+        private static System.Drawing.Bitmap MapPixels(System.Drawing.Bitmap b, Func<System.Drawing.Color, System.Drawing.Color> map)
+        {
+            var result = new System.Drawing.Bitmap(b.Width, b.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            for (int y = 0; y < b.Height; y++)
+            {
+                for (int x = 0; x < b.Width; x++)
+                {
+                    result.SetPixel(x, y, map(b.GetPixel(x, y)));
+                }
+            }
+            return result;
+        }
+
+        public List<BitmapSource> GetIconsStartingWith(string start, int desiredWidth, int desiredHeight)
+        {
+            List<Icon> icons;
+            lock (_icons)
+            {
+                icons = _icons.Where(p => start == null || p.Key.StartsWith(start, StringComparison.Ordinal)).OrderBy(p => p.Key, StringComparer.Ordinal).Select(p => p.Value).ToList();
+            }
+            var result = new List<BitmapSource>();
+            foreach (var icon in icons)
+            {
+                try
+                {
+                    var bitmap = icon.Image.ToLowerInvariant().EndsWith(".xaml") && desiredWidth > 0 && desiredHeight > 0 ? icon.RenderXamlIcon(desiredWidth, desiredHeight) : icon.BitmapWPF;
+                    if (bitmap != null)
+                    {
+                        result.Add(bitmap);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine("IconProviderWarning: loading icon " + icon.Keyword + " failed: " + ex.Message);
+                }
+            }
+            return result;
+        }
+
+        public bool ContainsIconForIndex(string index)
+        {
+            return GetIcon(index) != null;
+        }
+
+        public bool IsDictionaryInitialized()
+        {
+            return _dictionaryInitialized;
+        }
+
+        /// <summary>
+        /// Reads the standard dictionaries of the directory (later ones override earlier keywords).
+        /// Image paths are relative to the dictionary that names them.
+        /// </summary>
+        public void Load(string baseIconDir)
+        {
+            foreach (var name in StandardDictionaryFileNames)
+            {
+                var file = Path.Combine(baseIconDir, name);
+                if (File.Exists(file))
+                {
+                    LoadDictionary(file, new HashSet<string>(StringComparer.OrdinalIgnoreCase));
+                }
+                else
+                {
+                    Trace.WriteLine("IconProviderWarning: icon dictionary missing: " + file);
+                }
+            }
+            _dictionaryInitialized = true;
+        }
+
+        private void LoadDictionary(string file, HashSet<string> loadedFiles)
+        {
+            var fullName = Path.GetFullPath(file);
+            if (!loadedFiles.Add(fullName))
+            {
+                return;
+            }
+            IconContainer container;
+            using (Stream stream = File.OpenRead(fullName))
+            {
+                container = (IconContainer)ConfigBase.GetXmlSerializer(typeof(IconContainer)).Deserialize(stream);
+            }
+            var dir = Path.GetDirectoryName(fullName);
+            foreach (var include in container.IncludeFiles.Where(f => !string.IsNullOrWhiteSpace(f)))
+            {
+                LoadDictionary(Path.Combine(dir, include), loadedFiles);
+            }
+            lock (_icons)
+            {
+                foreach (var icon in container.Icons.Where(i => i != null && !string.IsNullOrEmpty(i.Keyword)))
+                {
+                    if (!string.IsNullOrEmpty(icon.Image) && !Path.IsPathRooted(icon.Image))
+                    {
+                        icon.Image = Path.Combine(dir, icon.Image);
+                    }
+                    _icons[icon.Keyword] = icon;
+                }
+            }
+        }
+
+        public void AddIconResource(string key, bool isXaml = false)
+        {
+            AddIconResource(key, key, isXaml);
+        }
+
+        public void AddIconResource(string key, string resourceKey, bool isXaml = false)
+        {
+            AddIconResource(key, resourceKey, isXaml ? ".xaml" : ".png");
+        }
+
+        /// <summary>
+        /// The icon is the entry assembly's resource "&lt;assembly name&gt;.&lt;resourceKey&gt;" with the extension.
+        /// </summary>
+        public void AddIconResource(string key, string resourceKey, string fileExtension)
+        {
+            var extension = string.IsNullOrEmpty(fileExtension) ? ".png" : (fileExtension.StartsWith(".") ? fileExtension : "." + fileExtension);
+            lock (IconProviderImageLoadRestrictions.LoadFromResourceNotFromFile)
+            {
+                IconProviderImageLoadRestrictions.LoadFromResourceNotFromFile[resourceKey] = false;
+            }
+            lock (_icons)
+            {
+                _icons[key] = new Icon { Keyword = resourceKey, Image = resourceKey + extension };
+            }
+        }
+
+        private List<Icon> XamlIcons()
+        {
+            lock (_icons)
+            {
+                return _icons.Values.Where(i => i.Image != null && i.Image.ToLowerInvariant().EndsWith(".xaml")).Distinct().ToList();
+            }
+        }
+
+        /// <summary>
+        /// Parses the XAML icons one by one when the UI thread is idle, so their first use is fast.
+        /// </summary>
+        public void PreloadXamlIconsInBackground()
+        {
+            var dispatcher = Application.Current != null ? Application.Current.Dispatcher : System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            foreach (var icon in XamlIcons())
+            {
+                dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new Action(() =>
+                {
+                    try
+                    {
+                        if (icon.frameworkElement == null)
+                        {
+                            icon.LoadXaml();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.WriteLine("IconProviderWarning: preloading " + icon.Keyword + " failed: " + ex.Message);
+                    }
+                }));
+            }
+        }
+
+        /// <summary>Writes each XAML icon, rendered, as a PNG file next to its XAML file.</summary>
+        public void SaveXamlIconsAsPng()
+        {
+            foreach (var icon in XamlIcons())
+            {
+                try
+                {
+                    var bitmap = icon.BitmapWPF;
+                    if (bitmap == null)
+                    {
+                        continue;
+                    }
+                    var encoder = new PngBitmapEncoder();
+                    encoder.Frames.Add(BitmapFrame.Create(bitmap));
+                    using (var stream = File.Create(Path.ChangeExtension(icon.Image, ".png")))
+                    {
+                        encoder.Save(stream);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine("IconProviderWarning: saving " + icon.Keyword + " as PNG failed: " + ex.Message);
+                }
+            }
+        }
+
+        public BitmapSource LoadIconByFileName(string fileName)
+        {
+            return LoadIconByFileName(fileName, true);
+        }
+
+        public BitmapSource LoadIconByFileName(string fileName, bool storeIntoCache, double? xamlWidth = null, double? xamlHeight = null)
+        {
+            if (string.IsNullOrEmpty(fileName))
+            {
+                return null;
+            }
+            var cacheKey = fileName + (xamlWidth.HasValue || xamlHeight.HasValue ? "#" + xamlWidth + "x" + xamlHeight : "");
+            lock (_fileIcons)
+            {
+                if (_fileIcons.TryGetValue(cacheKey, out BitmapSource cached))
+                {
+                    return cached;
+                }
+            }
+
+            BitmapSource result;
+            var extension = Path.GetExtension(fileName).ToLowerInvariant();
+            if (extension == ".xaml")
+            {
+                result = new Icon { Keyword = fileName, Image = fileName }.RenderXamlIcon(xamlWidth, xamlHeight);
+            }
+            else
+            {
+                using (var stream = File.OpenRead(fileName))
+                {
+                    var decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+                    // an .ico holds several sizes: the one of the requested width, else 16 px
+                    int width = (int)Math.Round(xamlWidth ?? 16);
+                    BitmapFrame frame = decoder.Frames.OrderBy(f => Math.Abs(f.PixelWidth - width)).First();
+                    if (extension != ".ico")
+                    {
+                        frame = decoder.Frames[0];
+                    }
+                    result = frame;
+                }
+            }
+            if (result != null && result.CanFreeze && !result.IsFrozen)
+            {
+                result.Freeze();
+            }
+            if (storeIntoCache && result != null)
+            {
+                lock (_fileIcons)
+                {
+                    _fileIcons[cacheKey] = result;
+                }
+            }
+            return result;
+        }
+
+        public System.Drawing.Bitmap BitmapWPFToBitmap(BitmapSource bitmap)
+        {
+            return Icon.BitmapWPFToBitmap(bitmap);
+        }
     }
 }

@@ -82,11 +82,13 @@ namespace DentalConfig
 		{
 			get
 			{
-				// Starts as ShortName, which is returned if TryTranslate leaves it unchanged. The
-				// lookup key is the short name followed by ".Language".
-				string languageString = this.ShortName;
+				// ShortName is returned if there is no translation. The lookup key is the short
+				// name followed by ".Language".
+				string languageString;
 
-				ConfigBase.Translation.TryTranslate(ShortName + ".Language", ref languageString);
+				if (!ConfigBase.Translation.TryTranslate(ShortName + ".Language", out languageString)) {
+					languageString = this.ShortName;
+				}
 
 				return languageString;
 			}
