@@ -435,12 +435,14 @@ namespace DentalConfig
                 {
                     return null;
                 }
-                // result1 starts as the raw type name, so that name is returned unless
-                // TryTranslate replaces it.
-                string result1 = antagonistType;
+                // The raw type name is returned when there is no translation.
+                string result1;
                 // The translation key is "AntagonistType.Value." plus the type, for example
                 // "AntagonistType.Value.RegisteredJaws".
-                ConfigBase.Translation.TryTranslate("AntagonistType.Value." + antagonistType, ref result1);
+                if (!ConfigBase.Translation.TryTranslate("AntagonistType.Value." + antagonistType, out result1))
+                {
+                    result1 = antagonistType;
+                }
                 return result1;
             }
         }

@@ -85,11 +85,13 @@ namespace DentalConfig
 		{
 			get
 			{
-				// Starts as ShortName, which is returned if TryTranslate leaves it unchanged. The
-				// lookup key is the short name followed by ".Country".
-				string countryString = this.ShortName;
+				// ShortName is returned if there is no translation. The lookup key is the short
+				// name followed by ".Country".
+				string countryString;
 
-				ConfigBase.Translation.TryTranslate(ShortName + ".Country", ref countryString);
+				if (!ConfigBase.Translation.TryTranslate(ShortName + ".Country", out countryString)) {
+					countryString = this.ShortName;
+				}
 
 				return countryString;
 			}

@@ -8,7 +8,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Reflection;
 using DentalGUIHelper;
-using DentalConfig.Dental;
 using DentalConfig.Utils;
 using System.Drawing;
 using QRCoder;
