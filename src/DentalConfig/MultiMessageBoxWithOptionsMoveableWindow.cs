@@ -15,7 +15,7 @@ namespace DentalConfig
     public class MultiMessageBoxWithOptionsMoveableWindow<T> : MultiMessageBoxWithOptionsWindow<T>
     {
         public MultiMessageBoxWithOptionsMoveableWindow(string description, List<string> selectionKeywords, MultiMessageBoxOptionsSettings<T> optionSettings)
-            : base(description, selectionKeywords, optionSettings, null)
+            : base(null, description, selectionKeywords, optionSettings, null)
         {
             // Runs after the base constructor, because it rearranges elements the base has already
             // built.
@@ -100,6 +100,27 @@ namespace DentalConfig
             bottomRow.Visibility = Visibility.Collapsed;
 
             if (string.IsNullOrWhiteSpace(this.messageTitle.Text) && messageIcon.Source == null) { this.ContentScroller.Margin = new Thickness(0); }
+        }
+
+        private Point? _startupLocationOrNullForDefault;
+
+        /// <summary>
+        /// Where the window's top left corner opens (in screen units); null keeps the default
+        /// placement. Set before the window is shown.
+        /// </summary>
+        public Point? StartupLocationOrNullForDefault
+        {
+            get { return _startupLocationOrNullForDefault; }
+            set
+            {
+                _startupLocationOrNullForDefault = value;
+                if (value.HasValue)
+                {
+                    WindowStartupLocation = WindowStartupLocation.Manual;
+                    Left = value.Value.X;
+                    Top = value.Value.Y;
+                }
+            }
         }
 
         private void MultiMessageBoxMoveableWindow_ContentRendered(object sender, EventArgs e)
