@@ -425,9 +425,9 @@ namespace DentalConfig
       HandleException(exception, false, null);
     }
 
-    public static void HandleException(Exception exception, bool wasHandled)
+    public static void HandleException(Exception exception, bool treatAsHandled)
     {
-      HandleException(exception, wasHandled, null);
+      HandleException(exception, treatAsHandled, null);
     }
 
     /// <summary>
