@@ -1,0 +1,10 @@
+namespace DentalConfig
+{
+    /// <summary>
+    /// REG_BINARY.
+    /// </summary>
+    public class WinRegistryValueBinary : WinRegistryValue
+    {
+        public byte[] data;
+    }
+}

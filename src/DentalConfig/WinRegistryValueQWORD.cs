@@ -1,0 +1,10 @@
+namespace DentalConfig
+{
+    /// <summary>
+    /// REG_QWORD.
+    /// </summary>
+    public class WinRegistryValueQWORD : WinRegistryValue
+    {
+        public long? Value;
+    }
+}
