@@ -17,7 +17,8 @@ namespace DentalGUIHelper
         {
             Error,
             Warning,
-            Other
+            Other,
+            Information
         }
 
         public enum NotificationFlag : int

@@ -1,4 +1,3 @@
-using DentalConfig.Logging;
 using System;
 
 namespace welnodor

@@ -11,6 +11,13 @@ namespace DentalConfig.Services
 		public ObjectFactoryService(IKeyedServiceProvider serviceProvider) => 
 			ServiceProvider = serviceProvider;
 
+		/// <summary>
+		/// The factory registered in the host's service provider; null before the host has set
+		/// the provider.
+		/// </summary>
+		public static IObjectFactoryService DefaultInstance =>
+			DentalConfig.Ioc.DependencyFactoryContainer.ServiceProvider?.GetService<IObjectFactoryService>();
+
 		public TObject Create<TObject>(object key) where TObject : class => 
 			Create(typeof(TObject), key).As<TObject>();
 
