@@ -123,6 +123,7 @@ namespace welnodor.Maintenance
         }
     }
 
+#if false // duplicate of SolverenAppInfo in SolverenAppInfo.cs (fuller); built from there
     [GenerateXmlSerializerInclude]
     public class SolverenAppInfo
     {
@@ -630,6 +631,7 @@ namespace welnodor.Maintenance
             }
         }
     }
+#endif
 
     [GenerateXmlSerializerInclude]
     public class DongleInfo
