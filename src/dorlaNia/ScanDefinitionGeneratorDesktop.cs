@@ -1,5 +1,6 @@
 using DentalConfig;
 using DentalConfig.ScanManager;
+using static DentalConfig.ScanManager.DentalProjectNaming;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -170,7 +171,7 @@ namespace dorlaNia
             // The non-multi-die list is sorted by jaw and by the order of requestedScanTypes.
             // Multi-die definitions keep their insertion order.
             if (!WorkingCopy.IsMultiDieTreatment)
-                UpperThenLowerThenBothScanDefinitionComparer.Sort(scanDefList, requestedScanTypes, WorkingCopy.AntagonistType == AntagonistType.MushBite, notImportRarereJawFirst: true);
+                UpperThenLowerThenBothScanDefinitionComparer.Sort(scanDefList, requestedScanTypes, WorkingCopy.AntagonistType == AntagonistType.MushBite, putMultiTeethInFront: true);
 
             // On the transfer-plate path, every definition gets the plate help image and the plate
             // flag, except these: multi-die plates, single dies in the centre, scans with teeth in

@@ -281,11 +281,11 @@ public abstract class IScanDefinitionGenerator
                 var single0 = workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw.Count == 1;
 
                 lowerWaxupScanDef.Description = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single0 ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw))
+                    ? string.Format(ConfigBase.Translation[single0 ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Lower"];
 
                 lowerWaxupScanDef.FileNameUserFriendly = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single0 ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw))
+                    ? string.Format(ConfigBase.Translation[single0 ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Lower"];
 
                 lowerWaxupScanDef.ColorKeyForAll = "Scan.Waxup";
@@ -310,11 +310,11 @@ public abstract class IScanDefinitionGenerator
                 var single = workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForUpperJaw.Count == 1;
 
                 upperWaxupScanDef.Description = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForUpperJaw))
+                    ? string.Format(ConfigBase.Translation[single ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForUpperJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Upper"];
 
                 upperWaxupScanDef.FileNameUserFriendly = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForUpperJaw))
+                    ? string.Format(ConfigBase.Translation[single ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForUpperJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Upper"];
 
                 upperWaxupScanDef.ColorKeyForAll = "Scan.Waxup";
@@ -337,11 +337,11 @@ public abstract class IScanDefinitionGenerator
                 var single = workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw.Count == 1;
 
                 lowerWaxupScanDef.Description = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw))
+                    ? string.Format(ConfigBase.Translation[single ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Lower"];
 
                 lowerWaxupScanDef.FileNameUserFriendly = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw))
+                    ? string.Format(ConfigBase.Translation[single ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Lower"];
 
                 lowerWaxupScanDef.ColorKeyForAll = "Scan.Waxup";

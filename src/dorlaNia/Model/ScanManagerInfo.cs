@@ -694,7 +694,7 @@ namespace dorlaNia.Model
                 // "[LJ]".
                 foreach (int number in ToothNumber)
                 {
-                    bool isUpper = dorlaNia.Model.ToothServices.TOOTH_NUMBER_IS_UPPER_JAW(number);
+                    bool isUpper = dorlaNia.ToothServices.TOOTH_NUMBER_IS_UPPER_JAW(number);
                     lower &= !isUpper;
                     upper &= isUpper;
                 }

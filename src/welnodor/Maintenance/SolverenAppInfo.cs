@@ -7,7 +7,6 @@ using System.Text;
 using System.IO;
 using Microsoft.Win32;
 using System.Xml.Serialization;
-using welnodor.Data.ErrorReports;
 using System.Diagnostics;
 using System.Globalization;
 
