@@ -291,7 +291,7 @@ namespace dorlaNia
                         Strategy = GetScanTypeForLower(Treatment, ScanType.OverviewScan),
                         Teeth = ContraAndPonticTeeth,
                         Description = ConfigBase.Translation["InsertFullModel.Lower"],
-                        FileNameUserFriendly = ConfigBase.Translation[GetScanDescriptionForUpper(Treatment, "FileName.OverviewScan.Lower")],
+                        FileNameUserFriendly = ConfigBase.Translation[GetScanDescriptionForLower(Treatment, "FileName.OverviewScan.Lower")],
                         ScanDataType = ScanDataType.Overview
                     };
                     scanDefList.Add(singleScan);
