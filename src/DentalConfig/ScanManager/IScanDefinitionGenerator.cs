@@ -416,13 +416,13 @@ public abstract class IScanDefinitionGenerator
     }
 
     /// <summary>
-    /// The key is "AntagonistType.Value." followed by the enum member name. The result is whatever
-    /// TryTranslate writes into s.
+    /// The key is "AntagonistType.Value." followed by the enum member name. Without a translation
+    /// the member name is returned.
     /// </summary>
     public static string TranslateAntagonist(AntagonistType antagonistType)
     {
         var s = antagonistType.ToString();
-        ConfigBase.Translation.TryTranslate("AntagonistType.Value." + s, out s);
+        if (ConfigBase.Translation.TryTranslate("AntagonistType.Value." + s, out var translated)) s = translated;
         return s;
     }
 

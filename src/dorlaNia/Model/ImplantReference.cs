@@ -121,7 +121,7 @@ namespace dorlaNia.Model
                 // desc starts as Name, so it stays Name unless TryTranslate replaces it using the
                 // key Name + ".ScanAbutment".
                 string desc = Name;
-                ConfigBase.Translation.TryTranslate(Name + ".ScanAbutment", ref desc);
+                if (ConfigBase.Translation.TryTranslate(Name + ".ScanAbutment", out var translated)) desc = translated;
                 return desc;
             }
         }
