@@ -36,7 +36,7 @@ namespace DentalConfig.LegalDocs.Services
         /// Downloads legal documents for each request, including unpacking compression and signature validation.
         /// </summary>
         public async Task<IReadOnlyList<LegalDocumentsResponseObject>> FetchAsync(
-            IEnumerable<LegalDocumentsRequest> requests, CancellationToken ct)
+            IEnumerable<LegalDocumentsRequest> requests, CancellationToken ct = default)
         {
             // Same product, different branding/language/channel — parallel
 
