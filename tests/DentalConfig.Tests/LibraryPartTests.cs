@@ -3,6 +3,23 @@ using System.Runtime.Versioning;
 using DentalConfig.GenericLibrary;
 using DentalConfig.Reflection;
 using Xunit;
+#if LIBRARY_PART_TESTS_AFTER_ISSUES_3_4
+using DentalConfig.Compression;
+using DentalConfig.Ioc;
+using DentalConfig.LegalDocs.Infrastructure;
+using DentalConfig.LegalDocs.Models;
+using DentalConfig.LegalDocs.Services;
+using DentalConfig.RxForm.JsonSerialization.Model;
+using DentalConfig.RxForm.JsonSerialization;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.IdentityModel.JsonWebTokens;
+using Microsoft.IdentityModel.Tokens;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text.Json;
+using System.Text;
+using System.Xml.Serialization;
+#endif
 
 namespace DentalConfig.Tests;
 
@@ -92,3 +109,243 @@ public class LibraryPartTests
         Assert.Equal(8, processed);
     }
 }
+
+// The tests below need ConfigBase and ErrorReporting (issue 3) and ReflectionCache, As<T>,
+// IsNullOrEmpty() and FileUtil.ReadAllText (issue 4), which the files they test call; they were run
+// green against stand-ins of those. Remove this #if once those classes are in the build.
+#if LIBRARY_PART_TESTS_AFTER_ISSUES_3_4
+public class LibraryPartPendingTests
+{
+    [Fact]
+    public void DependencyLocatorResolvesPlainAndKeyedServices()
+    {
+        var plain = new List<string> { "plain" };
+        var keyed = new List<string> { "keyed" };
+        var services = new ServiceCollection().AddSingleton(plain).AddKeyedSingleton("k", keyed);
+        DependencyFactoryContainer.SetServiceProviderSingleton(services.BuildServiceProvider());
+
+        Assert.Same(plain, DependencyLocator.GetDependency<List<string>>());
+        Assert.Same(keyed, DependencyLocator.GetDependency<List<string>>("k"));
+        Assert.Null(DependencyLocator.GetDependency<List<string>>("other"));
+        Assert.Throws<InvalidOperationException>(() => DependencyFactoryContainer.SetServiceProviderSingleton(services.BuildServiceProvider()));
+    }
+
+    private static RxFormRoot FullForm()
+    {
+        var form = new RxFormRoot();
+        foreach (var quadrant in new[] { 1, 2 })
+            for (var tooth = 1; tooth <= 8; tooth++)
+                form.SolverenArtRx.Jaw.Upper[quadrant * 10 + tooth] = new RxTooth();
+        foreach (var quadrant in new[] { 3, 4 })
+            for (var tooth = 1; tooth <= 8; tooth++)
+                form.SolverenArtRx.Jaw.Lower[quadrant * 10 + tooth] = new RxTooth { Extracted = tooth == 8 };
+        form.SolverenArtRx.General.PatientName = "Doe";
+        return form;
+    }
+
+    [Fact]
+    public void RxFormRoundTripsAndRejectsAFormWithAMissingTooth()
+    {
+        var json = OrthoRxFormJsonSerializer.Export(FullForm());
+        using var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(json));
+
+        var back = OrthoRxFormJsonSerializer.Import(stream, includeJsonString: true);
+
+        Assert.Equal("Doe", back.SolverenArtRx.General.PatientName);
+        Assert.True(back.SolverenArtRx.Jaw.Lower[48].Extracted);
+        Assert.Equal(json, back.OriginalJsonString);
+
+        var incomplete = FullForm();
+        incomplete.SolverenArtRx.Jaw.Upper.Remove(27);
+        using var incompleteStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(OrthoRxFormJsonSerializer.Export(incomplete)));
+        var error = Assert.Throws<JsonException>(() => OrthoRxFormJsonSerializer.Import(incompleteStream));
+        Assert.Contains("27", error.Message);
+    }
+
+    [Fact]
+    public void UserInputFloatAcceptsCommaAndPointAndKeepsTheValueOnFailure()
+    {
+        double value = 0;
+        Assert.True(UserInputFloat.TryParse("1,5", ref value));
+        Assert.Equal(1.5, value);
+        Assert.True(UserInputFloat.TryParse(" -2.25e1 ", ref value));
+        Assert.Equal(-22.5, value);
+        Assert.False(UserInputFloat.TryParse("1,000.5", ref value));
+        Assert.Equal(3f, UserInputFloat.Parse("abc", 3f));
+        Assert.Equal("1.5", UserInputFloat.ToString(1.499999, 2));
+        Assert.Equal("0", UserInputFloat.ToString(-0.0001, 2));
+    }
+
+    [Fact]
+    public void IniFileReadsDefaultAndNamedSections()
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllText(path, "top=1\r\n[Scanner]\r\nName=Alpha\r\nPort=7\r\n[Scanner2]\r\nName=Beta\r\n");
+        var ini = new IniFile(path);
+
+        Assert.True(ini.Init(out var error), error?.ToString());
+        Assert.Equal("1", ini.DefaultSection["top"]);
+        Assert.Equal(new[] { "Alpha", "Beta" }, ini.GetSections("^Scanner").Select(s => s["Name"]));
+        Assert.Equal("7", ini.Sections.Single(s => s.Name == "Scanner")["Port"]);
+        File.Delete(path);
+        Assert.False(new IniFile(path).Init(out error));
+        Assert.IsType<FileNotFoundException>(error);
+    }
+}
+
+public class Implant : ILibraryEntryWithSignature
+{
+    public Implant() { }
+    public Implant(LibraryFileLoadedFromDisk file, GenericLibraryEntry<Implant> entry) { }
+
+    [DisplayInformation(0)] public string Maker { get; set; }
+    public bool MakerSpecified => Maker != null;
+    [IncludeInGenericSignature(3)] public double? Diameter { get; set; }
+    public bool DiameterSpecified => Diameter.HasValue;
+    [DisplayInformation(1)] public string Line { get; set; }
+    public bool LineSpecified => Line != null;
+    [IncludeInGenericSignature(7)] public double? Length { get; set; }
+    public bool LengthSpecified => Length.HasValue;
+
+    string ILibraryEntryWithSignature.ImplantLibraryTypeString => "Implants";
+    IConfigWithPartInfo ILibraryEntryWithSignature.GenericLibraryEntrySource { get; set; }
+    List<Type> ILibraryEntryWithSignature.GenericLibraryEntryTypes => [typeof(Implant)];
+    string ILibraryEntryWithSignature.InfoSignature { get; set; }
+    string ILibraryEntryWithSignature.InfoSignatureV2 { get; set; }
+    string ILibraryEntryWithSignature.InfoSignatureV3 { get; set; }
+    string ILibraryEntryWithSignature.InfoSignatureV4 { get; set; }
+    string ILibraryEntryWithSignature.InfoSignatureV5 { get; set; }
+    string ILibraryEntryWithSignature.InfoSignatureV6 { get; set; }
+    string ILibraryEntryWithSignature.InfoSignatureV7 { get; set; }
+    bool ILibraryEntryWithSignature.HasRecalledSignature => false;
+    bool ILibraryEntryWithSignature.SoftwareVersionConstraintMismatch => false;
+    bool ILibraryEntryWithSignature.IsSigned => throw new NotSupportedException();
+    bool ILibraryEntryWithSignature.IsSignedAndOfIntegrity => throw new NotSupportedException();
+    bool ILibraryEntryWithSignature.ConfigurationEquals(ILibraryEntryWithSignature c, bool s, bool h) => throw new NotSupportedException();
+    bool ILibraryEntryWithSignature.IsLibraryAvailableAndOfIntegrity(object t, bool h, out bool? a, out bool? b, out List<object> c, out List<object> d, out List<string> e, out List<Type> f) => throw new NotSupportedException();
+    bool ILibraryEntryWithSignature.IsInstalled(bool c, out List<Type> m) => throw new NotSupportedException();
+    ILibraryEntryWithSignature ILibraryEntryWithSignature.FindInstalled(bool c, out List<Type> m) => throw new NotSupportedException();
+    bool ILibraryEntryWithSignature.InfoSignatureSpecified => false;
+    bool ILibraryEntryWithSignature.InfoSignatureV2Specified => false;
+    bool ILibraryEntryWithSignature.InfoSignatureV3Specified => false;
+    bool ILibraryEntryWithSignature.InfoSignatureV4Specified => false;
+    bool ILibraryEntryWithSignature.InfoSignatureV5Specified => false;
+    bool ILibraryEntryWithSignature.InfoSignatureV6Specified => false;
+    bool ILibraryEntryWithSignature.InfoSignatureV7Specified => false;
+    bool ILibraryEntryWithSignature.FileSignaturesSpecified => false;
+    List<FileSignature> ILibraryEntryWithSignature.FileSignatures { get; set; }
+    List<string> ILibraryEntryWithSignature.FilenamesToIncludeInFileSignatures => [];
+    List<string> ILibraryEntryWithSignature.FilenamesForViewerObjects => [];
+    List<string> ILibraryEntryWithSignature.FilenamesNotEncryptedByDefault => [];
+    List<string> ILibraryEntryWithSignature.FilenamesNotEncryptedBecauseMeshIsDummy => [];
+    object ILibraryEntryWithSignature.ImplantLibraryType => null;
+    string ILibraryEntryWithSignature.SignatureDate { get; set; }
+    string ILibraryEntryWithSignature.SignatureDateNow() => throw new NotSupportedException();
+    LibraryFileLoadedFromDisk ILibraryFileLoadedFromDisk.LoadedFromFileInfo => null;
+}
+
+public class GenericLibraryPartTests
+{
+    private const string LibraryXml = """
+        <?xml version="1.0" encoding="utf-8"?>
+        <ImplantLibraryEntry>
+          <DisplayInformation>Acme</DisplayInformation>
+          <Diameter>4.5</Diameter>
+          <LibraryType>Implants</LibraryType>
+          <TypeConfig>
+            <ImplantTypeConfig Type="Implant"><DisplayInformation>Short</DisplayInformation><Length>8</Length></ImplantTypeConfig>
+            <ImplantTypeConfig Type="Other"><DisplayInformation>Foreign</DisplayInformation></ImplantTypeConfig>
+            <ImplantTypeConfig Type="Implant"><DisplayInformation>Long</DisplayInformation><Diameter>5</Diameter><Length>12</Length></ImplantTypeConfig>
+          </TypeConfig>
+        </ImplantLibraryEntry>
+        """;
+
+    [Fact]
+    public void GenericLibraryReadsLevelsIntoAFlatListAndAnUnsignedFileIsNotSigned()
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllText(path, LibraryXml);
+        var root = new GenericLibraryEntry<Implant>("Implants");
+
+        Assert.True(root.LoadFromFile(path));
+        var parts = root.BuildLibrary(out var duplicates).ToList();
+
+        Assert.Empty(duplicates);
+        Assert.Equal(new[] { "Short", "Long" }, parts.Select(p => p.Line));
+        Assert.All(parts, p => Assert.Equal("Acme", p.Maker));
+        Assert.Equal(new double?[] { 4.5, 5 }, parts.Select(p => p.Diameter));
+        Assert.Equal(new double?[] { 8, 12 }, parts.Select(p => p.Length));
+        Assert.False(root.IsSignedConfig);
+        Assert.Equal(7u, root.RequiredInfoSignature.Version);
+        Assert.False(new GenericLibraryEntry<Implant>("Screws").LoadFromFile(path));
+        File.Delete(path);
+    }
+}
+
+public class LegalDocsTests
+{
+    private class KeyService(SecurityKey key) : IPublicKeyService
+    {
+        public List<SecurityKey> GetKeys() => [key];
+    }
+
+    private static string SignedResponse(RsaSecurityKey signingKey, string eulaText)
+    {
+        var content = new Dictionary<string, object>
+        {
+            ["LegalDocs"] = new[] { new Dictionary<string, object> { ["Type"] = "Eula", ["Hash"] = "h1", ["Version"] = "3", ["Content"] = Convert.ToBase64String(Compressor.CompressBytes(Encoding.UTF8.GetBytes(eulaText))) } },
+            ["MissingLegalDocuments"] = new[] { "Cookies" },
+            ["Status"] = 3,
+        };
+        return new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor
+        {
+            Claims = new Dictionary<string, object> { ["Content"] = content },
+            SigningCredentials = new SigningCredentials(signingKey, SecurityAlgorithms.RsaSha256),
+        });
+    }
+
+    [Fact]
+    public async Task FetchDownloadsValidatesAndDecompressesAndRejectsAForeignSignature()
+    {
+        var serverKey = new RsaSecurityKey(RSA.Create(2048));
+        var otherKey = new RsaSecurityKey(RSA.Create(2048));
+        var port = 0;
+        HttpListener listener = null;
+        for (var attempt = 0; listener == null && attempt < 20; attempt++)
+        {
+            port = Random.Shared.Next(20000, 60000);
+            var candidate = new HttpListener();
+            candidate.Prefixes.Add($"http://127.0.0.1:{port}/");
+            try { candidate.Start(); listener = candidate; } catch (HttpListenerException) { candidate.Close(); }
+        }
+        var requestedUrls = new List<string>();
+        var serving = Task.Run(async () =>
+        {
+            for (var i = 0; i < 2; i++)
+            {
+                var context = await listener.GetContextAsync();
+                requestedUrls.Add(context.Request.RawUrl);
+                var body = Encoding.UTF8.GetBytes(SignedResponse(i == 0 ? serverKey : otherKey, "Terms text"));
+                context.Response.OutputStream.Write(body);
+                context.Response.Close();
+            }
+        });
+        using var client = new HttpClient();
+        var builder = new LegalDocumentsEndpointBuilder { BaseUrl = $"http://127.0.0.1:{port}/" };
+        var service = new LegalDocumentService(client, builder, new KeyService(serverKey));
+        var request = new LegalDocumentsRequest { Product = "P", ProductVersion = "1", BrandingId = "b", ChannelId = "c", LanguageId = "en", EngineBuild = 7, Docs = ["EULA"] };
+
+        var result = (await service.FetchAsync([request])).Single();
+        await Assert.ThrowsAnyAsync<SecurityTokenException>(() => service.FetchAsync([request]));
+        await serving;
+        listener.Close();
+
+        var eula = Assert.Single(result.LegalDocuments);
+        Assert.Equal(LegalDocumentType.Eula, eula.Type);
+        Assert.Equal("Terms text", eula.Content);
+        Assert.Equal(["Cookies"], result.MissingLegalDocuments);
+        Assert.Equal(DocumentsResponseStatus.PartiallyNotFound, result.Status);
+        Assert.StartsWith("/v1/eula?product=P&", requestedUrls[0]);
+    }
+}
+#endif
