@@ -111,7 +111,7 @@ namespace DentalConfig
             // Verify the certificate if required
             if (ConfigBase.ApplicationSettings.GraphicsCardNVSettingsToolExeNameCheckCertificate ?? true)
             {
-                if (!AuthenticodeFileValidation.CheckTrustedExeOrDllCertificateOnFile(fullPath))
+                if (!AuthenticodeFileValidation.CheckTrustedExeOrDllCertificateOnFile(fullPath, showError: true, askToContinue: false))
                 {
                     return false; // cert mismatch
                 }

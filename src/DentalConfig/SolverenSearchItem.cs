@@ -56,7 +56,7 @@ namespace DentalConfig
         public bool IsInsideHiddenObjectsMenu { get; set; }
         public string InternalIdentifierOfFunction { get; set; }
 
-        public SolverenSearchMenuItemInformationTag(bool isIconGenerated, string name, object originalTag, bool isCurrentItem = false)
+        public SolverenSearchMenuItemInformationTag(bool isIconGenerated, string name, object originalTag = null, bool isCurrentItem = false)
         {
             IsIconGenerated = isIconGenerated;
             Name = name;
