@@ -1,5 +1,4 @@
 using DentalGUIHelper;
-using DentalTools.Logging;
 using System;
 using System.Threading;
 using System.Windows;
