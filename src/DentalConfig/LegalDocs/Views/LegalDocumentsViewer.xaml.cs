@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -44,6 +45,22 @@ namespace DentalConfig.LegalDocs.Views
                 return;
             }
             vm.ScrollChangedCommand.Execute(e);
+        }
+
+        /// <summary>
+        /// Inlines cannot be bound, so each document's accept text is filled in here; an Inline
+        /// belongs to one parent only, so inlines already shown elsewhere are not moved.
+        /// </summary>
+        private void AcceptText_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (sender is TextBlock text && text.Inlines.Count == 0 && text.DataContext is LegalDocumentViewModel doc)
+            {
+                var inlines = doc.AcceptDocumentWithNavigationButtonInlines;
+                if (inlines.All(i => i.Parent == null))
+                {
+                    text.Inlines.AddRange(inlines);
+                }
+            }
         }
 
         private void Hyperlink_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
