@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using DentalConfig.GenericLibrary;
 using AsyncAwaitHelper;
-using DentalConfigStringTranslationManager;
 using System.Reflection;
 
 namespace DentalConfig.GenericLibrary
