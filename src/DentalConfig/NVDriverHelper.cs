@@ -1,4 +1,3 @@
-using DentalConfig.Utils.NTSecurity;
 using QRCoder;
 using System;
 using System.Text;
