@@ -1,0 +1,94 @@
+using System.Text;
+using DentalConfig.Services;
+using DentalConfig.SimpleUndoRedo;
+using DentalConfig.Utils;
+using DentalConfig.Utils.FileUtils;
+using Xunit;
+
+namespace DentalConfig.Tests;
+
+public class ServicesUtilsTests
+{
+    [Fact]
+    public void CrcOfTheCheckInput()
+    {
+        var data = Encoding.ASCII.GetBytes("123456789");
+        var file = Path.GetTempFileName();
+        try
+        {
+            File.WriteAllBytes(file, data);
+            Assert.Equal(0xCBF43926u, new CRC32().GetCrc32(file));
+            Assert.Equal("CBF43926", new CRC32().GetCRC32HexString(file));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+
+        // Reflected 0x8408, register starting at 0, result inverted.
+        var crc16 = new CRC16();
+        Assert.Equal(0xDE76, crc16.Compute(data));
+        Assert.Equal(0xDE76, crc16.Compute(data));
+    }
+
+    [Fact]
+    public void UrlHelperJoinsEscapedSegmentsAndRejectsBadUrls()
+    {
+        Assert.Equal("https://example.com/api/v1/scan%20plans",
+            UrlHelper.Join("https://example.com/api/", "/v1//", "scan plans"));
+
+        Assert.Throws<ArgumentException>(() => UrlHelper.Join("ftp://example.com", "v1"));
+        Assert.Throws<ArgumentException>(() => UrlHelper.Join("https://user:pw@example.com", "v1"));
+        Assert.Throws<ArgumentException>(() => UrlHelper.Join("https://example.com", "%2e%2e"));
+        Assert.False(UrlHelper.IsValidUrl("no url at all", false, null, out _));
+    }
+
+    private class LengthConverter : IConverter<string, int>
+    {
+        public int Convert(string value) => value.Length;
+    }
+
+    [Fact]
+    public void ConverterServiceServesRegisteredPairsOnly()
+    {
+        var service = new ConverterService().AddConverter<string, int, LengthConverter>();
+
+        Assert.Equal(4, service.GetConverter<string, int>().Convert("scan"));
+        Assert.Throws<KeyNotFoundException>(() => service.GetConverter<string, long>());
+
+        service.RemoveConverter<string, int>();
+        Assert.Throws<KeyNotFoundException>(() => service.GetConverter<string, int>());
+    }
+
+    private static void Change(SimpleUndoRedo.SimpleUndoRedo undoRedo, SimpleMementoOriginator value, string newValue)
+    {
+        undoRedo.Initialize(value);
+        value.SetData(newValue);
+        undoRedo.Finalize(value);
+        undoRedo.Commit(value);
+    }
+
+    [Fact]
+    public void UndoRedoOfChanges()
+    {
+        var undoRedo = new SimpleUndoRedo.SimpleUndoRedo();
+        var value = new SimpleMementoOriginator("A");
+        Change(undoRedo, value, "B");
+        Change(undoRedo, value, "C");
+
+        Assert.True(undoRedo.Undo(value));
+        Assert.Equal("B", value.GetData());
+        Assert.True(undoRedo.Undo(value));
+        Assert.Equal("A", value.GetData());
+        Assert.False(undoRedo.Undo(value));
+
+        Assert.True(undoRedo.Redo(value));
+        Assert.Equal("B", value.GetData());
+
+        // A new change after an undo drops the undone one.
+        Change(undoRedo, value, "D");
+        Assert.False(undoRedo.Redo(value));
+        Assert.True(undoRedo.Undo(value));
+        Assert.Equal("B", value.GetData());
+    }
+}
