@@ -5,8 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
-using welnodor.MVVM;
-using welnodor.RuntimeHelpers;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace DentalConfig.Services.UI;
