@@ -43,6 +43,25 @@ public class ServicesUtilsTests
         Assert.False(UrlHelper.IsValidUrl("no url at all", false, null, out _));
     }
 
+    public class ScanSetting
+    {
+        [XmlSynonymSerializer.Synonyms("ScannerName", "Scanner")]
+        public string DeviceName;
+
+        public int Resolution;
+    }
+
+    [Fact]
+    public void XmlSynonymSerializerFillsMembersFromOldNames()
+    {
+        const string xml = "<ScanSetting><Scanner>lab-1</Scanner><Resolution>40</Resolution></ScanSetting>";
+
+        var setting = (ScanSetting)new XmlSynonymSerializer(typeof(ScanSetting)).Deserialize(new StringReader(xml));
+
+        Assert.Equal("lab-1", setting.DeviceName);
+        Assert.Equal(40, setting.Resolution);
+    }
+
     private class LengthConverter : IConverter<string, int>
     {
         public int Convert(string value) => value.Length;
