@@ -281,11 +281,11 @@ public abstract class IScanDefinitionGenerator
                 var single0 = workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw.Count == 1;
 
                 lowerWaxupScanDef.Description = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single0 ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw))
+                    ? string.Format(ConfigBase.Translation[single0 ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Lower"];
 
                 lowerWaxupScanDef.FileNameUserFriendly = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single0 ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw))
+                    ? string.Format(ConfigBase.Translation[single0 ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Lower"];
 
                 lowerWaxupScanDef.ColorKeyForAll = "Scan.Waxup";
@@ -310,11 +310,11 @@ public abstract class IScanDefinitionGenerator
                 var single = workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForUpperJaw.Count == 1;
 
                 upperWaxupScanDef.Description = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForUpperJaw))
+                    ? string.Format(ConfigBase.Translation[single ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForUpperJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Upper"];
 
                 upperWaxupScanDef.FileNameUserFriendly = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForUpperJaw))
+                    ? string.Format(ConfigBase.Translation[single ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForUpperJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Upper"];
 
                 upperWaxupScanDef.ColorKeyForAll = "Scan.Waxup";
@@ -337,11 +337,11 @@ public abstract class IScanDefinitionGenerator
                 var single = workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw.Count == 1;
 
                 lowerWaxupScanDef.Description = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw))
+                    ? string.Format(ConfigBase.Translation[single ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Lower"];
 
                 lowerWaxupScanDef.FileNameUserFriendly = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw))
+                    ? string.Format(ConfigBase.Translation[single ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Lower"];
 
                 lowerWaxupScanDef.ColorKeyForAll = "Scan.Waxup";
@@ -416,13 +416,13 @@ public abstract class IScanDefinitionGenerator
     }
 
     /// <summary>
-    /// The key is "AntagonistType.Value." followed by the enum member name. The result is whatever
-    /// TryTranslate writes into s.
+    /// The key is "AntagonistType.Value." followed by the enum member name. Without a translation
+    /// the member name is returned.
     /// </summary>
     public static string TranslateAntagonist(AntagonistType antagonistType)
     {
         var s = antagonistType.ToString();
-        ConfigBase.Translation.TryTranslate("AntagonistType.Value." + s, out s);
+        if (ConfigBase.Translation.TryTranslate("AntagonistType.Value." + s, out var translated)) s = translated;
         return s;
     }
 
