@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using DentalConfig;
-using DentalConfig.VisualTreeConfigurator;
+using static DentalConfig.VisualTreeConfigurator;
 
 namespace DentalGUIHelper;
 

@@ -1,4 +1,4 @@
-using DentalConfig.ConfigBase;
+using static DentalConfig.ConfigBase;
 using System;
 using System.Windows;
 using System.Windows.Controls;

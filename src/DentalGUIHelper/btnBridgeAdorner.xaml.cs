@@ -3,7 +3,7 @@ using DentalConfig.MathExtensions;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Documents;
-using DentalConfig.ConfigBase;
+using static DentalConfig.ConfigBase;
 
 namespace DentalGUIHelper
 {
