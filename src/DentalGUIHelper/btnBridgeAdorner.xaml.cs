@@ -1,5 +1,4 @@
 using DentalConfig.TypeExtensions;
-using DentalConfig.MathExtensions;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Documents;
