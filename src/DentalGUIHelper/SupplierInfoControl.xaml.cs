@@ -75,7 +75,7 @@ namespace DentalGUIHelper
                 try
                 {
                     // Any failure to start is reported with the URL instead of propagating.
-                    Utils.ProcessFactory.Start(url);
+                    DentalConfig.Utils.ProcessFactory.Start(url);
                 }
                 catch
                 {
