@@ -45,6 +45,11 @@ namespace DentalConfig
             return ShowWindow(title, description, owner, () => new MultiMessageBoxWindow(title, description, (selectionKeywords ?? new string[0]).ToList(), icon, additionalOptions));
         }
 
+        public static int Show(string description, List<MultiMessageBoxItemData> selections)
+        {
+            return Show(null, description, selections);
+        }
+
         public static int Show(string title, string description, List<MultiMessageBoxItemData> selections)
         {
             return Show(title, description, selections, MessageBoxImage.None);
