@@ -234,13 +234,13 @@ public class ExpanderGroup: DependencyObject
     private static FrameworkElement GetVisualRoot(FrameworkElement element)
     {
         var oldElement = element;
-        var newElement = UIHelper.GetVisualParent(element);
+        var newElement = DentalConfig.UI.DependencyObjectExtensions.GetVisualParent<FrameworkElement>(System.Windows.Media.VisualTreeHelper.GetParent(element));
 
         while (newElement != null)
         {
             element = oldElement;
             oldElement = newElement;
-            newElement = UIHelper.GetVisualParent(element);
+            newElement = DentalConfig.UI.DependencyObjectExtensions.GetVisualParent<FrameworkElement>(System.Windows.Media.VisualTreeHelper.GetParent(oldElement));
         }
 
         return oldElement;

@@ -233,12 +233,12 @@ public class ToggleButtonGroup : DependencyObject
     private static FrameworkElement GetVisualRoot(FrameworkElement element)
     {
         var cur = element;
-        var p = UIHelper.GetVisualParent(element);
+        var p = DentalConfig.UI.DependencyObjectExtensions.GetVisualParent<FrameworkElement>(System.Windows.Media.VisualTreeHelper.GetParent(element));
         while (p != null)
         {
             element = cur;
             cur = p;
-            p = UIHelper.GetVisualParent(element);
+            p = DentalConfig.UI.DependencyObjectExtensions.GetVisualParent<FrameworkElement>(System.Windows.Media.VisualTreeHelper.GetParent(cur));
         }
 
         return cur;
