@@ -1,4 +1,3 @@
-using DentalConfig.Utils.NTSecurity;
 using QRCoder;
 using System;
 using System.Text;
@@ -111,7 +110,7 @@ namespace DentalConfig
             // Verify the certificate if required
             if (ConfigBase.ApplicationSettings.GraphicsCardNVSettingsToolExeNameCheckCertificate ?? true)
             {
-                if (!AuthenticodeFileValidation.CheckTrustedExeOrDllCertificateOnFile(fullPath))
+                if (!AuthenticodeFileValidation.CheckTrustedExeOrDllCertificateOnFile(fullPath, showError: true, askToContinue: false))
                 {
                     return false; // cert mismatch
                 }
