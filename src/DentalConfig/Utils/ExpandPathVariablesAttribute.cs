@@ -1,6 +1,6 @@
 using System;
 
-namespace DentalConfig.Lookup
+namespace DentalConfig.Utils
 {
     /// <summary>
     /// On a setting: its %VARIABLE% placeholders are replaced when the settings are read.

@@ -1,4 +1,4 @@
-namespace DentalConfig.Lookup
+namespace DentalConfig.Utils
 {
     /// <summary>
     /// A value the settings give an environment variable that is not set yet.
