@@ -261,9 +261,9 @@ namespace DentalConfig {
 		/// </summary>
 		private static bool AreLongPathNamesSupportedEvaluateNow() {
 			try {
-				var evaluationDir = DentalConfig.Utils.FileUtil.JoinPaths(new string[] { Path.GetTempPath(), "welnodor", "LongPathNameSupportEvaluation" });
-				var longDir = DentalConfig.Utils.FileUtil.JoinPaths(new string[] { evaluationDir }.Concat(Enumerable.Repeat("0123456789_ABCDEFGHIJ_9876543210", 15)).ToArray());
-				var testFile = DentalConfig.Utils.FileUtil.JoinPaths(new string[] { longDir, "LongPathNameSupportEvaluationTestFile.txt" });
+				var evaluationDir = new DentalConfig.Services.FileSystem.FileSystemService().JoinPaths(new string[] { Path.GetTempPath(), "welnodor", "LongPathNameSupportEvaluation" });
+				var longDir = new DentalConfig.Services.FileSystem.FileSystemService().JoinPaths(new string[] { evaluationDir }.Concat(Enumerable.Repeat("0123456789_ABCDEFGHIJ_9876543210", 15)).ToArray());
+				var testFile = new DentalConfig.Services.FileSystem.FileSystemService().JoinPaths(new string[] { longDir, "LongPathNameSupportEvaluationTestFile.txt" });
 				if (File.Exists(testFile)) {
 					return true;
 				}
