@@ -89,7 +89,8 @@ namespace DentalConfig.TypeExtensions
                 return listCopy;
             }
 
-            object copy = type.IsValueType ? obj : RuntimeHelpers.GetUninitializedObject(type);
+            // A struct is copied into a new box as well, so the box handed in is never changed.
+            object copy = RuntimeHelpers.GetUninitializedObject(type);
             if (!type.IsValueType)
             {
                 cloned[obj] = copy;
