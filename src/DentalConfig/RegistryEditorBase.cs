@@ -4,27 +4,38 @@ using Microsoft.Win32;
 namespace DentalConfig
 {
     /// <summary>
-    /// Reads and writes the values of one registry key, under HKEY_LOCAL_MACHINE or, with
-    /// asCurrentUser, under HKEY_CURRENT_USER. Reading a missing key or value gives null (or the
-    /// given default); writing creates the key.
+    /// Reads and writes the values of one registry key. Values are written under
+    /// HKEY_CURRENT_USER (a user may not write the machine's keys); they are read from there, or,
+    /// when the user has no such value, from the same key under HKEY_LOCAL_MACHINE, which holds
+    /// the machine-wide values. With asCurrentUser only HKEY_CURRENT_USER is read. Reading a
+    /// missing key or value gives null (or the given default); writing creates the key.
     /// </summary>
     public class RegistryEditorBase
     {
         private readonly string _subKey;
-        private readonly RegistryKey _baseKey;
+        private readonly RegistryKey _baseKey = Registry.CurrentUser;
+        private readonly RegistryKey[] _readKeys;
 
         public RegistryEditorBase(string subKey, bool asCurrentUser = false)
         {
             _subKey = (subKey ?? "").Trim('\\');
-            _baseKey = asCurrentUser ? Registry.CurrentUser : Registry.LocalMachine;
+            _readKeys = asCurrentUser ? new[] { Registry.CurrentUser } : new[] { Registry.CurrentUser, Registry.LocalMachine };
         }
 
         public object GetObject(string name)
         {
-            using (RegistryKey key = _baseKey.OpenSubKey(_subKey, false))
+            foreach (RegistryKey root in _readKeys)
             {
-                return key?.GetValue(name);
+                using (RegistryKey key = root.OpenSubKey(_subKey, false))
+                {
+                    object value = key?.GetValue(name);
+                    if (value != null)
+                    {
+                        return value;
+                    }
+                }
             }
+            return null;
         }
 
         public string GetString(string name, string defaultValue = null)
@@ -61,19 +72,26 @@ namespace DentalConfig
         }
 
         /// <summary>
-        /// Names of the key's values; null when the key does not exist.
+        /// Names of the values of the first existing of the read keys; null when none exists.
         /// </summary>
         public string[] GetValueNames()
         {
-            using (RegistryKey key = _baseKey.OpenSubKey(_subKey, false))
+            foreach (RegistryKey root in _readKeys)
             {
-                return key?.GetValueNames();
+                using (RegistryKey key = root.OpenSubKey(_subKey, false))
+                {
+                    if (key != null)
+                    {
+                        return key.GetValueNames();
+                    }
+                }
             }
+            return null;
         }
 
         /// <summary>
-        /// Deletes all values of the given key (relative to the same root); a missing key is left
-        /// as it is.
+        /// Deletes all values of the given key under HKEY_CURRENT_USER; a missing key is left as it
+        /// is.
         /// </summary>
         public void ClearKey(string subKey)
         {
