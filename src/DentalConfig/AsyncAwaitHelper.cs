@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using DentalConfig;
 
-namespace AsyncAwaitHelper;
+namespace DentalConfig;
 
 /// <summary>
 /// Runs work on the thread pool and awaits it. While the work runs it is registered in the shared
