@@ -23,6 +23,26 @@ public class ConfigPartTests
     }
 
     [Fact]
+    public void Sha256OfAFileEqualsThatOfItsTextAndAMissingFileIsAnError()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "abc");
+        try
+        {
+            var fromFile = HashUtil.CreateSHA256HashFromFileContent(file);
+            Assert.True(fromFile.Success);
+            Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", fromFile.Result);
+            Assert.Equal(fromFile.Result, HashUtil.CreateSHA256FromString("abc").Result);
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+
+        Assert.False(HashUtil.CreateSHA256HashFromFileContent(file).Success);
+    }
+
+    [Fact]
     public void CompressedBytesDecompressToTheOriginal()
     {
         byte[] data = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("crown;bridge;inlay;", 200)));
