@@ -3,15 +3,17 @@ using System.Runtime.Versioning;
 using DentalConfig.GenericLibrary;
 using DentalConfig.Reflection;
 using Xunit;
+#if LIBRARY_PART_TESTS_AFTER_ISSUE_4
+using DentalConfig.Ioc;
+using Microsoft.Extensions.DependencyInjection;
+#endif
 #if LIBRARY_PART_TESTS_AFTER_ISSUES_3_4
 using DentalConfig.Compression;
-using DentalConfig.Ioc;
 using DentalConfig.LegalDocs.Infrastructure;
 using DentalConfig.LegalDocs.Models;
 using DentalConfig.LegalDocs.Services;
 using DentalConfig.RxForm.JsonSerialization.Model;
 using DentalConfig.RxForm.JsonSerialization;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 using System.Net;
@@ -110,11 +112,10 @@ public class LibraryPartTests
     }
 }
 
-// The tests below need ConfigBase and ErrorReporting (issue 3) and ReflectionCache, As<T>,
-// IsNullOrEmpty() and FileUtil.ReadAllText (issue 4), which the files they test call; they were run
-// green against stand-ins of those. Remove this #if once those classes are in the build.
-#if LIBRARY_PART_TESTS_AFTER_ISSUES_3_4
-public class LibraryPartPendingTests
+// These tests need the classes of issue 4 (As<T>, IsNullOrEmpty(), FileUtil.ReadAllText) that the
+// files they test call; they were run green against issue 4's branch. Remove this #if once it is merged.
+#if LIBRARY_PART_TESTS_AFTER_ISSUE_4
+public class LibraryPartIssue4Tests
 {
     [Fact]
     public void DependencyLocatorResolvesPlainAndKeyedServices()
@@ -130,6 +131,44 @@ public class LibraryPartPendingTests
         Assert.Throws<InvalidOperationException>(() => DependencyFactoryContainer.SetServiceProviderSingleton(services.BuildServiceProvider()));
     }
 
+    [Fact]
+    public void UserInputFloatAcceptsCommaAndPointAndKeepsTheValueOnFailure()
+    {
+        double value = 0;
+        Assert.True(UserInputFloat.TryParse("1,5", ref value));
+        Assert.Equal(1.5, value);
+        Assert.True(UserInputFloat.TryParse(" -2.25e1 ", ref value));
+        Assert.Equal(-22.5, value);
+        Assert.False(UserInputFloat.TryParse("1,000.5", ref value));
+        Assert.Equal(3f, UserInputFloat.Parse("abc", 3f));
+        Assert.Equal("1.5", UserInputFloat.ToString(1.499999, 2));
+        Assert.Equal("0", UserInputFloat.ToString(-0.0001, 2));
+    }
+
+    [Fact]
+    public void IniFileReadsDefaultAndNamedSections()
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllText(path, "top=1\r\n[Scanner]\r\nName=Alpha\r\nPort=7\r\n[Scanner2]\r\nName=Beta\r\n");
+        var ini = new IniFile(path);
+
+        Assert.True(ini.Init(out var error), error?.ToString());
+        Assert.Equal("1", ini.DefaultSection["top"]);
+        Assert.Equal(new[] { "Alpha", "Beta" }, ini.GetSections("^Scanner").Select(s => s["Name"]));
+        Assert.Equal("7", ini.Sections.Single(s => s.Name == "Scanner")["Port"]);
+        File.Delete(path);
+        Assert.False(new IniFile(path).Init(out error));
+        Assert.IsType<FileNotFoundException>(error);
+    }
+}
+#endif
+
+// The tests below need ConfigBase and ErrorReporting (issue 3) and ReflectionCache (issue 4), which
+// the files they test call; they were run green against stand-ins of those. Remove this #if once
+// those classes are in the build.
+#if LIBRARY_PART_TESTS_AFTER_ISSUES_3_4
+public class LibraryPartPendingTests
+{
     private static RxFormRoot FullForm()
     {
         var form = new RxFormRoot();
@@ -162,35 +201,6 @@ public class LibraryPartPendingTests
         Assert.Contains("27", error.Message);
     }
 
-    [Fact]
-    public void UserInputFloatAcceptsCommaAndPointAndKeepsTheValueOnFailure()
-    {
-        double value = 0;
-        Assert.True(UserInputFloat.TryParse("1,5", ref value));
-        Assert.Equal(1.5, value);
-        Assert.True(UserInputFloat.TryParse(" -2.25e1 ", ref value));
-        Assert.Equal(-22.5, value);
-        Assert.False(UserInputFloat.TryParse("1,000.5", ref value));
-        Assert.Equal(3f, UserInputFloat.Parse("abc", 3f));
-        Assert.Equal("1.5", UserInputFloat.ToString(1.499999, 2));
-        Assert.Equal("0", UserInputFloat.ToString(-0.0001, 2));
-    }
-
-    [Fact]
-    public void IniFileReadsDefaultAndNamedSections()
-    {
-        var path = Path.GetTempFileName();
-        File.WriteAllText(path, "top=1\r\n[Scanner]\r\nName=Alpha\r\nPort=7\r\n[Scanner2]\r\nName=Beta\r\n");
-        var ini = new IniFile(path);
-
-        Assert.True(ini.Init(out var error), error?.ToString());
-        Assert.Equal("1", ini.DefaultSection["top"]);
-        Assert.Equal(new[] { "Alpha", "Beta" }, ini.GetSections("^Scanner").Select(s => s["Name"]));
-        Assert.Equal("7", ini.Sections.Single(s => s.Name == "Scanner")["Port"]);
-        File.Delete(path);
-        Assert.False(new IniFile(path).Init(out error));
-        Assert.IsType<FileNotFoundException>(error);
-    }
 }
 
 public class Implant : ILibraryEntryWithSignature
