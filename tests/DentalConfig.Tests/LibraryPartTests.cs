@@ -3,10 +3,8 @@ using System.Runtime.Versioning;
 using DentalConfig.GenericLibrary;
 using DentalConfig.Reflection;
 using Xunit;
-#if LIBRARY_PART_TESTS_AFTER_ISSUE_4
 using DentalConfig.Ioc;
 using Microsoft.Extensions.DependencyInjection;
-#endif
 #if LIBRARY_PART_TESTS_AFTER_ISSUES_3_4
 using DentalConfig.Compression;
 using DentalConfig.LegalDocs.Infrastructure;
@@ -110,13 +108,7 @@ public class LibraryPartTests
         Assert.Equal("Acme", filtered.SelectedLibrary?.Keyword);
         Assert.Equal(8, processed);
     }
-}
 
-// These tests need the classes of issue 4 (As<T>, IsNullOrEmpty(), FileUtil.ReadAllText) that the
-// files they test call; they were run green against issue 4's branch. Remove this #if once it is merged.
-#if LIBRARY_PART_TESTS_AFTER_ISSUE_4
-public class LibraryPartIssue4Tests
-{
     [Fact]
     public void DependencyLocatorResolvesPlainAndKeyedServices()
     {
@@ -161,7 +153,6 @@ public class LibraryPartIssue4Tests
         Assert.IsType<FileNotFoundException>(error);
     }
 }
-#endif
 
 // The tests below need ConfigBase and ErrorReporting (issue 3) and ReflectionCache (issue 4), which
 // the files they test call; they were run green against stand-ins of those. Remove this #if once
