@@ -194,10 +194,10 @@ public class LibraryPartPendingTests
 
 }
 
-public class Implant : ILibraryEntryWithSignature
+public class LibraryPartImplant : ILibraryEntryWithSignature
 {
-    public Implant() { }
-    public Implant(LibraryFileLoadedFromDisk file, GenericLibraryEntry<Implant> entry) { }
+    public LibraryPartImplant() { }
+    public LibraryPartImplant(LibraryFileLoadedFromDisk file, GenericLibraryEntry<LibraryPartImplant> entry) { }
 
     [DisplayInformation(0)] public string Maker { get; set; }
     public bool MakerSpecified => Maker != null;
@@ -210,7 +210,7 @@ public class Implant : ILibraryEntryWithSignature
 
     string ILibraryEntryWithSignature.ImplantLibraryTypeString => "Implants";
     IConfigWithPartInfo ILibraryEntryWithSignature.GenericLibraryEntrySource { get; set; }
-    List<Type> ILibraryEntryWithSignature.GenericLibraryEntryTypes => [typeof(Implant)];
+    List<Type> ILibraryEntryWithSignature.GenericLibraryEntryTypes => [typeof(LibraryPartImplant)];
     string ILibraryEntryWithSignature.InfoSignature { get; set; }
     string ILibraryEntryWithSignature.InfoSignatureV2 { get; set; }
     string ILibraryEntryWithSignature.InfoSignatureV3 { get; set; }
@@ -254,9 +254,9 @@ public class GenericLibraryPartTests
           <Diameter>4.5</Diameter>
           <LibraryType>Implants</LibraryType>
           <TypeConfig>
-            <ImplantTypeConfig Type="Implant"><DisplayInformation>Short</DisplayInformation><Length>8</Length></ImplantTypeConfig>
+            <ImplantTypeConfig Type="LibraryPartImplant"><DisplayInformation>Short</DisplayInformation><Length>8</Length></ImplantTypeConfig>
             <ImplantTypeConfig Type="Other"><DisplayInformation>Foreign</DisplayInformation></ImplantTypeConfig>
-            <ImplantTypeConfig Type="Implant"><DisplayInformation>Long</DisplayInformation><Diameter>5</Diameter><Length>12</Length></ImplantTypeConfig>
+            <ImplantTypeConfig Type="LibraryPartImplant"><DisplayInformation>Long</DisplayInformation><Diameter>5</Diameter><Length>12</Length></ImplantTypeConfig>
           </TypeConfig>
         </ImplantLibraryEntry>
         """;
@@ -266,7 +266,7 @@ public class GenericLibraryPartTests
     {
         var path = Path.GetTempFileName();
         File.WriteAllText(path, LibraryXml);
-        var root = new GenericLibraryEntry<Implant>("Implants");
+        var root = new GenericLibraryEntry<LibraryPartImplant>("Implants");
 
         Assert.True(root.LoadFromFile(path));
         var parts = root.BuildLibrary(out var duplicates).ToList();
@@ -278,7 +278,7 @@ public class GenericLibraryPartTests
         Assert.Equal(new double?[] { 8, 12 }, parts.Select(p => p.Length));
         Assert.False(root.IsSignedConfig);
         Assert.Equal(7u, root.RequiredInfoSignature.Version);
-        Assert.False(new GenericLibraryEntry<Implant>("Screws").LoadFromFile(path));
+        Assert.False(new GenericLibraryEntry<LibraryPartImplant>("Screws").LoadFromFile(path));
         File.Delete(path);
     }
 }
