@@ -3,15 +3,15 @@ using System.Runtime.Versioning;
 using DentalConfig.GenericLibrary;
 using DentalConfig.Reflection;
 using Xunit;
+using DentalConfig.Ioc;
+using Microsoft.Extensions.DependencyInjection;
 #if LIBRARY_PART_TESTS_AFTER_ISSUES_3_4
 using DentalConfig.Compression;
-using DentalConfig.Ioc;
 using DentalConfig.LegalDocs.Infrastructure;
 using DentalConfig.LegalDocs.Models;
 using DentalConfig.LegalDocs.Services;
 using DentalConfig.RxForm.JsonSerialization.Model;
 using DentalConfig.RxForm.JsonSerialization;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 using System.Net;
@@ -108,14 +108,7 @@ public class LibraryPartTests
         Assert.Equal("Acme", filtered.SelectedLibrary?.Keyword);
         Assert.Equal(8, processed);
     }
-}
 
-// The tests below need ConfigBase and ErrorReporting (issue 3) and ReflectionCache, As<T>,
-// IsNullOrEmpty() and FileUtil.ReadAllText (issue 4), which the files they test call; they were run
-// green against stand-ins of those. Remove this #if once those classes are in the build.
-#if LIBRARY_PART_TESTS_AFTER_ISSUES_3_4
-public class LibraryPartPendingTests
-{
     [Fact]
     public void DependencyLocatorResolvesPlainAndKeyedServices()
     {
@@ -128,38 +121,6 @@ public class LibraryPartPendingTests
         Assert.Same(keyed, DependencyLocator.GetDependency<List<string>>("k"));
         Assert.Null(DependencyLocator.GetDependency<List<string>>("other"));
         Assert.Throws<InvalidOperationException>(() => DependencyFactoryContainer.SetServiceProviderSingleton(services.BuildServiceProvider()));
-    }
-
-    private static RxFormRoot FullForm()
-    {
-        var form = new RxFormRoot();
-        foreach (var quadrant in new[] { 1, 2 })
-            for (var tooth = 1; tooth <= 8; tooth++)
-                form.SolverenArtRx.Jaw.Upper[quadrant * 10 + tooth] = new RxTooth();
-        foreach (var quadrant in new[] { 3, 4 })
-            for (var tooth = 1; tooth <= 8; tooth++)
-                form.SolverenArtRx.Jaw.Lower[quadrant * 10 + tooth] = new RxTooth { Extracted = tooth == 8 };
-        form.SolverenArtRx.General.PatientName = "Doe";
-        return form;
-    }
-
-    [Fact]
-    public void RxFormRoundTripsAndRejectsAFormWithAMissingTooth()
-    {
-        var json = OrthoRxFormJsonSerializer.Export(FullForm());
-        using var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(json));
-
-        var back = OrthoRxFormJsonSerializer.Import(stream, includeJsonString: true);
-
-        Assert.Equal("Doe", back.SolverenArtRx.General.PatientName);
-        Assert.True(back.SolverenArtRx.Jaw.Lower[48].Extracted);
-        Assert.Equal(json, back.OriginalJsonString);
-
-        var incomplete = FullForm();
-        incomplete.SolverenArtRx.Jaw.Upper.Remove(27);
-        using var incompleteStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(OrthoRxFormJsonSerializer.Export(incomplete)));
-        var error = Assert.Throws<JsonException>(() => OrthoRxFormJsonSerializer.Import(incompleteStream));
-        Assert.Contains("27", error.Message);
     }
 
     [Fact]
@@ -193,10 +154,50 @@ public class LibraryPartPendingTests
     }
 }
 
-public class Implant : ILibraryEntryWithSignature
+// The tests below need ConfigBase and ErrorReporting (issue 3) and ReflectionCache (issue 4), which
+// the files they test call; they were run green against stand-ins of those. Remove this #if once
+// those classes are in the build.
+#if LIBRARY_PART_TESTS_AFTER_ISSUES_3_4
+public class LibraryPartPendingTests
 {
-    public Implant() { }
-    public Implant(LibraryFileLoadedFromDisk file, GenericLibraryEntry<Implant> entry) { }
+    private static RxFormRoot FullForm()
+    {
+        var form = new RxFormRoot();
+        foreach (var quadrant in new[] { 1, 2 })
+            for (var tooth = 1; tooth <= 8; tooth++)
+                form.SolverenArtRx.Jaw.Upper[quadrant * 10 + tooth] = new RxTooth();
+        foreach (var quadrant in new[] { 3, 4 })
+            for (var tooth = 1; tooth <= 8; tooth++)
+                form.SolverenArtRx.Jaw.Lower[quadrant * 10 + tooth] = new RxTooth { Extracted = tooth == 8 };
+        form.SolverenArtRx.General.PatientName = "Doe";
+        return form;
+    }
+
+    [Fact]
+    public void RxFormRoundTripsAndRejectsAFormWithAMissingTooth()
+    {
+        var json = OrthoRxFormJsonSerializer.Export(FullForm());
+        using var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(json));
+
+        var back = OrthoRxFormJsonSerializer.Import(stream, includeJsonString: true);
+
+        Assert.Equal("Doe", back.SolverenArtRx.General.PatientName);
+        Assert.True(back.SolverenArtRx.Jaw.Lower[48].Extracted);
+        Assert.Equal(json, back.OriginalJsonString);
+
+        var incomplete = FullForm();
+        incomplete.SolverenArtRx.Jaw.Upper.Remove(27);
+        using var incompleteStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(OrthoRxFormJsonSerializer.Export(incomplete)));
+        var error = Assert.Throws<JsonException>(() => OrthoRxFormJsonSerializer.Import(incompleteStream));
+        Assert.Contains("27", error.Message);
+    }
+
+}
+
+public class LibraryPartImplant : ILibraryEntryWithSignature
+{
+    public LibraryPartImplant() { }
+    public LibraryPartImplant(LibraryFileLoadedFromDisk file, GenericLibraryEntry<LibraryPartImplant> entry) { }
 
     [DisplayInformation(0)] public string Maker { get; set; }
     public bool MakerSpecified => Maker != null;
@@ -209,7 +210,7 @@ public class Implant : ILibraryEntryWithSignature
 
     string ILibraryEntryWithSignature.ImplantLibraryTypeString => "Implants";
     IConfigWithPartInfo ILibraryEntryWithSignature.GenericLibraryEntrySource { get; set; }
-    List<Type> ILibraryEntryWithSignature.GenericLibraryEntryTypes => [typeof(Implant)];
+    List<Type> ILibraryEntryWithSignature.GenericLibraryEntryTypes => [typeof(LibraryPartImplant)];
     string ILibraryEntryWithSignature.InfoSignature { get; set; }
     string ILibraryEntryWithSignature.InfoSignatureV2 { get; set; }
     string ILibraryEntryWithSignature.InfoSignatureV3 { get; set; }
@@ -253,9 +254,9 @@ public class GenericLibraryPartTests
           <Diameter>4.5</Diameter>
           <LibraryType>Implants</LibraryType>
           <TypeConfig>
-            <ImplantTypeConfig Type="Implant"><DisplayInformation>Short</DisplayInformation><Length>8</Length></ImplantTypeConfig>
+            <ImplantTypeConfig Type="LibraryPartImplant"><DisplayInformation>Short</DisplayInformation><Length>8</Length></ImplantTypeConfig>
             <ImplantTypeConfig Type="Other"><DisplayInformation>Foreign</DisplayInformation></ImplantTypeConfig>
-            <ImplantTypeConfig Type="Implant"><DisplayInformation>Long</DisplayInformation><Diameter>5</Diameter><Length>12</Length></ImplantTypeConfig>
+            <ImplantTypeConfig Type="LibraryPartImplant"><DisplayInformation>Long</DisplayInformation><Diameter>5</Diameter><Length>12</Length></ImplantTypeConfig>
           </TypeConfig>
         </ImplantLibraryEntry>
         """;
@@ -265,7 +266,7 @@ public class GenericLibraryPartTests
     {
         var path = Path.GetTempFileName();
         File.WriteAllText(path, LibraryXml);
-        var root = new GenericLibraryEntry<Implant>("Implants");
+        var root = new GenericLibraryEntry<LibraryPartImplant>("Implants");
 
         Assert.True(root.LoadFromFile(path));
         var parts = root.BuildLibrary(out var duplicates).ToList();
@@ -277,7 +278,7 @@ public class GenericLibraryPartTests
         Assert.Equal(new double?[] { 8, 12 }, parts.Select(p => p.Length));
         Assert.False(root.IsSignedConfig);
         Assert.Equal(7u, root.RequiredInfoSignature.Version);
-        Assert.False(new GenericLibraryEntry<Implant>("Screws").LoadFromFile(path));
+        Assert.False(new GenericLibraryEntry<LibraryPartImplant>("Screws").LoadFromFile(path));
         File.Delete(path);
     }
 }
