@@ -79,6 +79,25 @@ public class ServicesUtilsTests
         Assert.Throws<KeyNotFoundException>(() => service.GetConverter<string, int>());
     }
 
+    [Fact]
+    public void RetryHelperRetriesUntilTheActionSucceedsOrTheTriesAreUsedUp()
+    {
+        int calls = 0;
+        var result = DelegateHelper.ExecuteActionUntilCompleteOrTriesExceeded(() =>
+        {
+            if (++calls < 3) throw new IOException("locked");
+        }, "write", maxTries: 5, sleepMsBeforeRetry: 1);
+        Assert.True(result.Success);
+        Assert.Equal(3, calls);
+
+        calls = 0;
+        result = DelegateHelper.ExecuteActionUntilCompleteOrTriesExceeded(() => { calls++; throw new IOException("locked"); }, "write", maxTries: 2, sleepMsBeforeRetry: 1);
+        Assert.False(result.Success);
+        Assert.Equal(2, calls);
+        var error = Assert.IsType<AggregateException>(Assert.Single(result.Errors));
+        Assert.Equal(2, error.InnerExceptions.Count);
+    }
+
     private static void Change(SimpleUndoRedo.SimpleUndoRedo undoRedo, SimpleMementoOriginator value, string newValue)
     {
         undoRedo.Initialize(value);
