@@ -1,5 +1,7 @@
 using System.Text;
+using System.Xml.Serialization;
 using DentalConfig.Services;
+using DentalConfig.Services.FileSystem;
 using DentalConfig.SimpleUndoRedo;
 using DentalConfig.Utils;
 using DentalConfig.Utils.FileUtils;
@@ -60,6 +62,71 @@ public class ServicesUtilsTests
 
         Assert.Equal("lab-1", setting.DeviceName);
         Assert.Equal(40, setting.Resolution);
+    }
+
+    public enum ScanMode { Coarse, Fine }
+
+    public class ScanJob
+    {
+        [XmlAttribute]
+        public int Id;
+
+        [XmlElement("Label")]
+        public string Name;
+
+        public float[] Weights;
+
+        public ScanMode Mode;
+    }
+
+    [Fact]
+    public void ReflectionXmlDeserializerReadsAttributesAliasesArraysAndEnums()
+    {
+        const string xml = "<?xml version=\"1.0\"?><!-- job --><ScanJob Id=\"7\"><Label>upper jaw</Label>"
+            + "<Weights><float>1.5</float><float>2</float></Weights><Unknown><x/></Unknown><Mode>Fine</Mode></ScanJob>";
+
+        var job = (ScanJob)XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(
+            typeof(ScanJob), new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+
+        Assert.Equal(7, job.Id);
+        Assert.Equal("upper jaw", job.Name);
+        Assert.Equal(new[] { 1.5f, 2f }, job.Weights);
+        Assert.Equal(ScanMode.Fine, job.Mode);
+
+        Assert.Throws<System.Xml.XmlException>(() => XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(
+            typeof(ScanJob), new MemoryStream(Encoding.UTF8.GetBytes("<Other/>"))));
+    }
+
+    [Fact]
+    public void FileSystemServiceCreatesCopiesMovesAndDeletesInATempFolder()
+    {
+        var fs = new FileSystemService();
+        var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        try
+        {
+            var scan = fs.ToFile(root, "case", "scan.stl");
+            fs.Create(scan);
+            Assert.True(fs.Exists(scan));
+
+            var copy = fs.Copy(scan, fs.ToDirectory(root, "export"));
+            Assert.True(fs.Exists(fs.ToFile(root, "export", "scan.stl")));
+
+            var moved = fs.Move(copy, fs.ToFile(root, "export", "moved.stl"));
+            Assert.False(fs.Exists(copy));
+            Assert.True(fs.Exists(moved));
+
+            fs.Delete(fs.ToDirectory(root, "export"), recursive: true);
+            Assert.False(fs.Exists(Path.Combine(root, "export")));
+
+            Assert.False(fs.GetFileNameOnlyContainsValidChars("a/b.stl"));
+            Assert.True(fs.GetFileNameOnlyContainsValidChars("scan.stl"));
+            Assert.Throws<FileSystemServiceException>(() => fs.ToFile(root, "scan\0.stl"));
+            Assert.Throws<FileSystemServiceException>(() => fs.JoinPaths("case", root));
+        }
+        finally
+        {
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+        }
     }
 
     private class LengthConverter : IConverter<string, int>

@@ -279,11 +279,11 @@ namespace DentalConfig.Utils
                         {
                             if (itemTypeWithoutNullable == typeof(float))
                             {
-                                itemTypeName = "double";
+                                itemTypeName = "float";
                             }
                             else if (itemTypeWithoutNullable == typeof(double))
                             {
-                                itemTypeName = "float";
+                                itemTypeName = "double";
                             }
                         }
                     }
