@@ -1,4 +1,3 @@
-using DentalConfig.Lookup;
 using DentalConfig.Utils;
 using DentalConfig.Utils.Benchmarks;
 using welnodor;
