@@ -3,6 +3,7 @@ using System.Text;
 using DentalConfig;
 using DentalConfig.Extensions;
 using DentalConfig.TypeExtensions;
+using DentalConfig.Lookup;
 using DentalConfig.Utils;
 using Xunit;
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace DentalConfig.Utils
+namespace DentalConfig.Lookup
 {
     /// <summary>
     /// On a setting: its %VARIABLE% placeholders are replaced when the settings are read, and a

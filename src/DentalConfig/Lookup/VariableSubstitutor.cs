@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using welnodor;
 
-namespace DentalConfig.Utils
+namespace DentalConfig.Lookup
 {
     /// <summary>
     /// Replaces %NAME% placeholders in a text by the value of the environment variable NAME. The

@@ -1,4 +1,4 @@
-namespace DentalConfig.Utils
+namespace DentalConfig.Lookup
 {
     /// <summary>
     /// A value the settings give an environment variable that is not set yet.
