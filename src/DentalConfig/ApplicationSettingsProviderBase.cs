@@ -1,3 +1,4 @@
+using DentalConfig.Lookup;
 using DentalConfig.Utils;
 using DentalConfig.Utils.Benchmarks;
 using welnodor;
