@@ -13,7 +13,6 @@ using System.Windows.Data;
 using DentalGUIHelper;
 using EnumerableExtensions;
 using QRCoder;
-using TerraUpload;
 using File = System.IO.File;
 
 namespace DentalConfig
