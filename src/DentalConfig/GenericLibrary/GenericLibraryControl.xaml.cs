@@ -10,7 +10,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
 using DentalConfig.GenericLibrary;
-using AsyncAwaitHelper;
 using System.Reflection;
 
 namespace DentalConfig.GenericLibrary
