@@ -174,6 +174,30 @@ public class LibraryPartPendingTests
     }
 
     [Fact]
+    public void RenderEffectSettingsLayAFileOverItsIncludeAndFailOnAMissingInclude()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "base.xml"), """
+            <RenderEffectSettings RenderEffectName="Base"><IntParameter Name="passes" Value="2" /><TextParameter Name="mode" Value="soft" /></RenderEffectSettings>
+            """);
+        var glass = Path.Combine(folder, "glass.xml");
+        File.WriteAllText(glass, """
+            <RenderEffectSettings RenderEffectName="Glass" IncludeFile="base.xml"><IntParameter Name="passes" Value="5" /><DoubleParameter Name="alpha" Value="0.5" /></RenderEffectSettings>
+            """);
+
+        var settings = DentalConfig.RenderEffectSettings.RenderEffectSettings.Load(glass);
+
+        Assert.Equal("Glass", settings.RenderEffectName);
+        Assert.Equal(5, settings.IntParameters.Single(p => p.ShortName == "passes").TypedValue);
+        Assert.Equal("soft", settings.TextParameters.Single().TypedValue);
+        Assert.Equal(0.5, settings.DoubleParameters.Single().TypedValue);
+        Assert.Equal(glass, settings.InternalFileName);
+        File.Delete(Path.Combine(folder, "base.xml"));
+        Assert.ThrowsAny<Exception>(() => DentalConfig.RenderEffectSettings.RenderEffectSettings.Load(glass));
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
     public void RxFormRoundTripsAndRejectsAFormWithAMissingTooth()
     {
         var json = OrthoRxFormJsonSerializer.Export(FullForm());
