@@ -42,7 +42,7 @@ namespace DentalConfig
 
 			// translations must be re-provided AFTER the VisualTreeConfigurator.Walk has been called - subsequently translations get lost
 			string defaultTranslation = "About";
-			Translation.TryTranslate("AboutWindow", ref defaultTranslation);
+			if (Translation.TryTranslate("AboutWindow", out string translation)) defaultTranslation = translation;
 			this.Title = defaultTranslation;
 		}
 

@@ -282,8 +282,7 @@ public class ColorProvider : IColorProvider
 		{
 			return 0;
 		}
-		Utils.CRC32 crc = new Utils.CRC32();
-		byte[] array = crc.ComputeHash(s);
+		byte[] array = System.IO.Hashing.Crc32.Hash(System.Text.Encoding.UTF8.GetBytes(s));
 		try
 		{
 			// The first four hash bytes are read in the machine's byte order. Fewer than four

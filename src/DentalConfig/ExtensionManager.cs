@@ -322,7 +322,7 @@ namespace DentalConfig
             // translation, the keyword itself is shown.
             string resourceKey = "FileExtensionGroup." + keyword;
             string translatedString = keyword!;
-            ConfigBase.Translation.TryTranslate(resourceKey, ref translatedString);
+            if (ConfigBase.Translation.TryTranslate(resourceKey, out string translation)) translatedString = translation;
 
             // This builds one dialog filter pair, for example "STL|*.stl" or "OFF|*.off;*.eoff".
             return string.Format("{0}|{1}", translatedString, concatenatedExtensions);
