@@ -229,7 +229,7 @@ namespace DentalConfig
             {
                 this.Visibility = Visibility.Hidden;
                 var solverenWindow = SolverenNotification.Default;
-                solverenWindow?.RemoveNotification(notification, animation: false,forcePanelRefresh:true);
+                solverenWindow?.RemoveNotification(notification, alsoRemoveAllNotificationsWithSameTitleAndMessage: false, deferHide: false);
             }
             else if (sender is FrameworkElement  fe)
             {

@@ -1469,7 +1469,7 @@ namespace DentalConfig {
       }
 
       //use text from library
-      Bitmap iconBitmap = ConfigBase.Icon.GetBitmap(buttonText, useDisabledPicto: true, _setting.DpiScaleOfScreen);
+      Bitmap iconBitmap = ConfigBase.Icon.GetBitmap(buttonText, scalePixelGraphicsAccordingToDisplayDPI: true, _setting.DpiScaleOfScreen);
 
       //if no icon is found, check the menu item for a suitable tag
       if (iconBitmap == null && menuItem is not null) {
@@ -1479,7 +1479,7 @@ namespace DentalConfig {
         // library.
         if (currentTag != null && currentTag.IsIconGenerated == false && string.IsNullOrWhiteSpace(currentTag.Name) == false && currentTag.Name.Contains("Plural") == false) {
           string name = currentTag.Name.Contains(TRANSLATE_TEXT_INSTEAD_NAME_POSTFIX) ? currentTag.Name.Replace(TRANSLATE_TEXT_INSTEAD_NAME_POSTFIX, null) : currentTag.Name;
-          iconBitmap = ConfigBase.Icon.GetBitmap(name, useDisabledPicto: true, _setting.DpiScaleOfScreen);
+          iconBitmap = ConfigBase.Icon.GetBitmap(name, scalePixelGraphicsAccordingToDisplayDPI: true, _setting.DpiScaleOfScreen);
           iconKeyInStockLibraryOrTextDemand = name;
         }
       }
@@ -1492,7 +1492,7 @@ namespace DentalConfig {
       }
       if (iconBitmap is null && string.IsNullOrWhiteSpace(withoutPlural) is false) {
         //use text from library
-        iconBitmap = ConfigBase.Icon.GetBitmap(withoutPlural, useDisabledPicto: true, _setting.DpiScaleOfScreen);
+        iconBitmap = ConfigBase.Icon.GetBitmap(withoutPlural, scalePixelGraphicsAccordingToDisplayDPI: true, _setting.DpiScaleOfScreen);
       }
 
       //if no icon is found, default to the menuitem

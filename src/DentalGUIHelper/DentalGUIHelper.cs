@@ -419,7 +419,7 @@ public class SortableGridViewColumn : GridViewColumn
                     string s = o as String;
                     if (
                         (s != null && s != "" 
-                        && DentalConfig.ConfigBase.Translation.TryTranslate(s, ref s)))
+                        && DentalConfig.ConfigBase.Translation.TryTranslate(s, out s)))
                     {
                         _TranslateByI18nActiveRightNow = true;
                         this.Header = s;
