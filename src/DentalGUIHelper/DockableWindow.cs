@@ -1,5 +1,5 @@
 using DentalConfig;
-using DentalGUIHelper.ExtensionMethods;
+using ExtensionMethods;
 using DentalConfig.MathUtils;
 using DentalConfig.Utils;
 using System;

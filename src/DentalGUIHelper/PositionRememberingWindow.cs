@@ -880,7 +880,7 @@ namespace DentalGUIHelper
 								if (this is DockableWindow dw)
 								{
 									dw.AnchorPositon = wt.AnchorPosition;
-									if(wt.AnchorPosition != DockableWindow.Attached_Anchor_Position.None)
+									if(wt.AnchorPosition != DentalConfig.AnchorPositon.None)
 									{
 										dw.DockingAllowed = true;
 										dw.UpdateAnchorFromWindowPosition(false);
