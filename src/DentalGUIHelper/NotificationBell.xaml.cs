@@ -330,7 +330,7 @@ namespace DentalGUIHelper
             {
                 Point bottomRight = new Point(historyWindowBase.ActualWidth, historyWindowBase.ActualHeight);
                 WindowPositionToken ret = UIHelper.GetWindowPositionRelativeToFrameworkElement(bell,
-                    AnchorPositon.Bottom | AnchorPositon.Left, bottomRight);
+                    AnchorPositon.Left | AnchorPositon.Bottom | AnchorPositon.Outside, bottomRight);
                 if (historyWindowBase.IsVisible)
                 {
                     historyWindowBase.Left = ret.Left;
