@@ -1,0 +1,48 @@
+// The host's part of starting the library, written down once: what the library's code asks of the
+// application that hosts it, in that order, and nothing more. The CAD application itself is not
+// part of this project.
+using System;
+using System.IO;
+using System.Windows;
+using DentalConfig;
+using DentalConfig.Bootstrap;
+using DentalConfig.Ioc;
+using Microsoft.Extensions.DependencyInjection;
+using welnodor.Maintenance;
+
+namespace Host;
+
+internal static class Program
+{
+    [STAThread]
+    private static void Main()
+    {
+        // Shut down only through ConfigBase.HardShutdownAndExit below.
+        var application = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+
+        // The services first: DependencyLocator answers from this provider.
+        var register = new BootstrapRegisterBuilder(new ServiceCollection())
+            .WithModules(new DentalConfigBootstrapModule())
+            .Build();
+        DependencyFactoryContainer.SetServiceProviderSingleton(register.Services);
+
+        // The settings (the readers below look in its ConfigDir and LanguageDir, under AppDir), then
+        // the command line over them.
+        var settings = ConfigBase.ApplicationSettings;
+        ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(Path.Combine(settings.ConfigDir, "ApplicationSettings.xml"), settings);
+        ApplicationSettingsProviderBase.ApplyCommandLineToApplicationSettings(settings);
+
+        ExtensionManager.Init(new ExtensionManagerConfig());
+        ConfigBase.ColorParams.Load(Path.Combine(settings.ConfigDir, "Colors.xml"));
+        ConfigBase.CultureProvider.Load(Path.Combine(settings.ConfigDir, "Cultures.xml"));
+        ConfigBase.Translation.Load(settings.LanguageFileFullName);
+
+        // Writes to the registry only once the host has named its statistics key
+        // (SolverenAppInfo._StatisticsLogUsageKey); this example names none.
+        SolverenAppInfo.StatisticsLogStartupOfSoftware(settings, ConfigBase.TimeOfDentalConfigInitialization, null, null, null, null);
+
+        AboutWindow.Show(null, settings, ConfigBase.Translation, settings.CopyrightYearTo);
+
+        ConfigBase.HardShutdownAndExit(0, true);
+    }
+}
