@@ -1,0 +1,104 @@
+using System.Collections.Specialized;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace DentalConfig.Tests;
+
+public class SharedClassesTests
+{
+    [Fact]
+    public void AHandledReportCarriesItsGuidTheSessionMetadataAndStatistics()
+    {
+        ErrorReporting.AddMetaData("SharedClassesTests.Key", "value");
+        ErrorReporting.RegisterStatisticEvent("SharedClassesTests.Feature", 2, false, false);
+        ErrorReporting.RegisterStatisticEvent("SharedClassesTests.Feature", 3, false, false);
+        var exception = new InvalidOperationException("outer", new IOException("inner"));
+        NameValueCollection gathered = null;
+        OnHandleExceptionGatherAdditionalMetaDataHandler gather = (text, exc, wasHandled, force, nv) =>
+        {
+            if (exc == exception) gathered = nv;
+        };
+
+        ErrorReporting.OnHandleExceptionGatherAdditionalMetaData += gather;
+        try
+        {
+            ErrorReporting.HandleException(exception, true, "extra info");
+        }
+        finally
+        {
+            ErrorReporting.OnHandleExceptionGatherAdditionalMetaData -= gather;
+        }
+
+        var report = ErrorReporting.ErrorReports.Last(r => r.ErrorString.Contains("extra info"));
+        var guid = report.ErrorReportTraceabilityMetaData.ErrorReportGuid;
+        Assert.True(report.WasHandled);
+        Assert.Contains("inner", report.ErrorMessage);
+        Assert.Equal(guid, ErrorReporting.GetMetaData("ErrorReportGuid"));
+        Assert.Equal(guid, gathered["ErrorReportGuid"]);
+        Assert.Equal(ErrorReporting.StartGuid, gathered["StartGuid"]);
+        Assert.Equal("value", gathered["SharedClassesTests.Key"]);
+        Assert.Equal("5", gathered["Statistic.SharedClassesTests.Feature"]);
+        Assert.Null(ErrorReporting.GetMetaData("SharedClassesTests.NeverAdded"));
+    }
+
+    [Fact]
+    public void SessionEventsGoToTheLogFile()
+    {
+        var file = Path.GetTempFileName();
+        ErrorReporting.LogFileName = file;
+        try
+        {
+            ErrorReporting.AddSessionEvent("SharedClassesTests event");
+        }
+        finally
+        {
+            ErrorReporting.LogFileName = null;
+        }
+
+        Assert.Contains("SharedClassesTests event", File.ReadAllText(file));
+        Assert.Contains(ErrorReporting.SessionEvents, e => e.EndsWith("SharedClassesTests event"));
+    }
+
+    [Fact]
+    public async Task APostedReportReachesTheReportUrlAndAServerErrorIsAFailure()
+    {
+        var listenerSocket = new TcpListener(IPAddress.Loopback, 0);
+        listenerSocket.Start();
+        int port = ((IPEndPoint)listenerSocket.LocalEndpoint).Port;
+        listenerSocket.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://localhost:{port}/");
+        listener.Start();
+        var previousUrl = ErrorReporting.ReportURL;
+        ErrorReporting.ReportURL = $"http://localhost:{port}/";
+        try
+        {
+            var data = new NameValueCollection { ["ErrorReportGuid"] = "guid-1" };
+            string body = null;
+            var serve = Task.Run(async () =>
+            {
+                var context = await listener.GetContextAsync();
+                body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                context.Response.StatusCode = 200;
+                context.Response.Close();
+                context = await listener.GetContextAsync();
+                context.Response.StatusCode = 500;
+                context.Response.Close();
+            });
+
+            Assert.True(await ErrorReporting.DoPostErrorInformationManuallyAsync(data, "user text"));
+            Assert.False(await ErrorReporting.DoPostErrorInformationManuallyAsync(data, "user text"));
+            await serve;
+            Assert.Contains("ErrorReportGuid=guid-1", body);
+            Assert.Contains("UserText=user+text", body);
+
+            ErrorReporting.ReportURL = null;
+            Assert.False(await ErrorReporting.DoPostErrorInformationManuallyAsync(data, "user text"));
+        }
+        finally
+        {
+            ErrorReporting.ReportURL = previousUrl;
+        }
+    }
+}
