@@ -523,7 +523,15 @@ namespace DentalConfig
 
       if (!wasHandled || TryGetShowAllExceptions())
       {
-        ShowErrorReportBox(metaData, errorString, nv, customSaveAction);
+        try
+        {
+          ShowErrorReportBox(metaData, errorString, nv, customSaveAction);
+        }
+        catch (Exception ex)
+        {
+          // e.g. no Windows Forms where the box should show: the report stays recorded
+          Trace.WriteLine("ErrorReportBoxFailed: " + ex);
+        }
       }
     }
 
@@ -809,7 +817,17 @@ namespace DentalConfig
       }
       else
       {
-        var thread = new Thread(show) { IsBackground = true, Name = "ErrorReportBox" };
+        var thread = new Thread(() =>
+        {
+          try
+          {
+            show();
+          }
+          catch (Exception ex)
+          {
+            Trace.WriteLine("ErrorReportBoxFailed: " + ex);
+          }
+        }) { IsBackground = true, Name = "ErrorReportBox" };
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
         thread.Join();

@@ -43,6 +43,15 @@ public class SharedClassesTests
     }
 
     [Fact]
+    public void AnUnhandledExceptionIsRecordedWhereNoReportBoxCanShow()
+    {
+        ErrorReporting.HandleException(new InvalidOperationException("SharedClassesTests unhandled"));
+
+        var report = ErrorReporting.ErrorReports.Last(r => r.ErrorMessage.Contains("SharedClassesTests unhandled"));
+        Assert.False(report.WasHandled);
+    }
+
+    [Fact]
     public void SessionEventsGoToTheLogFile()
     {
         var file = Path.GetTempFileName();
