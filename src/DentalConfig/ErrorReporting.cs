@@ -443,7 +443,8 @@ namespace DentalConfig
       }
 
       var metaData = new ErrorReportTraceabilityMetaData();
-      bool? forceOnline = IsCloudOrServerIssue(exception) ? true : (bool?)null;
+      // a handler of OnHandleException may ask for the report to go online at once
+      bool? forceOnline = null;
       NameValueCollection nv = null;
       string errorString = null;
       ErrorReportTraceability traceability = null;
@@ -482,6 +483,11 @@ namespace DentalConfig
         return;
       }
 
+      if (Debugger.IsAttached && TryGetDebugBreak(wasHandled))
+      {
+        Debugger.Break();
+      }
+
       Action customSaveAction = null;
       var handlers = OnHandleException;
       if (handlers != null)
@@ -503,6 +509,15 @@ namespace DentalConfig
         }
         traceability.WasHandled = args.WasHandled;
         wasHandled = args.WasHandled;
+        forceOnline = args.ForceOnlineReportDueToCloudOrServerIssue;
+        traceability.ForceOnlineReportDueToCloudOrServerIssue = forceOnline;
+      }
+
+      if (forceOnline == true && IsEnabled)
+      {
+        var data = new NameValueCollection(nv);
+        data["ErrorText"] = errorString;
+        Task.Run(() => DoPostErrorInformationManuallyAsync(data, "ForceOnlineReportDueToCloudOrServerIssue"));
       }
 
       var unitTestTarget = TryGetUnitTestReportTarget();
@@ -658,18 +673,6 @@ namespace DentalConfig
       return string.Join(" -> ", messages);
     }
 
-    private static bool IsCloudOrServerIssue(Exception exception)
-    {
-      for (var e = exception; e != null; e = e.InnerException)
-      {
-        if (e is HttpRequestException || e is TaskCanceledException && e.InnerException is TimeoutException || e is System.Net.WebException)
-        {
-          return true;
-        }
-      }
-      return false;
-    }
-
     // The settings are read in methods of their own: code without a running ConfigBase (or without
     // WPF) then still gets its reports.
     private static string TryGetUnitTestReportTarget()
@@ -706,6 +709,26 @@ namespace DentalConfig
     private static bool ReadShowAllExceptions()
     {
       return ConfigBase.ApplicationSettings.ErrorReportingShowAllExceptions;
+    }
+
+    private static bool TryGetDebugBreak(bool wasHandled)
+    {
+      try
+      {
+        return ReadDebugBreak(wasHandled);
+      }
+      catch (Exception)
+      {
+        return false;
+      }
+    }
+
+    /// <summary>The settings ErrorReportingDebugBreak (unhandled) and ErrorReportingDebugBreakOnHandled stop an attached debugger at each report.</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static bool ReadDebugBreak(bool wasHandled)
+    {
+      var settings = ConfigBase.ApplicationSettings;
+      return (wasHandled ? settings.ErrorReportingDebugBreakOnHandled : settings.ErrorReportingDebugBreak) == true;
     }
 
     private static bool ConfigBaseShutdownStarted()
