@@ -513,6 +513,26 @@ namespace DentalConfig
         traceability.ForceOnlineReportDueToCloudOrServerIssue = forceOnline;
       }
 
+      // WMI failures are handled where they happen; from the configured count on, the first one is
+      // shown anyway (as a report box or, after a delay, as a message box), and may go online
+      var wmiError = FindWMIErrorException(exception);
+      if (wmiError != null && TryTakeForceShowWMIError(out bool wmiAsErrorReport, out bool wmiReportOnline, out int wmiMessageBoxDelay))
+      {
+        if (wmiReportOnline)
+        {
+          forceOnline = true;
+        }
+        if (wmiAsErrorReport)
+        {
+          wasHandled = false;
+        }
+        else
+        {
+          var message = wmiError.Message;
+          Task.Delay(Math.Max(0, wmiMessageBoxDelay)).ContinueWith(t => ShowWMIErrorMessageBox(message));
+        }
+      }
+
       if (forceOnline == true && IsEnabled)
       {
         var data = new NameValueCollection(nv);
@@ -709,6 +729,69 @@ namespace DentalConfig
     private static bool ReadShowAllExceptions()
     {
       return ConfigBase.ApplicationSettings.ErrorReportingShowAllExceptions;
+    }
+
+    private static solverenWMIErrorException FindWMIErrorException(Exception exception)
+    {
+      for (var e = exception; e != null; e = e.InnerException)
+      {
+        if (e is solverenWMIErrorException wmiError)
+        {
+          return wmiError;
+        }
+      }
+      return null;
+    }
+
+    private static bool TryTakeForceShowWMIError(out bool asErrorReport, out bool reportOnline, out int messageBoxDelay)
+    {
+      asErrorReport = false;
+      reportOnline = false;
+      messageBoxDelay = 0;
+      try
+      {
+        return TakeForceShowWMIError(out asErrorReport, out reportOnline, out messageBoxDelay);
+      }
+      catch (Exception)
+      {
+        return false;
+      }
+    }
+
+    /// <summary>
+    /// The ErrorReportingForceShowWMIErrorException* settings: on, not shown yet, and at least
+    /// Count WMI errors so far. Marks it shown.
+    /// </summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static bool TakeForceShowWMIError(out bool asErrorReport, out bool reportOnline, out int messageBoxDelay)
+    {
+      var settings = ConfigBase.ApplicationSettings;
+      asErrorReport = settings.ErrorReportingForceShowWMIErrorExceptionAsErrorReport;
+      reportOnline = settings.ErrorReportingForceShowWMIErrorExceptionReportedOnline;
+      messageBoxDelay = settings.ErrorReportingForceShowWMIErrorExceptionMessageBoxDelay;
+      lock (_lock)
+      {
+        if (!settings.ErrorReportingForceShowWMIErrorExceptionShow || settings.ErrorReportingForceShowWMIErrorExceptionShownOnce
+          || solverenWMIErrorException.solverenWMIErrorExceptionCount < settings.ErrorReportingForceShowWMIErrorExceptionCount)
+        {
+          return false;
+        }
+        settings.ErrorReportingForceShowWMIErrorExceptionShownOnce = true;
+        return true;
+      }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static void ShowWMIErrorMessageBox(string message)
+    {
+      try
+      {
+        SolverenMessageBox.Show(message, ErrorReportHeader, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+      }
+      catch (Exception ex)
+      {
+        Trace.WriteLine("ErrorReportingWMIErrorMessageBoxFailed: " + ex);
+      }
     }
 
     private static bool TryGetDebugBreak(bool wasHandled)
