@@ -633,6 +633,18 @@ namespace DentalConfig
         }
       }
 
+      if (IncludeLoadedOrUpdatedApplicationSettingValues)
+      {
+        try
+        {
+          AddLoadedOrUpdatedApplicationSettingValues(nv);
+        }
+        catch (Exception ex)
+        {
+          Trace.WriteLine("ErrorReportingApplicationSettingValuesFailed: " + ex.Message);
+        }
+      }
+
       lock (_lock)
       {
         foreach (var pair in _statisticEvents.OrderBy(p => p.Key, StringComparer.Ordinal))
@@ -655,6 +667,16 @@ namespace DentalConfig
         }
       }
       return nv;
+    }
+
+    /// <summary>The settings that configuration files or the command line set, with their source.</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static void AddLoadedOrUpdatedApplicationSettingValues(NameValueCollection nv)
+    {
+      foreach (var pair in ApplicationSettingsProviderBase.GetLoadedOrUpdatedApplicationSettingValuesToSourceAndValue().OrderBy(p => p.Key, StringComparer.Ordinal))
+      {
+        nv["ApplicationSetting." + pair.Key] = Convert.ToString(pair.Value.Value, CultureInfo.InvariantCulture) + " (" + pair.Value.Key + ")";
+      }
     }
 
     private static string BuildErrorString(Exception exception, bool wasHandled, string additionalInformation, ErrorReportTraceabilityMetaData metaData)
