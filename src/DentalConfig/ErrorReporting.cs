@@ -533,13 +533,7 @@ namespace DentalConfig
         }
       }
 
-      if (forceOnline == true && IsEnabled)
-      {
-        var data = new NameValueCollection(nv);
-        data["ErrorText"] = errorString;
-        Task.Run(() => DoPostErrorInformationManuallyAsync(data, "ForceOnlineReportDueToCloudOrServerIssue"));
-      }
-
+      // for unit tests the report goes to the given file (or console) and nowhere else
       var unitTestTarget = TryGetUnitTestReportTarget();
       if (unitTestTarget != null)
       {
@@ -549,6 +543,13 @@ namespace DentalConfig
           Environment.Exit(1);
         }
         return;
+      }
+
+      if (forceOnline == true && IsEnabled)
+      {
+        var data = new NameValueCollection(nv);
+        data["ErrorText"] = errorString;
+        Task.Run(() => DoPostErrorInformationManuallyAsync(data, "ForceOnlineReportDueToCloudOrServerIssue"));
       }
 
       if (!IsEnabled || OnlyHandleExceptionsButDontShowWindow || ConfigBaseShutdownStarted())
