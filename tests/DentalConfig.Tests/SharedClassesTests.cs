@@ -1,6 +1,8 @@
 using System.Collections.Specialized;
 using System.Net;
 using System.Net.Sockets;
+using DentalConfig.ApplicationMonitoring;
+using DentalConfig.Services.ApplicationMonitoring;
 using Xunit;
 
 namespace DentalConfig.Tests;
@@ -40,6 +42,53 @@ public class SharedClassesTests
         Assert.Equal("value", gathered["SharedClassesTests.Key"]);
         Assert.Equal("5", gathered["Statistic.SharedClassesTests.Feature"]);
         Assert.Null(ErrorReporting.GetMetaData("SharedClassesTests.NeverAdded"));
+    }
+
+    private class IdleService : IApplicationIdleMonitorService
+    {
+        public bool? AppActivated => true;
+        public TimeSpan UnidleTimeOverall { get; set; }
+        public TimeSpan IdleTimeOverall { get; set; }
+        public uint? CurrentUserInputIdleTimeInMilliseconds => 0;
+    }
+
+    private class StatisticsService : IApplicationStatisticsService
+    {
+        public int StatisticsLogUsage(string FeatureName) => 0;
+        public int StatisticsLogUsageWithCount(string FeatureName, uint count) => 0;
+    }
+
+    private static NameValueCollection ReportData()
+    {
+        var exception = new Exception("SharedClassesTests report data");
+        NameValueCollection gathered = null;
+        OnHandleExceptionGatherAdditionalMetaDataHandler gather = (text, exc, wasHandled, force, nv) =>
+        {
+            if (exc == exception) gathered = nv;
+        };
+        ErrorReporting.OnHandleExceptionGatherAdditionalMetaData += gather;
+        try
+        {
+            ErrorReporting.HandleException(exception, true);
+        }
+        finally
+        {
+            ErrorReporting.OnHandleExceptionGatherAdditionalMetaData -= gather;
+        }
+        return gathered;
+    }
+
+    [Fact]
+    public void AnIdleMonitorRegisteredForStatisticsIsInTheReportsUntilItIsDisposed()
+    {
+        var idle = new IdleService();
+        var monitor = new ApplicationIdleMonitorForStatistics("SharedClassesTestsMonitor", null, true, idle, new StatisticsService());
+        idle.IdleTimeOverall = TimeSpan.FromSeconds(30);
+        var idleKey = monitor.BuildCounterName("Idle");
+
+        Assert.Equal("30", ReportData()[idleKey]);
+        monitor.DisposeWithoutEmitting();
+        Assert.Null(ReportData()[idleKey]);
     }
 
     [Fact]
