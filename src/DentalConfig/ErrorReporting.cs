@@ -443,7 +443,8 @@ namespace DentalConfig
       }
 
       var metaData = new ErrorReportTraceabilityMetaData();
-      bool? forceOnline = IsCloudOrServerIssue(exception) ? true : (bool?)null;
+      // a handler of OnHandleException may ask for the report to go online at once
+      bool? forceOnline = null;
       NameValueCollection nv = null;
       string errorString = null;
       ErrorReportTraceability traceability = null;
@@ -482,6 +483,11 @@ namespace DentalConfig
         return;
       }
 
+      if (Debugger.IsAttached && TryGetDebugBreak(wasHandled))
+      {
+        Debugger.Break();
+      }
+
       Action customSaveAction = null;
       var handlers = OnHandleException;
       if (handlers != null)
@@ -503,8 +509,31 @@ namespace DentalConfig
         }
         traceability.WasHandled = args.WasHandled;
         wasHandled = args.WasHandled;
+        forceOnline = args.ForceOnlineReportDueToCloudOrServerIssue;
+        traceability.ForceOnlineReportDueToCloudOrServerIssue = forceOnline;
       }
 
+      // WMI failures are handled where they happen; from the configured count on, the first one is
+      // shown anyway (as a report box or, after a delay, as a message box), and may go online
+      var wmiError = FindWMIErrorException(exception);
+      if (wmiError != null && TryTakeForceShowWMIError(out bool wmiAsErrorReport, out bool wmiReportOnline, out int wmiMessageBoxDelay))
+      {
+        if (wmiReportOnline)
+        {
+          forceOnline = true;
+        }
+        if (wmiAsErrorReport)
+        {
+          wasHandled = false;
+        }
+        else
+        {
+          var message = wmiError.Message;
+          Task.Delay(Math.Max(0, wmiMessageBoxDelay)).ContinueWith(t => ShowWMIErrorMessageBox(message));
+        }
+      }
+
+      // for unit tests the report goes to the given file (or console) and nowhere else
       var unitTestTarget = TryGetUnitTestReportTarget();
       if (unitTestTarget != null)
       {
@@ -516,6 +545,13 @@ namespace DentalConfig
         return;
       }
 
+      if (forceOnline == true && IsEnabled)
+      {
+        var data = new NameValueCollection(nv);
+        data["ErrorText"] = errorString;
+        Task.Run(() => DoPostErrorInformationManuallyAsync(data, "ForceOnlineReportDueToCloudOrServerIssue"));
+      }
+
       if (!IsEnabled || OnlyHandleExceptionsButDontShowWindow || ConfigBaseShutdownStarted())
       {
         return;
@@ -523,7 +559,15 @@ namespace DentalConfig
 
       if (!wasHandled || TryGetShowAllExceptions())
       {
-        ShowErrorReportBox(metaData, errorString, nv, customSaveAction);
+        try
+        {
+          ShowErrorReportBox(metaData, errorString, nv, customSaveAction);
+        }
+        catch (Exception ex)
+        {
+          // e.g. no Windows Forms where the box should show: the report stays recorded
+          Trace.WriteLine("ErrorReportBoxFailed: " + ex);
+        }
       }
     }
 
@@ -590,6 +634,18 @@ namespace DentalConfig
         }
       }
 
+      if (IncludeLoadedOrUpdatedApplicationSettingValues)
+      {
+        try
+        {
+          AddLoadedOrUpdatedApplicationSettingValues(nv);
+        }
+        catch (Exception ex)
+        {
+          Trace.WriteLine("ErrorReportingApplicationSettingValuesFailed: " + ex.Message);
+        }
+      }
+
       lock (_lock)
       {
         foreach (var pair in _statisticEvents.OrderBy(p => p.Key, StringComparer.Ordinal))
@@ -612,6 +668,16 @@ namespace DentalConfig
         }
       }
       return nv;
+    }
+
+    /// <summary>The settings that configuration files or the command line set, with their source.</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static void AddLoadedOrUpdatedApplicationSettingValues(NameValueCollection nv)
+    {
+      foreach (var pair in ApplicationSettingsProviderBase.GetLoadedOrUpdatedApplicationSettingValuesToSourceAndValue().OrderBy(p => p.Key, StringComparer.Ordinal))
+      {
+        nv["ApplicationSetting." + pair.Key] = Convert.ToString(pair.Value.Value, CultureInfo.InvariantCulture) + " (" + pair.Value.Key + ")";
+      }
     }
 
     private static string BuildErrorString(Exception exception, bool wasHandled, string additionalInformation, ErrorReportTraceabilityMetaData metaData)
@@ -650,18 +716,6 @@ namespace DentalConfig
       return string.Join(" -> ", messages);
     }
 
-    private static bool IsCloudOrServerIssue(Exception exception)
-    {
-      for (var e = exception; e != null; e = e.InnerException)
-      {
-        if (e is HttpRequestException || e is TaskCanceledException && e.InnerException is TimeoutException || e is System.Net.WebException)
-        {
-          return true;
-        }
-      }
-      return false;
-    }
-
     // The settings are read in methods of their own: code without a running ConfigBase (or without
     // WPF) then still gets its reports.
     private static string TryGetUnitTestReportTarget()
@@ -698,6 +752,89 @@ namespace DentalConfig
     private static bool ReadShowAllExceptions()
     {
       return ConfigBase.ApplicationSettings.ErrorReportingShowAllExceptions;
+    }
+
+    private static solverenWMIErrorException FindWMIErrorException(Exception exception)
+    {
+      for (var e = exception; e != null; e = e.InnerException)
+      {
+        if (e is solverenWMIErrorException wmiError)
+        {
+          return wmiError;
+        }
+      }
+      return null;
+    }
+
+    private static bool TryTakeForceShowWMIError(out bool asErrorReport, out bool reportOnline, out int messageBoxDelay)
+    {
+      asErrorReport = false;
+      reportOnline = false;
+      messageBoxDelay = 0;
+      try
+      {
+        return TakeForceShowWMIError(out asErrorReport, out reportOnline, out messageBoxDelay);
+      }
+      catch (Exception)
+      {
+        return false;
+      }
+    }
+
+    /// <summary>
+    /// The ErrorReportingForceShowWMIErrorException* settings: on, not shown yet, and at least
+    /// Count WMI errors so far. Marks it shown.
+    /// </summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static bool TakeForceShowWMIError(out bool asErrorReport, out bool reportOnline, out int messageBoxDelay)
+    {
+      var settings = ConfigBase.ApplicationSettings;
+      asErrorReport = settings.ErrorReportingForceShowWMIErrorExceptionAsErrorReport;
+      reportOnline = settings.ErrorReportingForceShowWMIErrorExceptionReportedOnline;
+      messageBoxDelay = settings.ErrorReportingForceShowWMIErrorExceptionMessageBoxDelay;
+      lock (_lock)
+      {
+        if (!settings.ErrorReportingForceShowWMIErrorExceptionShow || settings.ErrorReportingForceShowWMIErrorExceptionShownOnce
+          || solverenWMIErrorException.solverenWMIErrorExceptionCount < settings.ErrorReportingForceShowWMIErrorExceptionCount)
+        {
+          return false;
+        }
+        settings.ErrorReportingForceShowWMIErrorExceptionShownOnce = true;
+        return true;
+      }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static void ShowWMIErrorMessageBox(string message)
+    {
+      try
+      {
+        SolverenMessageBox.Show(message, ErrorReportHeader, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+      }
+      catch (Exception ex)
+      {
+        Trace.WriteLine("ErrorReportingWMIErrorMessageBoxFailed: " + ex);
+      }
+    }
+
+    private static bool TryGetDebugBreak(bool wasHandled)
+    {
+      try
+      {
+        return ReadDebugBreak(wasHandled);
+      }
+      catch (Exception)
+      {
+        return false;
+      }
+    }
+
+    /// <summary>The settings ErrorReportingDebugBreak (unhandled) and ErrorReportingDebugBreakOnHandled stop an attached debugger at each report.</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static bool ReadDebugBreak(bool wasHandled)
+    {
+      var settings = ConfigBase.ApplicationSettings;
+      return (wasHandled ? settings.ErrorReportingDebugBreakOnHandled : settings.ErrorReportingDebugBreak) == true;
     }
 
     private static bool ConfigBaseShutdownStarted()
@@ -809,7 +946,17 @@ namespace DentalConfig
       }
       else
       {
-        var thread = new Thread(show) { IsBackground = true, Name = "ErrorReportBox" };
+        var thread = new Thread(() =>
+        {
+          try
+          {
+            show();
+          }
+          catch (Exception ex)
+          {
+            Trace.WriteLine("ErrorReportBoxFailed: " + ex);
+          }
+        }) { IsBackground = true, Name = "ErrorReportBox" };
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
         thread.Join();
