@@ -40,4 +40,39 @@ public class ScanPlanTests
         Assert.False(block.HasNext(block.ToothInBlock[2]));
         Assert.True(block.IsInUpperJaw);
     }
+
+    private static ExtendedScanDefinition Scan(ScanDataType type, params int[] teeth) =>
+        new ExtendedScanDefinition { ScanDataType = type, Teeth = teeth.Select(n => new Tooth { Number = n }).ToList() };
+
+    private static string Order(IEnumerable<ExtendedScanDefinition> scans) =>
+        string.Join(" | ", scans.Select(s => string.Join(",", s.ToothNumber)));
+
+    [Fact]
+    public void ComparerPutsUpperThenLowerThenBothJawsAndRegistrationLast()
+    {
+        var lowerPrep = Scan(ScanDataType.Preparation, 36);
+        var bite = Scan(ScanDataType.Registration, 16, 46);
+        var upperOverview = Scan(ScanDataType.Overview, 11, 12, 13);
+        var bothJaws = Scan(ScanDataType.Antagonist, 11, 31);
+        var upperPrep = Scan(ScanDataType.Preparation, 14);
+        var lowerOverview = Scan(ScanDataType.Overview, 31, 32);
+        var scans = new List<ExtendedScanDefinition> { lowerPrep, bite, upperOverview, bothJaws, upperPrep, lowerOverview };
+
+        UpperThenLowerThenBothScanDefinitionComparer.Sort(scans, new List<ScanDataType> { ScanDataType.Overview, ScanDataType.Preparation, ScanDataType.Antagonist }, isMushBite: false);
+        Assert.Equal(Order(new[] { upperOverview, upperPrep, lowerOverview, lowerPrep, bothJaws, bite }), Order(scans));
+
+        // Mush bite: an upper antagonist follows a lower scan whose type comes before Overview.
+        var upperAntagonist = Scan(ScanDataType.Antagonist, 11, 12);
+        var mush = new List<ExtendedScanDefinition> { upperAntagonist, lowerPrep };
+        UpperThenLowerThenBothScanDefinitionComparer.Sort(mush, new List<ScanDataType> { ScanDataType.Preparation, ScanDataType.Overview, ScanDataType.Antagonist }, isMushBite: true);
+        Assert.Equal(Order(new[] { lowerPrep, upperAntagonist }), Order(mush));
+
+        // Multi-teeth in front: the bridge first, then single teeth in arch order (18 before 21).
+        var single21 = Scan(ScanDataType.Preparation, 21);
+        var bridge = Scan(ScanDataType.Preparation, 14, 15);
+        var single18 = Scan(ScanDataType.Preparation, 18);
+        var preps = new List<ExtendedScanDefinition> { single21, bridge, single18 };
+        UpperThenLowerThenBothScanDefinitionComparer.Sort(preps, new List<ScanDataType> { ScanDataType.Preparation }, false, putMultiTeethInFront: true);
+        Assert.Equal(Order(new[] { bridge, single18, single21 }), Order(preps));
+    }
 }
