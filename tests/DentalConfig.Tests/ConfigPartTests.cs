@@ -1,6 +1,7 @@
 using System.Text;
 using System.Xml.Serialization;
 using DentalConfig;
+using DentalConfig.CloudStorage;
 using DentalConfig.Compression;
 using DentalConfig.RenderEffectSettings.Parameters;
 using Xunit;
@@ -71,5 +72,75 @@ public class ConfigPartTests
         Assert.Equal("Offset", read.ShortName);
         Assert.Equal((1.5, 0.0, 2.0, 2.5, 3.5, 9.0), (read.x, read.x_min, read.x_max, read.y, read.z, read.z_max));
         Assert.True(double.IsNaN(read.y_min) && double.IsNaN(read.z_min));
+    }
+
+    /// <summary>
+    /// The option validator reads ConfigBase.ApplicationSettings, whose WPF colour fields cannot
+    /// load here, so the expressions go to the parser it calls (internal) directly.
+    /// </summary>
+    private static bool? EvaluateFeatureExpression(string expression, FeatureEnabledCheckDelegate check)
+    {
+        var parse = typeof(FeatureEnabledCheckDelegate).Assembly.GetType("DentalConfig.FeaturePermissionParser")!.GetMethod("Parse")!;
+        object permission;
+        try
+        {
+            permission = parse.Invoke(null, new object[] { expression, check });
+        }
+        catch (System.Reflection.TargetInvocationException e)
+        {
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException!).Throw();
+            throw;
+        }
+        return permission == null ? null : (bool)permission.GetType().GetMethod("Evaluate")!.Invoke(permission, null)!;
+    }
+
+    [Fact]
+    public void FeatureExpressionsCombineAndOrNotAndAnExpiredFeatureStaysOff()
+    {
+        var licensed = new Dictionary<string, DateTime?>
+        {
+            ["Implant"] = null,
+            ["Bridge"] = DateTime.Now.AddDays(30),
+            ["Ortho"] = DateTime.Now.AddDays(-1),
+        };
+        FeatureEnabledCheckDelegate check = (string name, out DateTime? expiry) => licensed.TryGetValue(name, out expiry);
+
+        Assert.True(EvaluateFeatureExpression("Implant,Bridge", check));
+        Assert.False(EvaluateFeatureExpression("Implant,Model", check));
+        Assert.True(EvaluateFeatureExpression("Model;Implant", check));
+        Assert.True(EvaluateFeatureExpression("Model;Bridge,!Ortho", check));
+        Assert.True(EvaluateFeatureExpression("!Model", check));
+        Assert.False(EvaluateFeatureExpression("!Implant", check));
+        Assert.False(EvaluateFeatureExpression("Ortho", check));
+        Assert.True(EvaluateFeatureExpression("Bridge", check));
+        Assert.Throws<FeatureExpressionParseException>(() => EvaluateFeatureExpression("Implant,!", check));
+    }
+
+    [Fact]
+    public void AnUploadRequestIsWrittenWithTheCollectedFilesAndReadsBack()
+    {
+        string root = Directory.CreateTempSubdirectory().FullName;
+        string project = Path.Combine(root, "Case12");
+        Directory.CreateDirectory(project);
+        string scan = Path.Combine(project, "upper.stl");
+        File.WriteAllText(scan, "solid");
+        var collector = new CloudStorageUploadRequestFileCollector();
+        collector.AddFilesToProject("Case12", new[] { scan, scan, Path.Combine(project, "missing.stl") });
+        var service = new UploadRequestBasedCloudStorageTransferService(collector, "Cloud", Path.Combine(root, "requests"));
+
+        var result = service.RequestUpload(new CloudStorageUploadRequest { ProjectName = "Case12", ProjectDirectory = project, RequestUuid = Guid.NewGuid() });
+
+        Assert.True(result.Success);
+        string file = Assert.Single(Directory.GetFiles(Path.Combine(root, "requests"), "Case12-*.cloudStorageUploadRequest"));
+        CloudStorageUploadRequest read;
+        using (var stream = File.OpenRead(file))
+            read = (CloudStorageUploadRequest)new XmlSerializer(typeof(CloudStorageUploadRequest)).Deserialize(stream)!;
+        Assert.Equal("Cloud", read.ProviderName);
+        Assert.Equal(project, read.ProjectDirectory);
+        Assert.Equal(new[] { scan }, read.Files);
+        // The collected files went with the request; a request without a project folder is refused.
+        Assert.Empty(collector.SelectFilesForProject("Case12"));
+        Assert.False(service.RequestUpload(new CloudStorageUploadRequest { ProjectName = "Case12" }).Success);
+        Directory.Delete(root, true);
     }
 }
