@@ -49,7 +49,7 @@ namespace DentalConfig.Bootstrap
                 .AddSingleton<IConverterService, ConverterService>()
                 .AddSingleton<IXmlSerializerService, XmlSerializerService>()
                 .AddSingleton<IObjectFactoryService, ObjectFactoryService>()
-                .AddSingleton<Services.FileSystem.IFileSystemService, Services.FileSystem.FileSystemService>()
+                .AddSingleton<IFileSystemService, FileSystemService>()
                 .AddSingleton<IUIMessagingService, UIWindowsMessagingService>()
                 .AddSingleton<IResizedImageCacheService, ResizedImageCacheService>()
                 .AddKeyedSingleton<IDictionary<string, string>, ConcurrentDictionary<string, string>>("IResizedImageCacheService.FileHashCache")
