@@ -1,4 +1,5 @@
 using dorlaNia;
+using dorlaNia.Configuration.Model;
 using dorlaNia.Model;
 using Xunit;
 
@@ -74,5 +75,58 @@ public class ScanPlanTests
         var preps = new List<ExtendedScanDefinition> { single21, bridge, single18 };
         UpperThenLowerThenBothScanDefinitionComparer.Sort(preps, new List<ScanDataType> { ScanDataType.Preparation }, false, putMultiTeethInFront: true);
         Assert.Equal(Order(new[] { bridge, single18, single21 }), Order(preps));
+    }
+
+    [Fact]
+    public void ScanSessionFindsRenamesAndRemovesTheDataOfAScanDefinition()
+    {
+        var dir = Directory.CreateTempSubdirectory("scanplan").FullName;
+        try
+        {
+            var treatment = new Treatment { FullFileName = Path.Combine(dir, "case1.xml"), Teeth = new List<Tooth>() };
+            var info = ScanManagerInfo.Load(treatment);
+            Assert.True(info.NewlyCreated);
+
+            // AddDataForScanDef reads the settings (WPF at run time here), so the entry is added as it would add it.
+            var upper = Scan(ScanDataType.Overview, 12, 11);
+            var data = new ScanData(upper, Origin.Unregistered) { TemporaryFilename = "case1-upperjaw.stl", TemporaryFilenameWithDir = Path.Combine(dir, "case1-upperjaw.stl") };
+            info.Scans.Add(data);
+            Assert.Same(data, info.FindDataForScanDef(Scan(ScanDataType.Overview, 11, 12), Origin.Unregistered));
+            Assert.Null(info.FindDataForScanDef(upper, Origin.Registered));
+
+            File.WriteAllText(data.TemporaryFilenameWithDir, "solid");
+            Assert.True(data.RenameTo("case1-upperjaw-old.stl"));
+            Assert.False(data.RenameTo("twice.stl"));
+            Assert.True(File.Exists(Path.Combine(dir, "case1-upperjaw-old.stl")));
+            Assert.Equal("case1-upperjaw.stl", data.OriginalFilename);
+            Assert.True(data.UndoRename());
+            Assert.True(data.ScanDataExists);
+
+            Assert.True(info.RemoveDataForScanDef(upper, Origin.Unregistered));
+            Assert.False(File.Exists(Path.Combine(dir, "case1-upperjaw.stl")));
+            Assert.Empty(info.Scans);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public void ScannerConfigurationFallsBackFromOptionToGeneralToRelatedTypeToStandard()
+    {
+        var standard = new ScanStrategy { ScanType = ScanType.StandardScan };
+        var prep = new ScanStrategy { ScanType = ScanType.PreparationScan };
+        var prepOnJig = new ScanStrategy { ScanType = ScanType.PreparationScan, ArticulationOption = ArticulationOption.ArticulatorJig };
+        var impression = new ScanStrategy { ScanType = ScanType.Impression };
+        var config = new ScannerConfiguration { ScanStrategies = new List<ScanStrategy> { standard, prep, prepOnJig, impression } };
+
+        Assert.True(config.IsValidConfiguration);
+        Assert.Same(prepOnJig, config.GetStrategyForScanTypeOrStandard(ScanType.PreparationScan, ArticulationOption.ArticulatorJig));
+        Assert.Same(prep, config.GetStrategyForScanTypeOrStandard(ScanType.PreparationScan, ArticulationOption.TransferPlate));
+        Assert.Same(prep, config.GetStrategyForScanTypeOrStandard(ScanType.MultidieScan, ArticulationOption.Undefined));
+        Assert.Same(impression, config.GetStrategyForScanTypeOrStandard(ScanType.DesktopDigitalImpressionBiteRegistrationScan, ArticulationOption.Undefined));
+        Assert.Same(standard, config.GetStrategyForScanTypeOrStandard(ScanType.OverviewScan, ArticulationOption.Unregistered));
+        Assert.False(new ScannerConfiguration { ScanStrategies = new List<ScanStrategy> { prep } }.IsValidConfiguration);
     }
 }
