@@ -49,7 +49,7 @@ namespace DentalConfig.Utils
         /// (OperationCanceledException, TaskCanceledException, ThreadInterruptedException); an
         /// AggregateException counts when all of its inner exceptions do. With
         /// ignoreShutdownExceptions the exceptions thrown because the application shuts down
-        /// (the *ShutdownException types) count as well.
+        /// (solverenWERShutdownException, DAccessSynchronizerAfterShutdownException) count as well.
         /// </summary>
         public static bool IsOperationCancelledExceptionOrSimilarCause(Exception ex, bool ignoreShutdownExceptions = false)
         {
@@ -59,9 +59,7 @@ namespace DentalConfig.Utils
                 {
                     return true;
                 }
-                // Matched by name: solverenWERShutdownException and
-                // DAccessSynchronizerAfterShutdownException.
-                if (ignoreShutdownExceptions && ex.GetType().Name.EndsWith("ShutdownException", StringComparison.Ordinal))
+                if (ignoreShutdownExceptions && (ex is solverenWERShutdownException || ex is DAccessSynchronizerAfterShutdownException))
                 {
                     return true;
                 }
