@@ -29,8 +29,6 @@ namespace DentalGUIHelper
 		private static bool _cursorSetHere;
 		private static Popup _touchIndicator;
 
-		public static HourGlassHolderState State { get; private set; }
-
 		private readonly bool _background;
 		private bool _disposed;
 
@@ -111,7 +109,6 @@ namespace DentalGUIHelper
 					: _backgroundCount > 0 ? HourGlassHolderState.BackgroundHourGlassIsShown
 					: HourGlassHolderState.None;
 			}
-			State = state;
 
 			if (state == HourGlassHolderState.None)
 			{
@@ -170,13 +167,6 @@ namespace DentalGUIHelper
 		}
 
 		private const int CURSOR_SUPPRESSED = 0x00000002;
-
-		[StructLayout(LayoutKind.Sequential)]
-		private struct POINT
-		{
-			public int X;
-			public int Y;
-		}
 
 		[StructLayout(LayoutKind.Sequential)]
 		private struct CURSORINFO

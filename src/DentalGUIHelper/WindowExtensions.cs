@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
+using DentalGUIHelper;
 
 namespace ExtensionMethods
 {
@@ -85,15 +86,6 @@ namespace ExtensionMethods
 		private const uint SWP_NOSIZE = 0x0001;
 		private const uint SWP_NOZORDER = 0x0004;
 		private const uint SWP_NOACTIVATE = 0x0010;
-
-		[StructLayout(LayoutKind.Sequential)]
-		private struct RECT
-		{
-			public int Left;
-			public int Top;
-			public int Right;
-			public int Bottom;
-		}
 
 		[DllImport("user32.dll", SetLastError = true)]
 		[return: MarshalAs(UnmanagedType.Bool)]
