@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -31,14 +30,7 @@ namespace DentalGUIHelper
 				Thickness padding = textBlock.Padding;
 				double availableWidth = textBlock.ActualWidth - padding.Left - padding.Right;
 				double availableHeight = textBlock.ActualHeight - padding.Top - padding.Bottom;
-				FormattedText formattedText = new FormattedText(
-					textBlock.Text,
-					CultureInfo.CurrentCulture,
-					textBlock.FlowDirection,
-					new Typeface(textBlock.FontFamily, textBlock.FontStyle, textBlock.FontWeight, textBlock.FontStretch),
-					textBlock.FontSize,
-					textBlock.Foreground ?? Brushes.Black,
-					VisualTreeHelper.GetDpi(textBlock).PixelsPerDip);
+				FormattedText formattedText = UIHelper.GetFormattedText(textBlock.Text, textBlock);
 				if (textBlock.TextWrapping == TextWrapping.NoWrap)
 				{
 					isTrimmed = formattedText.Width > availableWidth;

@@ -89,7 +89,13 @@ namespace DentalGUIHelper
 		/// </summary>
 		public static Size MeasureString(string text, TextBlock textBlock)
 		{
-			FormattedText formattedText = new FormattedText(
+			FormattedText formattedText = GetFormattedText(text, textBlock);
+			return new Size(formattedText.WidthIncludingTrailingWhitespace, formattedText.Height);
+		}
+
+		internal static FormattedText GetFormattedText(string text, TextBlock textBlock)
+		{
+			return new FormattedText(
 				text ?? "",
 				CultureInfo.CurrentCulture,
 				textBlock.FlowDirection,
@@ -97,7 +103,6 @@ namespace DentalGUIHelper
 				textBlock.FontSize,
 				textBlock.Foreground ?? Brushes.Black,
 				VisualTreeHelper.GetDpi(textBlock).PixelsPerDip);
-			return new Size(formattedText.WidthIncludingTrailingWhitespace, formattedText.Height);
 		}
 
 		/// <summary>
