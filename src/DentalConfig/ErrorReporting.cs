@@ -388,15 +388,6 @@ namespace DentalConfig
       }
     }
 
-    /// <summary>The summed count of a statistic event in this session, 0 if never registered.</summary>
-    public static ulong GetStatisticEventCount(string featureName)
-    {
-      lock (_lock)
-      {
-        return featureName != null && _statisticEvents.TryGetValue(featureName, out ulong count) ? count : 0;
-      }
-    }
-
     public static void RegisterApplicationIdleMonitorForStatistics(ApplicationIdleMonitorForStatistics monitor)
     {
       if (monitor == null)

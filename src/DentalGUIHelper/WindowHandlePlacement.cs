@@ -4,8 +4,6 @@ namespace DentalGUIHelper;
 /// </summary>
 public static class WindowHandlePlacement
 {
-    public const int HWND_TOP = 0;
-    public const int HWND_BOTTOM = 1;
     public const int HWND_TOPMOST = -1;
     public const int HWND_NOTOPMOST = -2;
 }
