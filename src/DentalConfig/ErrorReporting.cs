@@ -458,7 +458,7 @@ namespace DentalConfig
           }
         }
 
-        traceability = new ErrorReportTraceability(metaData, GetErrorMessage(exception), errorString, wasHandled, exception is solverenWERShutdownException, forceOnline);
+        traceability = new ErrorReportTraceability(metaData, ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(exception), errorString, wasHandled, exception is solverenWERShutdownException, forceOnline);
         lock (_lock)
         {
           _errorReports.Add(traceability);
@@ -678,7 +678,7 @@ namespace DentalConfig
       sb.Append("Time (UTC): ").Append((metaData.ErrorReportNow ?? DateTime.Now).ToUniversalTime().ToString(DateTimeStampStringFormat, CultureInfo.InvariantCulture)).Append(Environment.NewLine);
       sb.Append("StartGuid: ").Append(StartGuid).Append(Environment.NewLine);
       sb.Append("WasHandled: ").Append(wasHandled).Append(Environment.NewLine);
-      sb.Append("Message: ").Append(GetErrorMessage(exception)).Append(Environment.NewLine);
+      sb.Append("Message: ").Append(ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(exception)).Append(Environment.NewLine);
       if (!string.IsNullOrEmpty(additionalInformation))
       {
         sb.Append("AdditionalInformation: ").Append(additionalInformation).Append(Environment.NewLine);
@@ -695,16 +695,6 @@ namespace DentalConfig
         }
       }
       return sb.ToString();
-    }
-
-    private static string GetErrorMessage(Exception exception)
-    {
-      var messages = new List<string>();
-      for (var e = exception; e != null; e = e.InnerException)
-      {
-        messages.Add(e.GetType().Name + ": " + e.Message);
-      }
-      return string.Join(" -> ", messages);
     }
 
     // The settings are read in methods of their own: code without a running ConfigBase (or without
