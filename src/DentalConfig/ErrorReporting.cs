@@ -474,7 +474,7 @@ namespace DentalConfig
         return;
       }
 
-      if (Debugger.IsAttached && TryGetDebugBreak(wasHandled))
+      if (Debugger.IsAttached && ReadOrDefault(() => (wasHandled ? ConfigBase.ApplicationSettings.ErrorReportingDebugBreakOnHandled : ConfigBase.ApplicationSettings.ErrorReportingDebugBreak) == true, false))
       {
         Debugger.Break();
       }
@@ -525,7 +525,7 @@ namespace DentalConfig
       }
 
       // for unit tests the report goes to the given file (or console) and nowhere else
-      var unitTestTarget = TryGetUnitTestReportTarget();
+      var unitTestTarget = ReadOrDefault(() => ConfigBase.ApplicationSettings.ErrorReportingWriteToFileAndExitForUnitTests, null);
       if (unitTestTarget != null)
       {
         WriteReportForUnitTests(unitTestTarget, errorString, nv);
@@ -543,12 +543,12 @@ namespace DentalConfig
         Task.Run(() => DoPostErrorInformationManuallyAsync(data, "ForceOnlineReportDueToCloudOrServerIssue"));
       }
 
-      if (!IsEnabled || OnlyHandleExceptionsButDontShowWindow || ConfigBaseShutdownStarted())
+      if (!IsEnabled || OnlyHandleExceptionsButDontShowWindow || ReadOrDefault(() => ConfigBase.HasHardShutdownStarted, false))
       {
         return;
       }
 
-      if (!wasHandled || TryGetShowAllExceptions())
+      if (!wasHandled || ReadOrDefault(() => ConfigBase.ApplicationSettings.ErrorReportingShowAllExceptions, false))
       {
         try
         {
@@ -697,42 +697,18 @@ namespace DentalConfig
       return sb.ToString();
     }
 
-    // The settings are read in methods of their own: code without a running ConfigBase (or without
+    // The settings are read in lambdas of their own: code without a running ConfigBase (or without
     // WPF) then still gets its reports.
-    private static string TryGetUnitTestReportTarget()
+    private static T ReadOrDefault<T>(Func<T> read, T fallback)
     {
       try
       {
-        return ReadUnitTestReportTarget();
+        return read();
       }
       catch (Exception)
       {
-        return null;
+        return fallback;
       }
-    }
-
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private static string ReadUnitTestReportTarget()
-    {
-      return ConfigBase.ApplicationSettings.ErrorReportingWriteToFileAndExitForUnitTests;
-    }
-
-    private static bool TryGetShowAllExceptions()
-    {
-      try
-      {
-        return ReadShowAllExceptions();
-      }
-      catch (Exception)
-      {
-        return false;
-      }
-    }
-
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private static bool ReadShowAllExceptions()
-    {
-      return ConfigBase.ApplicationSettings.ErrorReportingShowAllExceptions;
     }
 
     private static solverenWMIErrorException FindWMIErrorException(Exception exception)
@@ -796,44 +772,6 @@ namespace DentalConfig
       {
         Trace.WriteLine("ErrorReportingWMIErrorMessageBoxFailed: " + ex);
       }
-    }
-
-    private static bool TryGetDebugBreak(bool wasHandled)
-    {
-      try
-      {
-        return ReadDebugBreak(wasHandled);
-      }
-      catch (Exception)
-      {
-        return false;
-      }
-    }
-
-    /// <summary>The settings ErrorReportingDebugBreak (unhandled) and ErrorReportingDebugBreakOnHandled stop an attached debugger at each report.</summary>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private static bool ReadDebugBreak(bool wasHandled)
-    {
-      var settings = ConfigBase.ApplicationSettings;
-      return (wasHandled ? settings.ErrorReportingDebugBreakOnHandled : settings.ErrorReportingDebugBreak) == true;
-    }
-
-    private static bool ConfigBaseShutdownStarted()
-    {
-      try
-      {
-        return ReadHasHardShutdownStarted();
-      }
-      catch (Exception)
-      {
-        return false;
-      }
-    }
-
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private static bool ReadHasHardShutdownStarted()
-    {
-      return ConfigBase.HasHardShutdownStarted;
     }
 
     private static void WriteReportForUnitTests(string target, string errorString, NameValueCollection nv)
