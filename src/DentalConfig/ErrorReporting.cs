@@ -248,16 +248,17 @@ namespace DentalConfig
       }
     }
 
-    public static string ErrorReportHeader => Text("ErrorReportHeader", "Error report");
-    public static string ErrorReportSendQuestion => Text("ErrorReportSendQuestion", "Send this error report to the manufacturer");
-    public static string ErrorOccured => Text("ErrorOccured", "An error occurred:");
-    public static string ErrorAdditionalInfo => Text("ErrorAdditionalInfo", "What were you doing when the error occurred?");
-    public static string ErrorCorruptedDataHint => Text("ErrorCorruptedDataHint", "Please save your work under a new name: the data in memory might be corrupted.");
-    public static string ErrorReportOpenInExplorer => Text("ErrorReportOpenInExplorer", "Show report file");
-    public static string ErrorReportCopyToClipboard => Text("ErrorReportCopyToClipboard", "Copy");
-    public static string ErrorReportEmailButton => Text("ErrorReportEmailButton", "E-mail");
+    public static string ErrorReportHeader => Text("ErrorReportHeader");
+    public static string ErrorReportSendQuestion => Text("ErrorReportSendQuestion");
+    public static string ErrorOccured => Text("ErrorOccured");
+    public static string ErrorAdditionalInfo => Text("ErrorAdditionalInfo");
+    public static string ErrorCorruptedDataHint => Text("ErrorCorruptedDataHint");
+    public static string ErrorReportOpenInExplorer => Text("ErrorReportOpenInExplorer");
+    public static string ErrorReportCopyToClipboard => Text("ErrorReportCopyToClipboard");
+    public static string ErrorReportEmailButton => Text("ErrorReportEmailButton");
 
-    private static string Text(string keyword, string textIfNotTranslated)
+    /// <summary>The translation of the keyword; the keyword itself when it has none, as with ConfigBase.Translation[keyword].</summary>
+    private static string Text(string keyword)
     {
       try
       {
@@ -270,7 +271,7 @@ namespace DentalConfig
       {
         // no translation available (yet)
       }
-      return textIfNotTranslated;
+      return keyword;
     }
 
     /// <summary>
