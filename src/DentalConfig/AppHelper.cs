@@ -45,9 +45,9 @@ namespace DentalConfig
         /// True when the build string was written by the build system, which names a non-zero
         /// build day in it.
         /// </summary>
-        public static bool _BuildInfo_CheckIfBuildsystemWasUsed(string buildSystemString = null)
+        public static bool _BuildInfo_CheckIfBuildsystemWasUsed()
         {
-            return int.TryParse(GetBuildInfoField("BuildDay", buildSystemString), out int buildDay) && buildDay != 0;
+            return int.TryParse(GetBuildInfoField("BuildDay"), out int buildDay) && buildDay != 0;
         }
 
         /// <summary>

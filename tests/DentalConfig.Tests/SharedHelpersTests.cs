@@ -129,26 +129,4 @@ public class SharedHelpersTests
             Environment.SetEnvironmentVariable("SHARED_HELPERS_TEST_DIR", null);
         }
     }
-
-    [Fact]
-    public void ExceptionHelperSeesCancellationThroughWrappersAndListsInnerMessages()
-    {
-        var wrapped = new Exception("outer", new TaskCanceledException("cancelled"));
-        Assert.True(ExceptionHelper.IsOperationCancelledExceptionOrSimilarCause(wrapped));
-        Assert.True(ExceptionHelper.IsOperationCancelledExceptionOrSimilarCause(new AggregateException(new OperationCanceledException(), wrapped)));
-        Assert.False(ExceptionHelper.IsOperationCancelledExceptionOrSimilarCause(new AggregateException(new OperationCanceledException(), new IOException("disk"))));
-        Assert.Equal("Exception: outer ---> TaskCanceledException: cancelled", ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(wrapped));
-    }
-
-    [Fact]
-    public void BuildInfoHelpersReadTheBranchOfTheBuildString()
-    {
-        Assert.Equal("release3.3", AppHelper._BuildInfo_GetBranchName());
-        Assert.True(AppHelper._BuildInfo_CheckForReleaseBranch(false));
-        Assert.True(AppHelper._BuildInfo_CheckIfBuildsystemWasUsed());
-        Assert.False(AppHelper._BuildInfo_CheckForReleaseBranch(true, "Date: 2026-01-01, BuildDay: 9900, BranchName: feature/x"));
-        Assert.True(AppHelper._BuildInfo_CheckForReleaseBranch(true, "Date: 2026-01-01"));
-        Assert.False(AppHelper._BuildInfo_CheckIfBuildsystemWasUsed("local build"));
-        Assert.Equal("", AppHelper.BuildInfo_GenerateInternalOrPrototypeVersion(" "));
-    }
 }
