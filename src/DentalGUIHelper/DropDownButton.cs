@@ -5,7 +5,7 @@ using System.Windows.Controls.Primitives;
 namespace DentalGUIHelper;
 
 /// <summary>
-/// A lookless button that opens DropDownContent in a popup. The template (from the theme)
+/// A lookless button that opens a popup. The template (from the theme)
 /// holds the popup as PART_Popup and the opening button as PART_DropDownButton; the popup's
 /// IsOpen follows IsDropDownOpen both ways.
 /// </summary>
@@ -19,9 +19,6 @@ public class DropDownButton : ContentControl
     protected Popup? _popup;
     private ButtonBase? _dropDownButton;
 
-    public static readonly DependencyProperty DropDownContentProperty =
-        DependencyProperty.Register(nameof(DropDownContent), typeof(object), typeof(DropDownButton), new PropertyMetadata(null));
-
     public static readonly DependencyProperty IsDropDownOpenProperty =
         DependencyProperty.Register(nameof(IsDropDownOpen), typeof(bool), typeof(DropDownButton),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsDropDownOpenChanged));
@@ -29,12 +26,6 @@ public class DropDownButton : ContentControl
     static DropDownButton()
     {
         DefaultStyleKeyProperty.OverrideMetadata(typeof(DropDownButton), new FrameworkPropertyMetadata(typeof(DropDownButton)));
-    }
-
-    public object DropDownContent
-    {
-        get => GetValue(DropDownContentProperty);
-        set => SetValue(DropDownContentProperty, value);
     }
 
     public bool IsDropDownOpen

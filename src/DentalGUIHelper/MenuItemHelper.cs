@@ -12,11 +12,6 @@ namespace DentalGUIHelper
 			"CheckedBackgroundBrush", typeof(Brush), typeof(MenuItemHelper),
 			new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.Inherits));
 
-		public static Brush GetCheckedBackgroundBrush(DependencyObject obj)
-		{
-			return (Brush)obj.GetValue(CheckedBackgroundBrushProperty);
-		}
-
 		public static void SetCheckedBackgroundBrush(DependencyObject obj, Brush value)
 		{
 			obj.SetValue(CheckedBackgroundBrushProperty, value);

@@ -12,11 +12,6 @@ namespace DentalGUIHelper
 		public static readonly DependencyProperty ClearTextButtonProperty = DependencyProperty.RegisterAttached(
 			"ClearTextButton", typeof(bool), typeof(TextboxHelper), new FrameworkPropertyMetadata(false));
 
-		public static bool GetClearTextButton(DependencyObject obj)
-		{
-			return (bool)obj.GetValue(ClearTextButtonProperty);
-		}
-
 		public static void SetClearTextButton(DependencyObject obj, bool value)
 		{
 			obj.SetValue(ClearTextButtonProperty, value);
@@ -25,11 +20,6 @@ namespace DentalGUIHelper
 		public static readonly DependencyProperty ButtonCommandProperty = DependencyProperty.RegisterAttached(
 			"ButtonCommand", typeof(ICommand), typeof(TextboxHelper), new FrameworkPropertyMetadata(null));
 
-		public static ICommand GetButtonCommand(DependencyObject obj)
-		{
-			return (ICommand)obj.GetValue(ButtonCommandProperty);
-		}
-
 		public static void SetButtonCommand(DependencyObject obj, ICommand value)
 		{
 			obj.SetValue(ButtonCommandProperty, value);
@@ -37,11 +27,6 @@ namespace DentalGUIHelper
 
 		public static readonly DependencyProperty HintIsVisibleProperty = DependencyProperty.RegisterAttached(
 			"HintIsVisible", typeof(bool), typeof(TextboxHelper), new FrameworkPropertyMetadata(true));
-
-		public static bool GetHintIsVisible(DependencyObject obj)
-		{
-			return (bool)obj.GetValue(HintIsVisibleProperty);
-		}
 
 		public static void SetHintIsVisible(DependencyObject obj, bool value)
 		{
