@@ -149,7 +149,7 @@ namespace DentalGUIHelper
 					Child = new ProgressBar { IsIndeterminate = true, Width = 32, Height = 8 },
 				};
 			}
-			if (GetCursorPos(out POINT position))
+			if (WINDOWPLACEMENT.GetCursorPos(out POINT position))
 			{
 				// The pointer position is in device pixels; the popup offsets are in device
 				// independent units of the primary monitor.
@@ -179,8 +179,5 @@ namespace DentalGUIHelper
 
 		[DllImport("user32.dll")]
 		private static extern bool GetCursorInfo(ref CURSORINFO pci);
-
-		[DllImport("user32.dll")]
-		private static extern bool GetCursorPos(out POINT lpPoint);
 	}
 }
