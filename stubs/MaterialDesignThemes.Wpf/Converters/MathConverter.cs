@@ -19,26 +19,16 @@ namespace MaterialDesignThemes.Wpf.Converters
 
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			double operand = System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture);
-			double number = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
-			switch (Operation) {
-				case MathOperation.Multiply:
-					return number * operand;
-				default:
-					throw new NotSupportedException(Operation.ToString());
+			if (Operation != MathOperation.Multiply) {
+				throw new NotSupportedException(Operation.ToString());
 			}
+			return System.Convert.ToDouble(value, CultureInfo.InvariantCulture) * System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture);
 		}
 
+		// the binding is one-way
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			double operand = System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture);
-			double number = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
-			switch (Operation) {
-				case MathOperation.Multiply:
-					return number / operand;
-				default:
-					throw new NotSupportedException(Operation.ToString());
-			}
+			throw new NotSupportedException();
 		}
 	}
 }
