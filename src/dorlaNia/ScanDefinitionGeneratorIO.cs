@@ -41,7 +41,7 @@ namespace dorlaNia {
             CreateScanAbutmentScanDefinitions(allDefinedScans);
             scanTypeSequence.Add(ScanDataType.ScanAbutment);
 
-            CreateWaxupScanDefinitions(allDefinedScans, null);
+            CreateWaxupScanDefinitions(allDefinedScans, DisplayDieIdFromDieId);
             scanTypeSequence.Add(ScanDataType.Waxup);
 
             CreateSituScanDefinitions(allDefinedScans);
