@@ -1,3 +1,4 @@
+using DentalConfig.ScanManager.Model;
 using dorlaNia;
 using dorlaNia.Configuration.Model;
 using dorlaNia.Model;
@@ -128,5 +129,27 @@ public class ScanPlanTests
         Assert.Same(impression, config.GetStrategyForScanTypeOrStandard(ScanType.DesktopDigitalImpressionBiteRegistrationScan, ArticulationOption.Undefined));
         Assert.Same(standard, config.GetStrategyForScanTypeOrStandard(ScanType.OverviewScan, ArticulationOption.Unregistered));
         Assert.False(new ScannerConfiguration { ScanStrategies = new List<ScanStrategy> { prep } }.IsValidConfiguration);
+    }
+
+    [Fact]
+    public void TactilePinDatabaseReadsEachPinElementAndReportsAMissingFile()
+    {
+        var file = Path.GetTempFileName();
+        try
+        {
+            File.WriteAllText(file, "<TactilePinInfoDatabase><TactilePinInfo><PinType>A</PinType><PinScanType>2</PinScanType><NominalCylinderRadius>1.5</NominalCylinderRadius></TactilePinInfo><TactilePinInfo><PinType>B</PinType></TactilePinInfo></TactilePinInfoDatabase>");
+            var loaded = TactilePinInfoDatabase.LoadFromFile(file);
+            Assert.True(loaded.Success);
+            Assert.Equal(new[] { "A", "B" }, loaded.Result.PinInfos.Select(p => p.PinType));
+            Assert.Equal(1.5, loaded.Result.PinInfos[0].NominalCylinderRadius);
+
+            var missing = TactilePinInfoDatabase.LoadFromFile(file + ".missing");
+            Assert.False(missing.Success);
+            Assert.IsType<FileNotFoundException>(Assert.Single(missing.Errors));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
     }
 }
