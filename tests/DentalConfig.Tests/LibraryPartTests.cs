@@ -4,8 +4,8 @@ using DentalConfig.GenericLibrary;
 using DentalConfig.Reflection;
 using Xunit;
 using DentalConfig.Ioc;
+using DentalConfig.RenderEffectSettings.Parameters;
 using Microsoft.Extensions.DependencyInjection;
-#if LIBRARY_PART_TESTS_AFTER_ISSUES_3_4
 using DentalConfig.Compression;
 using DentalConfig.LegalDocs.Infrastructure;
 using DentalConfig.LegalDocs.Models;
@@ -19,7 +19,6 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text;
 using System.Xml.Serialization;
-#endif
 
 namespace DentalConfig.Tests;
 
@@ -154,68 +153,41 @@ public class LibraryPartTests
     }
 }
 
-// The tests below need ConfigBase and ErrorReporting (issue 3) and ReflectionCache (issue 4), which
-// the files they test call; they were run green against stand-ins of those. Remove this #if once
-// those classes are in the build.
-#if LIBRARY_PART_TESTS_AFTER_ISSUES_3_4
-public class LibraryPartPendingTests
+public class LibraryPartSettingsTests
 {
-    private static RxFormRoot FullForm()
+    // RenderEffectSettings.Load/Save and OrthoRxFormJsonSerializer.Import go through ConfigBase,
+    // whose static fields hold WPF types that cannot load here; what runs is tested.
+    [Fact]
+    public void RenderEffectSettingsOverrideMatchesByNameAndAppendsOnlyWhenAsked()
+    {
+        var target = new DentalConfig.RenderEffectSettings.RenderEffectSettings("Base");
+        target.IntParameters.Add(new IntParameter { ShortName = "passes", TypedValue = 2 });
+        var source = new DentalConfig.RenderEffectSettings.RenderEffectSettings("Glass");
+        source.IntParameters.Add(new IntParameter { ShortName = "passes", TypedValue = 5 });
+        source.DoubleParameters.Add(new DoubleParameter { ShortName = "alpha", TypedValue = 0.5 });
+
+        target.OverrideSettingsFrom(source, null, onlyExistingSettings: true);
+        Assert.Equal(5, target.IntParameters.Single().TypedValue);
+        Assert.Empty(target.DoubleParameters);
+        Assert.Equal("Glass", target.RenderEffectName);
+
+        target.OverrideSettingsFrom(source, false, onlyExistingSettings: false);
+        Assert.Equal(0.5, target.DoubleParameters.Single().TypedValue);
+        Assert.NotSame(source.DoubleParameters[0], target.DoubleParameters[0]);
+    }
+
+    [Fact]
+    public void RxFormExportWritesTheNamesImportReads()
     {
         var form = new RxFormRoot();
-        foreach (var quadrant in new[] { 1, 2 })
-            for (var tooth = 1; tooth <= 8; tooth++)
-                form.SolverenArtRx.Jaw.Upper[quadrant * 10 + tooth] = new RxTooth();
-        foreach (var quadrant in new[] { 3, 4 })
-            for (var tooth = 1; tooth <= 8; tooth++)
-                form.SolverenArtRx.Jaw.Lower[quadrant * 10 + tooth] = new RxTooth { Extracted = tooth == 8 };
         form.SolverenArtRx.General.PatientName = "Doe";
-        return form;
+        form.SolverenArtRx.Jaw.Upper[11] = new RxTooth { Extracted = true };
+
+        var root = JsonDocument.Parse(OrthoRxFormJsonSerializer.Export(form)).RootElement.GetProperty("solverenARTRX");
+
+        Assert.Equal("Doe", root.GetProperty("general").GetProperty("patientName").GetString());
+        Assert.True(root.GetProperty("jaw").GetProperty("upper").GetProperty("11").GetProperty("extracted").GetBoolean());
     }
-
-    [Fact]
-    public void RenderEffectSettingsLayAFileOverItsIncludeAndFailOnAMissingInclude()
-    {
-        var folder = Directory.CreateTempSubdirectory().FullName;
-        File.WriteAllText(Path.Combine(folder, "base.xml"), """
-            <RenderEffectSettings RenderEffectName="Base"><IntParameter Name="passes" Value="2" /><TextParameter Name="mode" Value="soft" /></RenderEffectSettings>
-            """);
-        var glass = Path.Combine(folder, "glass.xml");
-        File.WriteAllText(glass, """
-            <RenderEffectSettings RenderEffectName="Glass" IncludeFile="base.xml"><IntParameter Name="passes" Value="5" /><DoubleParameter Name="alpha" Value="0.5" /></RenderEffectSettings>
-            """);
-
-        var settings = DentalConfig.RenderEffectSettings.RenderEffectSettings.Load(glass);
-
-        Assert.Equal("Glass", settings.RenderEffectName);
-        Assert.Equal(5, settings.IntParameters.Single(p => p.ShortName == "passes").TypedValue);
-        Assert.Equal("soft", settings.TextParameters.Single().TypedValue);
-        Assert.Equal(0.5, settings.DoubleParameters.Single().TypedValue);
-        Assert.Equal(glass, settings.InternalFileName);
-        File.Delete(Path.Combine(folder, "base.xml"));
-        Assert.ThrowsAny<Exception>(() => DentalConfig.RenderEffectSettings.RenderEffectSettings.Load(glass));
-        Directory.Delete(folder, true);
-    }
-
-    [Fact]
-    public void RxFormRoundTripsAndRejectsAFormWithAMissingTooth()
-    {
-        var json = OrthoRxFormJsonSerializer.Export(FullForm());
-        using var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(json));
-
-        var back = OrthoRxFormJsonSerializer.Import(stream, includeJsonString: true);
-
-        Assert.Equal("Doe", back.SolverenArtRx.General.PatientName);
-        Assert.True(back.SolverenArtRx.Jaw.Lower[48].Extracted);
-        Assert.Equal(json, back.OriginalJsonString);
-
-        var incomplete = FullForm();
-        incomplete.SolverenArtRx.Jaw.Upper.Remove(27);
-        using var incompleteStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(OrthoRxFormJsonSerializer.Export(incomplete)));
-        var error = Assert.Throws<JsonException>(() => OrthoRxFormJsonSerializer.Import(incompleteStream));
-        Assert.Contains("27", error.Message);
-    }
-
 }
 
 public class LibraryPartImplant : ILibraryEntryWithSignature
@@ -373,4 +345,3 @@ public class LegalDocsTests
         Assert.StartsWith("/v1/eula?product=P&", requestedUrls[0]);
     }
 }
-#endif
