@@ -374,7 +374,7 @@ namespace DentalConfig.GenericLibrary
                         {
                             value = TypeExtensions.TypeExtensions.CloneListDeepByReflection(ilist, rcache);
                         }
-                        else if(!propertyIsSpecified.PropertyType.IsPrimitive && !propertyIsSpecified.PropertyType.IsValueType && prop.PropertyType != typeof(string))
+                        else if(!prop.PropertyType.IsPrimitive && !prop.PropertyType.IsValueType && prop.PropertyType != typeof(string))
                         {
                             value = value.CloneDeepByReflection(rcache);
                         }
