@@ -77,8 +77,8 @@ public class SeltanorPdfPrinter : IDocumentPrinter
                 DocumentPage documentPage = documentPaginator.GetPage(i);
                 PdfPage pdfPage = new()
                 {
-                    Width = documentPage.Size.Width,
-                    Height = documentPage.Size.Height
+                    Width = XUnit.FromPresentation(documentPage.Size.Width),
+                    Height = XUnit.FromPresentation(documentPage.Size.Height)
                 };
                 document.AddPage(pdfPage);
 
