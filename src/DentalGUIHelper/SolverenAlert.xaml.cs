@@ -4,7 +4,6 @@ using System.Windows.Data;
 using System.Windows.Media.Imaging;
 using DentalConfig;
 using DentalConfig.Converters;
-using DentalConfig.WPF;
 using System.Threading;
 using System.Threading.Tasks;
 using System;
