@@ -158,7 +158,7 @@ namespace DentalConfig
     public const string DateTimeStampStringFormat = "yyyy-MM-dd HH:mm:ss.fff";
 
     /// <summary>Number of session events kept in memory and shown in a report.</summary>
-    public static int MaxSessionEvents = 500;
+    private const int MaxSessionEvents = 500;
 
     /// <summary>UTC start of this application session.</summary>
     public static readonly DateTime StartTime = DateTime.UtcNow;
@@ -340,7 +340,7 @@ namespace DentalConfig
       lock (_lock)
       {
         _sessionEvents.AddLast(line);
-        while (_sessionEvents.Count > Math.Max(1, MaxSessionEvents))
+        while (_sessionEvents.Count > MaxSessionEvents)
         {
           _sessionEvents.RemoveFirst();
         }
