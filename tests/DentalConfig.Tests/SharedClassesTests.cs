@@ -15,22 +15,7 @@ public class SharedClassesTests
         ErrorReporting.AddMetaData("SharedClassesTests.Key", "value");
         ErrorReporting.RegisterStatisticEvent("SharedClassesTests.Feature", 2, false, false);
         ErrorReporting.RegisterStatisticEvent("SharedClassesTests.Feature", 3, false, false);
-        var exception = new InvalidOperationException("outer", new IOException("inner"));
-        NameValueCollection gathered = null;
-        OnHandleExceptionGatherAdditionalMetaDataHandler gather = (text, exc, wasHandled, force, nv) =>
-        {
-            if (exc == exception) gathered = nv;
-        };
-
-        ErrorReporting.OnHandleExceptionGatherAdditionalMetaData += gather;
-        try
-        {
-            ErrorReporting.HandleException(exception, true, "extra info");
-        }
-        finally
-        {
-            ErrorReporting.OnHandleExceptionGatherAdditionalMetaData -= gather;
-        }
+        var gathered = ReportData(new InvalidOperationException("outer", new IOException("inner")), "extra info");
 
         var report = ErrorReporting.ErrorReports.Last(r => r.ErrorString.Contains("extra info"));
         var guid = report.ErrorReportTraceabilityMetaData.ErrorReportGuid;
@@ -58,9 +43,8 @@ public class SharedClassesTests
         public int StatisticsLogUsageWithCount(string FeatureName, uint count) => 0;
     }
 
-    private static NameValueCollection ReportData()
+    private static NameValueCollection ReportData(Exception exception, string additionalInformation)
     {
-        var exception = new Exception("SharedClassesTests report data");
         NameValueCollection gathered = null;
         OnHandleExceptionGatherAdditionalMetaDataHandler gather = (text, exc, wasHandled, force, nv) =>
         {
@@ -69,7 +53,7 @@ public class SharedClassesTests
         ErrorReporting.OnHandleExceptionGatherAdditionalMetaData += gather;
         try
         {
-            ErrorReporting.HandleException(exception, true);
+            ErrorReporting.HandleException(exception, true, additionalInformation);
         }
         finally
         {
@@ -86,9 +70,9 @@ public class SharedClassesTests
         idle.IdleTimeOverall = TimeSpan.FromSeconds(30);
         var idleKey = monitor.BuildCounterName("Idle");
 
-        Assert.Equal("30", ReportData()[idleKey]);
+        Assert.Equal("30", ReportData(new Exception("SharedClassesTests report data"), null)[idleKey]);
         monitor.DisposeWithoutEmitting();
-        Assert.Null(ReportData()[idleKey]);
+        Assert.Null(ReportData(new Exception("SharedClassesTests report data"), null)[idleKey]);
     }
 
     [Fact]
