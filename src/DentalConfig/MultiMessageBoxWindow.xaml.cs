@@ -175,9 +175,9 @@ namespace DentalConfig
             // the title text stays unset.
             if (!string.IsNullOrEmpty(title)) //if title = "" we look for a suitable one, null does so as well (string.IsNullOrWhiteSpace)
             {
-                if (!string.IsNullOrWhiteSpace(title) && !ConfigBase.Translation.TryTranslate(title, out title)) //its dangerous for title = "" because title might be that if title = null
+                if (!string.IsNullOrWhiteSpace(title) && (ConfigBase.Translation.TryTranslate(title, out string translatedTitle) || ConfigBase.Translation.TryTranslate(description + ".Title", out translatedTitle)))
                 {
-                    ConfigBase.Translation.TryTranslate(description + ".Title", out title);
+                    title = translatedTitle;
                 }
                 messageTitle.Text = title;
             }
@@ -238,10 +238,14 @@ namespace DentalConfig
 
             // The description's ".Title" translation takes priority. The passed title is
             // translated only when that lookup fails.
-            if (!ConfigBase.Translation.TryTranslate(description + ".Title", out title) && !string.IsNullOrWhiteSpace(title))
+            if (ConfigBase.Translation.TryTranslate(description + ".Title", out string descriptionTitle))
+            {
+                title = descriptionTitle;
+            }
+            else if (!string.IsNullOrWhiteSpace(title))
             {
                 //it doesnt matter if its translatable, since this is the title of the concerning window
-                ConfigBase.Translation.TryTranslate(title, out title);
+                title = ConfigBase.Translation[title];
             }
             // An empty title collapses the title text and leaves the window Title unchanged.
             if (!string.IsNullOrEmpty(title))
