@@ -12,8 +12,6 @@ namespace DentalConfig.GenericLibrary
     /// </summary>
     public class LibraryFolderInfo
     {
-        public string FullPath { get; }
-
         /// <summary>
         /// Relative file path (with '/' as separator) to the Base64 SHA-512 hash of the file. Empty
         /// when the folder does not exist.
@@ -22,7 +20,6 @@ namespace DentalConfig.GenericLibrary
 
         public LibraryFolderInfo(string fullPath)
         {
-            FullPath = fullPath;
             var hashes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             if (!string.IsNullOrEmpty(fullPath) && Directory.Exists(fullPath))
             {
