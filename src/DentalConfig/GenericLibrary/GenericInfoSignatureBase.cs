@@ -19,7 +19,7 @@ namespace DentalConfig.GenericLibrary
     /// the signature unverifiable: VerifySignature returns false and CreateSignature gives
     /// string.Empty.
     /// </summary>
-    public abstract class GenericInfoSignatureBase<T> : IInfoSignature, IComparable where T : class
+    public abstract class GenericInfoSignatureBase<T> : IInfoSignature where T : class
     {
         protected readonly GenericLibraryEntry<T> _library;
 
@@ -127,7 +127,7 @@ namespace DentalConfig.GenericLibrary
         /// <summary>
         /// The text that the hash is built from.
         /// </summary>
-        public string CreateSignedText()
+        private string CreateSignedText()
         {
             uint unusedMinimum = 0;
             var sb = new StringBuilder();
