@@ -248,16 +248,17 @@ namespace DentalConfig
       }
     }
 
-    public static string ErrorReportHeader => Text("ErrorReportHeader", "Error report");
-    public static string ErrorReportSendQuestion => Text("ErrorReportSendQuestion", "Send this error report to the manufacturer");
-    public static string ErrorOccured => Text("ErrorOccured", "An error occurred:");
-    public static string ErrorAdditionalInfo => Text("ErrorAdditionalInfo", "What were you doing when the error occurred?");
-    public static string ErrorCorruptedDataHint => Text("ErrorCorruptedDataHint", "Please save your work under a new name: the data in memory might be corrupted.");
-    public static string ErrorReportOpenInExplorer => Text("ErrorReportOpenInExplorer", "Show report file");
-    public static string ErrorReportCopyToClipboard => Text("ErrorReportCopyToClipboard", "Copy");
-    public static string ErrorReportEmailButton => Text("ErrorReportEmailButton", "E-mail");
+    public static string ErrorReportHeader => Text("ErrorReportHeader");
+    public static string ErrorReportSendQuestion => Text("ErrorReportSendQuestion");
+    public static string ErrorOccured => Text("ErrorOccured");
+    public static string ErrorAdditionalInfo => Text("ErrorAdditionalInfo");
+    public static string ErrorCorruptedDataHint => Text("ErrorCorruptedDataHint");
+    public static string ErrorReportOpenInExplorer => Text("ErrorReportOpenInExplorer");
+    public static string ErrorReportCopyToClipboard => Text("ErrorReportCopyToClipboard");
+    public static string ErrorReportEmailButton => Text("ErrorReportEmailButton");
 
-    private static string Text(string keyword, string textIfNotTranslated)
+    /// <summary>The translation of the keyword; the keyword itself when it has none, as with ConfigBase.Translation[keyword].</summary>
+    private static string Text(string keyword)
     {
       try
       {
@@ -270,7 +271,7 @@ namespace DentalConfig
       {
         // no translation available (yet)
       }
-      return textIfNotTranslated;
+      return keyword;
     }
 
     /// <summary>
@@ -388,15 +389,6 @@ namespace DentalConfig
       }
     }
 
-    /// <summary>The summed count of a statistic event in this session, 0 if never registered.</summary>
-    public static ulong GetStatisticEventCount(string featureName)
-    {
-      lock (_lock)
-      {
-        return featureName != null && _statisticEvents.TryGetValue(featureName, out ulong count) ? count : 0;
-      }
-    }
-
     public static void RegisterApplicationIdleMonitorForStatistics(ApplicationIdleMonitorForStatistics monitor)
     {
       if (monitor == null)
@@ -467,7 +459,7 @@ namespace DentalConfig
           }
         }
 
-        traceability = new ErrorReportTraceability(metaData, GetErrorMessage(exception), errorString, wasHandled, exception is solverenWERShutdownException, forceOnline);
+        traceability = new ErrorReportTraceability(metaData, ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(exception), errorString, wasHandled, exception is solverenWERShutdownException, forceOnline);
         lock (_lock)
         {
           _errorReports.Add(traceability);
@@ -483,7 +475,7 @@ namespace DentalConfig
         return;
       }
 
-      if (Debugger.IsAttached && TryGetDebugBreak(wasHandled))
+      if (Debugger.IsAttached && ReadOrDefault(() => (wasHandled ? ConfigBase.ApplicationSettings.ErrorReportingDebugBreakOnHandled : ConfigBase.ApplicationSettings.ErrorReportingDebugBreak) == true, false))
       {
         Debugger.Break();
       }
@@ -534,7 +526,7 @@ namespace DentalConfig
       }
 
       // for unit tests the report goes to the given file (or console) and nowhere else
-      var unitTestTarget = TryGetUnitTestReportTarget();
+      var unitTestTarget = ReadOrDefault(() => ConfigBase.ApplicationSettings.ErrorReportingWriteToFileAndExitForUnitTests, null);
       if (unitTestTarget != null)
       {
         WriteReportForUnitTests(unitTestTarget, errorString, nv);
@@ -552,12 +544,12 @@ namespace DentalConfig
         Task.Run(() => DoPostErrorInformationManuallyAsync(data, "ForceOnlineReportDueToCloudOrServerIssue"));
       }
 
-      if (!IsEnabled || OnlyHandleExceptionsButDontShowWindow || ConfigBaseShutdownStarted())
+      if (!IsEnabled || OnlyHandleExceptionsButDontShowWindow || ReadOrDefault(() => ConfigBase.HasHardShutdownStarted, false))
       {
         return;
       }
 
-      if (!wasHandled || TryGetShowAllExceptions())
+      if (!wasHandled || ReadOrDefault(() => ConfigBase.ApplicationSettings.ErrorReportingShowAllExceptions, false))
       {
         try
         {
@@ -687,7 +679,7 @@ namespace DentalConfig
       sb.Append("Time (UTC): ").Append((metaData.ErrorReportNow ?? DateTime.Now).ToUniversalTime().ToString(DateTimeStampStringFormat, CultureInfo.InvariantCulture)).Append(Environment.NewLine);
       sb.Append("StartGuid: ").Append(StartGuid).Append(Environment.NewLine);
       sb.Append("WasHandled: ").Append(wasHandled).Append(Environment.NewLine);
-      sb.Append("Message: ").Append(GetErrorMessage(exception)).Append(Environment.NewLine);
+      sb.Append("Message: ").Append(ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(exception)).Append(Environment.NewLine);
       if (!string.IsNullOrEmpty(additionalInformation))
       {
         sb.Append("AdditionalInformation: ").Append(additionalInformation).Append(Environment.NewLine);
@@ -706,52 +698,18 @@ namespace DentalConfig
       return sb.ToString();
     }
 
-    private static string GetErrorMessage(Exception exception)
-    {
-      var messages = new List<string>();
-      for (var e = exception; e != null; e = e.InnerException)
-      {
-        messages.Add(e.GetType().Name + ": " + e.Message);
-      }
-      return string.Join(" -> ", messages);
-    }
-
-    // The settings are read in methods of their own: code without a running ConfigBase (or without
+    // The settings are read in lambdas of their own: code without a running ConfigBase (or without
     // WPF) then still gets its reports.
-    private static string TryGetUnitTestReportTarget()
+    private static T ReadOrDefault<T>(Func<T> read, T fallback)
     {
       try
       {
-        return ReadUnitTestReportTarget();
+        return read();
       }
       catch (Exception)
       {
-        return null;
+        return fallback;
       }
-    }
-
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private static string ReadUnitTestReportTarget()
-    {
-      return ConfigBase.ApplicationSettings.ErrorReportingWriteToFileAndExitForUnitTests;
-    }
-
-    private static bool TryGetShowAllExceptions()
-    {
-      try
-      {
-        return ReadShowAllExceptions();
-      }
-      catch (Exception)
-      {
-        return false;
-      }
-    }
-
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private static bool ReadShowAllExceptions()
-    {
-      return ConfigBase.ApplicationSettings.ErrorReportingShowAllExceptions;
     }
 
     private static solverenWMIErrorException FindWMIErrorException(Exception exception)
@@ -815,44 +773,6 @@ namespace DentalConfig
       {
         Trace.WriteLine("ErrorReportingWMIErrorMessageBoxFailed: " + ex);
       }
-    }
-
-    private static bool TryGetDebugBreak(bool wasHandled)
-    {
-      try
-      {
-        return ReadDebugBreak(wasHandled);
-      }
-      catch (Exception)
-      {
-        return false;
-      }
-    }
-
-    /// <summary>The settings ErrorReportingDebugBreak (unhandled) and ErrorReportingDebugBreakOnHandled stop an attached debugger at each report.</summary>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private static bool ReadDebugBreak(bool wasHandled)
-    {
-      var settings = ConfigBase.ApplicationSettings;
-      return (wasHandled ? settings.ErrorReportingDebugBreakOnHandled : settings.ErrorReportingDebugBreak) == true;
-    }
-
-    private static bool ConfigBaseShutdownStarted()
-    {
-      try
-      {
-        return ReadHasHardShutdownStarted();
-      }
-      catch (Exception)
-      {
-        return false;
-      }
-    }
-
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private static bool ReadHasHardShutdownStarted()
-    {
-      return ConfigBase.HasHardShutdownStarted;
     }
 
     private static void WriteReportForUnitTests(string target, string errorString, NameValueCollection nv)
