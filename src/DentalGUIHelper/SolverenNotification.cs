@@ -619,31 +619,6 @@ namespace DentalGUIHelper
             return false;
         }
 
-        /// <summary>
-        /// Called while populating the _oldMessages Notification list in order to
-        /// prevent notifications duplicates.
-        /// </summary>
-        /// <param name="newMessage"></param>
-        /// <returns></returns>
-        public static bool FindForDuplicates(Notification newMessage)
-        {
-            // Image is compared by reference, so equal pictures loaded from different sources do
-            // not count as duplicates.
-            for (var i = 0; i < _oldMessagesTranslated.Count; i++)
-            {
-                if (_oldMessagesTranslated[i].Title == newMessage.Title &&
-                    _oldMessagesTranslated[i].Message == newMessage.Message &&
-                    _oldMessagesTranslated[i].Image == newMessage.Image)
-                {
-                    // Removes only the first match and returns true, so the caller can add the new
-                    // copy without leaving two.
-                    _oldMessagesTranslated.Remove(_oldMessagesTranslated[i]);
-                    return true;
-                }
-            }
-            return false;
-        }
-
         public static void NotifyEnvironmentChange(object sender, SolverenNotificationEnvironment e)
         {
             // Only a real change is logged as a session event; the environment is assigned in
