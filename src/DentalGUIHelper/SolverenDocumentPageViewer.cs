@@ -249,6 +249,7 @@ namespace DentalGUIHelper
             int n = MasterPageNumber + i;
 
             MasterPageNumber = n;
+            UpdateReadOnlyProperties(false, true);
         }
 
         /// <summary>
@@ -299,10 +300,11 @@ namespace DentalGUIHelper
 
             if (requery)
             {
-                // CanDoThumb depends on PageCount and MasterPageNumber. This call asks WPF to
-                // re-query CanExecute; without it, the paging buttons could keep a stale enabled
-                // state.
+                // CanDoThumb depends on PageCount and MasterPageNumber. MvvmLight's RelayCommand
+                // is not hooked to WPF's CommandManager, so it raises CanExecuteChanged itself;
+                // without it, the paging buttons could keep a stale enabled state.
                 System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+                ((RelayCommand<ThumbDirection>)SwitchPageCommand).RaiseCanExecuteChanged();
             }
         }
 
