@@ -317,13 +317,13 @@ namespace DentalGUIHelper
             {
                 dispatcher.BeginInvoke(new Action(() =>
                 {
-                    ShowOrConsolidate(message, title, iconKeyword, consolidationKeyword, consolidationMode, commands, qRCodeContent, false);
+                    ShowOrConsolidate(message, title, iconKeyword, consolidationKeyword, consolidationMode, commands, qRCodeContent, ignoreReadMoreMaxLine);
                 }), System.Windows.Threading.DispatcherPriority.Render);
 
                 return;
             }
 
-            ShowOrConsolidate(message, title, ConfigBase.Icon[iconKeyword], consolidationKeyword, consolidationMode, iconKeyword, commands, qRCodeContent);
+            ShowOrConsolidate(message, title, ConfigBase.Icon[iconKeyword], consolidationKeyword, consolidationMode, iconKeyword, commands, qRCodeContent, ignoreReadMoreMaxLine);
         }
 
         /// <summary>
@@ -331,7 +331,7 @@ namespace DentalGUIHelper
         /// set; repeats go to the window's consolidation instead. qRCodeContent is used only as
         /// passed.
         /// </summary>
-        public static void ShowOrConsolidate(string message, string title, ImageSource icon, string consolidationKeyword = null, ConsolidationMode consolidationMode = ConsolidationMode.Default, string iconKeyword = "", List<SolverenNotificationAction> commands = null, string qRCodeContent = null)
+        public static void ShowOrConsolidate(string message, string title, ImageSource icon, string consolidationKeyword = null, ConsolidationMode consolidationMode = ConsolidationMode.Default, string iconKeyword = "", List<SolverenNotificationAction> commands = null, string qRCodeContent = null, bool ignoreReadMoreMaxLine = false)
         {
             if (ConfigBase.HasHardShutdownStarted)
             {
@@ -371,6 +371,7 @@ namespace DentalGUIHelper
             message = ConfigBase.Translation[message];
 
             var note = new Notification(title, message, icon, consolidationKeyword, commands, true, iconKeyword, qRCodeContent);
+            note.IgnoreReadMoreMaxLineCount = ignoreReadMoreMaxLine;
 
             Default.AddNotificationOrConsolidate(note, true, consolidationMode);
         }
