@@ -44,7 +44,7 @@ public static class FaultTolerantHeapHandler
 				ErrorReporting.AddMetaData("FaultTolerantHeapDetected", "1");
 				stringBuilder.AppendLine("Windows Registry Editor Version 5.00");
 				stringBuilder.AppendLine();
-				var registryLMTotal = new RegistryEditorBase(@"Software\Microsoft\FTH\", asCurrentUser: true);
+				var registryLMTotal = new RegistryEditorBase(@"Software\Microsoft\FTH\");
 				string[] appsSpecificAppsDisableArray = registryLMTotal.GetObject("ExclusionList") as string[];
 				// This is an exact, case-sensitive file-name match. An app already in the list
 				// gets no exclusion-list section.
@@ -74,7 +74,7 @@ public static class FaultTolerantHeapHandler
 					// FAULTTOLERANTHEAP HIGHDPIAWARE" becomes "~ HIGHDPIAWARE".
 					newRegEntry = $"\"{Regex.Replace(regEntryLM, "(\\s|\\A)FAULTTOLERANTHEAP(\\s|\\Z)", " ", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)}\"";
 				}
-				stringBuilder.AppendLine("[HKEY_CURRENT_USER\\Software\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers]");
+				stringBuilder.AppendLine("[HKEY_LOCAL_MACHINE\\Software\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers]");
 				// In .reg syntax every backslash in a value name must be doubled.
 				stringBuilder.AppendLine($"\"{appPath.AddSlashes()}\"={newRegEntry}");
 				stringBuilder.AppendLine();
@@ -86,7 +86,7 @@ public static class FaultTolerantHeapHandler
 				{
 					newRegEntry2 = $"\"{Regex.Replace(regEntryHKCU, "(\\s|\\A)FAULTTOLERANTHEAP(\\s|\\Z)", " ", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)}\"";
 				}
-				stringBuilder.AppendLine("[HKEY_LOCAL_MACHINE\\Software\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers]");
+				stringBuilder.AppendLine("[HKEY_CURRENT_USER\\Software\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers]");
 				stringBuilder.AppendLine($"\"{appPath.AddSlashes()}\"={newRegEntry2}");
 			}
 			if (stringBuilder.Length > 0 && SolverenMessageBox.Show(mainWindow, ConfigBase.Translation["FTHCheck.FTHEntryFound"], ApplicationTitle, MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
