@@ -77,6 +77,7 @@ namespace DentalConfig
                 newDesc.SkipInLoadDialog = skipInLoadDialog;
             }
             newDesc.IOMode = ioMode;
+            newDesc.WriteOnly = ioMode == IOMode.Write;
             return newDesc;
         }
 
