@@ -6,7 +6,7 @@ using System.Windows.Data;
 namespace DentalConfig
 {
     /// <summary>
-    /// Writes a TimeSpan (or the time until/since a DateTime) as e.g. "5w 3d 7:13:19", down to the
+    /// Writes a TimeSpan as e.g. "5w 3d 7:13:19", down to the
     /// unit chosen by Granularity.
     /// </summary>
     public class TimeSpanToStringConverter : IValueConverter
@@ -32,12 +32,7 @@ namespace DentalConfig
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            TimeSpan span;
-            if (value is TimeSpan timeSpan) {
-                span = timeSpan;
-            } else if (value is DateTime dateTime) {
-                span = dateTime - DateTime.Now;
-            } else {
+            if (!(value is TimeSpan span)) {
                 return string.Empty;
             }
 
