@@ -6,23 +6,8 @@ namespace DentalConfig.Utils
 	public enum DpiScaleType
 	{
 		/// <summary>
-		/// The effective DPI, with the user's scaling applied.
+		/// The default, the effective DPI (MDT_EFFECTIVE_DPI), with the user's scaling applied.
 		/// </summary>
-		Effective = 0,
-
-		/// <summary>
-		/// The angular DPI.
-		/// </summary>
-		Angular = 1,
-
-		/// <summary>
-		/// The raw DPI of the screen.
-		/// </summary>
-		Raw = 2,
-
-		/// <summary>
-		/// The default, the effective DPI.
-		/// </summary>
-		Default = Effective
+		Default = 0
 	}
 }

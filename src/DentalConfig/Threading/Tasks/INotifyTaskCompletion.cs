@@ -11,10 +11,6 @@ namespace DentalConfig.Threading.Tasks
     /// </summary>
     public interface INotifyTaskCompletion : INotifyPropertyChanged
     {
-        /// <summary>
-        /// Gets the task.
-        /// </summary>
-        Task Task { get; }
     }
 
     /// <summary>
