@@ -317,13 +317,13 @@ namespace DentalGUIHelper
             {
                 dispatcher.BeginInvoke(new Action(() =>
                 {
-                    ShowOrConsolidate(message, title, iconKeyword, consolidationKeyword, consolidationMode, commands, qRCodeContent, false);
+                    ShowOrConsolidate(message, title, iconKeyword, consolidationKeyword, consolidationMode, commands, qRCodeContent, ignoreReadMoreMaxLine);
                 }), System.Windows.Threading.DispatcherPriority.Render);
 
                 return;
             }
 
-            ShowOrConsolidate(message, title, ConfigBase.Icon[iconKeyword], consolidationKeyword, consolidationMode, iconKeyword, commands, qRCodeContent);
+            ShowOrConsolidate(message, title, ConfigBase.Icon[iconKeyword], consolidationKeyword, consolidationMode, iconKeyword, commands, qRCodeContent, ignoreReadMoreMaxLine);
         }
 
         /// <summary>
@@ -331,7 +331,7 @@ namespace DentalGUIHelper
         /// set; repeats go to the window's consolidation instead. qRCodeContent is used only as
         /// passed.
         /// </summary>
-        public static void ShowOrConsolidate(string message, string title, ImageSource icon, string consolidationKeyword = null, ConsolidationMode consolidationMode = ConsolidationMode.Default, string iconKeyword = "", List<SolverenNotificationAction> commands = null, string qRCodeContent = null)
+        public static void ShowOrConsolidate(string message, string title, ImageSource icon, string consolidationKeyword = null, ConsolidationMode consolidationMode = ConsolidationMode.Default, string iconKeyword = "", List<SolverenNotificationAction> commands = null, string qRCodeContent = null, bool ignoreReadMoreMaxLine = false)
         {
             if (ConfigBase.HasHardShutdownStarted)
             {
@@ -371,6 +371,7 @@ namespace DentalGUIHelper
             message = ConfigBase.Translation[message];
 
             var note = new Notification(title, message, icon, consolidationKeyword, commands, true, iconKeyword, qRCodeContent);
+            note.IgnoreReadMoreMaxLineCount = ignoreReadMoreMaxLine;
 
             Default.AddNotificationOrConsolidate(note, true, consolidationMode);
         }
@@ -615,31 +616,6 @@ namespace DentalGUIHelper
                     return true;
                 }
 
-            }
-            return false;
-        }
-
-        /// <summary>
-        /// Called while populating the _oldMessages Notification list in order to
-        /// prevent notifications duplicates.
-        /// </summary>
-        /// <param name="newMessage"></param>
-        /// <returns></returns>
-        public static bool FindForDuplicates(Notification newMessage)
-        {
-            // Image is compared by reference, so equal pictures loaded from different sources do
-            // not count as duplicates.
-            for (var i = 0; i < _oldMessagesTranslated.Count; i++)
-            {
-                if (_oldMessagesTranslated[i].Title == newMessage.Title &&
-                    _oldMessagesTranslated[i].Message == newMessage.Message &&
-                    _oldMessagesTranslated[i].Image == newMessage.Image)
-                {
-                    // Removes only the first match and returns true, so the caller can add the new
-                    // copy without leaving two.
-                    _oldMessagesTranslated.Remove(_oldMessagesTranslated[i]);
-                    return true;
-                }
             }
             return false;
         }
