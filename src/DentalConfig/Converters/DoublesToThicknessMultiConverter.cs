@@ -25,10 +25,7 @@ namespace DentalConfig.Converters
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            if (!(value is Thickness thickness)) {
-                return null;
-            }
-            return new object[] { thickness.Left, thickness.Top, thickness.Right, thickness.Bottom };
+            throw new NotSupportedException();
         }
     }
 }

@@ -5,16 +5,14 @@ using System.Windows.Data;
 namespace DentalConfig.Converters
 {
 	/// <summary>
-	/// A value converter made of delegates. Without a back delegate nothing is written back.
+	/// A value converter made of a delegate; nothing is written back.
 	/// </summary>
 	public class GenericValueConverter : IValueConverter
 	{
 		private readonly Func<object, Type, object, CultureInfo, object> _convert;
-		private readonly Func<object, Type, object, CultureInfo, object> _convertBack;
 
-		public GenericValueConverter(Func<object, Type, object, CultureInfo, object> convert, Func<object, Type, object, CultureInfo, object> convertBack = null) {
+		public GenericValueConverter(Func<object, Type, object, CultureInfo, object> convert) {
 			_convert = convert ?? throw new ArgumentNullException(nameof(convert));
-			_convertBack = convertBack;
 		}
 
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
@@ -22,7 +20,7 @@ namespace DentalConfig.Converters
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
-			return _convertBack == null ? Binding.DoNothing : _convertBack(value, targetType, parameter, culture);
+			return Binding.DoNothing;
 		}
 	}
 }
