@@ -68,7 +68,6 @@ namespace DentalConfig.Services.UI
             string message);
         void TraceAssert(bool condition, string message);
         void StatisticsLogUsage(string message);
-        string GetExceptionMessageIncludingInnerExceptions(System.Exception exc);
         void StatisticsLogUsageWithCount(string message, uint count);
     }
 }

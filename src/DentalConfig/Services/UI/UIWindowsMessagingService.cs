@@ -65,11 +65,6 @@ namespace DentalConfig.Services.UI
             welnodor.Maintenance.SolverenAppInfo.StatisticsLogUsageWithCount(message, count);
         }
 
-        public string GetExceptionMessageIncludingInnerExceptions(Exception exc)
-        {
-            return DentalConfig.Utils.ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(exc);
-        }
-
 		/// <summary>
 		/// To enable/disable triggering a trace if an expression from <see cref="TraceAssert"/> evaluates to false
 		/// </summary>
