@@ -321,15 +321,7 @@ namespace DentalConfig {
 			/// Null where kernel32 has no IsWow64Process (then the process cannot be a WOW64 one).
 			/// </summary>
 			private static IsWow64ProcessDelegate GetIsWow64ProcessDelegate() {
-				IntPtr handle = LoadLibrary("kernel32");
-				if (handle == IntPtr.Zero) {
-					return null;
-				}
-				IntPtr fnPtr = GetProcAddress(handle, "IsWow64Process");
-				if (fnPtr == IntPtr.Zero) {
-					return null;
-				}
-				return (IsWow64ProcessDelegate)Marshal.GetDelegateForFunctionPointer(fnPtr, typeof(IsWow64ProcessDelegate));
+				return Windows7OrLaterInterface.GetNativeFunction<IsWow64ProcessDelegate>("kernel32", "IsWow64Process");
 			}
 		}
 
@@ -468,17 +460,9 @@ namespace DentalConfig {
 					return _GetProcessDPIAwarenessCache;
 				}
 				try {
-					IntPtr shcore = LoadLibrary("shcore.dll");
-					if (shcore == IntPtr.Zero) {
-						return null;
-					}
-					IntPtr fnPtr = GetProcAddress(shcore, "GetProcessDpiAwareness");
-					if (fnPtr == IntPtr.Zero) {
-						return null;
-					}
-					var getProcessDpiAwareness = (GetProcessDPIAwarenessDelegate)Marshal.GetDelegateForFunctionPointer(fnPtr, typeof(GetProcessDPIAwarenessDelegate));
+					var getProcessDpiAwareness = GetNativeFunction<GetProcessDPIAwarenessDelegate>("shcore.dll", "GetProcessDpiAwareness");
 					int awareness;
-					if (getProcessDpiAwareness(IntPtr.Zero, out awareness).ToInt64() == 0) {
+					if (getProcessDpiAwareness != null && getProcessDpiAwareness(IntPtr.Zero, out awareness).ToInt64() == 0) {
 						_GetProcessDPIAwarenessCache = awareness;
 					}
 				} catch (Exception) {
@@ -493,22 +477,25 @@ namespace DentalConfig {
 			public static GetDpiForMonitorDelegate GetDpiForMonitorFunction {
 				get {
 					if (_GetDpiForMonitorPtr == null) {
-						IntPtr fnPtr = IntPtr.Zero;
 						try {
-							IntPtr shcore = LoadLibrary("shcore.dll");
-							if (shcore != IntPtr.Zero) {
-								fnPtr = GetProcAddress(shcore, "GetDpiForMonitor");
-							}
-							if (fnPtr != IntPtr.Zero) {
-								_GetDpiForMonitorDelegate = (GetDpiForMonitorDelegate)Marshal.GetDelegateForFunctionPointer(fnPtr, typeof(GetDpiForMonitorDelegate));
-							}
+							_GetDpiForMonitorDelegate = GetNativeFunction<GetDpiForMonitorDelegate>("shcore.dll", "GetDpiForMonitor");
 						} catch (Exception) {
 							_GetDpiForMonitorDelegate = null;
 						}
-						_GetDpiForMonitorPtr = fnPtr;
+						_GetDpiForMonitorPtr = _GetDpiForMonitorDelegate == null ? IntPtr.Zero : Marshal.GetFunctionPointerForDelegate(_GetDpiForMonitorDelegate);
 					}
 					return _GetDpiForMonitorDelegate;
 				}
+			}
+
+			/// <summary>
+			/// The export of a native library as a delegate; null where the library or the export
+			/// is missing.
+			/// </summary>
+			internal static T GetNativeFunction<T>(string library, string function) where T : Delegate {
+				IntPtr handle = LoadLibrary(library);
+				IntPtr fnPtr = handle == IntPtr.Zero ? IntPtr.Zero : GetProcAddress(handle, function);
+				return fnPtr == IntPtr.Zero ? null : Marshal.GetDelegateForFunctionPointer<T>(fnPtr);
 			}
 		}
 		
