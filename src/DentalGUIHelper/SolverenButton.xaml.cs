@@ -22,10 +22,12 @@ namespace DentalGUIHelper
                 if ((bool)e.NewValue)
                 {
                     AdornerLayer.GetAdornerLayer(element).Add(element.focusAdorner);
+                    element.IsEnabledChanged += element.IsEnabledChangedHandler;
                 }
                 else
                 {
                     AdornerLayer.GetAdornerLayer(element).Remove(element.focusAdorner);
+                    element.IsEnabledChanged -= element.IsEnabledChangedHandler;
                 }
             }
         }));
