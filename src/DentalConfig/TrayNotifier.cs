@@ -27,6 +27,8 @@ namespace DentalConfig
 		TrayNotifier()
 		{
 			_app = System.Windows.Application.Current;
+			if (_app != null)
+				_app.Activated += _app_Activated;
 
 			_trayIcon = new NotifyIcon();
 			// The tray shows the icon of the entry executable file.
