@@ -19,6 +19,8 @@ internal static class Program
     {
         // Shut down only through ConfigBase.HardShutdownAndExit below.
         var application = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+        // The MaterialDesign theme, merged as a host merges the package's: windows look up its styles.
+        application.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/MaterialDesignThemes.Wpf;component/Themes/MaterialDesignTheme.Defaults.xaml") });
 
         // The services first: DependencyLocator answers from this provider.
         var register = new BootstrapRegisterBuilder(new ServiceCollection())

@@ -145,7 +145,7 @@ namespace DentalGUIHelper {
         }
 
         void FinishDialog() {
-            if (Result == 1 && _colorBackup.HasValue) {
+            if (Result == 0 && _colorBackup.HasValue) {
                 OnColorChanged(_colorBackup.Value);
             }
             DisableCloseButton = false;

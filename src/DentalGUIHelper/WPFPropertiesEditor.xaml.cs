@@ -529,7 +529,7 @@ namespace DentalGUIHelper
             cpw.Color = ((sender as Button).Background as SolidColorBrush).Color;
             cpw.ShowDialog();
 
-            if (cpw.Result == 0)
+            if (cpw.Result == 1)
             {
                 SolidColorBrush scb = new SolidColorBrush(cpw.Color);
                 (sender as Button).Background = scb;
@@ -647,7 +647,7 @@ namespace DentalGUIHelper
             cpw.Color = ((ugStyles.Children[0] as Button).Background as SolidColorBrush).Color;
             cpw.ShowDialog();
 
-            if (cpw.Result == 0)
+            if (cpw.Result == 1)
             {
                 SolidColorBrush scb = new SolidColorBrush(cpw.Color);
                 foreach (var b in ugStyles.Children)
