@@ -34,6 +34,7 @@ internal static class Program
 
         ExtensionManager.Init(new ExtensionManagerConfig());
         ConfigBase.ColorParams.Load(Path.Combine(settings.ConfigDir, "Colors.xml"));
+        ConfigBase.Icon.Load(Path.Combine(settings.AppDir, "icons"));
         ConfigBase.CultureProvider.Load(Path.Combine(settings.ConfigDir, "Cultures.xml"));
         ConfigBase.Translation.Load(settings.LanguageFileFullName);
 
@@ -41,7 +42,9 @@ internal static class Program
         // (SolverenAppInfo._StatisticsLogUsageKey); this example names none.
         SolverenAppInfo.StatisticsLogStartupOfSoftware(settings, ConfigBase.TimeOfDentalConfigInitialization, null, null, null, null);
 
-        AboutWindow.Show(null, settings, ConfigBase.Translation, settings.CopyrightYearTo);
+        // The first year of the copyright is the host's own; the last comes from the build.
+        const string copyrightYearFrom = "2026";
+        AboutWindow.Show(null, settings, ConfigBase.Translation, copyrightYearFrom);
 
         ConfigBase.HardShutdownAndExit(0, true);
     }

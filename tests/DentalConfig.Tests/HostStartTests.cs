@@ -38,5 +38,10 @@ public class HostStartTests
         Assert.Empty(cultures.CountryList);
         Assert.Empty(cultures.LanguageList);
         Assert.Empty(Read<TranslationContainer>("languages/english/DentalConfig-english.xml").Translations);
+        // IconProvider.Load reads IconContainer, whose Icon type holds WPF images, so its serializer
+        // cannot be built here: the root, and each icon's image beside the dictionary.
+        var icons = XDocument.Load(ConfigFile("icons/DentalIconsStandard.dictionary")).Root;
+        Assert.Equal(nameof(IconContainer), icons.Name.LocalName);
+        Assert.All(icons.Element("Icons").Elements("Icon"), icon => Assert.True(File.Exists(ConfigFile("icons/" + icon.Element("Image").Value))));
     }
 }
