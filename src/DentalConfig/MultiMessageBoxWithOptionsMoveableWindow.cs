@@ -39,7 +39,7 @@ namespace DentalConfig
         }
 
         public MultiMessageBoxWithOptionsMoveableWindow(string title, string description, string iconKeyword, List<string> selectionKeywords, MultiMessageBoxOptionsSettings<T> optionSettings, List<string> boolCheckboxes = null)
-            : base(title, description, selectionKeywords, optionSettings, boolCheckboxes)
+            : base(title, description, iconKeyword, selectionKeywords, optionSettings, boolCheckboxes)
         {
             UpdateGuiStyle();
         }
@@ -100,27 +100,6 @@ namespace DentalConfig
             bottomRow.Visibility = Visibility.Collapsed;
 
             if (string.IsNullOrWhiteSpace(this.messageTitle.Text) && messageIcon.Source == null) { this.ContentScroller.Margin = new Thickness(0); }
-        }
-
-        private Point? _startupLocationOrNullForDefault;
-
-        /// <summary>
-        /// Where the window's top left corner opens (in screen units); null keeps the default
-        /// placement. Set before the window is shown.
-        /// </summary>
-        public Point? StartupLocationOrNullForDefault
-        {
-            get { return _startupLocationOrNullForDefault; }
-            set
-            {
-                _startupLocationOrNullForDefault = value;
-                if (value.HasValue)
-                {
-                    WindowStartupLocation = WindowStartupLocation.Manual;
-                    Left = value.Value.X;
-                    Top = value.Value.Y;
-                }
-            }
         }
 
         private void MultiMessageBoxMoveableWindow_ContentRendered(object sender, EventArgs e)

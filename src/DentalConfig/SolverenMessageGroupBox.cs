@@ -91,7 +91,7 @@ namespace DentalConfig
                                 // Re-entry on the dispatcher thread, so CheckAccess passes and
                                 // this branch is not taken again. Owner and setting are passed as
                                 // null.
-                                return Show(title, dataTemplateContent1, dataForContent1, content2, null, status, null);
+                                return Show(title, dataTemplateContent1, dataForContent1, content2, button, iconKeyword, null, status, null);
                             }
                             catch (Exception e)
                             {

@@ -101,10 +101,9 @@ namespace DentalConfig {
                 };
             }
 
-            if (_hideLockCount > 0) {
-                _window.Visibility = Visibility.Hidden;
+            if (_hideLockCount == 0) {
+                _window.Show();
             }
-            _window.Show();
 
             if (autoClose) {
                 Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => Close(TimeSpan.FromSeconds(0.3))));

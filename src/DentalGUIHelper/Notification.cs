@@ -17,8 +17,7 @@ namespace DentalGUIHelper
         {
             Error,
             Warning,
-            Other,
-            Information
+            Other
         }
 
         public enum NotificationFlag : int

@@ -652,10 +652,10 @@ namespace DentalGUIHelper
             // that get this far use one up.
             notification.Id = count++;
 
-            // In focus mode only Information, Warning or ForceShow notifications are displayed.
+            // In focus mode only Error, Warning or ForceShow notifications are displayed.
             // The others still go to the history below.
             if (!ConfigBase.ApplicationSettings.SolverenNotificationFocusMode || (ConfigBase.ApplicationSettings.SolverenNotificationFocusMode
-                && (notification.MessageType == Notification.NotificationType.Information
+                && (notification.MessageType == Notification.NotificationType.Error
                     || notification.MessageType == Notification.NotificationType.Warning
                     || notification.ForceShow)))
             {
