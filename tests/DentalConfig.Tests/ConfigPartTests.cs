@@ -2,6 +2,7 @@ using System.Text;
 using System.Xml.Serialization;
 using DentalConfig;
 using DentalConfig.CloudStorage;
+using DentalConfig.CAM;
 using DentalConfig.Compression;
 using DentalConfig.RenderEffectSettings.Parameters;
 using Xunit;
@@ -142,5 +143,26 @@ public class ConfigPartTests
         Assert.Empty(collector.SelectFilesForProject("Case12"));
         Assert.False(service.RequestUpload(new CloudStorageUploadRequest { ProjectName = "Case12" }).Success);
         Directory.Delete(root, true);
+    }
+
+    [Fact]
+    public void AMachineUpdateMergesMaintenanceByIdInPlaceAndTheMissingMachinesAreThoseTheNewListLacks()
+    {
+        var spindle = new CAMMaintenanceValue { ID = "Spindle", Value = "10" };
+        var machine = new CAMMachine { Name = "A" };
+        machine.Maintenance.Values.Add(spindle);
+        machine.Maintenance.Values.Add(new CAMMaintenanceValue { ID = "Filter" });
+        var reported = new CAMMachine { Name = "A" };
+        reported.Maintenance.Values.Add(new CAMMaintenanceValue { ID = "Spindle", Value = "12" });
+        reported.Maintenance.Values.Add(new CAMMaintenanceValue { ID = "Coolant" });
+
+        machine.Update(reported);
+
+        Assert.Equal(new[] { "Spindle", "Coolant" }, machine.Maintenance.Values.Select(v => v.ID));
+        Assert.Same(spindle, machine.Maintenance.Values[0]);
+        Assert.Equal("12", spindle.Value);
+
+        var missing = CAMMachine.GetMissingMachines(new List<CAMMachine> { machine, new CAMMachine { Name = "B" } }, new List<CAMMachine> { new CAMMachine { Name = "B" }, new CAMMachine { Name = "C" } });
+        Assert.Same(machine, Assert.Single(missing));
     }
 }

@@ -151,6 +151,17 @@ public class LibraryPartTests
         Assert.False(new IniFile(path).Init(out error));
         Assert.IsType<FileNotFoundException>(error);
     }
+
+    [Fact]
+    public void ARendererReportSplitsIntoVendorRendererAndVersionWithEmptyPartsWhereLinesAreMissing()
+    {
+        NVDriverHelper.DriverInfoFromRendererString("GL_VENDOR:V\r\nGL_RENDERER:R 1\nGL_VERSION:4.6", out var vendor, out var renderer, out var version, out var registryValue);
+        Assert.Equal(("V", "R 1", "4.6", "V | R 1 | 4.6"), (vendor, renderer, version, registryValue));
+        NVDriverHelper.DriverInfoFromRendererString("GL_RENDERER:R 1", out vendor, out renderer, out version, out registryValue);
+        Assert.Equal(("", "R 1", ""), (vendor, renderer, version));
+        NVDriverHelper.DriverInfoFromRendererString("", out vendor, out renderer, out version, out registryValue);
+        Assert.Equal(("", "", "", ""), (vendor, renderer, version, registryValue));
+    }
 }
 
 public class LibraryPartSettingsTests

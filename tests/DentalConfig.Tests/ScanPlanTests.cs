@@ -2,6 +2,7 @@ using DentalConfig.ScanManager.Model;
 using dorlaNia;
 using dorlaNia.Configuration.Model;
 using dorlaNia.Model;
+using welnodor.Maintenance;
 using Xunit;
 
 namespace DentalConfig.Tests;
@@ -151,5 +152,13 @@ public class ScanPlanTests
         {
             File.Delete(file);
         }
+    }
+
+    [Fact]
+    public void UsageStatisticDaysGiveBackTheDayAndTheLargestSecondCountReads()
+    {
+        var day = new DateTime(2024, 2, 29, 0, 0, 0, DateTimeKind.Utc);
+        Assert.Equal(day, SolverenAppInfo.DateTimeFromInt32UtcDays(SolverenAppInfo.DateTimeUtcToInt32(day)));
+        Assert.Equal(new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(uint.MaxValue), SolverenAppInfo.DateTimeFromUInt32UtcSeconds(uint.MaxValue));
     }
 }
