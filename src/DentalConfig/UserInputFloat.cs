@@ -14,7 +14,10 @@ namespace DentalConfig
 			str = str.Replace(',', '.');
 			// The invariant culture makes '.' the only decimal point. "1,5" reads as 1.5, while a
 			// comma used for thousands leaves two points and the parse fails.
-			return double.TryParse(str, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowTrailingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out value);
+			if (!double.TryParse(str, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowTrailingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out double parsed))
+				return false;
+			value = parsed;
+			return true;
 		}
 
 		public static bool TryParse(object obj, CultureInfo culture, ref double value)

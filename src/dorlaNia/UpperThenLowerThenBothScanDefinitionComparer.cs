@@ -184,6 +184,10 @@ namespace dorlaNia
             {
                 return 1;
             }
+            if (!x.TeethInBothJaws && y.TeethInBothJaws)
+            {
+                return -1;
+            }
 
             // A type missing from ScanDataTypeSortOrder gets index -1 and so sorts before every
             // listed type.

@@ -132,6 +132,7 @@ public class LibraryPartTests
         Assert.Equal(-22.5, value);
         Assert.False(UserInputFloat.TryParse("1,000.5", ref value));
         Assert.Equal(3f, UserInputFloat.Parse("abc", 3f));
+        Assert.Equal(7.5, UserInputFloat.Parse("abc", 7.5));
         Assert.Equal("1.5", UserInputFloat.ToString(1.499999, 2));
         Assert.Equal("0", UserInputFloat.ToString(-0.0001, 2));
     }
@@ -181,12 +182,17 @@ public class LibraryPartSettingsTests
     {
         var form = new RxFormRoot();
         form.SolverenArtRx.General.PatientName = "Doe";
+        form.SolverenArtRx.Patient.DateOfBirth = new DateTime(1984, 7, 12);
         form.SolverenArtRx.Jaw.Upper[11] = new RxTooth { Extracted = true };
 
         var root = JsonDocument.Parse(OrthoRxFormJsonSerializer.Export(form)).RootElement.GetProperty("solverenARTRX");
 
         Assert.Equal("Doe", root.GetProperty("general").GetProperty("patientName").GetString());
         Assert.True(root.GetProperty("jaw").GetProperty("upper").GetProperty("11").GetProperty("extracted").GetBoolean());
+
+        // Import's own JSON step with its options (its tooth check needs ConfigBase): the birth date reads back.
+        var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true, Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter(JsonNamingPolicy.SnakeCaseLower) } };
+        Assert.Equal(new DateTime(1984, 7, 12), root.Deserialize<SolverenArtRx>(options).Patient.DateOfBirth);
     }
 }
 

@@ -76,6 +76,13 @@ public class ScanPlanTests
         var preps = new List<ExtendedScanDefinition> { single21, bridge, single18 };
         UpperThenLowerThenBothScanDefinitionComparer.Sort(preps, new List<ScanDataType> { ScanDataType.Preparation }, false, putMultiTeethInFront: true);
         Assert.Equal(Order(new[] { bridge, single18, single21 }), Order(preps));
+
+        // A plate scan with no teeth goes before a both-jaw bite whichever comes first in the input.
+        var plate = Scan(ScanDataType.Registration);
+        var vestibular = Scan(ScanDataType.Registration, 11, 24, 41);
+        var bites = new List<ExtendedScanDefinition> { plate, vestibular };
+        UpperThenLowerThenBothScanDefinitionComparer.Sort(bites, new List<ScanDataType> { ScanDataType.Registration }, false, putMultiTeethInFront: true);
+        Assert.Equal(Order(new[] { plate, vestibular }), Order(bites));
     }
 
     [Fact]

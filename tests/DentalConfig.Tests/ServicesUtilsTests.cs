@@ -77,6 +77,8 @@ public class ServicesUtilsTests
         public float[] Weights;
 
         public ScanMode Mode;
+
+        public List<ScanSetting> Settings;
     }
 
     [Fact]
@@ -92,6 +94,12 @@ public class ServicesUtilsTests
         Assert.Equal("upper jaw", job.Name);
         Assert.Equal(new[] { 1.5f, 2f }, job.Weights);
         Assert.Equal(ScanMode.Fine, job.Mode);
+
+        // XmlHelper's plain string starts with the root; its list items, written without whitespace, read back.
+        var plain = XmlHelper.SerializeToPlainXmlStringWithoutAnyHeader(new ScanJob { Settings = [new ScanSetting { Resolution = 40 }, new ScanSetting { Resolution = 80 }] });
+        Assert.StartsWith("<ScanJob", plain, StringComparison.Ordinal);
+        var read = (ScanJob)XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(typeof(ScanJob), new MemoryStream(Encoding.UTF8.GetBytes(plain)));
+        Assert.Equal(new[] { 40, 80 }, read.Settings.Select(s => s.Resolution));
 
         Assert.Throws<System.Xml.XmlException>(() => XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(
             typeof(ScanJob), new MemoryStream(Encoding.UTF8.GetBytes("<Other/>"))));

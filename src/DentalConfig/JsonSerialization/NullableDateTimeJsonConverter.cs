@@ -23,11 +23,11 @@ public class NullableDateTimeJsonConverter : JsonConverter<DateTime?>
             return null;
         }
         
-        // Only "yyyy-MM-dd" is accepted, and other formats throw FormatException. The result has
-        // Unspecified kind and a midnight time.
+        // Only "yyyy-MM-dd" and "yyyy/MM/dd" are accepted, and other formats throw FormatException.
+        // The result has Unspecified kind and a midnight time.
         return DateTime.ParseExact(
             dateString,
-            "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            new[] { "yyyy-MM-dd", "yyyy/MM/dd" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
     }
 
     // DateTime > "1984/07/12"
@@ -40,8 +40,6 @@ public class NullableDateTimeJsonConverter : JsonConverter<DateTime?>
         }
         else
         {
-            // Write uses '/' while Read expects '-', so a value written here does not parse with
-            // Read.
             writer.WriteStringValue(
                 dateTimeValue.Value.ToString(
                     "yyyy/MM/dd",

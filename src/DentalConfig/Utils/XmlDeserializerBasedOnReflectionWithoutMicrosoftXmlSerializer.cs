@@ -728,6 +728,7 @@ namespace DentalConfig.Utils
                                         // The owning member's info is passed so nested items see
                                         // its XmlArrayItem name.
                                         object? collectionItem = DeserializeXmlObjectDirect(collectionMemberType!, reader, miSubMemberInfoOrNull, null, typeMappingOrNull_unused_variable, Depth + 1);
+                                        skipread = true;
 
                                         // Items that give null are left out of the list instead of
                                         // being added as null entries.

@@ -114,7 +114,7 @@ namespace DentalConfig.Utils {
 
 			try
 			{
-				XmlWriterSettings settings = new XmlWriterSettings { Indent = false, OmitXmlDeclaration = true };
+				XmlWriterSettings settings = new XmlWriterSettings { Indent = false, OmitXmlDeclaration = true, Encoding = new UTF8Encoding(false) };
 				System.IO.MemoryStream memStream = new System.IO.MemoryStream();
 
 				using (XmlWriter xmlWriter = XmlWriter.Create(memStream, settings))
