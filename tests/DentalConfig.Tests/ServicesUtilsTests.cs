@@ -79,6 +79,8 @@ public class ServicesUtilsTests
         public ScanMode Mode;
 
         public List<ScanSetting> Settings;
+
+        public List<string> Tags;
     }
 
     [Fact]
@@ -100,6 +102,12 @@ public class ServicesUtilsTests
         Assert.StartsWith("<ScanJob", plain, StringComparison.Ordinal);
         var read = (ScanJob)XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(typeof(ScanJob), new MemoryStream(Encoding.UTF8.GetBytes(plain)));
         Assert.Equal(new[] { 40, 80 }, read.Settings.Select(s => s.Resolution));
+        // XmlSerializer's own indented output: the items of a list of strings read back.
+        var indented = new MemoryStream();
+        using (var writer = System.Xml.XmlWriter.Create(indented, new System.Xml.XmlWriterSettings { Indent = true }))
+            new XmlSerializer(typeof(ScanJob)).Serialize(writer, new ScanJob { Tags = ["upper", "lower"] });
+        indented.Position = 0;
+        Assert.Equal(new[] { "upper", "lower" }, ((ScanJob)XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(typeof(ScanJob), indented)).Tags);
 
         Assert.Throws<System.Xml.XmlException>(() => XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(
             typeof(ScanJob), new MemoryStream(Encoding.UTF8.GetBytes("<Other/>"))));

@@ -723,7 +723,7 @@ namespace DentalConfig.Utils
                                             }
                                         }
                                     }
-                                    else if (namehintForCollectionMemberBasedOnCollectionMemberInfo != null && memberName == namehintForCollectionMemberBasedOnCollectionMemberInfo)
+                                    else if (namehintForCollectionMemberBasedOnCollectionMemberInfo != null && string.Equals(memberName, namehintForCollectionMemberBasedOnCollectionMemberInfo, StringComparison.InvariantCultureIgnoreCase))
                                     {
                                         // The owning member's info is passed so nested items see
                                         // its XmlArrayItem name.
