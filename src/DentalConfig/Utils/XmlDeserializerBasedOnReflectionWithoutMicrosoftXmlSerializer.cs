@@ -723,11 +723,12 @@ namespace DentalConfig.Utils
                                             }
                                         }
                                     }
-                                    else if (namehintForCollectionMemberBasedOnCollectionMemberInfo != null && memberName == namehintForCollectionMemberBasedOnCollectionMemberInfo)
+                                    else if (namehintForCollectionMemberBasedOnCollectionMemberInfo != null && string.Equals(memberName, namehintForCollectionMemberBasedOnCollectionMemberInfo, StringComparison.InvariantCultureIgnoreCase))
                                     {
                                         // The owning member's info is passed so nested items see
                                         // its XmlArrayItem name.
                                         object? collectionItem = DeserializeXmlObjectDirect(collectionMemberType!, reader, miSubMemberInfoOrNull, null, typeMappingOrNull_unused_variable, Depth + 1);
+                                        skipread = true;
 
                                         // Items that give null are left out of the list instead of
                                         // being added as null entries.
