@@ -121,9 +121,9 @@ namespace DentalConfig
             get
             {
                 double retVal = 0.0;
-                // Same rules: NumberStyles.Number allows "1,234.5" and rejects exponent forms like
-                // "1e3", which then read as 0.
-                double.TryParse(this.Value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out retVal);
+                // Same rules: NumberStyles.Number allows "1,234.5", and AllowExponent accepts
+                // exponent forms like "1E-05", which the setter writes for small or large values.
+                double.TryParse(this.Value, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, System.Globalization.CultureInfo.InvariantCulture, out retVal);
                 return retVal;
             }
 
