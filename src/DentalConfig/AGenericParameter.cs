@@ -151,9 +151,9 @@ namespace DentalConfig.RenderEffectSettings.Parameters
             get
             {
                 double val = 0;
-                // Exponent notation is not part of NumberStyles.Number, so "1E5" reads as 0, as do
-                // null and junk. "0.25" reads as 0.25 on any locale.
-                double.TryParse(this.Value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out val);
+                // Exponent notation is allowed on top of NumberStyles.Number, so "1E-05" reads back;
+                // null and junk read as 0. "0.25" reads as 0.25 on any locale.
+                double.TryParse(this.Value, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, System.Globalization.CultureInfo.InvariantCulture, out val);
                 return val;
             }
             set { this.Value = value.ToString(System.Globalization.CultureInfo.InvariantCulture); }
