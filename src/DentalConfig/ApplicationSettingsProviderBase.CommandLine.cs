@@ -77,7 +77,7 @@ namespace DentalConfig
                                 PropertyInfo fi = mi as PropertyInfo;
                                 t2 = fi.PropertyType;
                                 // Properties need a public setter.
-                                if (!fi.CanWrite || !fi.GetSetMethod().IsPublic) continue;
+                                if (!fi.CanWrite || fi.GetSetMethod() == null || !fi.GetSetMethod().IsPublic) continue;
                             }
                             else continue;
 
