@@ -205,6 +205,7 @@ namespace DentalConfig
                                 ErrorReporting.HandleException(new Exception("LoadOrUpdateApplicationSettings crashed in mode LoadApplicationSettingsProviderWithoutXmlSerializer for Type=" + MyApplicationSettings.GetType().ToString(), ex), true);
                                 Trace.WriteLine("LoadOrUpdateApplicationSettings crashed in mode LoadApplicationSettingsProviderWithoutXmlSerializer, so trying again without LoadApplicationSettingsProviderWithoutXmlSerializer on the same file:" + xmlFile);
                                 loadApplicationSettingsProviderWithoutXmlSerializer = false;
+                                fs.Seek(0, SeekOrigin.Begin);
                                 loadedSettings = MyApplicationSettings.Deserialize(fs, rootAliases, tryDeserializeDefault, false);
                             }
                         }
@@ -268,8 +269,17 @@ namespace DentalConfig
                                                         // selectable and the tag holds text. Otherwise it is
                                                         // dropped, and it is never added to the setting
                                                         // list.
+                                                        if (reader.IsEmptyElement)
+                                                        {
+                                                            depth--;
+                                                            break;
+                                                        }
                                                         if (!ConfigBase.ApplicationSettings.ThemeIsChoosable || !reader.Read() || reader.NodeType != XmlNodeType.Text)
                                                         {
+                                                            if (reader.NodeType == XmlNodeType.EndElement)
+                                                            {
+                                                                depth--;
+                                                            }
                                                             break;
                                                         }
                                                         string themeValue = reader.Value;
