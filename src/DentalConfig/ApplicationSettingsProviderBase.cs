@@ -1176,6 +1176,8 @@ namespace DentalConfig
                     // enumeration is wanted, and the lists are used just for counts.
                     foreach (string dir in FoldersToDo)
                     {
+                        try
+                        {
                         Trace.WriteLine("RunPrefetchAppDirFolderStructureToWindowsCache running for dir = " + dir);
                         List<string> listDirs = new List<string>();
                         foreach (string subdir1 in Directory.EnumerateDirectories(dir))
@@ -1219,6 +1221,11 @@ namespace DentalConfig
                         // The elapsed time is measured from the start of the thread, so for later
                         // folders it is cumulative.
                         Trace.WriteLine("RunPrefetchAppDirFolderStructureToWindowsCache finished ... prefetched trees on " + dir + " for dirs=" + (listDirs.Count + listDirs2.Count) + " files=" + listFiles2.Count + " in " + sw.ElapsedMilliseconds + " ms in " + dir + " - cancled=" + _PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck());
+                        }
+                        catch (Exception ex)
+                        {
+                            Trace.WriteLine("RunPrefetchAppDirFolderStructureToWindowsCache skipped rest of dir = " + dir + " exc=" + ex.Message);
+                        }
                     }
                     sw.Stop();
                 });
