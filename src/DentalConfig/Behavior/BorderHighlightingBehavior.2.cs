@@ -177,6 +177,7 @@ namespace DentalConfig.Behavior
 
     private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
     {
+      AssociatedObject.Loaded -= this.AssociatedObject_Loaded;
       this.StartAnimation();
     }
 
@@ -206,8 +207,8 @@ namespace DentalConfig.Behavior
           _originalBorderBrush = _border.BorderBrush.CloneCurrentValue();
           // The shared brush is replaced by a private solid brush so that animating the colour
           // does not affect other users of that brush. The original is kept for restoring on
-          // detach. A non-solid brush throws at this point.
-          _border.BorderBrush = new SolidColorBrush((_border.BorderBrush as SolidColorBrush).Color);
+          // detach. A non-solid brush is replaced by a transparent one.
+          _border.BorderBrush = new SolidColorBrush(_border.BorderBrush is SolidColorBrush ? ((SolidColorBrush)_border.BorderBrush).Color : Colors.Transparent);
         }
       }
       else if(associatedObject is Control)
@@ -223,13 +224,14 @@ namespace DentalConfig.Behavior
         else
         {
           _originalBorderBrush = _control.BorderBrush.CloneCurrentValue();
-          _control.BorderBrush = new SolidColorBrush((_control.BorderBrush as SolidColorBrush).Color);
+          _control.BorderBrush = new SolidColorBrush(_control.BorderBrush is SolidColorBrush ? ((SolidColorBrush)_control.BorderBrush).Color : Colors.Transparent);
         }
       }
       else
       {
         // For other element types, only a Border found inside is animated. Its original brush is
-        // not recorded, so detaching leaves that Border's brush as it was changed.
+        // recorded only when it is not a solid brush, so detaching otherwise leaves that Border's
+        // brush as it was changed.
         _border = UIHelper.FindChild<Border>(associatedObject);
 
         if(_border != null)
@@ -240,6 +242,11 @@ namespace DentalConfig.Behavior
           if(_border.BorderBrush == null)
           {
             _border.BorderBrush = Brushes.Transparent;
+          }
+          else if(!(_border.BorderBrush is SolidColorBrush))
+          {
+            _originalBorderBrush = _border.BorderBrush.CloneCurrentValue();
+            _border.BorderBrush = new SolidColorBrush(Colors.Transparent);
           }
         }
       }
