@@ -185,6 +185,7 @@ namespace DentalConfig.Behavior
 
     private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
     {
+      AssociatedObject.Loaded -= AssociatedObject_Loaded;
       StartAnimation();
     }
 
@@ -223,7 +224,7 @@ namespace DentalConfig.Behavior
           // SolidColorBrush of the same colour so the animation does not act on the existing brush
           // instance.
           _originalBorderBrush = _border.BorderBrush.CloneCurrentValue();
-          _border.BorderBrush = new SolidColorBrush((_border.BorderBrush as SolidColorBrush).Color);
+          _border.BorderBrush = new SolidColorBrush((_border.BorderBrush as SolidColorBrush)?.Color ?? Colors.Transparent);
         }
       }
       else if (targetFrameworkElement is Control)
@@ -238,13 +239,13 @@ namespace DentalConfig.Behavior
         else
         {
           _originalBorderBrush = _control.BorderBrush.CloneCurrentValue();
-          _control.BorderBrush = new SolidColorBrush((_control.BorderBrush as SolidColorBrush).Color);
+          _control.BorderBrush = new SolidColorBrush((_control.BorderBrush as SolidColorBrush)?.Color ?? Colors.Transparent);
         }
       }
       else
       {
-        // Otherwise the first Border in the tree is animated. No original brush is saved on this
-        // path, so OnDetaching leaves its brush as it is.
+        // Otherwise the first Border in the tree is animated. Its original brush is saved only when
+        // it is not a solid brush, so OnDetaching otherwise leaves its brush as it is.
         _border = UIHelper.FindChild<Border>(targetFrameworkElement);
         if (_border != null)
         {
@@ -254,6 +255,11 @@ namespace DentalConfig.Behavior
           if (_border.BorderBrush == null)
           {
             _border.BorderBrush = Brushes.Transparent;
+          }
+          else if (!(_border.BorderBrush is SolidColorBrush))
+          {
+            _originalBorderBrush = _border.BorderBrush.CloneCurrentValue();
+            _border.BorderBrush = new SolidColorBrush(Colors.Transparent);
           }
         }
       }
