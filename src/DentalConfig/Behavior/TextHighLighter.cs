@@ -355,7 +355,7 @@ public class TextHighLighter : DependencyObject
 
                 // Example: a line height of 20 and 3 lines before the match give an offset of 20 ×
                 // 3 − 1 = 59.
-                scroller.ScrollToVerticalOffset(textbox.GetLineHeight() * (lines?.Length ?? 0) - 1);
+                scroller.ScrollToVerticalOffset(textbox.GetLineHeight() * ((lines?.Length ?? 1) - 1) - 1);
             }
         }
 
