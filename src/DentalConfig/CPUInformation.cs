@@ -343,7 +343,9 @@ namespace DentalConfig
 			private readonly UInt32 Reserved8;
 			private readonly UInt32 Reserved9;
 			private readonly UInt32 Reserved10;
-			public GROUP_AFFINITY ActiveProcessorMask;
+			private UIntPtr _ActiveProcessorMask;
+
+			public GROUP_AFFINITY ActiveProcessorMask { get => new GROUP_AFFINITY { Mask = _ActiveProcessorMask }; }
 		}
 
 		/// <summary>
@@ -389,6 +391,17 @@ namespace DentalConfig
 		[DllImport("kernel32.dll", SetLastError = true, ExactSpelling = true)]
 		private static extern bool GetProcessAffinityMask(UIntPtr processHandle, IntPtr processAff, IntPtr systemAff);
 
+		private static T[] ReadEntryArray<T>(IntPtr entryPtr, Type relationType, string fieldName, int count) {
+			int first = Marshal.OffsetOf<SYSTEM_LOGICAL_PROCESSOR_INFORMATION_EX>("RelationUnion").ToInt32()
+						+ Marshal.OffsetOf(relationType, fieldName).ToInt32();
+			int size = Marshal.SizeOf<T>();
+			T[] result = new T[count];
+			for (int i = 0; i < count; i++) {
+				result[i] = Marshal.PtrToStructure<T>(IntPtr.Add(entryPtr, first + i * size));
+			}
+			return result;
+		}
+
 		/// <summary>
 		/// Fetch various CPU informations.
 		/// </summary>
@@ -409,12 +422,14 @@ namespace DentalConfig
 				if (GetLogicalProcessorInformationEx(LOGICAL_PROCESSOR_RELATIONSHIP.RelationAll, outBuffer, ref length)) {
 					//Fetch Data
 					List<SYSTEM_LOGICAL_PROCESSOR_INFORMATION_EX> itemList = new List<SYSTEM_LOGICAL_PROCESSOR_INFORMATION_EX>(10);
+					List<IntPtr> itemPtrs = new List<IntPtr>(10);
 					int offset = 0;
 					// Entries differ in size, so the walk advances by each entry's own Size field
 					// rather than by a fixed struct size.
 					while (offset < length) {
 						SYSTEM_LOGICAL_PROCESSOR_INFORMATION_EX item = Marshal.PtrToStructure<SYSTEM_LOGICAL_PROCESSOR_INFORMATION_EX>(IntPtr.Add(outBuffer, offset));
 						itemList.Add(item);
+						itemPtrs.Add(IntPtr.Add(outBuffer, offset));
 						
 						int itemSize = (int)item.Size;
 						offset += itemSize;
@@ -427,16 +442,19 @@ namespace DentalConfig
 					List<GroupInfo> groupInfos = new List<GroupInfo>();
 					List<CacheInfo> cacheInfos = new List<CacheInfo>();
 					List<NumaInfo> numaInfos = new List<NumaInfo>();
+					int itemIndex = -1;
 					foreach (SYSTEM_LOGICAL_PROCESSOR_INFORMATION_EX item in itemList){
+						itemIndex++;
 						//Base info
 						if (item.Relationship == LOGICAL_PROCESSOR_RELATIONSHIP.RelationProcessorPackage) {
 							// gc is overwritten for each package entry, so it ends up holding the
 							// group count of the last package.
 							gc = item.RelationUnion.Processor.GroupCount;
+							GROUP_AFFINITY[] groupMasks = ReadEntryArray<GROUP_AFFINITY>(itemPtrs[itemIndex], typeof(PROCESSOR_RELATIONSHIP), "_GroupMask", gc);
 							for (int i = 0; i < gc; i++) {
 								// bitCount sums the set bits of every package's group masks. This
 								// becomes LogicalCoreCount.
-								bitCount += item.RelationUnion.Processor.GroupMask[i].MaskSize;
+								bitCount += groupMasks[i].MaskSize;
 							}
 						}
 
@@ -454,10 +472,11 @@ namespace DentalConfig
 
 						//Group info
 						if ((uint)item.Relationship == (uint)LOGICAL_PROCESSOR_RELATIONSHIP.RelationGroup) {
+							PROCESSOR_GROUP_INFO[] groupInfoArray = ReadEntryArray<PROCESSOR_GROUP_INFO>(itemPtrs[itemIndex], typeof(GROUP_RELATIONSHIP), "_GroupInfo", item.RelationUnion.Group.ActiveGroupCount);
 							for (int i = 0; i < item.RelationUnion.Group.ActiveGroupCount; i++) {
-								int activeProcessorCount = item.RelationUnion.Group.GroupInfo[i].ActiveProcessorCount;
-								int maximumProcessorCount = item.RelationUnion.Group.GroupInfo[i].MaximumProcessorCount;
-								List<UInt32> cpuIDs = new List<UInt32>(item.RelationUnion.Group.GroupInfo[i].ActiveProcessorMask.AffinitizedProcessors);
+								int activeProcessorCount = groupInfoArray[i].ActiveProcessorCount;
+								int maximumProcessorCount = groupInfoArray[i].MaximumProcessorCount;
+								List<UInt32> cpuIDs = new List<UInt32>(groupInfoArray[i].ActiveProcessorMask.AffinitizedProcessors);
 								GroupInfo cpuGroupInfo = new GroupInfo(activeProcessorCount, maximumProcessorCount, cpuIDs.ToArray());
 								groupInfos.Add(cpuGroupInfo);
 							}
@@ -545,6 +564,8 @@ namespace DentalConfig
 				UIntPtr curProcessHandle = GetCurrentProcess();
 				IntPtr processAff = Marshal.AllocHGlobal(sizeof(Int64));
 				IntPtr systemAff = Marshal.AllocHGlobal(sizeof(Int64));
+				Marshal.WriteInt64(processAff, 0);
+				Marshal.WriteInt64(systemAff, 0);
 
 				bool success = GetProcessAffinityMask(curProcessHandle, processAff, systemAff);
 				if (success) {
