@@ -36,9 +36,9 @@ public class ObservableList<T> : ObservableCollection<T>
         if (list == null || !list.Any())
             return;
 
-        // The args are built from a snapshot taken before adding, so the single Add notice lists
-        // exactly the new items. The input is enumerated more than once.
-        var e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, list.ToList());
+        // A single Reset notice is raised for the whole batch, which every collection view accepts.
+        // The input is enumerated more than once.
+        var e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
 
         // Notices are off while adding. Disposal turns them back on even if Add throws.
         using (new AutoInversion(ref _notifySubscriber))
