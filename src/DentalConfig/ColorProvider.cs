@@ -404,7 +404,7 @@ public class ColorProvider : IColorProvider
 	}
 	public bool ColorAvailableInXamlOrConfig(string key)
 	{
-		if (System.Windows.Application.Current.TryFindResource(key) is System.Windows.Media.Color)
+		if (System.Windows.Application.Current?.TryFindResource(key) is System.Windows.Media.Color)
 		{
 			return true;
 		}
