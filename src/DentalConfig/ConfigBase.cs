@@ -371,10 +371,13 @@ namespace DentalConfig {
 
 				var pointOnScreen = new Point(0, 0);
 				if (window != null) {
-					pointOnScreen = window.PointToScreen(pointOnScreen);
+					try {
+						pointOnScreen = window.PointToScreen(pointOnScreen);
+					} catch (InvalidOperationException) {
+						return default(System.Drawing.Point?);
+					}
 				}
-				// PointToScreen can yield NaN, for example for a window that is not shown. The
-				// origin is used then.
+				// PointToScreen can yield NaN; the origin is used then.
 				if (double.IsNaN(pointOnScreen.X) || double.IsNaN(pointOnScreen.Y)) {
 					pointOnScreen = new Point(0, 0);
 				}
