@@ -77,9 +77,14 @@ namespace DentalConfig.GenericLibrary
                 a = (string?)info.GetValue(s);
             }
 
-            // This throws KeyNotFoundException if the level has no display-information property,
-            // even when it has a keyword.
-            var aResult = new KeywordAndDisplayInformation(a, (string?)_DisplayInformationOfLevel[level].GetValue(s));
+            // A level with no display-information property gives no result, even when it has a
+            // keyword.
+            System.Reflection.PropertyInfo displayInfo;
+            if (!_DisplayInformationOfLevel.TryGetValue(level, out displayInfo))
+            {
+                return null;
+            }
+            var aResult = new KeywordAndDisplayInformation(a, (string?)displayInfo.GetValue(s));
 
             // A null keyword means no result at this level, whatever the display information
             // holds.
