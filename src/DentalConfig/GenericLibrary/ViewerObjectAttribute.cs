@@ -91,7 +91,6 @@ namespace DentalConfig.GenericLibrary
                 // walked even without the attribute.
                 allMembers.AddRange(
                     _ReflectionCache.GetFields(entryType, BindingFlags.Instance | BindingFlags.Public)
-                        .Where(f => !ignoreNonPhysical || !f.IsDefined(typeof(IsNonPhysicalPartAttribute), true))
                         .Where(f => f.IsDefined(typeof(ViewerObjectAttribute), true) ||
                             (entryType.IsGenericType &&
                             entryType.GetGenericTypeDefinition() == typeof(GenericLibraryEntry<>) &&
@@ -99,7 +98,6 @@ namespace DentalConfig.GenericLibrary
                              f.Name == "_childs"))).ToList());
                 allMembers.AddRange(
                     _ReflectionCache.GetProperties(entryType, BindingFlags.Instance | BindingFlags.Public)
-                        .Where(p => !ignoreNonPhysical || !p.IsDefined(typeof(IsNonPhysicalPartAttribute), true))
                         .Where(p => p.IsDefined(typeof(ViewerObjectAttribute), true) ||
                             (entryType.IsGenericType &&
                             entryType.GetGenericTypeDefinition() == typeof(GenericLibraryEntry<>) &&
@@ -107,7 +105,8 @@ namespace DentalConfig.GenericLibrary
                              p.Name == "_childs"))).ToList());
                 _MembersCache[entryType] = allMembers;
             }
-            foreach (MemberInfo member in _MembersCache[entryType])
+            foreach (MemberInfo member in _MembersCache[entryType]
+                         .Where(m => !ignoreNonPhysical || !m.IsDefined(typeof(IsNonPhysicalPartAttribute), true)))
             {
                 MemberInfo targetMember = member;
                 // Check if the member has the attribute
@@ -119,11 +118,11 @@ namespace DentalConfig.GenericLibrary
                 // else we will just get the filename by the member name
                 if (viewAttr != null && !string.IsNullOrEmpty(viewAttr.PropertyWithFilename))
                 {
-                    // The value is read from the sibling named by PropertyWithFilename. Only
-                    // cached members are searched, so an unknown name yields null and this member
+                    // The value is read from the public instance member named by PropertyWithFilename.
+                    // An unknown name yields null and this member
                     // contributes nothing.
-                    targetMember = _MembersCache[entryType]
-                        .Where(m => m.Name == viewAttr.PropertyWithFilename)
+                    targetMember = entryType
+                        .GetMember(viewAttr.PropertyWithFilename, BindingFlags.Instance | BindingFlags.Public)
                         .FirstOrDefault();
                 }
 
