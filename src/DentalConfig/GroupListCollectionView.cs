@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Data;
 
@@ -15,8 +16,22 @@ namespace DentalConfig
 
         }
 
+        private ReadOnlyObservableCollection<object>? _source;
+        private ObservableCollection<object>? _sorted;
+        private ReadOnlyObservableCollection<object>? _sortedView;
+
+        private void OnSourceGroupsChanged(object? sender, NotifyCollectionChangedEventArgs e) => Resync();
+
+        private void Resync()
+        {
+            if (_source == null || _sorted == null) return;
+            _sorted.Clear();
+            foreach (var g in _source.Cast<CollectionViewGroup>().OrderByDescending(o => o.Name))
+                _sorted.Add(g);
+        }
+
         /// <summary>
-        /// Each read builds a new copy sorted descending by group name, which does not follow later
+        /// Returns a copy sorted descending by group name, which is kept in step with later
         /// group changes. Names are compared as objects, so they must be mutually comparable, or
         /// sorting throws.
         /// </summary>
@@ -29,10 +44,17 @@ namespace DentalConfig
                 var x = (ReadOnlyObservableCollection<object>?)base.Groups;
                 if (x != null)
                 {
-                    return new ReadOnlyObservableCollection<object>(
-                        new ObservableCollection<object>(
-                            x.Cast<CollectionViewGroup>().OrderByDescending(o => o.Name)
-                            ));
+                    if (!ReferenceEquals(x, _source))
+                    {
+                        if (_source != null)
+                            ((INotifyCollectionChanged)_source).CollectionChanged -= OnSourceGroupsChanged;
+                        _source = x;
+                        _sorted = new ObservableCollection<object>();
+                        _sortedView = new ReadOnlyObservableCollection<object>(_sorted);
+                        ((INotifyCollectionChanged)x).CollectionChanged += OnSourceGroupsChanged;
+                        Resync();
+                    }
+                    return _sortedView;
                 }
                 return base.Groups;
             }
