@@ -372,6 +372,8 @@ namespace DentalConfig
         /// </summary>
         public void Dispose()
         {
+            SolverenNotification.GetNotifications().CollectionChanged -= Notification_CollectionChanged;
+            SolverenNotification.ImportNotifications.CollectionChanged -= ImportNotification_CollectionChanged;
             GC.SuppressFinalize(this);
         }
 
