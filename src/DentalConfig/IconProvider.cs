@@ -91,7 +91,11 @@ namespace DentalConfig
                         // same UI-thread rules as BitmapWPF.
                         if (Image.ToLowerInvariant().EndsWith(".xaml"))
                         {
-                            bmp = BitmapWPFToBitmap(BitmapWPF);
+                            BitmapSource wpfSource = BitmapWPF;
+                            if (wpfSource != null)
+                            {
+                                bmp = BitmapWPFToBitmap(wpfSource);
+                            }
                         }
                         else
                         {
