@@ -114,7 +114,7 @@ namespace DentalConfig
                                         : BitmapSourceFromStream(s);
 
                                     if (bIcon != null)
-                                        icons.Add(fullNameToShortName ? resourceName : resourcename, bIcon);
+                                        icons[fullNameToShortName ? resourceName : resourcename] = bIcon;
                                 }
                             }
                         }
@@ -199,6 +199,7 @@ namespace DentalConfig
                 using (MemoryStream stream = new MemoryStream())
                 {
                     encoder.Save(stream);
+                    stream.Seek(0, SeekOrigin.Begin);
                     bitmapimage.BeginInit();
                     bitmapimage.CacheOption = BitmapCacheOption.OnLoad;
                     bitmapimage.StreamSource = stream;
@@ -749,9 +750,9 @@ namespace DentalConfig
         /// </summary>
         public static Image ByteArrayToImage(byte[] array)
         {
-            // GDI+ images built from a stream depend on that stream, and here it is disposed when
-            // the method returns.
-            using var ms = new MemoryStream(array);
+            // GDI+ images built from a stream depend on that stream, so it is left open for the
+            // lifetime of the returned image.
+            var ms = new MemoryStream(array);
             return Image.FromStream(ms);
         }
 
@@ -939,16 +940,30 @@ namespace DentalConfig
         public static BitmapSource GetScaledAndColoredXamlIcon(string key, int size, System.Drawing.Color color)
         {
             Bitmap bm = GetScaledAndColoredXamlIconAsBitmap(key, size, color);
+            IntPtr hBitmap = bm.GetHbitmap();
 
-            BitmapSource bitmapSource =
-            Imaging.CreateBitmapSourceFromHBitmap(
-            bm.GetHbitmap(),
-            IntPtr.Zero,
-            System.Windows.Int32Rect.Empty,
-            System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(bm.Width, bm.Height));
+            BitmapSource bitmapSource;
+            try
+            {
+                bitmapSource =
+                Imaging.CreateBitmapSourceFromHBitmap(
+                hBitmap,
+                IntPtr.Zero,
+                System.Windows.Int32Rect.Empty,
+                System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(bm.Width, bm.Height));
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+                bm.Dispose();
+            }
 
             return bitmapSource;
         }
+
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         /// <summary>
         /// Renders a vector Xaml icon as <see cref="Bitmap"/> and recolors it.
