@@ -36,7 +36,7 @@ namespace DentalConfig.JsonSerialization
             }
             else
             {
-                writer.WriteStringValue(dateTimeOffsetValue.Value.ToString(UniversalSortableDateTimePatternIncludingMilliseconds, CultureInfo.InvariantCulture));
+                writer.WriteStringValue(dateTimeOffsetValue.Value.ToUniversalTime().ToString(UniversalSortableDateTimePatternIncludingMilliseconds, CultureInfo.InvariantCulture));
             }
         }
     }
