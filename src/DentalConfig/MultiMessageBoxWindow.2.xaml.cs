@@ -51,6 +51,7 @@ namespace DentalConfig
         {
             Height = availableSize.Height;
             Width = availableSize.Width;
+            UpdateLayout();
 
             // The check relies on layout having run for the new size; the scroll bar shows only
             // when the content overflows the height.
@@ -107,7 +108,7 @@ namespace DentalConfig
         {
             // Focusing the default button here means Enter right after showing picks index 0
             // unless the user moved focus.
-            DefaultButton.Focus();
+            if (_buttonMapping.Count > 0) DefaultButton.Focus();
             ContentScroller.ScrollToTop();
         }
 
