@@ -283,6 +283,8 @@ namespace DentalConfig
         /// </summary>
         private void ListBoxButton_SelectionChanged(object sender, SelectionChangedEventArgs args)
         {
+            if (_optionSelectionRequiredChecker == null)
+                return;
             foreach (int buttonId in _optionSelectionRequiredChecker)
             {
                 var button = GetButtonById(buttonId);
@@ -415,7 +417,7 @@ namespace DentalConfig
             }
             else
             {
-                SelectedOption = (T)_optionSelector.SelectedItem;
+                SelectedOption = _optionSelector.SelectedItem == null ? default(T) : (T)_optionSelector.SelectedItem;
                 SelectedOptions = _optionSelector.SelectedItems == null ? null : _optionSelector.SelectedItems.Cast<T>().ToList();
 
             }
