@@ -350,6 +350,10 @@ namespace DentalConfig
         private void ListBoxButton_SelectionChanged(object sender, SelectionChangedEventArgs args)
         {
             // Stops at the first id that has no button, and later ids keep their state.
+            if (_optionSelectionRequiredChecker == null)
+            {
+                return;
+            }
             foreach (var resultButtonId in _optionSelectionRequiredChecker)
             {
                 var targetButton = GetButtonById(resultButtonId);
@@ -489,7 +493,7 @@ namespace DentalConfig
             }
             else
             {
-                SelectedOption = (T)_optionSelector.SelectedItem;
+                SelectedOption = _optionSelector.SelectedItem == null ? default(T) : (T)_optionSelector.SelectedItem;
                 SelectedOptions = _optionSelector.SelectedItems == null ? null : _optionSelector.SelectedItems.Cast<T>().ToList();
             }
 
