@@ -16,6 +16,7 @@ namespace DentalConfig
 		/// Visibility saved when the main window is minimized, restored when it comes back.
 		/// </summary>
 		Visibility m_previousVisibility;
+		bool m_previousVisibilitySaved = false;
 		/// <summary>
 		/// Null while open, false during OnClosed and true once OnClosed has finished, even if it
 		/// threw.
@@ -91,11 +92,16 @@ namespace DentalConfig
 						// Saving the current visibility first keeps a window that was already
 						// hidden from showing on restore.
 						m_previousVisibility = Visibility;
+						m_previousVisibilitySaved = true;
 						this.Visibility = Visibility.Hidden;
 					}
 					else
 					{
-						this.Visibility = m_previousVisibility;
+						if (m_previousVisibilitySaved)
+						{
+							this.Visibility = m_previousVisibility;
+							m_previousVisibilitySaved = false;
+						}
 						DentalConfig.ApplicationMonitoring.ApplicationIdleMonitor.ForceUserTriggerIdleCheckSoon();
 					}
 				}
@@ -481,7 +487,7 @@ namespace DentalConfig
 			base.OnPreviewKeyDown(e);
 		}
 		/// <summary>
-		/// The base OnActivated is not called, so the Activated event is not raised for these
+		/// The base OnActivated is called, so the Activated event is raised for these
 		/// windows.
 		/// </summary>
 		protected override void OnActivated(EventArgs e)
@@ -489,6 +495,7 @@ namespace DentalConfig
 			m_ShowWindowCalled = true;
 
 			DentalConfig.ApplicationMonitoring.ApplicationIdleMonitor.ForceUserTriggerIdleCheckSoon();
+			base.OnActivated(e);
 		}
 
 
