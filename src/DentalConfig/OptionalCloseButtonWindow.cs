@@ -24,6 +24,8 @@ namespace DentalConfig
         /// change.
         /// </summary>
         Visibility m_previousVisibility = Visibility.Collapsed;
+
+        bool m_previousVisibilitySaved = false;
         
         /// <summary>
         /// Null until OnClosed starts, false while it runs, true afterwards.
@@ -80,11 +82,16 @@ namespace DentalConfig
                 {
                     DentalConfig.ApplicationMonitoring.ApplicationIdleMonitor.ForceUserIdleNow();
                     m_previousVisibility = this.Visibility;
+                    m_previousVisibilitySaved = true;
                     this.Visibility = Visibility.Hidden;
                 }
                 else
                 {
-                    this.Visibility = m_previousVisibility;
+                    if (m_previousVisibilitySaved)
+                    {
+                        this.Visibility = m_previousVisibility;
+                        m_previousVisibilitySaved = false;
+                    }
                     DentalConfig.ApplicationMonitoring.ApplicationIdleMonitor.ForceUserTriggerIdleCheckSoon();
                 }
             }
@@ -589,6 +596,7 @@ namespace DentalConfig
             // Lets DisableCloseButton update the system menu directly from now on.
             m_ShowWindowCalled = true;
             DentalConfig.ApplicationMonitoring.ApplicationIdleMonitor.ForceUserTriggerIdleCheckSoon();
+            base.OnActivated(e);
         }
 
 
