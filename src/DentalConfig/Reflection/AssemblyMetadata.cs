@@ -48,7 +48,16 @@ namespace DentalConfig.Reflection
 			// With the default options the PEReader owns the stream and closes it when the reader
 			// is disposed. LeaveOpen leaves the stream to the caller.
 			var options = leaveOpen ? PEStreamOptions.LeaveOpen : default;
-			return new AssemblyMetadata(new PEReader(stream, options));
+			var reader = new PEReader(stream, options);
+			try
+			{
+				return new AssemblyMetadata(reader);
+			}
+			catch
+			{
+				reader.Dispose();
+				throw;
+			}
 		}
 
 		private AssemblyMetadata(PEReader reader)
