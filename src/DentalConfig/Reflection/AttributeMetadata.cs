@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Immutable;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
@@ -21,8 +22,8 @@ namespace DentalConfig.Reflection
 
 			FullTypeName = fullTypeName;
 			// Order follows the constructor parameters. Array arguments decode as an
-			// ImmutableArray of typed arguments, not as plain arrays.
-			FixedArguments = value.FixedArguments.Select(arg => arg.Value).ToArray();
+			// ImmutableArray of typed arguments and are converted to plain arrays.
+			FixedArguments = value.FixedArguments.Select(arg => GetArgumentValue(arg)).ToArray();
 			// Named arguments that share a name make ToDictionary throw.
 			NamedArguments = value.NamedArguments.ToDictionary(arg => arg.Name, arg => arg.Value);
 		}
@@ -81,7 +82,7 @@ namespace DentalConfig.Reflection
 		{
 			ArgumentNullException.ThrowIfNull(attributeType);
 
-			var fixedTypes = FixedArguments.Select(value => value.GetType()).ToArray();
+			var fixedTypes = FixedArguments.Select(value => value?.GetType()).ToArray();
 			// The exact signature is tried first. After that, any constructor with the same arity
 			// and element-wise compatible parameters is accepted.
 			var ctor = GetConstructorOrDefault(attributeType, fixedTypes);
@@ -142,7 +143,7 @@ namespace DentalConfig.Reflection
 
 		private static ConstructorInfo? GetConstructorOrDefault(Type type, Type[] args)
 		{
-			var match = type.GetConstructor(args);
+			var match = Array.IndexOf(args, null) < 0 ? type.GetConstructor(args) : null;
 			if (match is not null)
 			{
 				return match;
@@ -157,6 +158,24 @@ namespace DentalConfig.Reflection
 			}
 
 			return null;
+		}
+
+		private static object? GetArgumentValue<TType>(CustomAttributeTypedArgument<TType> arg)
+		{
+			if (arg.Value is ImmutableArray<CustomAttributeTypedArgument<TType>> items)
+			{
+				var elementType = (arg.Type as Type)?.GetElementType() ?? typeof(object);
+				var array = Array.CreateInstance(elementType, items.Length);
+				for (var i = 0; i < items.Length; i++)
+				{
+					var item = GetArgumentValue(items[i]);
+					array.SetValue(elementType.IsEnum && item is not null ? Enum.ToObject(elementType, item) : item, i);
+				}
+
+				return array;
+			}
+
+			return arg.Value;
 		}
 
 		private static bool IsCompatibleConstructor(ConstructorInfo ctor, Type[] args)
@@ -180,6 +199,11 @@ namespace DentalConfig.Reflection
 				// Enum arguments are stored as their underlying integral value. For example, a
 				// boxed Int32 matches an enum parameter whose underlying type is int.
 				if (expected is { IsEnum: true } && expected.GetEnumUnderlyingType().IsEquivalentTo(provided))
+				{
+					continue;
+				}
+
+				if (provided is null && !expected.IsValueType)
 				{
 					continue;
 				}
