@@ -66,7 +66,7 @@ namespace DentalConfig.Reflection
 			var definition = reader.GetTypeReference(handle);
 			if (definition.ResolutionScope.Kind == HandleKind.TypeReference)
 			{
-				handle = (TypeReferenceHandle)definition.ResolutionScope;
+				return GetTypeFromReference(reader, (TypeReferenceHandle)definition.ResolutionScope, rawTypeKind)?.GetNestedType(reader.GetString(definition.Name), System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)!;
 			}
 
 			return Type.GetType(TypeMetadata.GetFullTypeName(handle, Assembly))!;
