@@ -13,17 +13,17 @@ namespace DentalConfig.Reflection
 	{
 		internal bool CanInspectType(TypeDefinition typeDefinition, string fullTypeName)
 		{
-			// An empty include list lets every name through. Names are compared in full and
-			// ordinally.
+			// An empty include list lets every name through. Names are compared in full
+			// according to StringComparison.
 			if (IncludeTypeNames.Count > 0 &&
-				!IncludeTypeNames.Contains(fullTypeName, StringComparer.Ordinal))
+				!IncludeTypeNames.Contains(fullTypeName, StringComparer.FromComparison(StringComparison)))
 			{
 				return false;
 			}
 
 			// Exclusion runs after inclusion, so a name in both lists is rejected.
 			if (ExcludeTypeNames.Count > 0 &&
-				ExcludeTypeNames.Contains(fullTypeName, StringComparer.Ordinal))
+				ExcludeTypeNames.Contains(fullTypeName, StringComparer.FromComparison(StringComparison)))
 			{
 				return false;
 			}
