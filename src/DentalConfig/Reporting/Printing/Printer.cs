@@ -103,12 +103,17 @@ namespace DentalConfig.Reporting.Printing
             jobId = 0;
             var dwWritten = 0;
             var success = false;
+            var lastError = 0;
 
             if (OpenPrinter(szPrinterName.Normalize(), out var hPrinter, IntPtr.Zero))
             {
                 // StartDocPrinter returns 0 on error. We must close the printer
                 // before exiting the function.
                 jobId = StartDocPrinter(hPrinter, 1, documentInfo);
+                if (jobId <= 0)
+                {
+                    lastError = Marshal.GetLastWin32Error();
+                }
 
                 // The job id returned here is what callers later use to look up the job.
                 if (jobId > 0)
@@ -117,10 +122,18 @@ namespace DentalConfig.Reporting.Printing
                     {
                         // Write the data to the printer.
                         success = WritePrinter(hPrinter, pBytes, dwCount, out dwWritten);
+                        if (!success)
+                        {
+                            lastError = Marshal.GetLastWin32Error();
+                        }
 
                         // Each End call runs only when its matching Start succeeded, and in
                         // reverse order. The handle is always closed once OpenPrinter succeeded.
                         EndPagePrinter(hPrinter);
+                    }
+                    else
+                    {
+                        lastError = Marshal.GetLastWin32Error();
                     }
 
                     EndDocPrinter(hPrinter);
@@ -128,11 +141,15 @@ namespace DentalConfig.Reporting.Printing
 
                 ClosePrinter(hPrinter);
             }
+            else
+            {
+                lastError = Marshal.GetLastWin32Error();
+            }
 
-            // If the data was not written, call GetLastWin32Error() for details and return that.
+            // If the data was not written, return the error recorded right after the failing call.
             if (!success)
             {
-                return Marshal.GetLastWin32Error();
+                return lastError;
             }
 
             return 0;
