@@ -74,8 +74,8 @@ namespace DentalConfig.Reporting.Printing
 
                     // create a pdf page and add it to the pdf document
                     PdfPage pdfPage = new PdfPage();
-                    pdfPage.Width = page.Size.Width;
-                    pdfPage.Height = page.Size.Height;
+                    pdfPage.Width = XUnit.FromPresentation(page.Size.Width);
+                    pdfPage.Height = XUnit.FromPresentation(page.Size.Height);
                     doc.AddPage(pdfPage);
 
                     // create a graphics context so we can draw on it
@@ -108,9 +108,9 @@ namespace DentalConfig.Reporting.Printing
             }
             catch (Exception)
             {
-                // Any failure is swallowed, so the caller gets no sign that the PDF is missing or
+                // Any failure is passed on, so the caller learns that the PDF is missing or
                 // incomplete.
-                return;
+                throw;
             }
         }
 
