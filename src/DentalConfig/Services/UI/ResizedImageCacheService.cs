@@ -38,7 +38,7 @@ public class ResizedImageCacheService : IResizedImageCacheService
             return null;
         }
 
-        // A relative path makes the Uri constructor throw here, outside any catch.
+        // A relative path is keyed as given, since it cannot be turned into an absolute Uri.
         var imageKey = GetImageKey(path, desiredWidth);
 
         byte[]? imageOutput;
@@ -93,7 +93,7 @@ public class ResizedImageCacheService : IResizedImageCacheService
 
         try
         {
-            Bitmap originalBitmap = _bitmapFactory.CreateFromPath(path);
+            using Bitmap originalBitmap = _bitmapFactory.CreateFromPath(path);
 
             if (originalBitmap == null)
             {
@@ -103,7 +103,7 @@ public class ResizedImageCacheService : IResizedImageCacheService
             }
 
             // only resize if the desired width is specified and the image is larger than it
-            Bitmap finalImage = desiredWidth.HasValue
+            using Bitmap finalImage = desiredWidth.HasValue
                 ? ResizeImage(originalBitmap, desiredWidth.Value * 2)
                 : originalBitmap;
 
@@ -149,7 +149,7 @@ public class ResizedImageCacheService : IResizedImageCacheService
     /// </summary>
     private string GetImageKey(string path, int? desiredWidth)
     {
-        path = new Uri(path).AbsolutePath;
+        path = Uri.TryCreate(path, UriKind.Absolute, out var uri) ? uri.AbsolutePath : path;
         var key = desiredWidth.HasValue ? $"{path}_{desiredWidth}" : path;
         var keyBytes = Encoding.ASCII.GetBytes(key);
         return $"{ComputeMD5Hash(keyBytes)}.png";
