@@ -30,6 +30,7 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer.Win7
 		/// An application registered name. This is how the application is identified in the registry.
 		/// </param>
 		/// <returns>HRESULT code.</returns>
+		[PreserveSig]
 		HResult LaunchAdvancedAssociationUI([MarshalAs(UnmanagedType.LPWStr)] string pszAppRegistryName);
 	}
 
