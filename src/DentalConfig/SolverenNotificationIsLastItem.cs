@@ -18,10 +18,8 @@ namespace DentalConfig
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            int groupCount = (int)values[2];
-
             // Ensure the converter has 3 values and the group count exists.
-            if (values != null && values.Length == 3 && groupCount > 0)
+            if (values != null && values.Length == 3 && values[2] is int groupCount && groupCount > 0)
             {
                 // Get the first value - the itemscontrol.
                 ItemsControl? itemsControl = values[0] as ItemsControl;
