@@ -56,7 +56,8 @@ namespace DentalConfig
             }
 
             // Value is set before the range, so the slider may coerce it against the previous
-            // Minimum and Maximum.
+            // Minimum and Maximum. The handler is detached meanwhile, so this does not reach it.
+            this.SolverenSlider.ValueChanged -= this.SolverenSlider_ValueChanged;
             this.SolverenSlider.Value = Value;
             this.SolverenSlider.Maximum = MaxValue;
             this.SolverenSlider.Minimum = MinValue;
@@ -83,10 +84,12 @@ namespace DentalConfig
             if (ValueChangedHandler != null)
             {
                 this.SolverenSlider.IsEnabled = true;
-                // Removing before adding keeps one subscription across repeated updates.
-                this.SolverenSlider.ValueChanged -= this.SolverenSlider_ValueChanged;
-                this.SolverenSlider.ValueChanged += this.SolverenSlider_ValueChanged;
                 this.ValueChangedHandler = ValueChangedHandler;
+            }
+            // Removing above before adding here keeps one subscription across repeated updates.
+            if (this.ValueChangedHandler != null)
+            {
+                this.SolverenSlider.ValueChanged += this.SolverenSlider_ValueChanged;
             }
             if (Parent == null)
             {
@@ -105,7 +108,14 @@ namespace DentalConfig
             this.Position = Position;
             this.UpdatePosition();
 
-            // Restarting the timer gives the popup a full display period after each update.
+            // Restarting the timer gives the popup a full display period after each update; a
+            // running fade is cancelled as well.
+            if (FadeOutBoard != null)
+            {
+                FadeOutBoard.Completed -= this.storyBoard_Completed;
+                FadeOutBoard.Stop();
+                FadeOutBoard = null;
+            }
             Timer.Stop();
             Timer.Start();
 
@@ -144,6 +154,10 @@ namespace DentalConfig
 
         private void storyBoard_Completed(object sender, EventArgs e)
         {
+            if (this.Owner != null)
+            {
+                this.Owner.LocationChanged -= this.win_LocationChanged;
+            }
             this.Close();
         }
 
