@@ -48,6 +48,8 @@ namespace DentalConfig
                 SolverenSliderValueNameLabel.Visibility = Visibility.Visible;
             }
 
+            // Detached while the new settings are applied, so they do not reach the handler.
+            SolverenSlider.ValueChanged -= SolverenSlider_ValueChanged;
             SolverenSlider.Value = Value;
             SolverenSlider.Maximum = MaxValue;
             SolverenSlider.Minimum = MinValue;
@@ -71,14 +73,16 @@ namespace DentalConfig
             SolverenSliderValueLabel.GetBindingExpression(Label.ContentProperty).UpdateTarget();
 
             // The slider stays disabled, as the XAML sets it, unless a handler is given. A null
-            // handler on a later call keeps the earlier handler. Removing before adding keeps
-            // exactly one subscription across repeated calls.
+            // handler on a later call keeps the earlier handler. Removing above before adding here
+            // keeps exactly one subscription across repeated calls.
             if (ValueChangedHandler != null)
             {
                 SolverenSlider.IsEnabled = true;
-                SolverenSlider.ValueChanged -= SolverenSlider_ValueChanged;
-                SolverenSlider.ValueChanged += SolverenSlider_ValueChanged;
                 this.ValueChangedHandler = ValueChangedHandler;
+            }
+            if (this.ValueChangedHandler != null)
+            {
+                SolverenSlider.ValueChanged += SolverenSlider_ValueChanged;
             }
             if (Parent is null)
             {
@@ -98,6 +102,13 @@ namespace DentalConfig
             // Does nothing until an owner is set. After that the owner's LocationChanged keeps the
             // window in place.
             UpdatePosition();
+            // A running fade is cancelled as well, so the reused window stays open.
+            if (FadeOutBoard != null)
+            {
+                ((Timeline)FadeOutBoard).Completed -= storyBoard_Completed;
+                FadeOutBoard.Stop();
+                FadeOutBoard = null;
+            }
             // Stopping first makes the pause start over from its full length.
             Timer.Stop();
             Timer.Start();
@@ -136,6 +147,10 @@ namespace DentalConfig
 
         private void storyBoard_Completed(object sender, EventArgs e)
         {
+            if (Owner != null)
+            {
+                Owner.LocationChanged -= win_LocationChanged;
+            }
             Close();
         }
 
