@@ -89,7 +89,7 @@ namespace DentalConfig
               // divisor stays 96 and a window at 144 dpi gives 1.5.
               if (Application.Current.MainWindow != null && (source = PresentationSource.FromVisual(Application.Current.MainWindow)) != null)
               {
-                defaultDpi *= source.CompositionTarget.TransformFromDevice.M11;
+                defaultDpi /= source.CompositionTarget.TransformFromDevice.M11;
               }
               else
               {
