@@ -106,7 +106,7 @@ namespace DentalConfig
                             // The base is 96 scaled by the main window's device transform. Without
                             // a presented main window, the virtual screen DPI is used instead. An
                             // effective X of 144 against a base of 96 yields 1.5.
-                            _baseDPI = _baseDPI * ps.CompositionTarget.TransformFromDevice.M11;
+                            _baseDPI = _baseDPI / ps.CompositionTarget.TransformFromDevice.M11;
                         }
                         else
                         {
@@ -265,7 +265,7 @@ namespace DentalConfig
                 }
                 finally
                 {
-                    ReleaseDC(IntPtr.Zero, hdcScreen);
+                    ReleaseDC(hwnd, hdcScreen);
                 }
             }
             else
