@@ -35,9 +35,9 @@ namespace DentalConfig
                 if(newWord != vKeyword)
                 {
                     changed++;
-                    // Throws ArgumentException when the input list holds the same changed keyword
-                    // twice.
-                    changedKeywords.Add(vKeyword, newWord);
+                    // A changed keyword that appears more than once in the input list keeps one
+                    // entry.
+                    changedKeywords[vKeyword] = newWord;
                 }
             }
             keywords = filtered.ToList();
@@ -60,10 +60,10 @@ namespace DentalConfig
             foreach (string str in strings)
             {
                 int repeatAlreadyOverappingCount = 0;
-                for (int i = fullString.Length - 1; i >= 0; i--)
+                for (int i = fullString.Length; i >= 0; i--)
                 {
-                    // Checks prefixes of the built text from longest to shortest. The full text
-                    // itself is never checked, because i starts at Length-1.
+                    // Checks prefixes of the built text from longest to shortest, starting with
+                    // the full text itself.
                     if (str.ToLowerInvariant().StartsWith(fullString.ToString(0, i).ToLowerInvariant()))
                     {
                         repeatAlreadyOverappingCount = i;
