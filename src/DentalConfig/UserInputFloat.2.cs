@@ -96,7 +96,8 @@ namespace DentalConfig
         public static double Parse(string str, double defaultValue)
         {
             double num = defaultValue;
-            UserInputFloat.TryParse(str, ref num);
+            if (!UserInputFloat.TryParse(str, ref num))
+                num = defaultValue;
             return num;
         }
 
