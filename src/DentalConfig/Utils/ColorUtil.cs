@@ -382,7 +382,7 @@ namespace DentalConfig.Utils
 				}
 			}
 
-			return System.Windows.Media.Color.FromArgb (255, (byte)Math.Round (r * 255.0), (byte)Math.Round (g * 255.0), (byte)Math.Round (b * 255.0));
+			return System.Windows.Media.Color.FromArgb ((byte)Math.Round (alpha * 255.0), (byte)Math.Round (r * 255.0), (byte)Math.Round (g * 255.0), (byte)Math.Round (b * 255.0));
 		}
 
 		private static double GetRGBColorChannel (double min, double max, double hue)
