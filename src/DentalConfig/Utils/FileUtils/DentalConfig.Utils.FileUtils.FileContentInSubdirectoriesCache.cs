@@ -49,7 +49,7 @@ public class FileContentInSubdirectoriesCache : FileContentInSubdirectoriesCache
             var oldDir = cache.Directories.FirstOrDefault(dc => dc.FullName == subdirectoryPath);
             var directoryRequestedCacheEntry = new FileContentInSubdirectoriesCacheDirectoryEntry(subdirectoryPath, false, fileExtensionsForCache, DirectoryDepth, fileOrDirectorySelector);
 
-            if (oldDir != null && directoryRequestedCacheEntry.DidDirectoryOrFileTimesChange(oldDir))
+            if (oldDir == null || directoryRequestedCacheEntry.DidDirectoryOrFileTimesChange(oldDir))
             {
                 TotalCachingWatch.Stop();
                 Trace.WriteLine("FileContentInSubdirectoriesCache.CheckCacheIntegrityOfSubfolderFoundInvalidOldCache(DirectoryName=" + subdirectoryPath + ", FullCacheFileName=" + fullCacheFileName + ", FileExtensionsForCache=" + (fileExtensionsForCache != null ? string.Join(";", fileExtensionsForCache) : "") + ", DirectoryDepth=" + DirectoryDepth.ToString() + ", " + TotalCachingWatch.ElapsedMilliseconds.ToString() + "ms )");
