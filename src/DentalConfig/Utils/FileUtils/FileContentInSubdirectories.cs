@@ -238,7 +238,7 @@ namespace DentalConfig.Utils.FileUtils
             {
                 // Children are compared by position, so the same entries in a different
                 // enumeration order count as changed.
-                if (otherEntry_.Directories.Count != this.Directories.Count) return true;
+                if (otherEntry_.Directories == null || otherEntry_.Directories.Count != this.Directories.Count) return true;
 
                 for (int i = 0; i < Directories.Count; i++)
                 {
@@ -249,7 +249,7 @@ namespace DentalConfig.Utils.FileUtils
             //Check child files
             if (this.Files != null)
             {
-                if (otherEntry_.Files.Count != this.Files.Count) return true;
+                if (otherEntry_.Files == null || otherEntry_.Files.Count != this.Files.Count) return true;
 
                 for (int i = 0; i < Files.Count; i++)
                 {
@@ -262,14 +262,14 @@ namespace DentalConfig.Utils.FileUtils
 
         protected internal override void LoadContentNow()
         {
-            // Files and Directories are null when the don't-look flags were set, so this throws
-            // then.
-            foreach (var file in Files)
+            // Files and Directories are null when the don't-look flags were set; a null list is
+            // skipped then.
+            foreach (var file in Files ?? Enumerable.Empty<FileContentInSubdirectoriesCacheFileEntry>())
             {
                 file.LoadContentNow();
             }
 
-            foreach (var directory in Directories)
+            foreach (var directory in Directories ?? Enumerable.Empty<FileContentInSubdirectoriesCacheDirectoryEntry>())
             {
                 directory.LoadContentNow();
             }
