@@ -60,7 +60,7 @@ namespace DentalConfig.Utils.FileUtils
                 }
                 var oldDirectoryEntry = ResultPrefetchedContent.Directories.FirstOrDefault(dc => dc.FullName == subdirectoryPath);
                 FileContentInSubdirectoriesCacheDirectoryEntry currentDirectoryEntry = new FileContentInSubdirectoriesCacheDirectoryEntry(subdirectoryPath, false, fileExtensionsForCache, DirectoryDepth, new HashSet<string>(), fileOrDirectorySelector, null, false, false, null, 0, expectImagesToBeCachedInResizedFormat, null);
-                if (((oldDirectoryEntry != null) && (currentDirectoryEntry.DidDirectoryOrFileTimesChange(oldDirectoryEntry))))
+                if (((oldDirectoryEntry == null) || (currentDirectoryEntry.DidDirectoryOrFileTimesChange(oldDirectoryEntry))))
                 {
                     w.Stop();
                     System.Diagnostics.Trace.WriteLine("FileContentInSubdirectoriesCache.CheckCacheIntegrityOfSubfolderFoundInvalidOldCache(DirectoryName=" + subdirectoryPath + ", FullCacheFileName=" + fullCacheFileName + ", FileExtensionsForCache=" + (fileExtensionsForCache != null ? string.Join(";", fileExtensionsForCache) : "") + ", DirectoryDepth=" + DirectoryDepth.ToString() + ", " + w.ElapsedMilliseconds.ToString() + "ms )");
