@@ -408,7 +408,7 @@ namespace DentalConfig.Utils.FileUtils
             // order. A null list on this side skips that check.
             if (this.Directories != null)
             {
-                if (otherDir.Directories.Count != this.Directories.Count)
+                if (otherDir.Directories == null || otherDir.Directories.Count != this.Directories.Count)
                 {
                     return true;
                 }
@@ -422,7 +422,7 @@ namespace DentalConfig.Utils.FileUtils
             }
             if (this.Files != null)
             {
-                if (otherDir.Files.Count != this.Files.Count)
+                if (otherDir.Files == null || otherDir.Files.Count != this.Files.Count)
                 {
                     return true;
                 }
@@ -641,6 +641,11 @@ namespace DentalConfig.Utils.FileUtils
             foreach (var cd in Files)
             {
                 cd.LoadContentNow();
+            }
+
+            if (this.Directories == null)
+            {
+                return;
             }
 
             int nDirectoriesTotal = this.Directories.Count;
