@@ -74,6 +74,12 @@ namespace DentalConfig.Utils.Threading
         /// </summary>
         public static void ReleaseMutex(ref Mutex mutex)
         {
+            if (mutex != null)
+            {
+                // Throws when this thread does not own the mutex, e.g. after a timed-out wait.
+                try { mutex.ReleaseMutex(); }
+                catch (ApplicationException) { }
+            }
             mutex?.Dispose();
             mutex = null;
         }
