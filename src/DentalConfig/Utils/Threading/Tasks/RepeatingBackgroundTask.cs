@@ -165,7 +165,10 @@ public abstract class RepeatingBackgroundTask : IDisposable
                     await StopAsync();
                     this.Start(dueTime, interval);
                     // Publishes Running right away instead of waiting for RunTimerAsync to do it.
-                    Interlocked.Exchange(ref _taskExecutionStatus, TaskExecutionStatus.Running);
+                    int restartedStatus = Interlocked.CompareExchange(ref _taskExecutionStatus, TaskExecutionStatus.Running, TaskExecutionStatus.Starting);
+                    // If another stop got in between, Start had nothing to do; go round again.
+                    if (restartedStatus != TaskExecutionStatus.Starting && restartedStatus != TaskExecutionStatus.Running)
+                        currentExecutionStatus = TaskExecutionStatus.Stopping;
                 }
 
                 // If the timer isn't currently running, start it with the new settings/schedule - will leave it in the "Running" state
@@ -233,8 +236,8 @@ public abstract class RepeatingBackgroundTask : IDisposable
                 } while (!cancellationToken.IsCancellationRequested);
             }
         }
-        catch (TaskCanceledException) { }    // Swallow any task cancelled exceptions,
-        catch (OperationCanceledException) { } // Swallow operation cancelled,
+        catch (TaskCanceledException) when (cancellationToken.IsCancellationRequested) { }    // Swallow any task cancelled exceptions,
+        catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested) { } // Swallow operation cancelled,
         catch (Exception)
         {
             // publish Idle state
