@@ -92,9 +92,9 @@ namespace DentalConfig.Utils
                     }
                     
                     
-                    // The loop falls back to the first screen. If several working areas span left,
-                    // the last one in X-then-Y order wins, and top is checked only against that
-                    // screen. Both edges count as inside.
+                    // The loop falls back to the first screen. A working area that spans both left
+                    // and top means the position is inside; otherwise top is checked against the
+                    // last area spanning left in X-then-Y order. Both edges count as inside.
                     var currentScreen = sortedScreens[0];
                     foreach (var screen in sortedScreens)
                     {
@@ -104,6 +104,10 @@ namespace DentalConfig.Utils
                             if(left<= screen.WorkingArea.Right)
                             {
                                 currentScreen = screen;
+                                if (top >= screen.WorkingArea.Top && top <= screen.WorkingArea.Bottom)
+                                {
+                                    return true;
+                                }
                             }
                         }
                     }
