@@ -73,7 +73,7 @@ namespace DentalConfig.Utils {
 				// FileMode.Create truncates an existing file before anything is written.
 				using (System.IO.FileStream xmlStream = new System.IO.FileStream(xmlFile, FileMode.Create, FileAccess.Write))
 				{
-					SerializeToXml(xmlStream, o);
+					return SerializeToXml(xmlStream, o);
 				}
 			}
 			catch (Exception e)
@@ -200,7 +200,7 @@ namespace DentalConfig.Utils {
 			foreach (PropertyInfo prop in props)
 			{
 				// The setter is called only for string values, so it never receives another type.
-				PurifyMemberForXML(prop, prop.GetValue(obj), prop.PropertyType, (newString) => prop.SetValue(obj, newString), assemblyQualifiedNameFilters);
+				PurifyMemberForXML(prop, prop.GetValue(obj), prop.PropertyType, (newString) => { if (prop.CanWrite) { prop.SetValue(obj, newString); } }, assemblyQualifiedNameFilters);
 			}
 
 			FieldInfo[] fields = objType.GetFields(BindingFlags.Public | BindingFlags.Instance);
@@ -233,7 +233,7 @@ namespace DentalConfig.Utils {
 						&& itemType.IsClass
 						&& assemblyQualifiedNameFilters.Any(filter => itemType.AssemblyQualifiedName.Contains(filter)))
 					{
-						PurifyObjectForXML(list[i]);
+						PurifyObjectForXML(list[i], assemblyQualifiedNameFilters);
 					}
 				}
 
@@ -244,7 +244,7 @@ namespace DentalConfig.Utils {
 				&& memberType.IsClass
 				&& assemblyQualifiedNameFilters.Any(filter => memberType.AssemblyQualifiedName.Contains(filter)))
 			{
-				PurifyObjectForXML(memberValue);
+				PurifyObjectForXML(memberValue, assemblyQualifiedNameFilters);
 				return;
 			}
 
