@@ -336,10 +336,11 @@ namespace DentalConfig
                             var headerItemsControl = (t as HeaderedItemsControl);
                             if (headerItemsControl.Header is string)
                             {
-                                // Item headers are replaced with whatever the table returns, so a
-                                // missing entry leaves whatever null or fallback the table gives.
-                                // Unlike other places, there is no null check here.
-                                headerItemsControl.Header = DentalConfig.ConfigBase.Translation[headerItemsControl.Header as string];
+                                // Item headers are replaced with the text the table returns, and
+                                // a missing entry keeps the original header.
+                                string translatedHeader = DentalConfig.ConfigBase.Translation[headerItemsControl.Header as string];
+                                if (translatedHeader != null)
+                                    headerItemsControl.Header = translatedHeader;
                             }
                             Walk(headerItemsControl.Header as DependencyObject, done);
                         }
@@ -380,7 +381,9 @@ namespace DentalConfig
                                 if (forceTranslate || (b == null && tb.DataContext == null))
                                 {
                                     string key = tb.Text;
-                                    tb.Text = DentalConfig.ConfigBase.Translation[key];
+                                    string translatedText = DentalConfig.ConfigBase.Translation[key];
+                                    if (translatedText != null)
+                                        tb.Text = translatedText;
                                 }
                             }
                         }
@@ -398,7 +401,9 @@ namespace DentalConfig
                                 }
                                 else if (fe.ToolTip is string)
                                 {
-                                    fe.ToolTip = DentalConfig.ConfigBase.Translation[fe.ToolTip as string];
+                                    string translatedToolTip = DentalConfig.ConfigBase.Translation[fe.ToolTip as string];
+                                    if (translatedToolTip != null)
+                                        fe.ToolTip = translatedToolTip;
                                 }
                             }
                         }
@@ -409,9 +414,9 @@ namespace DentalConfig
 
                             if (tbc.Items != null && tbc.Items.Count > 0)
                             {
-                                foreach (DependencyObject tabItem in tbc.Items)
+                                foreach (var tabItem in tbc.Items)
                                 {
-                                    Walk(tabItem, done);
+                                    Walk(tabItem as DependencyObject, done);
                                     var ti = tabItem as TabItem;
                                     if (ti != null)
                                     {
