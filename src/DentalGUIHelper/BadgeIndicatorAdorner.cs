@@ -32,6 +32,9 @@ namespace DentalGUIHelper
         private const Double BADGE_MARGIN_HALFSIZE = BADGE_MARGIN / 2;
         private const Double BADGE_COUNT_FONTSIZE = 12d;
 
+        // True while a constructor writes the default brushes, so the change callback does not reattach.
+        private static bool isApplyingDefaultBrushes;
+
         public BadgeIndicatorAdorner(UIElement host) : base(host)
         {
             // Clicks and mouse-over pass through the badge to the control underneath.
@@ -45,6 +48,9 @@ namespace DentalGUIHelper
 
             // The default brushes are written onto the adorned element, so only the first badge
             // built for it looks them up. A brush set by the caller is kept.
+            isApplyingDefaultBrushes = true;
+            try
+            {
             if (GetBadgeBackground(AdornedElement) == null)
             {
                 // Red is used when the resource key cannot be found.
@@ -54,6 +60,11 @@ namespace DentalGUIHelper
             if (GetBadgeForeground(AdornedElement) == null)
             {
                 SetBadgeForeground(AdornedElement, GetResourceBrush(TryFindResource("SolverenNotificationBadgeForegroundBrush") as Brush, Brushes.White));
+            }
+            }
+            finally
+            {
+                isApplyingDefaultBrushes = false;
             }
         }
 
@@ -111,7 +122,7 @@ namespace DentalGUIHelper
         private static void BadgeIndicatorAdornerOnPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // We have to reattach the adorner to force update the adorner layer and it to redraw the adornment
-            if (d is FrameworkElement fe && GetActive(d))
+            if (!isApplyingDefaultBrushes && d is FrameworkElement fe && GetActive(d))
             {
                 // Remove any existing badge indicators and then add the fresh one
                 RemoveBadgeIndicator(fe);
@@ -301,7 +312,7 @@ namespace DentalGUIHelper
                 }
             }
             // Extra length detection fail-safe for the limited "99+" content
-            else if (GetBadgeContent(AdornedElement).Contains("+"))
+            else if ((GetBadgeContent(AdornedElement) ?? "").Contains("+"))
             {
                 ellipseSizeWidth += (3 * 4 + 1);
                 radiusX = ellipseSizeWidth / 4;
@@ -316,7 +327,7 @@ namespace DentalGUIHelper
 
             /** Count numberText **/
             drawingContext.DrawText(new FormattedText(
-            GetBadgeContent(AdornedElement),
+            GetBadgeContent(AdornedElement) ?? "",
             System.Globalization.CultureInfo.CurrentCulture,
             FlowDirection.LeftToRight,
             new Typeface(SystemFonts.CaptionFontFamily, SystemFonts.CaptionFontStyle, SystemFonts.CaptionFontWeight, FontStretches.UltraExpanded),
