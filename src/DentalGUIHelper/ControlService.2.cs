@@ -25,7 +25,7 @@ public class ControlService : DependencyObject
     public static readonly DependencyProperty LastMouseDownPositionProperty = DependencyProperty.RegisterAttached("LastMouseDownPosition",
                                                                                                                    typeof(Point),
                                                                                                                    typeof(ControlService),
-                                                                                                                   new UIPropertyMetadata(null));
+                                                                                                                   new UIPropertyMetadata(default(Point)));
     public static Point GetLastMouseDownPosition(DependencyObject obj) => (Point)obj.GetValue(LastMouseDownPositionProperty);
     public static void SetLastMouseDownPosition(DependencyObject obj, Point value) => obj.SetValue(LastMouseDownPositionProperty, value);
 
