@@ -72,6 +72,8 @@ namespace DentalGUIHelper
 					// reference is dropped.
 					if (popup.OverlayAsPopupWindow is not null)
 					{
+						popup.OverlayAsPopupWindow.CanClose = true;
+						popup.OverlayAsPopupWindow.Close();
 						var content = popup.OverlayAsPopupWindow.Content as UIElement;
 						popup.OverlayAsPopupWindow.Content = null;
 						popup.Child = content;
@@ -183,6 +185,8 @@ namespace DentalGUIHelper
 			if (popup.IsOpen)
 			{
 				var target = GetActualTarget(popup.PlacementTarget, popup.OverlayAsPopupMode);
+				if (target is null)
+				{ return; }
 				var contentControl = popup.Child as DarkOverlayContentControl;
 
 				// The wrapper is sized to the target's ActualWidth and ActualHeight so its
