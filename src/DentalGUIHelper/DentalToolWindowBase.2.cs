@@ -324,8 +324,8 @@ namespace DentalGUIHelper
                 MaximizeBehavior.Attach(this);
 
             Button buttonRestore = Template.FindName(PART_Restore, this) as Button;
-            Button buttonMaximize = Template.FindName("PART_Max", this) as Button;
-            Button buttonMinimize = Template.FindName("PART_Min", this) as Button;
+            Button buttonMaximize = Template.FindName(PART_Maximize, this) as Button;
+            Button buttonMinimize = Template.FindName(PART_Minimize, this) as Button;
 
             bool minimizeButton = ConfigBase.ApplicationSettings.ResizableWindowsHaveMinimizeButtons;
             bool maximizeButton = ConfigBase.ApplicationSettings.ResizableWindowsHaveMaximizeButtons;
@@ -438,7 +438,13 @@ namespace DentalGUIHelper
             IDentalToolWindowDialogResult m = sender as IDentalToolWindowDialogResult;
             if (m != null)
             {
-                DialogResult = m.DialogResult;
+                try
+                {
+                    DialogResult = m.DialogResult;
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
             Close();
         }
