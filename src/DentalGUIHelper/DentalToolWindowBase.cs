@@ -455,8 +455,8 @@ namespace DentalGUIHelper
             }
 
             Button restoreButton = Template.FindName(PART_Restore, this) as Button;
-            Button maximizeButton = Template.FindName("PART_Max", this) as Button;
-            Button minimizeButton = Template.FindName("PART_Min", this) as Button;
+            Button maximizeButton = Template.FindName(PART_Maximize, this) as Button;
+            Button minimizeButton = Template.FindName(PART_Minimize, this) as Button;
 
 
             bool resizeWindowHasMinimizedButton = ConfigBase.ApplicationSettings.ResizableWindowsHaveMinimizeButtons;
@@ -743,7 +743,13 @@ namespace DentalGUIHelper
             {
                 // WPF allows setting DialogResult only on a window shown with ShowDialog and
                 // throws otherwise. For a modal window, setting it also closes the window.
-                DialogResult = result.DialogResult;
+                try
+                {
+                    DialogResult = result.DialogResult;
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
             this.Close();
         }
