@@ -58,8 +58,11 @@ public class DockableWindow : PositionRememberingWindow, IDisposable, IAsyncDisp
         {
             this.Owner = owner;
 
-            // Subscribes again although the Owner setter already subscribed, so each owner event
-            // reaches its handler twice.
+            // The Owner setter already subscribed, so the handlers are removed first and each
+            // owner event reaches its handler once.
+            Owner.LocationChanged -= Owner_LocationChanged;
+            Owner.StateChanged -= Owner_StateChanged;
+            Owner.SizeChanged -= Owner_SizeChanged;
             Owner.LocationChanged += Owner_LocationChanged;
             Owner.StateChanged += Owner_StateChanged;
             Owner.SizeChanged += Owner_SizeChanged;
