@@ -141,6 +141,14 @@ namespace DentalGUIHelper
             // visibility.
             if (ownerWindow == null || TargetWindow == null || AllowAllDirections)
                 return;
+            sizeGripTopLeft.Visibility = Visibility.Visible;
+            sizeGripTop.Visibility = Visibility.Visible;
+            sizeGripTopRight.Visibility = Visibility.Visible;
+            sizeGripLeft.Visibility = Visibility.Visible;
+            sizeGripRight.Visibility = Visibility.Visible;
+            sizeGripBottomLeft.Visibility = Visibility.Visible;
+            sizeGripBottom.Visibility = Visibility.Visible;
+            sizeGripBottomRight.Visibility = Visibility.Visible;
             // A side is hidden together with its two corners when the owner edge lies beyond the
             // target edge plus the grip thickness, e.g. owner Left 100, target Left 90, thickness
             // 5: 100 > 95 hides the left grips.
