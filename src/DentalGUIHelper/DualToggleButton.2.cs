@@ -245,9 +245,13 @@ namespace DentalGUIHelper
                     Path = new PropertyPath("IsThreeState")
                 };
 
-                // Replaces any binding or local value already on LeftIsThreeState, so a user of
-                // the control can only set it, not bind it.
+                // Replaces any binding already on LeftIsThreeState, so a user of the control can
+                // only set it, not bind it; a value set earlier is carried over.
+                bool leftThreeState = LeftIsThreeState;
                 SetBinding(LeftIsThreeStateProperty, b);
+                LeftIsThreeState = leftThreeState;
+                if (l.IsChecked != LeftIsChecked)
+                    l.IsChecked = LeftIsChecked;
 
                 // This registers the event handler with the button 
                 l.Checked -= RaiseLeftChecked;
@@ -271,7 +275,11 @@ namespace DentalGUIHelper
 
                 // Same one-way-to-source link for the right half, overwriting the right button's
                 // IsThreeState.
+                bool rightThreeState = RightIsThreeState;
                 SetBinding(RightIsThreeStateProperty, b);
+                RightIsThreeState = rightThreeState;
+                if (r.IsChecked != RightIsChecked)
+                    r.IsChecked = RightIsChecked;
 
                 // This registers the event handler with the button 
                 r.Checked -= RaiseRightChecked;
