@@ -289,7 +289,9 @@ public class DualToggleButton : DualButton
 		{
 			// OneWayToSource makes LeftIsThreeState the driver. Its value is written into the
 			// button's IsThreeState, and changes made directly on the button do not flow back.
-			// SetBinding replaces any local value already set on LeftIsThreeState.
+			// SetBinding replaces any local value already set on LeftIsThreeState, so that value
+			// is read first and set again through the binding.
+			var leftThreeState = LeftIsThreeState;
 			var bindingL = new Binding(nameof(ToggleButton.IsThreeState))
 			{
 				Source = leftToggleButton,
@@ -297,6 +299,8 @@ public class DualToggleButton : DualButton
 			};
 
 			SetBinding(LeftIsThreeStateProperty, bindingL);
+			SetCurrentValue(LeftIsThreeStateProperty, leftThreeState);
+			leftToggleButton.IsChecked = LeftIsChecked;
 			// Removing before adding keeps a single subscription when the template is applied
 			// again and the same ToggleButton instance comes back.
 			leftToggleButton.Checked -= RaiseLeftChecked;
@@ -309,6 +313,7 @@ public class DualToggleButton : DualButton
 
 		if (RightButton is ToggleButton rightToggleButton)
 		{
+			var rightThreeState = RightIsThreeState;
 			var bindingR = new Binding(nameof(ToggleButton.IsThreeState))
 			{
 				Source = rightToggleButton,
@@ -317,6 +322,8 @@ public class DualToggleButton : DualButton
 			// Same binding direction as the left part: RightIsThreeState feeds the button's
 			// IsThreeState.
 			SetBinding(RightIsThreeStateProperty, bindingR);
+			SetCurrentValue(RightIsThreeStateProperty, rightThreeState);
+			rightToggleButton.IsChecked = RightIsChecked;
 			// Removing before adding prevents duplicate handlers on a reapplied template.
 			rightToggleButton.Checked -= RaiseRightChecked;
 			rightToggleButton.Checked += RaiseRightChecked;
