@@ -13,7 +13,7 @@ namespace DentalGUIHelper{
 			}
 			// Scales each child to its share of the width, e.g. 300 available with desired widths
 			// 50 and 100 gives a multiplier of 2 and widths 100 and 200.
-			double multiplier=availableSize.Width/sum;
+			double multiplier=sum==0?0:availableSize.Width/sum;
 			double maxHeight=0;
 			foreach(UIElement child in Children){
 				// Measuring again replaces DesiredSize, so ArrangeOverride places children at
