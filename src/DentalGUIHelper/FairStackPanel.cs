@@ -21,7 +21,7 @@ public class FairStackPanel : Panel
         }
 
         // calculate length change factor from total desired length
-        var factor = availableSize.Width / total;
+        var factor = total > 0 ? availableSize.Width / total : 1.0;
 
         // measure again with scaled length
         var height = 0.0;
