@@ -963,7 +963,7 @@ namespace DentalGUIHelper
             {
                 // Without a container value, the cached or stored favorite state for the
                 // identifier decides.
-                isFavorite = GetItemIsFavorite(GetFavoriteGroupName(parentItemsControl), itemObjectIdentifier);
+                isFavorite = GetItemIsFavorite(GetFavoriteGroupName(parentItemsControl), itemObjectContainer != null ? itemObjectIdentifier : GetItemIdentifier(obj, GetItemIdentifierPropertyName(parentItemsControl)) ?? itemObjectIdentifier);
             }
 
             // always show selected item - ignoring the setting (regardless of whether custom containers are used or not)
@@ -1229,8 +1229,11 @@ namespace DentalGUIHelper
                   }
 
                   // Load settings from XML and set properties
-                  SetShowFavoritesOnly(parentItemsControl, GetXmlGroupShowFavoritesOnly(newValue));
-                  SetShowFavoritesFirst(parentItemsControl, GetXmlGroupShowFavoritesFirst(newValue));
+                  if (newValue != null)
+                  {
+                      SetShowFavoritesOnly(parentItemsControl, GetXmlGroupShowFavoritesOnly(newValue));
+                      SetShowFavoritesFirst(parentItemsControl, GetXmlGroupShowFavoritesFirst(newValue));
+                  }
 
                   // If ItemsControl is a ComboBox, its items might not be generated yet at this point.
                   ComboBox parentComboBox = parentItemsControl as ComboBox;
@@ -1346,7 +1349,7 @@ namespace DentalGUIHelper
 
         private static void SetupComboBoxContainerGeneratorStatusChangedHandler(ComboBox parentComboBox)
         {
-            FavoritesAttachedPropertiesWrapper attachedPropertiesWrapper = GetAttachedPropertiesWrapper(parentComboBox);
+            FavoritesAttachedPropertiesWrapper attachedPropertiesWrapper = GetOrInitializeAttachedPropertiesWrapper(parentComboBox);
             // The status handler is created once per ComboBox, and the remove-then-add below keeps
             // a single subscription.
             if (attachedPropertiesWrapper.ComboBoxContainerGeneratorStatusChangedHandler == null)
