@@ -77,12 +77,13 @@ namespace DentalGUIHelper
                 currentWidth += child.DesiredSize.Width;
             }
             maxWidth = System.Math.Max(maxWidth, currentWidth);
-            // The base result is used only when there are no children. The base call measures the
-            // children again with the available size.
-            var result = base.MeasureOverride(availableSize);
-
+            // The base result is used only when there are no children, so the base call never
+            // measures the children again with the available size.
             if (Children.Count == 0)
+            {
+                var result = base.MeasureOverride(availableSize);
                 return result;
+            }
 
             // Width is the widest row and height is the sum of the row heights, e.g. rows 20 and
             // 30 high give a height of 50.
