@@ -87,7 +87,7 @@ public class FixColumnWrapPanel : WrapPanel
         // rows 100×20 and 80×30 give 100×50.
         actualWidth = Math.Max(actualWidth, rowWidth);
         // The base result is returned only when there are no children.
-        Size resultSize = base.MeasureOverride(availableSize);
+        Size resultSize = Children.Count == 0 ? base.MeasureOverride(availableSize) : new Size();
 
         return Children.Count == 0 ? resultSize : new Size(actualWidth, point.Y + rowHeight);
     }
