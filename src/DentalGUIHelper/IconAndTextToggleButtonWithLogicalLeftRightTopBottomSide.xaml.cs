@@ -68,6 +68,8 @@ public class IconAndTextToggleButtonWithLogicalLeftRightTopBottomSide : IconAndT
 	Rectangle rectTopRight = new Rectangle();
 	Rectangle rectBottomRight = new Rectangle();
 	private bool _showMouseCurosrButtonSide = true;
+	AdornerContentPresenter objecttl, objectbl, objecttr, objectbr;
+	AdornerLayer addedAdornerLayer;
 	public IconAndTextToggleButtonWithLogicalLeftRightTopBottomSide() {
 		InitRectangle(rectTopLeft);
 		InitRectangle(rectBottomLeft);
@@ -259,22 +261,31 @@ public class IconAndTextToggleButtonWithLogicalLeftRightTopBottomSide : IconAndT
 	}
 	private void IconAndTextToggleButtonWithLogicalLeftRightTopBottomSide_Unloaded(object sender, RoutedEventArgs e) {
 		ResetToInitialState();
+		if (addedAdornerLayer != null) {
+			addedAdornerLayer.Remove(objecttl);
+			addedAdornerLayer.Remove(objectbl);
+			addedAdornerLayer.Remove(objecttr);
+			addedAdornerLayer.Remove(objectbr);
+			addedAdornerLayer = null;
+		}
 	}
 	private void IconAndTextToggleButtonWithLogicalLeftRightTopBottomSide_Loaded(object sender, RoutedEventArgs e) {
 		AdornerLayer myAdornerLayer = AdornerLayer.GetAdornerLayer(this);
 
-		if (myAdornerLayer != null) {
-			var objecttl = new AdornerContentPresenter(this, rectTopLeft);
+		if (myAdornerLayer != null && addedAdornerLayer == null) {
+			if (objecttl == null) objecttl = new AdornerContentPresenter(this, rectTopLeft);
 			myAdornerLayer.Add(objecttl);
 
-			var objectbl = new AdornerContentPresenter(this, rectBottomLeft);
+			if (objectbl == null) objectbl = new AdornerContentPresenter(this, rectBottomLeft);
 			myAdornerLayer.Add(objectbl);
 
-			var objecttr = new AdornerContentPresenter(this, rectTopRight);
+			if (objecttr == null) objecttr = new AdornerContentPresenter(this, rectTopRight);
 			myAdornerLayer.Add(objecttr);
 
-			var objectbr = new AdornerContentPresenter(this, rectBottomRight);
+			if (objectbr == null) objectbr = new AdornerContentPresenter(this, rectBottomRight);
 			myAdornerLayer.Add(objectbr);
+
+			addedAdornerLayer = myAdornerLayer;
 		}
 	}
 
