@@ -12,9 +12,9 @@ namespace DentalGUIHelper
     /// </summary>
     public class ImageSequenceExtension : MarkupExtension
 	{
-		public double Width { get; set; }
+		public double Width { get; set; } = double.PositiveInfinity;
 
-		public double Height { get; set; }
+		public double Height { get; set; } = double.PositiveInfinity;
 
 		public int? TimePerFrame { get; set; }
 
