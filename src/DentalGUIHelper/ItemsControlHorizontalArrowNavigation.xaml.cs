@@ -327,7 +327,7 @@ namespace DentalGUIHelper
             {
                 BeginTime = ts,
                 Duration = duration2,
-                FillBehavior = FillBehavior.Stop,
+                FillBehavior = FillBehavior.HoldEnd,
                 AccelerationRatio = 0.3,
                 DecelerationRatio = 0.3
             };
