@@ -39,7 +39,7 @@ namespace DentalGUIHelper
         {
             ListBox lb = d as ListBox;
             if (lb == null) return;
-            SetIsSelectable(lb, (bool)e.NewValue);
+            lb.SetCurrentValue(IsSelectableProperty, (bool)e.NewValue);
             // Subscribe only on a real true-to-false change. The -= before += keeps at most one
             // subscription.
             if (!((bool)e.NewValue) && (bool)e.OldValue)
