@@ -448,7 +448,9 @@ namespace DentalGUIHelper
         {
             // Create a dictionary to map each element to its index in list2
             Dictionary<object, int> indexMap = list2.Select((value, index) => new { value, index })
-                                                    .ToDictionary(item => item.value, item => item.index);
+                                                    .Where(item => item.value != null)
+                                                    .GroupBy(item => item.value)
+                                                    .ToDictionary(group => group.Key, group => group.First().index);
 
             // Sort list1 based on the index of its elements in list2
             return list1.OrderBy(item =>
