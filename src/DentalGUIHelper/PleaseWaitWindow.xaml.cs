@@ -430,9 +430,10 @@ public class PleaseWaitWindow : DockableWindow
         if (externalCancelButton != null)
         {
             var p = externalCancelButton.PointToScreen(new Point(0, 0));
+            WPFScreen screen = WPFScreen.GetScreenFrom(Application.Current?.MainWindow);
 
-            Left = p.X;
-            Top = p.Y;
+            Left = p.X / screen.DpiScaleFactor.DpiScaleX;
+            Top = p.Y / screen.DpiScaleFactor.DpiScaleY;
         }
 
         SetPositionRelativeToTheLeftOfAnchorElement();
