@@ -323,6 +323,8 @@ namespace DentalGUIHelper
                                         var topLeft = DentalConfig.Utils.WPFScreen.TopLeftFromNormalizedPosition(new System.Windows.Point(WindowPositionToken.RelativePositionOnScreenX.GetValueOrDefault(0), WindowPositionToken.RelativePositionOnScreenY.GetValueOrDefault(0)), wpfScreen.WindowsFormsScreen.WorkingArea, width, height, true);
                                         WindowPositionToken.Left = (int)topLeft.X;
                                         WindowPositionToken.Top = (int)topLeft.Y;
+                                        WindowPositionToken.Width = width;
+                                        WindowPositionToken.Height = height;
                                     }
                                 }
 
