@@ -99,6 +99,7 @@ namespace DentalGUIHelper
 
                 BizzySpinner.Spin = Spin;
                 BizzySpinner.SpinRate = SpinRate;
+                BizzySpinner.SpinnerSpace = SpinnerSpace;
                 // This runs after Spin is copied across and overwrites it. With the spinner
                 // present, Spin always ends up as the inverse of IsIndeterminate.
                 UpdateState();
