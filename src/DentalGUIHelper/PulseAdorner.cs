@@ -24,6 +24,7 @@ namespace DentalGUIHelper
         private const double DEFAULT_DURATION = 1d;
         private const int DEFAULT_AMOUNT = 3;
         private ScaleTransform ChildScaleTransform { get; set; }
+        private Action _pulseAfterLayout;
 
         private PulseAdorner(UIElement adornedElement) : base(adornedElement)
         {
@@ -63,6 +64,7 @@ namespace DentalGUIHelper
             // Render only once
             AdornedElement.LayoutUpdated -= AdornedElement_LayoutUpdated;
             RenderAdornedElementToChild();
+            _pulseAfterLayout?.Invoke();
         }
 
         private void RenderAdornedElementToChild()
@@ -124,6 +126,20 @@ namespace DentalGUIHelper
             if (durationSeconds <= 0 || pulseAmount <= 0)
             {
                 // Release pulse adorning and set IsPulsing back to false from Animation_Completed
+                Animation_Completed(null, null);
+                return;
+            }
+
+            // Without a snapshot there is nothing to animate: a snapshot still waiting for the
+            // layout starts the pulse once it is taken, otherwise clean up at once.
+            if (ChildScaleTransform == null)
+            {
+                if (_pulseAfterLayout == null && (!AdornedElement.IsMeasureValid || !AdornedElement.IsArrangeValid))
+                {
+                    _pulseAfterLayout = () => Pulse(durationSeconds, pulseAmount);
+                    return;
+                }
+                AdornedElement.LayoutUpdated -= AdornedElement_LayoutUpdated;
                 Animation_Completed(null, null);
                 return;
             }
