@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace DentalGUIHelper
 {
@@ -86,6 +87,11 @@ namespace DentalGUIHelper
 			{
 				_suppressNotification = false;
 				// there is no base.RemoveAll
+			}
+			if (removed.Count > 0)
+			{
+				OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+				OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
 			}
 			if (alwaysEmitResetEvent || removed.Count > 1)
 			{
