@@ -36,7 +36,12 @@ namespace DentalGUIHelper
                 // refresh.
                 if (!ReferenceEquals(_presets, value))
                 {
+                    if (_presets != null)
+                        _presets.CollectionChanged -= Presets_CollectionChanged;
+
                     _presets = value;
+
+                    ((RepeatButton)Resources["btnContextMenu"]).ContextMenu.ItemsSource = _presets;
 
                     if (_presets != null)
                     {
@@ -161,6 +166,9 @@ namespace DentalGUIHelper
                     {
                         UpperValue = selectedPreset.RValue;
                     }
+
+                    // Set LowerValue again: the first set was clamped against the old UpperValue
+                    LowerValue = selectedPreset.LValue < AbsoluteMin ? AbsoluteMin : selectedPreset.LValue;
 
                     LockDefaultMinMax = false;
 
@@ -944,9 +952,10 @@ namespace DentalGUIHelper
 
             // Slots in pairs (lower, upper): 0/1 are the single-value candidates when no span is
             // required, 2/3 move the other handle to keep the span from the new value, 4/5 are the
-            // alternative range. Unfilled slots stay 0, not NaN, so the IsNaN checks below never
-            // reject them.
+            // alternative range. Unfilled slots stay NaN, so the IsNaN checks below reject them.
             double[] newValues = new double[6];
+            for (int i = 0; i < newValues.Length; i++)
+                newValues[i] = Double.NaN;
             String[] newValuesAsTextBoxValue = new string[6];
 
             if (slider == LowerSlider)
@@ -1048,12 +1057,18 @@ namespace DentalGUIHelper
                 boxItems.Add(new MultiMessageBoxItemData(DentalConfig.ConfigBase.Translation["IgnoreAndContinue"], DentalConfig.ConfigBase.Translation["Discard"], DentalConfig.ConfigBase.Icon["Cancel.Icon"]));
             }
 
-            // The returned index matches the order of boxItems. If the second option was not
+            // The returned index matches the order of boxItems and is mapped below onto the cases
+            // when a span option was left out. If the second option was not
             // added, index 1 is the ignore button, so case 1 handles that situation by also
             // putting the old value back.
             int result = MultiMessageBox.Show(slider == LowerSlider ? DentalConfig.ConfigBase.Translation["RangeSliderThresholdToHighWarning.Message"] :
                                                                       DentalConfig.ConfigBase.Translation["RangeSliderThresholdToLowWarning.Message"],
                                                                       boxItems);
+
+            if (MinimalSpanBetweenSliders > 0 && (Double.IsNaN(newValues[2]) || Double.IsNaN(newValues[3])) && result >= 0)
+                result++;
+            if (MinimalSpanBetweenSliders > 0 && (Double.IsNaN(newValues[4]) || Double.IsNaN(newValues[5])) && result == 1)
+                result = 2;
 
             switch (result)
             {
