@@ -31,7 +31,10 @@ namespace DentalGUIHelper
             {
                 if (_presets != value)
                 {
+                    if (_presets != null)
+                        _presets.CollectionChanged -= Presets_CollectionChanged;
                     _presets = value;
+                    ((RepeatButton)Resources["btnContextMenu"]).ContextMenu.ItemsSource = _presets;
                     if (_presets != null)
                     {
                         // Removing before adding keeps a collection that was already subscribed
@@ -154,6 +157,7 @@ namespace DentalGUIHelper
                         // cut to AbsoluteMax.
                         LowerValue = preset.LValue < AbsoluteMin ? AbsoluteMin : preset.LValue;
                         UpperValue = preset.RValue > AbsoluteMax ? AbsoluteMax : preset.RValue;
+                        LowerValue = preset.LValue < AbsoluteMin ? AbsoluteMin : preset.LValue;
                         LockDefaultMinMax = false;
                         ChangeRangeProgressBar();
                     }
