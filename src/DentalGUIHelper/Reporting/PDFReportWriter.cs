@@ -21,6 +21,7 @@ namespace DentalGUIHelper.Reporting
     public class PDFReportWriter
     {
         PdfDocument pdfReport = new PdfDocument();
+        Exception pageConversionError;
 
         public void AddPage(FrameworkElement fe, PdfSharp.PageOrientation orientation = PdfSharp.PageOrientation.Portrait, PageSize size = PageSize.A4)
         {
@@ -38,6 +39,11 @@ namespace DentalGUIHelper.Reporting
         /// <param name="fileName">Der Dateiname der PDF-Datei.</param>
         public virtual OpResult WriteReport(string fileName, bool pdfAutoShowAfterExport = true)
         {
+            if (pageConversionError != null)
+            {
+                return OpResult.FromError(new Exception("PDFExportFailed", pageConversionError));
+            }
+
             try
             {
                 // An existing file is deleted first; a locked file results in an error result
@@ -137,8 +143,10 @@ namespace DentalGUIHelper.Reporting
             }
             catch (Exception ex)
             {
-                // Errors are swallowed outside the debugger, leaving that page empty and the
+                // Outside the debugger the error is kept for WriteReport, leaving that page empty and the
                 // temporary files in place.
+                if (pageConversionError == null)
+                    pageConversionError = ex;
                 if (Debugger.IsAttached)
                     throw new Exception(ex.Message);
             }
