@@ -157,9 +157,8 @@ namespace DentalGUIHelper.Reporting
             PDFReportWriter writer = new PDFReportWriter();
             foreach (var item in this.Pages)
             {
-                // Every page is exported as portrait A4 regardless of the document's own PageSize
-                // and PageOrientation.
-                writer.AddPage(item.Content, PdfSharp.PageOrientation.Portrait, PageSize.A4);
+                // Every page is exported with the document's own PageSize and PageOrientation.
+                writer.AddPage(item.Content, _pageOrientation == System.Printing.PageOrientation.Portrait ? PdfSharp.PageOrientation.Portrait : PdfSharp.PageOrientation.Landscape, this.PageSize);
             }
 
             return writer.WriteReport(fileName);
