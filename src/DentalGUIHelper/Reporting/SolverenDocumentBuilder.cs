@@ -100,8 +100,8 @@ namespace DentalGUIHelper.Reporting
         /// </summary>
         public SolverenDocument Create()
         {
-            // Each call starts a new document but reuses _pageCounter and the entries' paging
-            // state, so calling Create twice does not start from page one again.
+            // Each call starts a new document from page one; finished entries start over.
+            _pageCounter = 0;
             _doc = new SolverenDocument();
             _doc.PageOrientation = _reportConfig.PageOrientation;
             _doc.DocumentName = _reportConfig.DocumentName;
