@@ -71,6 +71,10 @@ namespace DentalGUIHelper.Reporting
         /// </summary>
         private int _index;
         private int _proceeded;
+        /// <summary>
+        /// Set when a call could not place even its first item, so the next call places it regardless.
+        /// </summary>
+        private bool _stalled;
         #endregion
 
         public override FrameworkElement Render(Size availSize)
@@ -78,6 +82,9 @@ namespace DentalGUIHelper.Reporting
             List<FrameworkElement> renderedItems = new List<FrameworkElement>();
             if (this.Items != null && this.Items.Any())
             {
+                // A finished entry starts from its first item again when a document is created anew.
+                if (!this._hasMoreContent)
+                    this._index = 0;
                 double avilableHeight = availSize.Height;
                 while (avilableHeight > 0 && this._index < this.Items.Count) //While availHeigt and there are entry children we iterate
                 {
@@ -91,16 +98,19 @@ namespace DentalGUIHelper.Reporting
                     newChild.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity)); //let´s see how big this thing is
                     newChild.Arrange(new Rect(newChild.DesiredSize));
 
-                    // An item taller than a whole page never fits, so HasMoreContent stays true
-                    // and page creation never ends.
-                    if (newChild.DesiredSize.Height <= avilableHeight) //space is available
+                    // An item taller than a whole page is placed on its own once a fresh page
+                    // also failed to fit it, so page creation always ends.
+                    if (newChild.DesiredSize.Height <= avilableHeight || (renderedItems.Count == 0 && _stalled)) //space is available
                     {
                         renderedItems.Add(newChild);
                         avilableHeight -= newChild.DesiredSize.Height;
                         _index++;
+                        _stalled = false;
                     }
                     else
                     {
+                        if (renderedItems.Count == 0)
+                            _stalled = true;
                         newChild = null;
                         avilableHeight = 0;
                     }
