@@ -385,7 +385,7 @@ namespace DentalGUIHelper
                          RibbonAdorner.GetRibbonTopMargin(this.AdornedElement)), new Size(ribbonWidth, ribbonHeight)));
             // DRAW TEXT
             drawingContext.DrawText(
-                new FormattedText(RibbonAdorner.GetRibbonText(this.AdornedElement),
+                new FormattedText(RibbonAdorner.GetRibbonText(this.AdornedElement) ?? String.Empty,
                     CultureInfo.CurrentCulture,
                     FlowDirection.LeftToRight, 
                     tf, 
