@@ -25,6 +25,7 @@ namespace DentalGUIHelper {
         }
         private static void ShowDurationPerChild_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             var obj = d as RunningShowPanel;
+            obj?.CoerceValue(CrossFadeDurationProperty);
             if (obj is not null && obj.Timer is not null) {
                 // Retimes a running timer. Before Loaded, the interval is read when the timer is
                 // built.
@@ -51,7 +52,7 @@ namespace DentalGUIHelper {
             // Keeps the cross-fade shorter than the time each child is shown, so the show
             // animation's length ShowDurationPerChild - CrossFadeDuration stays positive. For
             // example, with a show time of 5 a fade of 6 becomes 4.99 and a fade of -1 becomes 0.
-            // The value is only re-coerced when CrossFadeDuration itself is set.
+            // The value is re-coerced when CrossFadeDuration or ShowDurationPerChild is set.
             return (obj.ShowDurationPerChild > val) ? System.Math.Max(0, val) : (obj.ShowDurationPerChild - 0.01);
         }
 
@@ -334,11 +335,11 @@ namespace DentalGUIHelper {
                     switch (this.VerticalContentAlignment) {
                         case VerticalAlignment.Center:
                             // 中央にする。
-                            rect.Y = this.ActualHeight / 2.0 - fe.ActualHeight / 2.0;
+                            rect.Y = finalSize.Height / 2.0 - child.DesiredSize.Height / 2.0;
                             break;
                         case VerticalAlignment.Bottom:
                             // 最下部に配置する。
-                            rect.Y = this.ActualHeight - fe.ActualHeight;
+                            rect.Y = finalSize.Height - child.DesiredSize.Height;
                             break;
                         case VerticalAlignment.Stretch:
                             // 配置に指定された領域いっぱいに指定する。
@@ -354,11 +355,11 @@ namespace DentalGUIHelper {
                     switch (this.HorizontalContentAlignment) {
                         case HorizontalAlignment.Center:
                             // 中央に配置する。
-                            rect.X = this.ActualWidth / 2.0 - fe.ActualWidth / 2.0;
+                            rect.X = finalSize.Width / 2.0 - child.DesiredSize.Width / 2.0;
                             break;
                         case HorizontalAlignment.Right:
                             // 右端に配置する。
-                            rect.X = this.ActualWidth - fe.ActualWidth;
+                            rect.X = finalSize.Width - child.DesiredSize.Width;
                             break;
                         case HorizontalAlignment.Stretch:
                             // 配置に指定された領域いっぱいに指定する。
