@@ -51,7 +51,9 @@ namespace DentalGUIHelper
         /// </summary>
         private static void ShowDurationPerChild_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is not RunningShowPanel panel || panel.Timer is null) return;
+            if (d is not RunningShowPanel panel) return;
+            panel.CoerceValue(CrossFadeDurationProperty);
+            if (panel.Timer is null) return;
 
             panel.Timer.Interval = TimeSpan.FromSeconds(panel.ShowDurationPerChild);
         }
@@ -77,8 +79,8 @@ namespace DentalGUIHelper
         /// <summary>
         /// The cross-fade must be shorter than the show time so the show animation keeps a
         /// non-negative length. With a show time of 5, a cross-fade of 0.3 stays 0.3, 6 becomes
-        /// 4.99, and -1 becomes 0. This is checked against ShowDurationPerChild only when
-        /// CrossFadeDuration itself is set.
+        /// 4.99, and -1 becomes 0. This is checked again whenever CrossFadeDuration or
+        /// ShowDurationPerChild is set.
         /// </summary>
         private static object CrossFadeDuration_CoerceValue(DependencyObject d, object baseValue)
         {
@@ -338,6 +340,8 @@ namespace DentalGUIHelper
             else if (Children.Count == 1)
             {
                 CurrentChildIndex = 0;
+                Children[0].BeginAnimation(OpacityProperty, null);
+                Children[0].Opacity = 1;
                 return;
             }
             CurrentChildIndex = (CurrentChildIndex + 1) % Children.Count;
@@ -394,7 +398,7 @@ namespace DentalGUIHelper
 
         /// <summary>
         /// Each child keeps its desired size. Alignment only sets the offset, computed from
-        /// ActualWidth/ActualHeight. For example, with ActualHeight 100, a child 30 high centred
+        /// finalSize. For example, with a final height of 100, a child 30 high centred
         /// vertically gets Y = 35.
         /// </summary>
         protected override Size ArrangeOverride(Size finalSize)
@@ -407,10 +411,10 @@ namespace DentalGUIHelper
                     switch (this.VerticalContentAlignment)
                     {
                         case System.Windows.VerticalAlignment.Center:
-                            rect.Y = ((this.ActualHeight) / 2) - (frameworkElement.DesiredSize.Height / 2);
+                            rect.Y = ((finalSize.Height) / 2) - (frameworkElement.DesiredSize.Height / 2);
                             break;
                         case System.Windows.VerticalAlignment.Bottom:
-                            rect.Y = this.ActualHeight - frameworkElement.DesiredSize.Height;
+                            rect.Y = finalSize.Height - frameworkElement.DesiredSize.Height;
                             break;
                         case VerticalAlignment.Stretch:
                             // Stretch fills the panel only when the child wants zero height.
@@ -424,10 +428,10 @@ namespace DentalGUIHelper
                     switch (this.HorizontalContentAlignment)
                     {
                         case System.Windows.HorizontalAlignment.Center:
-                            rect.X = ((this.ActualWidth) / 2) - (frameworkElement.DesiredSize.Width / 2);
+                            rect.X = ((finalSize.Width) / 2) - (frameworkElement.DesiredSize.Width / 2);
                             break;
                         case System.Windows.HorizontalAlignment.Right:
-                            rect.X = this.ActualWidth - frameworkElement.DesiredSize.Width;
+                            rect.X = finalSize.Width - frameworkElement.DesiredSize.Width;
                             break;
                         case HorizontalAlignment.Stretch:
                             // As with vertical Stretch, the panel width is used only for a zero
