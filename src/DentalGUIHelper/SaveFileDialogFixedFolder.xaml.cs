@@ -312,8 +312,8 @@ namespace DentalGUIHelper
                 var wcard = (cbSaveAsType.SelectedItem as FileFilterInfo).Wildcard[0];
                 // Für multi punkt extensions muss spitz words index of gesucht werden
                 var pos = this.SupportMultiDottedExtensions ? wcard.IndexOf('.') : wcard.LastIndexOf('.');
-                var desiredExt = wcard.Substring(pos, wcard.Length - pos);
-                if (!chosenFilename.EndsWith(desiredExt, StringComparison.InvariantCultureIgnoreCase) && this.AddExtension)
+                var desiredExt = pos < 0 ? string.Empty : wcard.Substring(pos, wcard.Length - pos);
+                if (desiredExt.IndexOfAny(new[] { '*', '?' }) < 0 && !chosenFilename.EndsWith(desiredExt, StringComparison.InvariantCultureIgnoreCase) && this.AddExtension)
                     chosenFilename = chosenFilename + desiredExt;
             }
 
