@@ -48,7 +48,7 @@ namespace DentalGUIHelper
         protected TextBox TextBox;
         protected ListBox SuggestionsList;
         /// <summary>
-        /// Counts the handlers added through SelectionChanged. OnApplyTemplate reads it to choose
+        /// Counts the handlers added through TextChanged. OnApplyTemplate reads it to choose
         /// which TextChanged handler to wire, so only handlers added before the template is applied
         /// count.
         /// </summary>
@@ -93,12 +93,10 @@ namespace DentalGUIHelper
         {
             add
             {
-                _textChangedEventCount += 1;
                 AddHandler(SelectionChangedEvent, value);
             }
             remove
             {
-                _textChangedEventCount -= 1;
                 RemoveHandler(SelectionChangedEvent, value);
             }
         }
@@ -107,10 +105,12 @@ namespace DentalGUIHelper
         {
             add
             {
+                _textChangedEventCount += 1;
                 AddHandler(TextChangedEvent, value);
             }
             remove
             {
+                _textChangedEventCount -= 1;
                 RemoveHandler(TextChangedEvent, value);
             }
         }
@@ -190,8 +190,6 @@ namespace DentalGUIHelper
             {
                 SuggestionsList.SelectedItem = null;
             }
-
-            SuggestionsList.SelectedItem = null;
 
             // Moving focus to an ancestor makes the TextBox lose keyboard focus; the results list
             // is closed as well.
@@ -490,7 +488,7 @@ namespace DentalGUIHelper
                 return true;
             }
 
-            var inputString = GetTextToFilter(value);
+            var inputString = GetTextToFilter(value) ?? string.Empty;
             var filter = this.Text.ToLowerInvariant();
 
             // Each filter word must be contained in a separate item word, in the same order. The
