@@ -86,7 +86,21 @@ namespace DentalGUIHelper
         /// </summary>
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            base.AdornedElement.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            var button = base.AdornedElement as Button;
+            button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            var command = button.Command;
+            if (command is RoutedCommand routed)
+            {
+                var target = button.CommandTarget ?? button;
+                if (routed.CanExecute(button.CommandParameter, target))
+                {
+                    routed.Execute(button.CommandParameter, target);
+                }
+            }
+            else if (command != null && command.CanExecute(button.CommandParameter))
+            {
+                command.Execute(button.CommandParameter);
+            }
             e.Handled = true;
         }
 
