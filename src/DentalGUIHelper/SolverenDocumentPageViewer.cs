@@ -280,6 +280,7 @@ namespace DentalGUIHelper
         {
             // Both flags are true because a new document can change the page count and the valid
             // page range.
+            CoerceValue(MasterPageNumberProperty);
             UpdateReadOnlyProperties(true, true);
         }
 
