@@ -691,6 +691,8 @@ namespace DentalGUIHelper
         ///
         private static Lazy<SolverenNotificationsWindow> LazySolverenNotificationsWindow;
 
+        private static readonly object _defaultWindowLock = new object();
+
         /// <summary>
         /// The SolverenNotification default window through thread safe lazy implementation
         /// </summary>
@@ -698,11 +700,20 @@ namespace DentalGUIHelper
         {
             get
             {
-                // A closed window cannot be shown again, so when the current window is closing or
-                // closed a new Lazy is created and the next access builds a new window.
-                if (LazySolverenNotificationsWindow == null || LazySolverenNotificationsWindow.Value.IsClosingOrWasClosed)
-                    LazySolverenNotificationsWindow = new Lazy<SolverenNotificationsWindow>(() => new SolverenNotificationsWindow());
-                return LazySolverenNotificationsWindow.Value;
+                Dispatcher dispatcher = System.Windows.Application.Current?.Dispatcher;
+                if ((dispatcher != null) && !dispatcher.CheckAccess())
+                {
+                    return dispatcher.Invoke(() => Default);
+                }
+
+                lock (_defaultWindowLock)
+                {
+                    // A closed window cannot be shown again, so when the current window is closing or
+                    // closed a new Lazy is created and the next access builds a new window.
+                    if (LazySolverenNotificationsWindow == null || LazySolverenNotificationsWindow.Value.IsClosingOrWasClosed)
+                        LazySolverenNotificationsWindow = new Lazy<SolverenNotificationsWindow>(() => new SolverenNotificationsWindow());
+                    return LazySolverenNotificationsWindow.Value;
+                }
             }
         }
 
