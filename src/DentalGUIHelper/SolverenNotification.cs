@@ -34,6 +34,7 @@ namespace DentalGUIHelper
         /// </summary>
         private static ObservableCollection<Notification> _oldMessagesTranslated = new ObservableCollection<Notification>();
         private static Lazy<SolverenNotificationsWindow> LazySolverenNotificationsWindow;
+        private static readonly object _defaultWindowLock = new object();
         private static ObservableCollection<FrameworkElement> _importNotifications = new ObservableCollection<FrameworkElement>();
 
         /// <summary>
@@ -283,8 +284,8 @@ namespace DentalGUIHelper
                            messegeTranslated.Contains(warningTranslated, StringComparison.CurrentCultureIgnoreCase))) &&
                         (!(title.Contains(errorTranslated, StringComparison.CurrentCultureIgnoreCase) ||
                            title.Contains(warningTranslated, StringComparison.CurrentCultureIgnoreCase))) &&
-                        (!(iconKeyword.Contains(errorTranslated, StringComparison.CurrentCultureIgnoreCase) ||
-                           iconKeyword.Contains(warningTranslated, StringComparison.CurrentCultureIgnoreCase))) &&
+                        (!((iconKeyword?.Contains(errorTranslated, StringComparison.CurrentCultureIgnoreCase) ?? false) ||
+                           (iconKeyword?.Contains(warningTranslated, StringComparison.CurrentCultureIgnoreCase) ?? false))) &&
                         type != Notification.NotificationType.Error &&
                         type != Notification.NotificationType.Warning)
                         return;
@@ -507,7 +508,25 @@ namespace DentalGUIHelper
         /// handed out and the next call opens a fresh one. Reading IsClosingOrWasClosed forces
         /// Value, so the first call creates the window.
         /// </summary>
-        public static SolverenNotificationsWindow Default { get { if (LazySolverenNotificationsWindow == null || LazySolverenNotificationsWindow.Value.IsClosingOrWasClosed) LazySolverenNotificationsWindow = new Lazy<SolverenNotificationsWindow>(() => new SolverenNotificationsWindow()); return LazySolverenNotificationsWindow.Value; } }
+        public static SolverenNotificationsWindow Default
+        {
+            get
+            {
+                System.Windows.Threading.Dispatcher dispatcher = System.Windows.Application.Current?.Dispatcher;
+
+                if (dispatcher != null && !dispatcher.CheckAccess())
+                {
+                    return dispatcher.Invoke(() => Default);
+                }
+
+                lock (_defaultWindowLock)
+                {
+                    if (LazySolverenNotificationsWindow == null || LazySolverenNotificationsWindow.Value.IsClosingOrWasClosed)
+                        LazySolverenNotificationsWindow = new Lazy<SolverenNotificationsWindow>(() => new SolverenNotificationsWindow());
+                    return LazySolverenNotificationsWindow.Value;
+                }
+            }
+        }
 
         public static ObservableCollection<Notification> HistoryWindowNotificationCollection
         { get { return _oldMessagesTranslated; } }
