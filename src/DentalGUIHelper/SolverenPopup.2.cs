@@ -201,13 +201,13 @@ namespace DentalGUIHelper {
 				}
 			}
 
-			double topBorder = (targetBottomPoint.Y + y) * dpi - this.WorkAreaPlacementMargin.Top;
+			double topBorder = targetBottomPoint.Y + y - this.WorkAreaPlacementMargin.Top;
 			double bottomBorder = targetBottomPoint.Y + y + (contentsHeight * dpi) + this.WorkAreaPlacementMargin.Bottom;
 
 			// The top edge is checked first, so a popup taller than the working area stays aligned
 			// to the top.
 			if (topBorder < screen.WorkingArea.Top)
-				y += (screen.WorkingArea.Top - topBorder) / dpi;
+				y += screen.WorkingArea.Top - topBorder;
 			else if (bottomBorder > screen.WorkingArea.Bottom)
 				y -= bottomBorder - screen.WorkingArea.Bottom;
 
@@ -233,7 +233,7 @@ namespace DentalGUIHelper {
 				if (this.AlwaysShowRightOfTarget)
 					this.MaxWidth = Math.Abs(screen.WorkingArea.Width / dpi);
 				else
-					this.MaxWidth = (screen.WorkingArea.Width - targetRightPoint.X + screen.WorkingArea.Left) / dpi;
+					this.MaxWidth = Math.Max(0, (screen.WorkingArea.Width - targetRightPoint.X + screen.WorkingArea.Left) / dpi);
 				this.Left = false;
 
 				if (this.RestrictToThisWindow != null && inSameScreen.GetValueOrDefault()) {
@@ -302,16 +302,15 @@ namespace DentalGUIHelper {
 			if (this.Placement == PlacementMode.Custom) {
 				var vis = this.Child;
 				var adonerLayer = System.Windows.Documents.AdornerLayer.GetAdornerLayer(vis);
-				if (adonerLayer == null) return;
-				System.Windows.Documents.Adorner[] adorners = adonerLayer.GetAdorners(vis);
-				if (adorners == null) return;
+				System.Windows.Documents.Adorner[] adorners = adonerLayer == null ? null : adonerLayer.GetAdorners(vis);
 
-				foreach (var a in adorners)
-					if (a is BridgeAdornerPopup) {
-						adonerLayer.Remove(a);
-						if (this.adorner != null && this.adorner.PopupPlacementTarget != null)
-							this.adorner.PopupPlacementTarget.SizeChanged -= this.PlacementTarget_SizeChanged;
-					}
+				if (adorners != null)
+					foreach (var a in adorners)
+						if (a is BridgeAdornerPopup) {
+							adonerLayer.Remove(a);
+							if (this.adorner != null && this.adorner.PopupPlacementTarget != null)
+								this.adorner.PopupPlacementTarget.SizeChanged -= this.PlacementTarget_SizeChanged;
+						}
 			}
 			// The width limit from the last placement is cleared so it does not carry into the
 			// next opening.
