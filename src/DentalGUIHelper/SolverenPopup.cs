@@ -281,12 +281,12 @@ namespace DentalGUIHelper
             }
             // WorkAreaPlacementMargin widens the popup's extent for these checks. The top check
             // takes precedence, so a popup taller than the working area stays pinned to the top.
-            double popupFullTopPosition = ((topLeftTarget.Y + popupMarginY) * zoomRatio) - WorkAreaPlacementMargin.Top;
+            double popupFullTopPosition = topLeftTarget.Y + popupMarginY - WorkAreaPlacementMargin.Top;
             double popupFullBottomPosition = topLeftTarget.Y + popupMarginY + popupHeight * zoomRatio + WorkAreaPlacementMargin.Bottom;
 
             if (popupFullTopPosition < targetScreen.WorkingArea.Top)
             {
-                popupMarginY = popupMarginY + (targetScreen.WorkingArea.Top - popupFullTopPosition) / zoomRatio;
+                popupMarginY = popupMarginY + (targetScreen.WorkingArea.Top - popupFullTopPosition);
             }
             else if (popupFullBottomPosition > targetScreen.WorkingArea.Bottom)
             {
@@ -319,7 +319,7 @@ namespace DentalGUIHelper
                 }
                 else
                 {
-                    MaxWidth = ((targetScreen.WorkingArea.Width - topRightTarget.X + targetScreen.WorkingArea.Left) / zoomRatio);
+                    MaxWidth = Math.Max(0, (targetScreen.WorkingArea.Width - topRightTarget.X + targetScreen.WorkingArea.Left) / zoomRatio);
                 }
                 Left = false;
                 if (RestrictToThisWindow != null && isSameScreen.GetValueOrDefault())
