@@ -10,6 +10,12 @@ namespace DentalGUIHelper
     /// </summary>
     public class StickyScrollContentControl : ContentControl
     {
+        public StickyScrollContentControl()
+        {
+            Loaded += StickyScrollContentControl_Loaded;
+            Unloaded += StickyScrollContentControl_Unloaded;
+        }
+
         public bool IsSticky
         {
             get => (bool)GetValue(IsStickyProperty);
@@ -57,8 +63,8 @@ namespace DentalGUIHelper
 
             if ((e.NewValue is bool && (bool)e.NewValue) == true)
             {
-                // The viewer is looked up only when IsSticky turns true; if none is found, nothing
-                // is subscribed.
+                // The viewer is looked up when IsSticky turns true and again when the control loads;
+                // if none is found, nothing is subscribed.
                 var parentScrollViewer = UIHelper.FindParentScrollViewer(view);
                 if (parentScrollViewer != null)
                 {
@@ -71,6 +77,31 @@ namespace DentalGUIHelper
                     // top.
                     Panel.SetZIndex(view, 1000);
                 }
+            }
+        }
+
+        private void StickyScrollContentControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (IsSticky && GetStickyParentScrollViewer(this) == null)
+            {
+                var parentScrollViewer = UIHelper.FindParentScrollViewer(this);
+                if (parentScrollViewer != null)
+                {
+                    SetStickyParentScrollViewer(this, parentScrollViewer);
+                    parentScrollViewer.ScrollChanged -= Sticky_ScrollChanged;
+                    parentScrollViewer.ScrollChanged += Sticky_ScrollChanged;
+                    Panel.SetZIndex(this, 1000);
+                }
+            }
+        }
+
+        private void StickyScrollContentControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            var parentScrollViewer = GetStickyParentScrollViewer(this);
+            if (parentScrollViewer != null)
+            {
+                parentScrollViewer.ScrollChanged -= Sticky_ScrollChanged;
+                SetStickyParentScrollViewer(this, null);
             }
         }
 
