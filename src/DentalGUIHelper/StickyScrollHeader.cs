@@ -34,6 +34,11 @@ namespace DentalGUIHelper
                     targetControl = VisualTreeHelper.GetParent(targetControl) as FrameworkElement;
                 }
 
+                if (targetControl == null)
+                {
+                    return;
+                }
+
                 // The pinned element overlaps the content scrolling under it, so it must draw
                 // above its siblings in the same panel.
                 Panel.SetZIndex(targetControl, 1000);
