@@ -247,7 +247,10 @@ public class StickyScrollListBoxAdorner : ControlAdorner
         // scrolling under the copy.
         adorner.PreviewMouseWheel += delegate(object o, MouseWheelEventArgs e)
         {
+            var wasHandled = e.Handled;
             adorner.RaiseEventOnTargetListBox(PreviewMouseWheelEvent, e);
+            // Restore the prior state so the bubbling MouseWheel handler below still runs.
+            e.Handled = wasHandled;
         };
         adorner.MouseWheel += delegate(object o, MouseWheelEventArgs e)
         {
