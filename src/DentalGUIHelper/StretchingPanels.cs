@@ -166,19 +166,21 @@ namespace DentalGUIHelper
                 // starts with it.
                 if (lineSize.U + sz.U > panelSize.U)
                 {
-                    arrangeLine(accumulatedV, lineSize.V, firstInLine, i, itemSizeSet, itemU, finalSize.Width);
+                    arrangeLine(accumulatedV, lineSize.V, firstInLine, i, itemSizeSet, itemU, panelSize.U);
 
                     accumulatedV += lineSize.V;
                     lineSize = sz;
 
-                    // An item longer than a whole line gets a line of its own. ++i moves the start
-                    // of the next line past it.
+                    // An item longer than a whole line gets a line of its own, and the next line
+                    // starts after it.
                     if (sz.U > panelSize.U)
                     {
-                        arrangeLine(accumulatedV, sz.V, i, ++i, itemSizeSet, itemU, finalSize.Width);
+                        arrangeLine(accumulatedV, sz.V, i, i + 1, itemSizeSet, itemU, panelSize.U);
 
                         accumulatedV += sz.V;
                         lineSize = new UVSize(Orientation);
+                        firstInLine = i + 1;
+                        continue;
                     }
 
                     firstInLine = i;
@@ -192,7 +194,7 @@ namespace DentalGUIHelper
 
             //arrange the last line, if any
             if (firstInLine < children.Count)
-                arrangeLine(accumulatedV, lineSize.V, firstInLine, children.Count, itemSizeSet, itemU, finalSize.Width, true);
+                arrangeLine(accumulatedV, lineSize.V, firstInLine, children.Count, itemSizeSet, itemU, panelSize.U, true);
 
             return finalSize;
         }
@@ -218,7 +220,7 @@ namespace DentalGUIHelper
                     continue;
 
                 uiElements.Add(element);
-                itemSumWidth += element.DesiredSize.Width;
+                itemSumWidth += isHorizontal ? element.DesiredSize.Width : element.DesiredSize.Height;
             }
 
             // Arranging
@@ -372,15 +374,16 @@ namespace DentalGUIHelper
             {
                 arrangedLine = arrangedLines[ai];
                 int elementCountToPad = arrangedLine.elements.Count;
+                int visibleCount = arrangedLine.elements.Count(e => (isHorizontal ? e.DesiredSize.Width : e.DesiredSize.Height) > 0);
                 double padding = 0;
 
-                // The gap count is count + 1 with AutoPadding and count - 1 without. Every element
-                // in the line counts here, including zero-length ones that are skipped when
+                // The gap count is count + 1 with AutoPadding and count - 1 without. Only
+                // elements with a length count here, as zero-length ones are skipped when
                 // arranging.
                 if (AutoPadding)
-                    padding = ((isHorizontal ? finalSize.Width - arrangedLine.totalSize.Width : finalSize.Height - arrangedLine.totalSize.Height) / (elementCountToPad + 1));
-                else if (arrangedLine.elements.Count > 1)
-                    padding = ((isHorizontal ? finalSize.Width - arrangedLine.totalSize.Width : finalSize.Height - arrangedLine.totalSize.Height) / (elementCountToPad - 1));
+                    padding = ((isHorizontal ? finalSize.Width - arrangedLine.totalSize.Width : finalSize.Height - arrangedLine.totalSize.Height) / (visibleCount + 1));
+                else if (visibleCount > 1)
+                    padding = ((isHorizontal ? finalSize.Width - arrangedLine.totalSize.Width : finalSize.Height - arrangedLine.totalSize.Height) / (visibleCount - 1));
 
                 double offset = AutoPadding ? padding : 0;
 
