@@ -85,16 +85,18 @@ namespace DentalGUIHelper
                 UVSize sz = new UVSize(Orientation, hasWidth ? itemWidth : child.DesiredSize.Width, hasHeight ? itemHeight : child.DesiredSize.Height);
                 if (lineSize.U + sz.U > panelSize.U)
                 {
-                    arrangeLine(curV, lineSize.V, firstInLine, i, useItemU, itemU, finalSize.Width);
+                    arrangeLine(curV, lineSize.V, firstInLine, i, useItemU, itemU, panelSize.U);
                     curV += lineSize.V;
                     lineSize = sz;
                     // A child longer than the whole panel gets a line of its own, and the next
                     // line starts after it.
                     if (sz.U > panelSize.U)
                     {
-                        arrangeLine(curV, sz.V, i, ++i, useItemU, itemU, finalSize.Width);
+                        arrangeLine(curV, sz.V, i, i + 1, useItemU, itemU, panelSize.U);
                         curV += sz.V;
                         lineSize = new UVSize(Orientation);
+                        firstInLine = i + 1;
+                        continue;
                     }
                     firstInLine = i;
                 }
@@ -109,7 +111,7 @@ namespace DentalGUIHelper
             // end.
             if (firstInLine < children.Count)
             {
-                arrangeLine(curV, lineSize.V, firstInLine, children.Count, useItemU, itemU, finalSize.Width, true);
+                arrangeLine(curV, lineSize.V, firstInLine, children.Count, useItemU, itemU, panelSize.U, true);
             }
 
             return finalSize;
@@ -118,7 +120,7 @@ namespace DentalGUIHelper
         /// <summary>
         /// Places children start to end - 1 (skipping nulls) on one line at offset v, with
         /// thickness lineV. The free space is measured against spaceWidth using the children's
-        /// widths.
+        /// lengths along the flow.
         /// </summary>
         private void arrangeLine(double v, double lineV, int start, int end, bool useItemU, double itemU, double spaceWidth, bool lastLine = false)
         {
@@ -134,7 +136,7 @@ namespace DentalGUIHelper
                 if (child != null)
                 {
                     elements.Add(child);
-                    totalWidth += child.DesiredSize.Width;
+                    totalWidth += isHorizontal ? child.DesiredSize.Width : child.DesiredSize.Height;
                 }
             }
 
@@ -240,6 +242,7 @@ namespace DentalGUIHelper
             {
                 arrangeLine = arrangeLines[j];
                 int arrangeCount = arrangeLine.elements.Count;
+                int visibleCount = arrangeLine.elements.FindAll(e => (isHorizontal ? e.DesiredSize.Width : e.DesiredSize.Height) > 0d).Count;
                 double totalPadding = 0;
                 // A lone oversized child with AutoPadding gets a negative gap and is centred over
                 // the edges. With panel 100 and child 140, the gap is (100 - 140) / 2 = -20, so
@@ -247,14 +250,14 @@ namespace DentalGUIHelper
                 if (AutoPadding)
                 {
                     totalPadding = (isHorizontal ? finalSize.Width - arrangeLine.totalSize.Width :
-                        finalSize.Height - arrangeLine.totalSize.Height) / (arrangeCount + 1);
+                        finalSize.Height - arrangeLine.totalSize.Height) / (visibleCount + 1);
                 }
                 else
                 {
-                    if (arrangeLine.elements.Count > 1)
+                    if (visibleCount > 1)
                     {
                         totalPadding = (isHorizontal ? finalSize.Width - arrangeLine.totalSize.Width :
-                            finalSize.Height - arrangeLine.totalSize.Height) / (arrangeCount - 1);
+                            finalSize.Height - arrangeLine.totalSize.Height) / (visibleCount - 1);
                     }
                 }
 
