@@ -50,7 +50,7 @@ namespace DentalGUIHelper
         public TextPicker() : base()
         {
             InitializeComponent();
-            tbContent.KeyDown += new KeyEventHandler(tbContent_KeyDown);
+            tbContent.KeyUp += new KeyEventHandler(tbContent_KeyDown);
         }
 
         private void tbContent_KeyDown(object sender, KeyEventArgs e)
