@@ -49,7 +49,8 @@ public class TileBrushHelper : DependencyObject
                         SetViewportSizeTargets(oldViewportSource, oldListeners);
                     }
 
-                    oldViewportSource.SizeChanged -= ViewportSizeSource_SizeChanged;
+                    if (oldListeners == null || oldListeners.Count == 0)
+                        oldViewportSource.SizeChanged -= ViewportSizeSource_SizeChanged;
                 }
 
                 // Append new viewport listeners
