@@ -42,7 +42,8 @@ public class TileBrushHelper : DependencyObject
                                                             SetViewportSizeTargets(oldElement, targets);
                                                         }
 
-                                                        oldElement.SizeChanged -= handler;
+                                                        if (targets is not { Count: > 0 })
+                                                            oldElement.SizeChanged -= handler;
                                                     }
 
                                                     if (newElement != null)
