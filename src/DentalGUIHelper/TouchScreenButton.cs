@@ -21,7 +21,7 @@ namespace DentalGUIHelper
 			set => SetValue(BottomTextProperty, value);
 		}
 
-		public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register("IsActive", typeof(bool), typeof(TouchScreenButton), new PropertyMetadata(null));
+		public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register("IsActive", typeof(bool), typeof(TouchScreenButton), new PropertyMetadata(false));
 		public bool IsActive
 		{
 			get => (bool)(GetValue(IsActiveProperty));
