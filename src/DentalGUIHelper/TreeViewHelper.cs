@@ -82,8 +82,8 @@ namespace DentalGUIHelper
             if (args == null)
                 return null;
 
-            if (args.Source is TreeViewItem)
-                return null;
+            if (args.Source is TreeViewItem && !(args.OriginalSource is DependencyObject))
+                return (TreeViewItem)args.Source;
 
             DependencyObject dep = args.OriginalSource as DependencyObject;
             if (dep != null)
@@ -160,6 +160,7 @@ namespace DentalGUIHelper
                     // state resumes the walk.
                     if (parentContainer.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
                     {
+                        parentContainer.ItemContainerGenerator.StatusChanged -= eh;
                         TraverseNodes(parentContainer, f);
                     }
                 };
@@ -228,6 +229,7 @@ namespace DentalGUIHelper
                 {
                     if (parentContainer.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
                     {
+                        parentContainer.ItemContainerGenerator.StatusChanged -= eh;
                         CollapseSubContainers(parentContainer, isExpanded);
                     }
                 };
@@ -247,6 +249,7 @@ namespace DentalGUIHelper
                     // Items without children are left unchanged, since expanding them would have
                     // no visible effect.
                     childContainer.IsExpanded = isExpanded;
+                    CollapseSubContainers(childContainer, isExpanded);
                 }
 
             }
