@@ -288,6 +288,8 @@ namespace DentalGUIHelper
         /// <param name="e"></param>
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
+            base.OnItemsChanged(e);
+
             if (this.PopupWidthMode != PopupWidthModeEnum.FixedWidthBasedOnLongestItemString)
             {
                 return;
