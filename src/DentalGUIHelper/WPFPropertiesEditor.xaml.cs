@@ -997,7 +997,7 @@ namespace DentalGUIHelper
             // (0,0).
             if (target.Parent is FrameworkElement)
             {
-                parentPoint = (target.Parent as FrameworkElement).TranslatePoint(new System.Windows.Point(0.0, 0.0), target);
+                parentPoint = target.TranslatePoint(new System.Windows.Point(0.0, 0.0), target.Parent as FrameworkElement);
             }
 
             var renderSize = new Size(target.RenderSize.Width, target.RenderSize.Height);
