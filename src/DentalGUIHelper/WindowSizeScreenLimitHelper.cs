@@ -196,13 +196,13 @@ namespace DentalGUIHelper
             var fitFraction = Math.Min(Math.Min(workingArea.Width / GetOldMinWidth(_window), workingArea.Height / GetOldMinHeight(_window)), 1);
             if (fitFraction < 1)
             {
-                // Max is set before Min while MinWidth still holds its current value, so both
-                // tests compare the same width. An axis whose minimum exceeds the working area is
+                // Both tests compare the saved minimum, so an earlier pinning does not affect
+                // them. An axis whose minimum exceeds the working area is
                 // pinned to it; the other axis gets its saved limits.
-                _window.MaxWidth = _window.MinWidth >= workingArea.Width ? workingArea.Width : GetOldMaxWidth(_window);
-                _window.MaxHeight = _window.MinHeight >= workingArea.Height ? workingArea.Height : GetOldMaxHeight(_window);
-                _window.MinWidth = _window.MinWidth >= workingArea.Width ? workingArea.Width : GetOldMinWidth(_window);
-                _window.MinHeight = _window.MinHeight >= workingArea.Height ? workingArea.Height : GetOldMinHeight(_window);
+                _window.MaxWidth = GetOldMinWidth(_window) >= workingArea.Width ? workingArea.Width : GetOldMaxWidth(_window);
+                _window.MaxHeight = GetOldMinHeight(_window) >= workingArea.Height ? workingArea.Height : GetOldMaxHeight(_window);
+                _window.MinWidth = GetOldMinWidth(_window) >= workingArea.Width ? workingArea.Width : GetOldMinWidth(_window);
+                _window.MinHeight = GetOldMinHeight(_window) >= workingArea.Height ? workingArea.Height : GetOldMinHeight(_window);
             }
             else
             {
