@@ -311,7 +311,7 @@ public class WindowTitleBarHelper
     {
         return (bool)obj.GetValue(HandleDoubleClickAsMaximizeRestoreProperty);
     }
-    public static void SetHandleDoubleClickAsMaximizeRestore(DependencyObject obj, Thickness? value)
+    public static void SetHandleDoubleClickAsMaximizeRestore(DependencyObject obj, bool value)
     {
         obj.SetValue(HandleDoubleClickAsMaximizeRestoreProperty, value);
     }
