@@ -113,6 +113,8 @@ namespace DentalGUIHelper
         /// </summary>
         private void HostWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (_currentTarget == null || !_isActive)
+                return;
             Retarget(_currentTarget, _currentDirection, _positionOffsetAbsolute, _positionOffsetRelativeToTargetSize);
         }
 
