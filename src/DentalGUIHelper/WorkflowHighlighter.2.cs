@@ -243,12 +243,11 @@ public class WorkflowHighlighter : DependencyObject
                     // Remove any other workflowhighlightadorners of visual.
                     // Must be manually searched by type, because there can be some other adorners (otherwise nullpointer exceptions sometimes).
                     Adorner[] foundAdorners = layerWindowFrame.GetAdorners(windowFrame);
-                    // Returning here also skips showing the arrow on the new window for this call.
-                    if (foundAdorners == null)
-                        return;
-                    foreach (Adorner foundAdorner in foundAdorners)
-                        if (foundAdorner is WorkflowHighlightArrowAdorner)
-                            layerWindowFrame.Remove(foundAdorner);
+                    // No adorners left means there is nothing more to remove here.
+                    if (foundAdorners != null)
+                        foreach (Adorner foundAdorner in foundAdorners)
+                            if (foundAdorner is WorkflowHighlightArrowAdorner)
+                                layerWindowFrame.Remove(foundAdorner);
                 }
             }
         }
