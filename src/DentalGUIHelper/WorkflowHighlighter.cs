@@ -189,7 +189,7 @@ public class WorkflowHighlighter : DependencyObject
                     Adorner[] adorners = layer.GetAdorners(control);
                     if (adorners == null)
                     {
-                        return;
+                        adorners = new Adorner[0];
                     }
                     foreach (Adorner adorner in adorners)
                     {
