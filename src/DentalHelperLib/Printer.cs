@@ -263,9 +263,9 @@ namespace DentalHelperLib
 						System.IO.File.SetAttributes(sFileName, System.IO.FileAttributes.Normal);
 					}
 
-					string _sExt = System.IO.Path.GetExtension(sFileName);
+					string _sExt = System.IO.Path.GetExtension(sFileName).ToLowerInvariant();
 					BitmapEncoder _pBitmapEncoder = null;
-					using (System.IO.FileStream _pFileStream = new System.IO.FileStream(sFileName, System.IO.FileMode.Create))
+					using (System.IO.FileStream _pFileStream = new System.IO.FileStream(sFileName, System.IO.FileMode.OpenOrCreate))
 					{
 
 						//choose output type depending on extension
@@ -291,8 +291,14 @@ namespace DentalHelperLib
 								break;
 						}
 
+						if (_pBitmapEncoder == null)
+						{
+							return false;
+						}
+
 						//create outputdata
 						_pBitmapEncoder.Frames.Add(BitmapFrame.Create(oBitmap));
+						_pFileStream.SetLength(0);
 						_pBitmapEncoder.Save(_pFileStream);
 
 						// The saved file is opened right after it is written, and true is returned
