@@ -692,7 +692,7 @@ namespace dorlaNia.Model
                 bool upper = true;
                 // An empty tooth list leaves "lower" true, so an Overview with no teeth prints
                 // "[LJ]".
-                foreach (int number in ToothNumber)
+                foreach (int number in ToothNumber ?? [])
                 {
                     bool isUpper = dorlaNia.ToothServices.TOOTH_NUMBER_IS_UPPER_JAW(number);
                     lower &= !isUpper;
@@ -705,12 +705,12 @@ namespace dorlaNia.Model
                 else if (upper)
                 {
                     s += "[UJ]";
-                } else if (ToothNumber.Count > 0)
+                } else if (ToothNumber?.Count > 0)
                 {
                     s += "[" + String.Join(",", ToothNumber) + "]";
                 }
             }
-            else if (Strategy != ScanType.VestibularRegistrationScan && ToothNumber.Count > 0)
+            else if (Strategy != ScanType.VestibularRegistrationScan && ToothNumber?.Count > 0)
             {
                 // Vestibular registration scans never list teeth.
                 s += "[" + String.Join(",", ToothNumber) + "]";
