@@ -88,7 +88,9 @@ namespace dorlaNia.Model
                                   SituScan = SituScan, 
                                   ReconstructionType = ReconstructionType, 
                                   DieDescription = DieDescription, 
-                                  MesialConnector = MesialConnector
+                                  MesialConnector = MesialConnector,
+                                  AestheticPlateScan = AestheticPlateScan,
+                                  ImplantType = ImplantType
                               };
             return clone;
         }
