@@ -914,7 +914,11 @@ namespace dorlaNia
                 // da es nur sein kann, dass lower dies vorhanden sind, ist nur dann zu handeln, wenn lower dann auch wirklich vorhanden ist.
                 foreach (var ToothGingivaScanTac in WorkingCopy.SeparateGingivaScanTeethLower)
                 {
-                    scanDefList.Add(CreateSingleGingivaScanDefinition(ToothGingivaScanTac));
+                    var gingivaScan = CreateSingleGingivaScanDefinition(ToothGingivaScanTac);
+                    if (!scanDefList.Any(s => s.OutputFilename == gingivaScan.OutputFilename))
+                    {
+                        scanDefList.Add(gingivaScan);
+                    }
                 }
             }
             else
