@@ -653,7 +653,7 @@ namespace DentalConfig.Utils
                                                 {
                                                     // Properties without a public setter are skipped in
                                                     // the same way.
-                                                    if (!pi.CanWrite || !pi.GetSetMethod()!.IsPublic)
+                                                    if (!pi.CanWrite || pi.GetSetMethod() == null || !pi.GetSetMethod()!.IsPublic)
                                                     {
                                                         reader.Skip();
                                                         skipread = true;
