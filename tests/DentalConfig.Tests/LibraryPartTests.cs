@@ -186,6 +186,8 @@ public class LibraryPartSettingsTests
         target.OverrideSettingsFrom(source, false, onlyExistingSettings: false);
         Assert.Equal(0.5, target.DoubleParameters.Single().TypedValue);
         Assert.NotSame(source.DoubleParameters[0], target.DoubleParameters[0]);
+        // A small value is stored in exponent form ("1E-05") and reads back as itself.
+        Assert.Equal(0.00001, new DoubleParameter { ShortName = "blur", TypedValue = 0.00001 }.TypedValue);
     }
 
     [Fact]
