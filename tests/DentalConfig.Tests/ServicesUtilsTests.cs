@@ -83,6 +83,13 @@ public class ServicesUtilsTests
         public List<string> Tags;
     }
 
+    public class ScanResult
+    {
+        public string Label { get; private set; } = "none";
+
+        public int Teeth;
+    }
+
     [Fact]
     public void ReflectionXmlDeserializerReadsAttributesAliasesArraysAndEnums()
     {
@@ -111,6 +118,12 @@ public class ServicesUtilsTests
 
         Assert.Throws<System.Xml.XmlException>(() => XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(
             typeof(ScanJob), new MemoryStream(Encoding.UTF8.GetBytes("<Other/>"))));
+
+        // A property without a public setter is skipped, and the members after it are still read.
+        var result = (ScanResult)XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(
+            typeof(ScanResult), new MemoryStream(Encoding.UTF8.GetBytes("<ScanResult><Label>upper</Label><Teeth>14</Teeth></ScanResult>")));
+        Assert.Equal("none", result.Label);
+        Assert.Equal(14, result.Teeth);
     }
 
     [Fact]
