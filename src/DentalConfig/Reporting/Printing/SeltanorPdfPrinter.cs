@@ -110,6 +110,7 @@ public class SeltanorPdfPrinter : IDocumentPrinter
         }
         catch (Exception)
         {
+            throw;
         }
     }
 
