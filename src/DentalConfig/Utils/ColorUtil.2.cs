@@ -376,8 +376,7 @@ namespace DentalConfig.Utils
         }
 
         /// <summary>
-        /// Hue, saturation and lightness are all fractions in 0..1. The alpha parameter is not
-        /// used, and the result is always opaque.
+        /// Hue, saturation, lightness and alpha are all fractions in 0..1.
         /// </summary>
         public static Color ColorFromHSL(double hue, double saturation, double lightness, double alpha = 1)
         {
@@ -417,7 +416,7 @@ namespace DentalConfig.Utils
             }
 
             return Color.FromArgb(
-                (byte)255,
+                (byte)Math.Round(alpha * 255d),
                 (byte)Math.Round(r * 255d),
                 (byte)Math.Round(g * 255d),
                 (byte)Math.Round(b * 255d));
