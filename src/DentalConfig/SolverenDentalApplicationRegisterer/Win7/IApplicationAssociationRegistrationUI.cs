@@ -7,6 +7,7 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer.Win7
     [ComImport, InterfaceType (ComInterfaceType.InterfaceIsIUnknown), Guid ("1F76A169-F994-40AC-8FC8-0959E8874710")]
     interface IApplicationAssociationRegistrationUI
     {
+        [PreserveSig]
         HResult LaunchAdvancedAssociationUI (string pszAppRegistryName);
     }
 
