@@ -22,6 +22,19 @@ public class SharedHelpersTests
         Assert.True(((string)null).IsNullOrEmpty());
     }
 
+    [Fact]
+    public void StringListUtilsMergeDuplicateKeywordsAndSharedPrefixes()
+    {
+        // The same keyword twice, changed by the filter, is merged into one entry.
+        var keywords = new List<string> { "crown-1", "crown-1", "bridge" };
+        Assert.Equal(2, StringListUtils.WhitelistFilter(ref keywords, new System.Text.RegularExpressions.Regex("-1"), out var changed));
+        Assert.Equal(new[] { "bridge", "crown" }, keywords.OrderBy(k => k));
+        Assert.Equal(new KeyValuePair<string, string>("crown-1", "crown"), Assert.Single(changed));
+
+        // The documented example: the whole text built so far is a shared prefix.
+        Assert.Equal("abc-d", StringListUtils.ConcatStringsWithoutRepeatingExistingPrefixes(new[] { "abc", "abcd" }, "-"));
+    }
+
     private class Part
     {
         public string Name;
