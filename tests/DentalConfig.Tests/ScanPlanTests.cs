@@ -44,6 +44,18 @@ public class ScanPlanTests
         Assert.True(block.IsInUpperJaw);
     }
 
+    [Fact]
+    public void AClonedTreatmentKeepsTheImplantTypeAndPlateScanOfEachTooth()
+    {
+        var implant = new Tooth { Number = 36, ImplantType = ImplantTypes.SubstructureScan, AestheticPlateScan = true };
+
+        var copy = Assert.Single(((Treatment)new Treatment { Teeth = new List<Tooth> { implant } }.Clone()).Teeth);
+
+        Assert.Equal(ImplantTypes.SubstructureScan, copy.ImplantType);
+        Assert.True(copy.AestheticPlateScan);
+        Assert.Equal(PreparationTypes.Pontic, copy.PreparationType);
+    }
+
     private static ExtendedScanDefinition Scan(ScanDataType type, params int[] teeth) =>
         new ExtendedScanDefinition { ScanDataType = type, Teeth = teeth.Select(n => new Tooth { Number = n }).ToList() };
 
