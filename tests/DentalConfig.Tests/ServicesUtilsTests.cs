@@ -126,6 +126,31 @@ public class ServicesUtilsTests
         Assert.Equal(14, result.Teeth);
     }
 
+    public class ScanNote
+    {
+        public string Text;
+
+        public ScanNote Reply;
+    }
+
+    public class ScanCase
+    {
+        public string Title => "Case";
+
+        public ScanNote Note;
+    }
+
+    [Fact]
+    public void PurifyingForXmlSkipsGetOnlyPropertiesAndReachesNestedObjects()
+    {
+        var scanCase = new ScanCase { Note = new ScanNote { Text = "a<b", Reply = new ScanNote { Text = "c\u0001&d" } } };
+
+        XmlHelper.PurifyObjectForXML(scanCase, new List<string> { typeof(ScanNote).FullName });
+
+        Assert.Equal("a&lt;b", scanCase.Note.Text);
+        Assert.Equal("c&amp;d", scanCase.Note.Reply.Text);
+    }
+
     [Fact]
     public void FileSystemServiceCreatesCopiesMovesAndDeletesInATempFolder()
     {
