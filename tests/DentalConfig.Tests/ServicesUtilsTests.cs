@@ -5,6 +5,7 @@ using DentalConfig.Services.FileSystem;
 using DentalConfig.SimpleUndoRedo;
 using DentalConfig.Utils;
 using DentalConfig.Utils.FileUtils;
+using DentalConfig.Utils.Threading;
 using Xunit;
 
 namespace DentalConfig.Tests;
@@ -217,6 +218,28 @@ public class ServicesUtilsTests
         Assert.Equal(2, calls);
         var error = Assert.IsType<AggregateException>(Assert.Single(result.Errors));
         Assert.Equal(2, error.InnerExceptions.Count);
+    }
+
+    [Fact]
+    public void AReleasedNamedMutexCanBeTakenByAnotherThread()
+    {
+        string name = "DentalConfig.Tests." + Guid.NewGuid().ToString("N");
+        // Another handle keeps the named mutex alive, as another process's would.
+        using var otherHandle = new Mutex(false, name);
+        Mutex mutex = null;
+        Assert.True(MutexHelper.GetMutex(name, ref mutex));
+        MutexHelper.ReleaseMutex(ref mutex);
+
+        bool taken = false;
+        var other = new Thread(() =>
+        {
+            Mutex otherMutex = null;
+            taken = MutexHelper.GetMutex(name, ref otherMutex, TimeSpan.FromMilliseconds(200));
+            MutexHelper.ReleaseMutex(ref otherMutex);
+        });
+        other.Start();
+        other.Join();
+        Assert.True(taken);
     }
 
     private static void Change(SimpleUndoRedo.SimpleUndoRedo undoRedo, SimpleMementoOriginator value, string newValue)
