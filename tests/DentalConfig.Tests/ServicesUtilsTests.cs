@@ -6,6 +6,7 @@ using DentalConfig.SimpleUndoRedo;
 using DentalConfig.Utils;
 using DentalConfig.Utils.FileUtils;
 using DentalConfig.Utils.Threading;
+using DentalConfig.Utils.Threading.Tasks;
 using Xunit;
 
 namespace DentalConfig.Tests;
@@ -240,6 +241,34 @@ public class ServicesUtilsTests
         other.Start();
         other.Join();
         Assert.True(taken);
+    }
+
+    private class TimingOutTask : RepeatingBackgroundTask
+    {
+        public int Runs;
+
+        public TimingOutTask() : base(TimeSpan.Zero, TimeSpan.FromMinutes(1)) { }
+
+        protected override async Task DoWorkAsync(TimeSpan interval, CancellationToken cancellationToken)
+        {
+            Interlocked.Increment(ref Runs);
+            await Task.Yield();
+            throw new TaskCanceledException("The request timed out.");
+        }
+    }
+
+    [Fact]
+    public async Task ARepeatingTaskWhoseWorkTimesOutStopsAndCanStartAgain()
+    {
+        using var task = new TimingOutTask();
+        for (int run = 1; run <= 2; run++)
+        {
+            task.Start();
+            for (int i = 0; i < 200 && (task.Runs < run || task.IsRunningOrScheduledToRun); i++)
+                await Task.Delay(10);
+            Assert.Equal(run, task.Runs);
+            Assert.False(task.IsRunningOrScheduledToRun);
+        }
     }
 
     private static void Change(SimpleUndoRedo.SimpleUndoRedo undoRedo, SimpleMementoOriginator value, string newValue)
