@@ -42,6 +42,8 @@ public class IconAndTextToggleButtonWithLogicalLeftRightSide : IconAndTextToggle
 	Rectangle rectLeft = new Rectangle();
 	Rectangle rectRight = new Rectangle();
 	private bool _showMouseCurosrButtonSide = true;
+	AdornerContentPresenter objectLeft, objectRight;
+	AdornerLayer addedAdornerLayer;
 	public IconAndTextToggleButtonWithLogicalLeftRightSide() {
 		InitRectangle(rectLeft);
 		InitRectangle(rectRight);
@@ -171,18 +173,25 @@ public class IconAndTextToggleButtonWithLogicalLeftRightSide : IconAndTextToggle
 	}
 	private void IconAndTextToggleButtonWithLogicalLeftRightSide_Unloaded(object sender, RoutedEventArgs e) {
 		ResetToInitialState();
+		if (addedAdornerLayer != null) {
+			addedAdornerLayer.Remove(objectLeft);
+			addedAdornerLayer.Remove(objectRight);
+			addedAdornerLayer = null;
+		}
 	}
 	private void IconAndTextToggleButtonWithLogicalLeftRightSide_Loaded(object sender, RoutedEventArgs e) {
 		// With no adorner layer above this control, the rectangles are never added and no
 		// highlight appears.
 		AdornerLayer myAdornerLayer = AdornerLayer.GetAdornerLayer(this);
 
-		if (myAdornerLayer != null) {
-			var objectLeft = new AdornerContentPresenter(this, rectLeft);
+		if (myAdornerLayer != null && addedAdornerLayer == null) {
+			if (objectLeft == null) objectLeft = new AdornerContentPresenter(this, rectLeft);
 			myAdornerLayer.Add(objectLeft);
 
-			var objectRight = new AdornerContentPresenter(this, rectRight);
+			if (objectRight == null) objectRight = new AdornerContentPresenter(this, rectRight);
 			myAdornerLayer.Add(objectRight);
+
+			addedAdornerLayer = myAdornerLayer;
 		}
 	}
 }
