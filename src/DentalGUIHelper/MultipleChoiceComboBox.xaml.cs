@@ -36,9 +36,8 @@ namespace DentalGUIHelper
                 return;
             }
 
-            // Writes the value again through the ListBox-typed setter, so the value is stored even
-            // when the change came through a binding.
-            ListBoxHelper.SetIsSelectable(listBox, (bool)e.NewValue);
+            // Writes the value again as a current value, so a binding or style setter stays in place.
+            listBox.SetCurrentValue(IsSelectableProperty, (bool)e.NewValue);
             // Only a true to false transition starts tracking the generator. StatusChanged is
             // detached before it is attached so the handler is never added twice. The dictionary
             // maps the generator back to its ListBox because the event sender is the generator.
