@@ -798,6 +798,8 @@ namespace DentalGUIHelper
 
 										wt.Left = (int)topLeft_new.X;
 										wt.Top = (int)topLeft_new.Y;
+										wt.Width = width_new;
+										wt.Height = height_new;
 									}
 								}
 
