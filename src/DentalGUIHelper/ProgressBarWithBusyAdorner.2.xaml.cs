@@ -93,6 +93,7 @@ namespace DentalGUIHelper
 
                 BizzySpinner.Spin = Spin;
                 BizzySpinner.SpinRate = SpinRate;
+                BizzySpinner.SpinnerSpace = SpinnerSpace;
                 // UpdateState runs last because it can override Spin, which was just set.
                 UpdateState();
             }
@@ -263,8 +264,8 @@ namespace DentalGUIHelper
             }
         }
         /// <summary>
-        /// Defaults to 2.0 and is only forwarded to the spinner on change; the Loaded handler does
-        /// not push it, so the spinner keeps its own default until the value changes after loading.
+        /// Defaults to 2.0. It is forwarded to the spinner on change once the template part exists;
+        /// until then, Loaded copies it across.
         /// </summary>
         public static readonly DependencyProperty SpinnerSpaceProperty =
                 DependencyProperty.Register("SpinnerSpace", typeof(double), typeof(ProgressBarWithBusyAdorner),
