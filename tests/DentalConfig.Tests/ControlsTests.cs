@@ -27,15 +27,19 @@ public class ControlsTests
         var c = new RangeObservableCollection<int>();
         var actions = new List<NotifyCollectionChangedAction>();
         c.CollectionChanged += (_, e) => actions.Add(e.Action);
+        var properties = new List<string>();
+        ((System.ComponentModel.INotifyPropertyChanged)c).PropertyChanged += (_, e) => properties.Add(e.PropertyName);
 
         c.AddRange(new[] { 1, 2, 3, 4, 5 });
         Assert.Equal(new[] { NotifyCollectionChangedAction.Reset }, actions);
 
         actions.Clear();
+        properties.Clear();
         var removed = c.RemoveAll(i => i % 2 == 1, alwaysEmitResetEvent: false);
         Assert.Equal(new[] { 5, 3, 1 }, removed);
         Assert.Equal(new[] { 2, 4 }, c);
         Assert.Equal(new[] { NotifyCollectionChangedAction.Reset }, actions);
+        Assert.Equal(new[] { "Count", "Item[]" }, properties);
 
         actions.Clear();
         c.RemoveAll(i => i == 4, alwaysEmitResetEvent: false);
