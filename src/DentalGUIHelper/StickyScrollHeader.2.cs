@@ -23,6 +23,9 @@ namespace DentalGUIHelper
                 for (int i = 0; i < parentLevel; i++)
                     targetControl = VisualTreeHelper.GetParent(targetControl) as FrameworkElement;
 
+                if (targetControl == null)
+                    return;
+
                 // Raised so the shifted header draws over the content scrolling beneath it.
                 Panel.SetZIndex(targetControl, 1000);
 
