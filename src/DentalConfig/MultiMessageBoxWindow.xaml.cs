@@ -63,6 +63,7 @@ namespace DentalConfig
         {
             Height = availableSize.Height;
             Width = availableSize.Width;
+            UpdateLayout();
             if (ContentScroller.ComputedVerticalScrollBarVisibility == System.Windows.Visibility.Visible)
             {
                 return false;
@@ -94,14 +95,14 @@ namespace DentalConfig
 
         private void MultiMessageBoxWindow_ContentRendered(object sender, EventArgs e)
         {
-            DefaultButton.Focus(); //this is important, because in MultiMessageBox the OK Button is the result. But without this the selected index triggers the full dialog through "all" the OK buttons.
+            if (_buttonMapping.Count > 0) DefaultButton.Focus(); //this is important, because in MultiMessageBox the OK Button is the result. But without this the selected index triggers the full dialog through "all" the OK buttons.
             ContentScroller.ScrollToTop(); //but i want to first show the beginning of the description. So i scroll the description back up.
         }
 
         protected Button DefaultButton
         {
             // Throws when no button was added, for example when every selection is shown as an
-            // image. Both the Enter key and ContentRendered reach this getter.
+            // image. The Enter key reaches this getter.
             get { return _buttonMapping.Keys.ToList()[DefaultButtonPosition]; }
         }
 
