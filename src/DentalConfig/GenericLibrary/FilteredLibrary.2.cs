@@ -55,10 +55,10 @@ namespace DentalConfig.GenericLibrary
             string keyword = null;
             if (_KeywordOfLevel.TryGetValue(level, out var pi))
                 keyword = (string)pi.GetValue(s);
-            // The display-text lookup uses the indexer, so a level that has a keyword property but
-            // no display property throws KeyNotFoundException even though the keyword lookup
-            // tolerated a missing entry.
-            var resVal = new KeywordAndDisplayInformation(keyword, (string)_DisplayInformationOfLevel[level].GetValue(s));
+            // A level with no display property gives no entry, even when it has a keyword.
+            if (!_DisplayInformationOfLevel.TryGetValue(level, out var displayPi))
+                return null;
+            var resVal = new KeywordAndDisplayInformation(keyword, (string)displayPi.GetValue(s));
             // A record without a keyword at this level produces nothing, even when display text
             // exists.
             if (resVal.Keyword == null)
