@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Data;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 
 
 namespace DentalConfig
@@ -24,17 +25,45 @@ namespace DentalConfig
 	{
 		public GroupListCollectionView(IList list) : base(list) { }
 
+		private ReadOnlyObservableCollection<object> _source;
+		private ObservableCollection<object> _sorted;
+		private ReadOnlyObservableCollection<object> _sortedView;
+
+		private void OnSourceGroupsChanged(object sender, NotifyCollectionChangedEventArgs e) => Resync();
+
+		private void Resync()
+		{
+			_sorted.Clear();
+			foreach (var cvg in from cvg in _source
+							   orderby ((CollectionViewGroup)cvg).Name descending
+							   select cvg)
+				_sorted.Add(cvg);
+		}
+
 		/// <summary>
-		/// Groups are re-sorted on every read by name in descending order; each read builds a new
-		/// snapshot that does not follow later changes.
+		/// Groups are sorted by name in descending order into one copy, which is sorted again
+		/// whenever the groups change.
 		/// </summary>
-		public override System.Collections.ObjectModel.ReadOnlyObservableCollection<object> Groups =>
-		  base.Groups == null ? null :
-		  new ReadOnlyObservableCollection<object>(
-			new ObservableCollection<object>(
-			  from cvg in (ReadOnlyObservableCollection<object>)base.Groups
-			  orderby ((CollectionViewGroup)cvg).Name descending
-			  select cvg));
+		public override System.Collections.ObjectModel.ReadOnlyObservableCollection<object> Groups
+		{
+			get
+			{
+				var groups = (ReadOnlyObservableCollection<object>)base.Groups;
+				if (groups == null)
+					return null;
+				if (!ReferenceEquals(groups, _source))
+				{
+					if (_source != null)
+						((INotifyCollectionChanged)_source).CollectionChanged -= OnSourceGroupsChanged;
+					_source = groups;
+					_sorted = new ObservableCollection<object>();
+					_sortedView = new ReadOnlyObservableCollection<object>(_sorted);
+					((INotifyCollectionChanged)groups).CollectionChanged += OnSourceGroupsChanged;
+					Resync();
+				}
+				return _sortedView;
+			}
+		}
 	}
 
 }
