@@ -20,6 +20,8 @@ using System.Text.Json;
 using System.Text;
 using System.Xml.Serialization;
 
+[assembly: DentalConfig.Tests.LibraryPartTestNames(new[] { "a", "b" }, null)]
+
 namespace DentalConfig.Tests;
 
 public interface ILibraryPartTestMarker { }
@@ -29,6 +31,13 @@ public class LibraryPartTestBase : ILibraryPartTestMarker { }
 public class LibraryPartTestDerived : LibraryPartTestBase { }
 
 public abstract class LibraryPartTestAbstract : ILibraryPartTestMarker { }
+
+[AttributeUsage(AttributeTargets.Assembly)]
+public class LibraryPartTestNamesAttribute(string[] names, string note) : Attribute
+{
+    public string[] Names { get; } = names;
+    public string Note { get; } = note;
+}
 
 public class LibraryPartTests
 {
@@ -45,6 +54,18 @@ public class LibraryPartTests
         Assert.Equal(new[] { typeof(LibraryPartTestBase).FullName, typeof(LibraryPartTestDerived).FullName }, implementers);
         Assert.Contains(withAbstract, t => t.FullName == typeof(LibraryPartTestAbstract).FullName);
         Assert.StartsWith(".NETCoreApp", (string)framework.FixedArguments[0]);
+    }
+
+    [Fact]
+    public void AnAssemblyAttributeWithAnArrayAndANullArgumentIsCreated()
+    {
+        using var metadata = AssemblyMetadata.Load(typeof(LibraryPartTests).Assembly.Location);
+
+        var names = metadata.GetAssemblyAttributes().Single(a => a.FullTypeName == typeof(LibraryPartTestNamesAttribute).FullName)
+            .CreateAttributeInstance<LibraryPartTestNamesAttribute>();
+
+        Assert.Equal(new[] { "a", "b" }, names.Names);
+        Assert.Null(names.Note);
     }
 
     public class Part
