@@ -75,6 +75,12 @@ public class LibraryPartTests
         [KeywordAttribute(1)] public string LineKey { get; set; }
     }
 
+    public class SparsePart
+    {
+        [DisplayInformation(0)] public string Maker { get; set; }
+        [DisplayInformation(2)] public string Size { get; set; }
+    }
+
     private class PartLibrary : IGenericLibrary<Part>
     {
         public List<Part> Parts = new();
@@ -127,6 +133,19 @@ public class LibraryPartTests
         Assert.True(filtered.IsMixedSelection);
         Assert.Equal("Acme", filtered.SelectedLibrary?.Keyword);
         Assert.Equal(8, processed);
+    }
+
+    [Fact]
+    public void FilteredLibraryOfSparseLevelsSelectsAnObjectWithNothingOnTheMissingLevel()
+    {
+        var filtered = new FilteredLibrary<SparsePart>(null);
+
+        filtered.SelectedObject = new SparsePart { Maker = "Acme", Size = "5mm" };
+
+        Assert.Equal("Acme", filtered.SelectedLibrary?.Keyword);
+        Assert.Null(filtered.SelectedType);
+        Assert.Equal("5mm", filtered.SelectedSubType?.Keyword);
+        Assert.Equal("Acme_5mm", filtered.ReconstructIdentifierFromSelection());
     }
 
     [Fact]
