@@ -247,6 +247,17 @@ public class LibraryPartSettingsTests
         var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true, Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter(JsonNamingPolicy.SnakeCaseLower) } };
         Assert.Equal(new DateTime(1984, 7, 12), root.Deserialize<SolverenArtRx>(options).Patient.DateOfBirth);
     }
+
+    [Fact]
+    public void RxFormExportWritesTheCreatedTimeAsUtc()
+    {
+        var form = new RxFormRoot();
+        form.SolverenArtRx.Created = new DateTimeOffset(2024, 5, 6, 12, 30, 0, TimeSpan.FromHours(2));
+
+        var root = JsonDocument.Parse(OrthoRxFormJsonSerializer.Export(form)).RootElement.GetProperty("solverenARTRX");
+
+        Assert.Equal("2024-05-06T10:30:00.000Z", root.GetProperty("created").GetString());
+    }
 }
 
 public class LibraryPartImplant : ILibraryEntryWithSignature
