@@ -21,20 +21,20 @@ namespace DentalConfig
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			Language _cast = obj as Language;
+			Language other = obj as Language;
 
-			if (_cast == null)
+			if (other == null)
 			{
 				return false;
 			}
-			else if (object.ReferenceEquals(this, _cast) == true)
+			else if (object.ReferenceEquals(this, other) == true)
 			{
 				return true;
 			}
 			else
 			{
 				string _shortNameFirst = this._shortName;
-				string _shortNameSecond = _cast.ShortName;
+				string _shortNameSecond = other.ShortName;
 
 				if ((_shortNameFirst == null && _shortNameSecond != null)
 					|| (_shortNameFirst != null && _shortNameSecond == null))
