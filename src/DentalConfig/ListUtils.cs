@@ -56,19 +56,19 @@ namespace DentalConfig
                 else
                 {
                     Array enumValuesArray = Enum.GetValues(enumType);
-                    IList dictionary = new System.Collections.Generic.List<T>();
+                    IList uniqueValues = new System.Collections.Generic.List<T>();
                     for (int i = 0; i < enumValuesArray.Length; i++)
                     {
                         T value = (T)enumValuesArray.GetValue(i);
                         // Enum.GetValues lists aliased members separately, so Contains keeps only
                         // the first of equal values.
-                        if (!dictionary.Contains(value))
-                            dictionary.Add(value);
+                        if (!uniqueValues.Contains(value))
+                            uniqueValues.Add(value);
                     }
 
-                    _enumValueCache[enumType] = dictionary;
+                    _enumValueCache[enumType] = uniqueValues;
 
-                    return dictionary as System.Collections.Generic.List<T>;
+                    return uniqueValues as System.Collections.Generic.List<T>;
                 }
             }
         }
