@@ -82,8 +82,8 @@ namespace DentalConfig
                 // the dialog, not at the dialog wrapper.
                 for (int i = framesToSkip; i < st.FrameCount; i++)
                 {
-                    var r = st.GetFrame(i).GetMethod();
-                    if (!r.Name.Equals("Show"))
+                    var method = st.GetFrame(i).GetMethod();
+                    if (!method.Name.Equals("Show"))
                     {
                         sb.AppendLine("Call stack discovered:");
 
