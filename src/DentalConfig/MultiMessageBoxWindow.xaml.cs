@@ -196,20 +196,20 @@ namespace DentalConfig
             // not put in the button mapping and does not advance the counter, so results count
             // buttons only. For keywords A (with picture), B and C, clicking B returns 0 and C
             // returns 1.
-            foreach (string a in selectionKeywords)
+            foreach (string keyword in selectionKeywords)
             {
-                if (ConfigBase.Icon[a + ".Picture"] != null)
+                if (ConfigBase.Icon[keyword + ".Picture"] != null)
                 {
                     Image newImage = new Image();
                     newImage.Width = 460;
                     newImage.Height = 460;
-                    newImage.Source = ConfigBase.Icon[a + ".Picture"];
+                    newImage.Source = ConfigBase.Icon[keyword + ".Picture"];
                     buttonPanel.Children.Add(newImage);
                     newImage.SetBinding(AutomationProperties.AutomationIdProperty, GetSelectionAutomationIdBinding(counter));
                 }
                 else
                 {
-                    MultiMessageBoxItem newItem = new MultiMessageBoxItem(a);
+                    MultiMessageBoxItem newItem = new MultiMessageBoxItem(keyword);
                     _buttonMapping.Add(newItem.Button, counter);
                     buttonPanel.Children.Add(newItem);
                     newItem.Button.Click += Button_Click;
@@ -265,15 +265,15 @@ namespace DentalConfig
             // Here the counter advances for images as well as buttons, so a result is the index
             // into selections. For the same A (icon only), B and C, clicking B returns 1 and C
             // returns 2.
-            foreach (MultiMessageBoxItemData a in selections)
+            foreach (MultiMessageBoxItemData selection in selections)
             {
-                if (a.UseIconOnly) //old version: icon overwrites description from selections
+                if (selection.UseIconOnly) //old version: icon overwrites description from selections
                 {
                     Image newImage = new Image();
                     newImage.Width = 460;
                     newImage.Height = 460;
-                    newImage.Source = a.Icon;
-                    if (a.HiddenFromUser)
+                    newImage.Source = selection.Icon;
+                    if (selection.HiddenFromUser)
                     {
                         newImage.Visibility = Visibility.Collapsed;
                         //visibility metadata within icon/tooltip not applicable at the moment since we dont have a Selection visual element
@@ -283,11 +283,11 @@ namespace DentalConfig
                 }
                 else
                 {
-                    MultiMessageBoxItem newItem = new MultiMessageBoxItem(a);
+                    MultiMessageBoxItem newItem = new MultiMessageBoxItem(selection);
                     _buttonMapping.Add(newItem.Button, counter);
                     buttonPanel.Children.Add(newItem);
                     newItem.Button.Click += Button_Click;
-                    if (a.HiddenFromUser)
+                    if (selection.HiddenFromUser)
                     {
                         newItem.Visibility = System.Windows.Visibility.Collapsed;
                     }
@@ -305,19 +305,19 @@ namespace DentalConfig
         public void SetDescription(List<Inline> inlines)
         {
             messageDescription.Inlines.Clear();
-            foreach (Inline a in inlines)
+            foreach (Inline inline in inlines)
             {
                 string translatedText = string.Empty;
                 // The inline is matched by its plain text. A translated match is added as plain
                 // text, which drops its formatting. An untranslated inline is added unchanged.
-                string text = new TextRange(a.ContentStart, a.ContentEnd).Text;
+                string text = new TextRange(inline.ContentStart, inline.ContentEnd).Text;
                 if (ConfigBase.Translation.TryTranslate(text, out translatedText) && translatedText.IsNotNullNorEmpty())
                 {
                     messageDescription.Inlines.Add(translatedText);
                 }
                 else
                 {
-                    messageDescription.Inlines.Add(a);
+                    messageDescription.Inlines.Add(inline);
                 }
             }
         }
