@@ -73,7 +73,7 @@ namespace DentalConfig
 
         private void MultiMessageBoxWindow_Initialized(object sender, EventArgs e)
         {
-            if (!(sender is MultiMessageBoxWindow _sender) || !_sender.IsMoveable)
+            if (!(sender is MultiMessageBoxWindow window) || !window.IsMoveable)
             {
                 // Maximizes when the blocking setting is off, when there is no owner, or when the
                 // owner is maximized. Otherwise the window is shown as an overlay attached to its
@@ -558,16 +558,16 @@ namespace DentalConfig
                 texts.Add(messageDescription.Text);
                 foreach (UIElement child in buttonPanel.Children)
                 {
-                    if (child is MultiMessageBoxItem _child)
+                    if (child is MultiMessageBoxItem item)
                     {
                         string text = "";
-                        if (_child.labelContent != null && !string.IsNullOrEmpty(_child.labelContent.Text))
+                        if (item.labelContent != null && !string.IsNullOrEmpty(item.labelContent.Text))
                         {
-                            text += Environment.NewLine + _child.labelContent.Text;
+                            text += Environment.NewLine + item.labelContent.Text;
                         }
-                        if (_child.labelDescription != null && !string.IsNullOrEmpty(_child.labelDescription.Text))
+                        if (item.labelDescription != null && !string.IsNullOrEmpty(item.labelDescription.Text))
                         {
-                            text += Environment.NewLine + _child.labelDescription.Text;
+                            text += Environment.NewLine + item.labelDescription.Text;
                         }
                         // Each label adds a leading newline, so the text is longer than one
                         // newline only if at least one label had text. Substring then strips the
@@ -596,7 +596,7 @@ namespace DentalConfig
         /// <param name="e"></param>
         private void messageWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            if (sender is MultiMessageBoxWindow _sender && !_sender.IsMoveable)
+            if (sender is MultiMessageBoxWindow window && !window.IsMoveable)
             {
                 //set the max height, but only if the windows doesnt behave movable
                 Binding bindingMaxHeight = new Binding();
