@@ -90,8 +90,7 @@ namespace DentalConfig
                     var tmpValue = CustomShowHandlerForUnitTests(description, owner, optionsSettings, selections, booleanSelection);
                     // A test handler yields UseAsDefaultValue as the single choice and the whole
                     // Options list as the multiple choice, with SelectedBooleans null.
-                    var tmpResult = new MultiMessageBoxWithOptionsResult<T>(tmpValue, optionsSettings.UseAsDefaultValue, optionsSettings.Options, null);
-                    return tmpResult;
+                    return new MultiMessageBoxWithOptionsResult<T>(tmpValue, optionsSettings.UseAsDefaultValue, optionsSettings.Options, null);
                 }
                 else
                 {
@@ -166,8 +165,7 @@ namespace DentalConfig
                     // The StringBuilder is shared across items, so each string holds all items so
                     // far. Items A|a and B|b give "A | a\n" and then "A | a\nB | b\n".
                     var tmpValue = CustomShowHandlerForUnitTests(description, owner, optionsSettings, selections.Select(item => tmpSb.AppendFormat("{0} | {1}\n", item.Caption, item.Description).ToString()).ToList(), null);
-                    var tmpResult = new MultiMessageBoxWithOptionsResult<T>(tmpValue, optionsSettings.UseAsDefaultValue, optionsSettings.Options, null);
-                    return tmpResult;
+                    return new MultiMessageBoxWithOptionsResult<T>(tmpValue, optionsSettings.UseAsDefaultValue, optionsSettings.Options, null);
                 }
                 else
                 {

@@ -96,8 +96,7 @@ namespace DentalConfig
                 if (CustomShowHandlerForUnitTests != null)
                 {
                     var tmpValue = CustomShowHandlerForUnitTests(description, owner, optionsSettings, selections, StartupLocationOrNullForDefault);
-                    var tmpResult = new MultiMessageBoxWithOptionsResult<T>(tmpValue, optionsSettings.UseAsDefaultValue, optionsSettings.Options, null);
-                    return tmpResult;
+                    return new MultiMessageBoxWithOptionsResult<T>(tmpValue, optionsSettings.UseAsDefaultValue, optionsSettings.Options, null);
                 }
                 else
                 {
