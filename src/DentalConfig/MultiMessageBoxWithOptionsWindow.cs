@@ -34,7 +34,7 @@ namespace DentalConfig
 
         public MultiMessageBoxWithOptionsWindow(string title, string description, string iconKeyword, List<MultiMessageBoxItemData> selectionKeywords, MultiMessageBoxOptionsSettings<T> optionSettings, List<string> boolCheckboxes = null):base(title, description, selectionKeywords, MessageBoxImage.None)
         {
-            messageIcon.Source = (ImageSource)ConfigBase.Icon[iconKeyword];
+            messageIcon.Source = ConfigBase.Icon[iconKeyword];
             ConfigureMultiMessageBoxWithOptionsWindow(optionSettings, boolCheckboxes);
         }
 
@@ -335,7 +335,7 @@ namespace DentalConfig
 
         public MultiMessageBoxWithOptionsWindow(string title, string description, string iconKeyword, List<string> selectionKeywords, MultiMessageBoxOptionsSettings<T> optionSettings, List<string> boolCheckboxes = null) : this(title,  description,  selectionKeywords,  optionSettings, boolCheckboxes)
         {
-            messageIcon.Source = (ImageSource)ConfigBase.Icon[iconKeyword];
+            messageIcon.Source = ConfigBase.Icon[iconKeyword];
         }
 
         public MultiMessageBoxWithOptionsWindow(string title, string description, List<string> selectionKeywords, MultiMessageBoxOptionsSettings<T> optionSettings, MessageBoxImage icon, List<string> boolCheckboxes = null) : this(title, description, selectionKeywords, optionSettings, boolCheckboxes)
