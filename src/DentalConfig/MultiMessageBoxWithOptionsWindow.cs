@@ -193,21 +193,21 @@ namespace DentalConfig
             }
             
 
-            int widthRow = 0;
+            int insertIndex = 0;
             // With checkboxes present, the group box holding the option list is never added to the
             // dialog.
             if (_booleanOptionSelector == null)
             {
-                ItemContainer.Children.Insert(widthRow, _gb);
-                widthRow++;
+                ItemContainer.Children.Insert(insertIndex, _gb);
+                insertIndex++;
             }
-            // widthRow is still 0 here, so every checkbox is inserted at the front. They appear in
+            // insertIndex is still 0 here, so every checkbox is inserted at the front. They appear in
             // reverse order of boolCheckboxes.
             if (_booleanOptionSelector != null)
             {
                 foreach (var b in _booleanOptionSelector)
                 {
-                    ItemContainer.Children.Insert(widthRow, b);
+                    ItemContainer.Children.Insert(insertIndex, b);
                 }
             }
             
@@ -248,9 +248,9 @@ namespace DentalConfig
                 var listBox = sender as ItemsControl;
                 if (listBox != null)
                 {
-                    var itempPresenter = listBox.FindChild<ItemsPresenter>();
+                    var itemsPresenter = listBox.FindChild<ItemsPresenter>();
                     // Only clicks over the items area are swallowed. The scrollbars keep working.
-                    if (itempPresenter != null && itempPresenter.IsMouseOver)
+                    if (itemsPresenter != null && itemsPresenter.IsMouseOver)
                     {
                         e.Handled = true;
                     }
