@@ -132,8 +132,7 @@ namespace DentalConfig
                 {
                     _optionSelector.Style = listviewStyle;
                 }
-                PlainView listView = new PlainView();
-                _optionSelector.View = listView;
+                _optionSelector.View = new PlainView();
             }
 
             if (_optionSettings.HorizontalScrollBarVisibilityOfParentScrollViewer != null)
@@ -403,7 +402,6 @@ namespace DentalConfig
             {
                 if (ele is ListViewItem)
                 {
-                    object SelectedItem = ((ListViewItem)ele).Content;
                     this.FinishDialog(DefaultButton);
                     break;
                 }
