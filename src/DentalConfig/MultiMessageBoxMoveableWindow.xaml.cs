@@ -57,7 +57,7 @@ namespace DentalConfig
 		/// <param name="iconKeyword">Keyword for image within MultiMessageBoxImages.xaml or wherever DefaultImageDictionaryPath is set</param>
 		/// <param name="selections">List of user selection items</param>
 		public MultiMessageBoxMoveableWindow(string title, string description, string iconKeyword, List<MultiMessageBoxItemData> selections)
-			: base(title, description, iconKeyword, selections, (MultiMessageBox.AdditionalOptions)null)
+			: base(title, description, iconKeyword, selections, null)
 		{
 			UpdateGuiStyle();
 		}

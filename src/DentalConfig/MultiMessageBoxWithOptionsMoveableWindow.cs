@@ -34,7 +34,7 @@ namespace DentalConfig
         }
 
         public MultiMessageBoxWithOptionsMoveableWindow(string description, List<string> selectionKeywords, MultiMessageBoxOptionsSettings<T> optionSettings, MessageBoxImage icon)
-            : this((string)null, description, selectionKeywords, optionSettings, icon)
+            : this(null, description, selectionKeywords, optionSettings, icon)
         {
         }
 
