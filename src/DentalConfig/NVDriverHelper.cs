@@ -97,10 +97,10 @@ namespace DentalConfig
                 return false;
             }
 
-            string nvPath = System.Windows.Forms.Application.StartupPath; // not program files folder anymore, as this feels unsafe
+            string startupPath = System.Windows.Forms.Application.StartupPath; // not program files folder anymore, as this feels unsafe
 
             // Build the full path to the executable
-            string fullPath = System.IO.Path.Combine(nvPath, toolExeName);
+            string fullPath = System.IO.Path.Combine(startupPath, toolExeName);
 
             if (!System.IO.File.Exists(fullPath))
             {
@@ -235,24 +235,24 @@ namespace DentalConfig
                     return; // Do not run tools without admin access
                 }
 
-                string pressYes = ConfigBase.Translation.StringFormat("NVSettings_PreApplyQuestion",
+                string question = ConfigBase.Translation.StringFormat("NVSettings_PreApplyQuestion",
                                                                       ConfigBase.ApplicationSettings.VendorProductNameAndVersionAndEngineBuild,
                                                                       $"{vendor} - {renderer} - {version}");
 
                 // Button indexes: 0 applies, 1 ignores once, 2 ignores permanently.
-                int dr = MultiMessageBox.Show("NVSettings_PreApplyQuestion.Title", pressYes, (System.Windows.Window?)null,
+                int answer = MultiMessageBox.Show("NVSettings_PreApplyQuestion.Title", question, (System.Windows.Window?)null,
                             new string[] { "NVSettings_PreApplyQuestion.Yes","NVSettings_PreApplyQuestion.IgnoreOnce","NVSettings_PreApplyQuestion.PermanentIgnore" });
 
                 // A permanent ignore is stored like a fix. Ignore once stores nothing, so the next
                 // session asks again.
-                if (dr == 2) 
+                if (answer == 2) 
                 {
                     registryEditor.SetString(lastFixedDriverRegistryKey, registryValue);
                     ErrorReporting.AddSessionEvent("Info: NVDriverHelper.TryApplyDriverSettingsAndRestart user selected permanent ignore: " + registryValue);
                     
                 }
 
-                if (dr != 0) 
+                if (answer != 0) 
                 {
                     return;
                 }
