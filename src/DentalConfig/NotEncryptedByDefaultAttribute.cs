@@ -124,12 +124,12 @@ namespace DentalConfig
 
                     if (typeof(ILibraryEntryWithSignature).IsAssignableFrom(genericType))
                     {
-                        var lelt = _ReflectionCache.GetProperty(entryType, "TargetDataStructure", BindingFlags.Public | BindingFlags.Instance).GetValue(entry) as ILibraryEntryWithSignature;
+                        var targetDataStructure = _ReflectionCache.GetProperty(entryType, "TargetDataStructure", BindingFlags.Public | BindingFlags.Instance).GetValue(entry) as ILibraryEntryWithSignature;
 
                         // Only the entry types other than the current one are loaded, and each
                         // child load passes false, so the scan never chains into further sibling
                         // types and cannot loop.
-                        foreach (var childGenericEntryType in lelt.GenericLibraryEntryTypes.Where(t => t != genericType))
+                        foreach (var childGenericEntryType in targetDataStructure.GenericLibraryEntryTypes.Where(t => t != genericType))
                         {
                             var root = _ReflectionCache.GetProperty(entryType, "Root", BindingFlags.Public | BindingFlags.Instance).GetValue(entry);
                             // Root supplies the library type string used to construct the sibling
