@@ -139,8 +139,7 @@ namespace DentalConfig
                 {
                     try
                     {
-                        var window = childWindow as Window;
-                        if (window is SolverenMessageGroupBoxWindow box)
+                        if (childWindow is SolverenMessageGroupBoxWindow box)
                         {
                             // The first child of the button panel counts as the OK button. An
                             // empty panel or a first child that is not a Button is left alone.
