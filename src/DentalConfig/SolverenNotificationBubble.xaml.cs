@@ -212,10 +212,10 @@ namespace DentalConfig
         private void NotificationGrid_OnSizeChanged(object sender, SizeChangedEventArgs e)
         {
             if (!this.CheckForDataContext() || this.Notification == null || Application.Current == null) { return; }
-            var exWindow = SolverenNotification.Default;
+            var notificationsWindow = SolverenNotification.Default;
             // Continues only while a notification with this Id is still in the
             // SolverenNotification.Default list.
-            var notification = exWindow?.Notifications().FirstOrDefault(n => n.Id == this.Notification.Id);
+            var notification = notificationsWindow?.Notifications().FirstOrDefault(n => n.Id == this.Notification.Id);
             if (notification == null)
             {
                 return;
@@ -335,8 +335,8 @@ namespace DentalConfig
                 {
                     var command = new RelayCommand(param =>
                     {
-                        var msg = NotificationBell.InstanceBell;
-                        NotificationBell.ShowHistoryBox(msg, msg?.ShowImportStatus ?? false);
+                        var bell = NotificationBell.InstanceBell;
+                        NotificationBell.ShowHistoryBox(bell, bell?.ShowImportStatus ?? false);
                     });
                     var readMoreAction = new SolverenNotificationAction(ConfigBase.Translation["SolverenNotification.ReadMore.Text"], command, true);
                     var actions = new List<SolverenNotificationAction>()
@@ -492,13 +492,13 @@ namespace DentalConfig
         private static void OnBubbleBorderCornerRadiusPropertyChanged(DependencyObject source,
             DependencyPropertyChangedEventArgs e)
         {
-            if (source is SolverenNotificationBubble apartmentControl)
+            if (source is SolverenNotificationBubble bubble)
             {
                 if (e.NewValue is CornerRadius cornerRadius)
                 {
                     // Only BubbleBorder follows later changes. The action bar corners keep the
                     // values copied in Loaded.
-                    apartmentControl.BubbleBorder.CornerRadius = cornerRadius;
+                    bubble.BubbleBorder.CornerRadius = cornerRadius;
                 }
             }
         }
