@@ -30,9 +30,9 @@ namespace DentalConfig
                 {
                     string environmentName = "";
 
-                    TextBlock sceneName= new TextBlock();
-                    sceneName.TextWrapping = TextWrapping.Wrap;
-                    sceneName.Width = 400;
+                    TextBlock fullPathTextBlock= new TextBlock();
+                    fullPathTextBlock.TextWrapping = TextWrapping.Wrap;
+                    fullPathTextBlock.Width = 400;
 
 
                     Notification item = ((CollectionViewGroup)value).Items[0] as Notification;
@@ -47,7 +47,7 @@ namespace DentalConfig
                         if(RevealPath)
                         {
                             environmentName = item.SolverenNotificationEnvironment?.ProjectName;
-                            sceneName.Text = environmentName;
+                            fullPathTextBlock.Text = environmentName;
                         } else
                         {
                             environmentName = "...\\" + Path.GetFileName(item.SolverenNotificationEnvironment?.ProjectName);
@@ -59,7 +59,7 @@ namespace DentalConfig
                         if(RevealPath)
                         {
                             environmentName = item.SolverenNotificationEnvironment?.SceneName;
-                            sceneName.Text = environmentName;
+                            fullPathTextBlock.Text = environmentName;
                         } else
                         {
                             environmentName = "...\\" + Path.GetFileName(item.SolverenNotificationEnvironment?.SceneName);
@@ -69,9 +69,9 @@ namespace DentalConfig
                     // With RevealPath on, a wrapping 400-wide TextBlock with the full path is
                     // returned instead of a string. An environment with both names blank gives an
                     // empty string.
-                    if (RevealPath && !string.IsNullOrWhiteSpace(sceneName.Text))
+                    if (RevealPath && !string.IsNullOrWhiteSpace(fullPathTextBlock.Text))
                     {
-                        return sceneName;
+                        return fullPathTextBlock;
                     }
                     else
                     {
