@@ -25,7 +25,7 @@ namespace DentalConfig
                 ItemsControl? itemsControl = values[0] as ItemsControl;
 
                 // Get the second value - the contentpresenter, and cast it and extract its data context.
-                object? contentPresenter = (values[1] as ContentPresenter)?.DataContext;
+                object? presentedItem = (values[1] as ContentPresenter)?.DataContext;
 
                 // Find if the contentpresenter is the last item in any of the groups. Return true or flase accordingly.
                 var groups = itemsControl?.Items.Groups;
@@ -37,7 +37,7 @@ namespace DentalConfig
 
                 foreach (CollectionViewGroup collectionViewGroup in groups)
                 {
-                    if (Equals(collectionViewGroup.Items.Last(), contentPresenter))
+                    if (Equals(collectionViewGroup.Items.Last(), presentedItem))
                     {
                         return true;
                     }
