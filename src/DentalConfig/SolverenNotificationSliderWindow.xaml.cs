@@ -105,7 +105,7 @@ namespace DentalConfig
             // A running fade is cancelled as well, so the reused window stays open.
             if (FadeOutBoard != null)
             {
-                ((Timeline)FadeOutBoard).Completed -= storyBoard_Completed;
+                FadeOutBoard.Completed -= storyBoard_Completed;
                 FadeOutBoard.Stop();
                 FadeOutBoard = null;
             }
@@ -140,8 +140,8 @@ namespace DentalConfig
             Timer.Stop();
             FadeOutBoard = (Storyboard)FindResource("FadeOutStoryboard");
             var tl = FadeOutBoard.Children.FirstOrDefault();
-            ((Timeline)tl).Duration = new System.TimeSpan(0, 0, ConfigBase.ApplicationSettings.SolverenNotificationSliderFadeOutTime);
-            ((Timeline)FadeOutBoard).Completed += new EventHandler(storyBoard_Completed);
+            tl.Duration = new System.TimeSpan(0, 0, ConfigBase.ApplicationSettings.SolverenNotificationSliderFadeOutTime);
+            FadeOutBoard.Completed += new EventHandler(storyBoard_Completed);
             FadeOutBoard.Begin();
         }
 
@@ -165,7 +165,7 @@ namespace DentalConfig
             // drops the animation so opacity returns to 1.
             if (FadeOutBoard != null)
             {
-                ((Timeline)FadeOutBoard).Completed -= storyBoard_Completed;
+                FadeOutBoard.Completed -= storyBoard_Completed;
                 FadeOutBoard.Stop();
                 FadeOutBoard = null;
             }
@@ -205,7 +205,7 @@ namespace DentalConfig
         {
             if (FadeOutBoard != null)
             {
-                ((Timeline)FadeOutBoard).Completed -= storyBoard_Completed;
+                FadeOutBoard.Completed -= storyBoard_Completed;
                 FadeOutBoard.Stop();
                 FadeOutBoard = null;
             }
