@@ -1201,7 +1201,7 @@ namespace DentalConfig {
 
       // Close is skipped when a PositionRememberingWindow is already inside its Closing event,
       // since calling Window.Close while the window is closing throws in WPF.
-      if ((window as PositionRememberingWindow) is not PositionRememberingWindow pgw || pgw.IsClosingEventRunning == false) {
+      if (window is not PositionRememberingWindow pgw || pgw.IsClosingEventRunning == false) {
         window.Close();
       }
 
@@ -1228,13 +1228,13 @@ namespace DentalConfig {
     }
 
     public void UncheckAnchorElement() {
-      if ((SolverenSearchWindowAnchorElement?.AnchorElement as System.Windows.Controls.Primitives.ToggleButton) is System.Windows.Controls.Primitives.ToggleButton toggleButton) {
+      if (SolverenSearchWindowAnchorElement?.AnchorElement is System.Windows.Controls.Primitives.ToggleButton toggleButton) {
         toggleButton.IsChecked = false;
       }
     }
 
     public void EnableAnchorElement(bool disableInstead = false) {
-      if ((SolverenSearchWindowAnchorElement?.AnchorElement as System.Windows.Controls.Primitives.ToggleButton) is System.Windows.Controls.Primitives.ToggleButton toggleButton) {
+      if (SolverenSearchWindowAnchorElement?.AnchorElement is System.Windows.Controls.Primitives.ToggleButton toggleButton) {
         toggleButton.IsEnabled = !disableInstead;
       }
     }
