@@ -988,9 +988,9 @@ namespace DentalConfig {
         // DataContext is not an item, such as group headers, fall back to SelectedItem.
         if (sender != null && e != null) {
           //prefer the item that was actually clicked
-          var actualArgument = e.OriginalSource as FrameworkElement;
-          if (actualArgument != null) {
-            var solverenSearchItem = actualArgument.DataContext as SolverenSearchItem;
+          var clickedElement = e.OriginalSource as FrameworkElement;
+          if (clickedElement != null) {
+            var solverenSearchItem = clickedElement.DataContext as SolverenSearchItem;
             if (solverenSearchItem != null) {
               itemForCheckedButton = solverenSearchItem;
             }
@@ -1201,7 +1201,7 @@ namespace DentalConfig {
 
       // Close is skipped when a PositionRememberingWindow is already inside its Closing event,
       // since calling Window.Close while the window is closing throws in WPF.
-      if (window is not PositionRememberingWindow pgw || pgw.IsClosingEventRunning == false) {
+      if (window is not PositionRememberingWindow positionRememberingWindow || positionRememberingWindow.IsClosingEventRunning == false) {
         window.Close();
       }
 
@@ -1711,11 +1711,11 @@ namespace DentalConfig {
       var mouseDpiAwareY = point.Y / screen.DpiScaleFactor.DpiScaleY;
       dtw.Top = mouseDpiAwareY;
 
-      double windowTopLeft = dtw.Top + dtw.ActualHeight;
-      double windowTopRight = mouseDpiAwareX + dtw.ActualWidth;
+      double windowBottom = dtw.Top + dtw.ActualHeight;
+      double windowRight = mouseDpiAwareX + dtw.ActualWidth;
 
-      KeepWindowInBoundVertically(dtw, dpiAwareWorkingArea, windowTopLeft);
-      KeepWindowInBoundHorizontally(dtw, dpiAwareWorkingArea, mouseDpiAwareX, windowTopRight);
+      KeepWindowInBoundVertically(dtw, dpiAwareWorkingArea, windowBottom);
+      KeepWindowInBoundHorizontally(dtw, dpiAwareWorkingArea, mouseDpiAwareX, windowRight);
 
       dtw.Opacity = 1;
     }
