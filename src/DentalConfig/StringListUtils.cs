@@ -24,20 +24,20 @@ namespace DentalConfig
             int changed = 0;
             changedKeywords = new Dictionary<string, string>();
             HashSet<string> filtered = new HashSet<string>();
-            foreach (var vKeyword in keywords)
+            foreach (var keyword in keywords)
             {
-                string newWord = _keywordRestriction.Replace(vKeyword, string.Empty);
+                string newWord = _keywordRestriction.Replace(keyword, string.Empty);
                 if (!string.IsNullOrWhiteSpace(newWord))
                 {
                     filtered.Add(newWord);
                 }
                 
-                if(newWord != vKeyword)
+                if(newWord != keyword)
                 {
                     changed++;
                     // A changed keyword that appears more than once in the input list keeps one
                     // entry.
-                    changedKeywords[vKeyword] = newWord;
+                    changedKeywords[keyword] = newWord;
                 }
             }
             keywords = filtered.ToList();
@@ -59,14 +59,14 @@ namespace DentalConfig
             StringBuilder fullString = new StringBuilder();
             foreach (string str in strings)
             {
-                int repeatAlreadyOverappingCount = 0;
+                int overlapLength = 0;
                 for (int i = fullString.Length; i >= 0; i--)
                 {
                     // Checks prefixes of the built text from longest to shortest, starting with
                     // the full text itself.
                     if (str.ToLowerInvariant().StartsWith(fullString.ToString(0, i).ToLowerInvariant()))
                     {
-                        repeatAlreadyOverappingCount = i;
+                        overlapLength = i;
                         break;
                     }
                 }
@@ -79,7 +79,7 @@ namespace DentalConfig
                     }
                     fullString.Append(separator);
                 }
-                fullString.Append(str.Substring(repeatAlreadyOverappingCount));
+                fullString.Append(str.Substring(overlapLength));
             }
             return fullString.ToString();
         }
@@ -99,8 +99,8 @@ namespace DentalConfig
             }
 
             int minLen = Math.Min(messageOld.Length, messageNew.Length);
-            int maxPrefocIndex = -1;
-            int maxPostfocIndex = messageOld.Length;
+            int maxPrefixIndex = -1;
+            int postfixStartIndex = messageOld.Length;
 
             for (int i = 0; i < minLen; i++)
             {
@@ -109,7 +109,7 @@ namespace DentalConfig
                     break;
                 }
 
-                maxPrefocIndex = i;
+                maxPrefixIndex = i;
             }
 
             string strPrefixCut = null;
@@ -118,11 +118,11 @@ namespace DentalConfig
             int dummyParseHelper;
 
             //Sweitch prefix cut to previous full number if cut a few digits:
-            if (maxPrefocIndex >= 0 && maxPrefocIndex < messageNew.Length)
+            if (maxPrefixIndex >= 0 && maxPrefixIndex < messageNew.Length)
             {
                 // The common prefix is shortened back to the last non-digit, so a shared leading
                 // digit like the "1" in 12 and 14 is not split off from its number.
-                strPrefixCut = messageNew.Substring(0, Math.Min(messageNew.Length, maxPrefocIndex + 1));
+                strPrefixCut = messageNew.Substring(0, Math.Min(messageNew.Length, maxPrefixIndex + 1));
                 for (; strPrefixCut.Length > 0;
                        strPrefixCut = strPrefixCut.Substring(0, strPrefixCut.Length - 1))
                 {
@@ -132,7 +132,7 @@ namespace DentalConfig
                         break;
                     }
 
-                    maxPrefocIndex--;
+                    maxPrefixIndex--;
                 }
             }
 
@@ -140,7 +140,7 @@ namespace DentalConfig
             {
                 // The suffix search stops before it runs into the prefix, so the two never
                 // overlap.
-                if (messageNew.Length - i - 1 <= maxPrefocIndex || messageOld.Length - i - 1 <= maxPrefocIndex)
+                if (messageNew.Length - i - 1 <= maxPrefixIndex || messageOld.Length - i - 1 <= maxPrefixIndex)
                 {
                     break;
                 }
@@ -150,13 +150,13 @@ namespace DentalConfig
                     break;
                 }
 
-                maxPostfocIndex = messageOld.Length - i - 1;
+                postfixStartIndex = messageOld.Length - i - 1;
             }
 
-            if (maxPostfocIndex < messageOld.Length)
+            if (postfixStartIndex < messageOld.Length)
             {
                 //Sweitch postfix cut to previous full number if cut a few digits:
-                strPostfixCut = messageOld.Substring(maxPostfocIndex);
+                strPostfixCut = messageOld.Substring(postfixStartIndex);
                 // Digits are removed from the front of the suffix so that numbers at the end stay
                 // whole in the middle parts.
                 for (; strPostfixCut.Length > 0;
@@ -168,7 +168,7 @@ namespace DentalConfig
                         break;
                     }
 
-                    maxPostfocIndex++;
+                    postfixStartIndex++;
                 }
             }
 
