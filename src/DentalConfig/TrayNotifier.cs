@@ -13,7 +13,7 @@ namespace DentalConfig
 
 		private System.Windows.Forms.NotifyIcon _trayIcon;
 		System.Windows.Application _app;
-		ContextMenuStrip _cm;
+		ContextMenuStrip _contextMenu;
 		private bool _CloseAppDone;
 		bool _disposed;
 
@@ -35,10 +35,10 @@ namespace DentalConfig
 			_trayIcon.Icon = System.Drawing.Icon.ExtractAssociatedIcon(Assembly.GetEntryAssembly().Location);
 			_trayIcon.MouseClick += _trayIcon_MouseClick;
 
-			_cm = new ContextMenuStrip();
-			_cm.Items.Add(new ToolStripMenuItem(ConfigBase.Translation["Exit"], null, CloseApp));
+			_contextMenu = new ContextMenuStrip();
+			_contextMenu.Items.Add(new ToolStripMenuItem(ConfigBase.Translation["Exit"], null, CloseApp));
 
-			_trayIcon.ContextMenuStrip = _cm;
+			_trayIcon.ContextMenuStrip = _contextMenu;
 		}
 
 		void _app_Activated(object sender, EventArgs e)
@@ -83,7 +83,7 @@ namespace DentalConfig
 					RestoreApplicationFromTray();
 					break;
 				case MouseButtons.Right:
-					_cm.Show(Cursor.Position);
+					_contextMenu.Show(Cursor.Position);
 					break;
 			}
 		}
