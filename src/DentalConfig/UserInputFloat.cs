@@ -64,11 +64,11 @@ namespace DentalConfig
 			if (str == null)
 				return false;
 			double retval = value;
-			bool tmp = TryParse(str, ref retval);
+			bool parsed = TryParse(str, ref retval);
 			// value is written only on success, so the float Parse keeps its default otherwise.
-			if (tmp)
+			if (parsed)
 				value = (float)retval;
-			return tmp;
+			return parsed;
 		}
 		public static float Parse(string str, float defaultValue)
 		{
