@@ -139,17 +139,17 @@ namespace DentalConfig
 
                                 using (Stream sr = assembly.GetManifestResourceStream(resourceName))
                                 {
-                                    var resourceDirectory = XamlReader.Load(sr) as ResourceDictionary;
-                                    m_LoadedXAMLResources[resourceName] = resourceDirectory;
+                                    var resourceDictionary = XamlReader.Load(sr) as ResourceDictionary;
+                                    m_LoadedXAMLResources[resourceName] = resourceDictionary;
 
-                                    if (resourceDirectory != null)
+                                    if (resourceDictionary != null)
                                     {
                                         Trace.WriteLine("VisualTreeConfigurator.LoadXAMLResource.LoadedResourceDirectory:" + resourceName + " for " + name + " for " + forThisElement);
 
                                         // The indexer gives null for a missing key, so a
                                         // dictionary without this name falls through to the next
                                         // assembly.
-                                        result = resourceDirectory[name] as object;
+                                        result = resourceDictionary[name] as object;
 
 
                                         if (result == null)
@@ -274,10 +274,10 @@ namespace DentalConfig
                             {
                                 // The translation table gives null when it has no entry, and the
                                 // original text is then kept.
-                                string key = DentalConfig.ConfigBase.Translation[value];
-                                if (key != null)
+                                string translated = DentalConfig.ConfigBase.Translation[value];
+                                if (translated != null)
                                 {
-                                    c.Content = key;
+                                    c.Content = translated;
                                 }
                             }
                         }
@@ -297,10 +297,10 @@ namespace DentalConfig
                     string h = hc.Header as string;
                     if (!string.IsNullOrEmpty(h))
                     {
-                        string key = DentalConfig.ConfigBase.Translation[h];
-                        if (key != null)
+                        string translated = DentalConfig.ConfigBase.Translation[h];
+                        if (translated != null)
                         {
-                            hc.Header = key;
+                            hc.Header = translated;
                         }
                         done.Add(v);
                     }
@@ -549,11 +549,11 @@ namespace DentalConfig
                     // A Gray8 copy of the icon becomes the opacity mask, so each pixel's
                     // brightness controls its transparency. The shared style then dims the image
                     // to 0.25 while the button is disabled.
-                    var jpeg = image.Clone() as BitmapSource;
+                    var iconCopy = image.Clone() as BitmapSource;
                     var format = new FormatConvertedBitmap();
                     format.BeginInit();
                     format.DestinationFormat = PixelFormats.Gray8;
-                    format.Source = jpeg;
+                    format.Source = iconCopy;
                     format.EndInit();
                     // Freezing makes the converted bitmap read-only so it can be shared and needs
                     // no change tracking.
@@ -1277,7 +1277,7 @@ namespace DentalConfig
             // Opacity is only meaningful for a transparent window. An opaque window reports full
             // opacity as soon as the point is inside.
             Window w = null;
-            bool completed = false;
+            bool containingElementFound = false;
 
             try
             {
@@ -1309,7 +1309,7 @@ namespace DentalConfig
                         {
                             // Once a containing element has been found, zero-size or
                             // non-containing ancestors no longer cause a false result.
-                            if (!completed)
+                            if (!containingElementFound)
                                 return false;
                         }
 
@@ -1318,7 +1318,7 @@ namespace DentalConfig
                             p.X < fe.ActualWidth &&
                             p.Y < fe.ActualHeight)
                         {
-                            completed = true;
+                            containingElementFound = true;
                             if (!w.AllowsTransparency)
                             {
                                 maxOpacity = 1;
@@ -1338,7 +1338,7 @@ namespace DentalConfig
                         }
                         else
                         {
-                            if (!completed)
+                            if (!containingElementFound)
                                 return false;
                         }
                     }
