@@ -149,7 +149,7 @@ namespace DentalConfig
                                         // The indexer gives null for a missing key, so a
                                         // dictionary without this name falls through to the next
                                         // assembly.
-                                        result = resourceDictionary[name] as object;
+                                        result = resourceDictionary[name];
 
 
                                         if (result == null)
@@ -288,7 +288,7 @@ namespace DentalConfig
                 {
                     // A SplitButton's context menu is not part of the visual tree, so it has to be
                     // walked explicitly.
-                    Walk(((SplitButton)(v as SplitButton)).ContextMenu, done);
+                    Walk((v as SplitButton).ContextMenu, done);
                 }
 
                 if (v is HeaderedContentControl)
@@ -635,7 +635,7 @@ namespace DentalConfig
             {
                 // A parse failure or a wrong result type yields default(T), which is null, instead
                 // of an exception.
-                result = (T)(object)XamlReader.Load(ms, pc);
+                result = (T)XamlReader.Load(ms, pc);
             }
             catch { }
 
