@@ -122,8 +122,7 @@ namespace DentalConfig
                                 var d = m_LoadedXAMLResources[resourceName];
                                 if (d != null && d.Contains(name))
                                 {
-                                    var res = d[name];
-                                    return res;
+                                    return d[name];
                                 }
                                 else
                                 {
