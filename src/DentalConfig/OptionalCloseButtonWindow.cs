@@ -478,7 +478,7 @@ namespace DentalConfig
                 {
                     return null;
                 }
-                return (bool)ret;
+                return ret;
             }
             catch
             {
