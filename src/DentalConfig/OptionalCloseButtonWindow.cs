@@ -243,27 +243,27 @@ namespace DentalConfig
                 var ownerWindowActualPos = ownerWindow.ActualLeftTop();
 
                 // keep the dialog from starting above or left of its owner
-                Point valueOfWindow = this.ActualLeftTop();
+                Point dialogPosition = this.ActualLeftTop();
                 // Example: with the owner at (100,50) and a larger dialog centred at (80,40), the
                 // dialog moves to (100,50). It is moved only if a coordinate changed.
                 bool changed = false;
-                if (valueOfWindow.Y < ownerWindowActualPos.Y)
+                if (dialogPosition.Y < ownerWindowActualPos.Y)
                 {
                     System.Diagnostics.Trace.WriteLine("DialogCenterOwnerOptionalCloseButtonWindow_Loaded fixing top");
-                    valueOfWindow.Y = ownerWindowActualPos.Y;
+                    dialogPosition.Y = ownerWindowActualPos.Y;
                     changed = true;
                 }
 
-                if (valueOfWindow.X < ownerWindowActualPos.X)
+                if (dialogPosition.X < ownerWindowActualPos.X)
                 {
                     System.Diagnostics.Trace.WriteLine("DialogCenterOwnerOptionalCloseButtonWindow_Loaded fixing left");
-                    valueOfWindow.X = ownerWindowActualPos.X;
+                    dialogPosition.X = ownerWindowActualPos.X;
                     changed = true;
                 }
 
                 if (changed)
                 {
-                    this.SetActualLeftTop(valueOfWindow.X, valueOfWindow.Y, true, ownerWindow);
+                    this.SetActualLeftTop(dialogPosition.X, dialogPosition.Y, true, ownerWindow);
                 }
 
                 DentalConfig.ApplicationMonitoring.ApplicationIdleMonitor.ForceUserTriggerIdleCheckSoon();
