@@ -70,7 +70,7 @@ public abstract class IScanDefinitionGenerator
         if (scanDefList == null || scanDefList.Count <= 0) return;
 
         /*
-             * Naming scheme agreed upon with Welnodor, which we will use to automatically rename files taken from a registration scanner that is capable to output only registered data to *.ply writen on ticket 6724
+             * Naming scheme agreed upon with Welnodor, which we will use to automatically rename files taken from a registration scanner that is capable to output only registered data to *.ply
              *
              * (A) Case for which we have high resolution OverviewScan
              *
