@@ -278,14 +278,14 @@ public abstract class IScanDefinitionGenerator
                 var workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw = lowerWaxupScanDef.ToothNumber.Select(id => DisplayDieIdFromDieId(id))
                     .OrderBy(idString => idString).ToList();
                 // Exactly one id selects the singular key. Zero or several select the plural key.
-                var single0 = workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw.Count == 1;
+                var single = workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw.Count == 1;
 
                 lowerWaxupScanDef.Description = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single0 ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
+                    ? string.Format(ConfigBase.Translation[single ? "InsertWaxupSingle" : "InsertWaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Lower"];
 
                 lowerWaxupScanDef.FileNameUserFriendly = DisplayToothNumber
-                    ? string.Format(ConfigBase.Translation[single0 ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
+                    ? string.Format(ConfigBase.Translation[single ? "FileName.WaxupSingle" : "FileName.WaxupPlural"], ListUtils.ListAsString(workingCopyOrderedSeprateWaxUpScanToothNumberStringArrayForLowerJaw, " "))
                     : ConfigBase.Translation["FileName.WaxupScan.Lower"];
 
                 lowerWaxupScanDef.ColorKeyForAll = "Scan.Waxup";
