@@ -89,15 +89,15 @@ namespace DentalConfig.Behavior
 
           // Orange is the starting value passed by ref; TryGetColorFromXamlOrConfig may replace it
           // with the Accent500 colour.
-          var mainWindowOfginalAccentActive = Colors.Orange;
-          ConfigBase.ColorParams.TryGetColorFromXamlOrConfig("Accent500", ref mainWindowOfginalAccentActive);
+          var accentColor = Colors.Orange;
+          ConfigBase.ColorParams.TryGetColorFromXamlOrConfig("Accent500", ref accentColor);
 
           var borderBrushBindingStoryboardObject = new ColorAnimationUsingKeyFrames()
                                                      {
                                                        Duration = TimeSpan.FromSeconds(0),
                                                        RepeatBehavior = RepeatBehavior.Forever,
                                                        KeyFrames = new ColorKeyFrameCollection {
-                                                         new DiscreteColorKeyFrame(mainWindowOfginalAccentActive, TimeSpan.FromSeconds(0)),
+                                                         new DiscreteColorKeyFrame(accentColor, TimeSpan.FromSeconds(0)),
                                                        },
                                                      };
           _highlightingStoryboard.Children.Add(borderBrushBindingStoryboardObject);
