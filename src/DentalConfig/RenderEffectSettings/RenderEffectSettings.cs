@@ -145,15 +145,15 @@ namespace DentalConfig.RenderEffectSettings
                 if (!System.IO.File.Exists(fullIncludePath))
                     throw new Exception($"Missing render effect include file: {fullIncludePath}");
                 
-                var ree = Load(fullIncludePath);
-                if(ree == null)
+                var included = Load(fullIncludePath);
+                if(included == null)
                     throw new Exception($"Failed to load included rendereffect file: {fullIncludePath}");
 
                 // The included settings are the base: this file's parameters overwrite or are
                 // appended to them. A null name flag copies this file's name only when it is
                 // non-empty.
-                ree.OverrideSettingsFrom(re, null, false);
-                re = ree;
+                included.OverrideSettingsFrom(re, null, false);
+                re = included;
                 // The merged result reports the outer file's path, not the include's.
                 re.InternalFileName = fileName;
             }
