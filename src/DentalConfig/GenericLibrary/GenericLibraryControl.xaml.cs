@@ -242,8 +242,7 @@ namespace DentalConfig.GenericLibrary
 			if(glc.FavoritesControl == null)
 			{
 				// The default favorites control is resolved by type name at runtime.
-				var ufobj = Activator.CreateInstance(Type.GetType("DentalProcessorControls.Utility.LibraryFavoritesControl,DentalProcessorControls"));
-				var userControl = ufobj as UserControl;
+				var userControl = Activator.CreateInstance(Type.GetType("DentalProcessorControls.Utility.LibraryFavoritesControl,DentalProcessorControls")) as UserControl;
 
 				// The padding is applied only if the created control exposes a public writable
 				// property with this name.
