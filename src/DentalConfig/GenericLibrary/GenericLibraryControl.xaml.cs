@@ -441,17 +441,17 @@ namespace DentalConfig.GenericLibrary
 			// everytime? or only when loaded? idk... i think its better this way. we just have to remove the event before we fill it up again
 			// setup sources and update sources when library changes (clears itemssources, which would break ui thread)
 
-			Binding libSour = new Binding("LibraryNames")
+			Binding librarySource = new Binding("LibraryNames")
 			{
 				Source = c.Library,
 				Mode = BindingMode.OneWay
 			};
-			Binding typeSour = new Binding("CurrentTypes")
+			Binding typeSource = new Binding("CurrentTypes")
 			{
 				Source = c.Library,
 				Mode = BindingMode.OneWay
 			};
-			Binding subTypeSour = new Binding("CurrentSubtypes")
+			Binding subTypeSource = new Binding("CurrentSubtypes")
 			{
 				Source = c.Library,
 				Mode = BindingMode.OneWay
@@ -478,32 +478,32 @@ namespace DentalConfig.GenericLibrary
 			// Values above 2 leave all three comboboxes unbound.
 			if (c.NumLevelsSelectedFromCode == 0)
 			{
-				c.cbbCompareEntry.SetBinding(ItemsControl.ItemsSourceProperty, libSour);
+				c.cbbCompareEntry.SetBinding(ItemsControl.ItemsSourceProperty, librarySource);
 				c.cbbCompareEntry.SetBinding(Selector.SelectedValueProperty, librarySelectionTwoWay);
 				if(c.NumLevelsUserSelectable > 1)
 				{
-					c.cbbCompareType.SetBinding(ItemsControl.ItemsSourceProperty, typeSour);
+					c.cbbCompareType.SetBinding(ItemsControl.ItemsSourceProperty, typeSource);
 					c.cbbCompareType.SetBinding(Selector.SelectedValueProperty, typeSelectionTwoWay);
 				}
 				if(c.NumLevelsUserSelectable > 2)
 				{
-					c.cbbCompareSubType.SetBinding(ItemsControl.ItemsSourceProperty, subTypeSour);
+					c.cbbCompareSubType.SetBinding(ItemsControl.ItemsSourceProperty, subTypeSource);
 					c.cbbCompareSubType.SetBinding(Selector.SelectedValueProperty, subTypeSelectionTwoWay);
 				}
 			}
 			else if (c.NumLevelsSelectedFromCode == 1)
 			{
-				c.cbbCompareEntry.SetBinding(ItemsControl.ItemsSourceProperty, typeSour);
+				c.cbbCompareEntry.SetBinding(ItemsControl.ItemsSourceProperty, typeSource);
 				c.cbbCompareEntry.SetBinding(Selector.SelectedValueProperty, typeSelectionTwoWay);
 				if(c.NumLevelsUserSelectable > 1)
 				{
-					c.cbbCompareType.SetBinding(ItemsControl.ItemsSourceProperty, subTypeSour);
+					c.cbbCompareType.SetBinding(ItemsControl.ItemsSourceProperty, subTypeSource);
 					c.cbbCompareType.SetBinding(Selector.SelectedValueProperty, subTypeSelectionTwoWay);
 				}
 			}
 			else if (c.NumLevelsSelectedFromCode == 2)
 			{
-					c.cbbCompareEntry.SetBinding(ItemsControl.ItemsSourceProperty, subTypeSour);
+					c.cbbCompareEntry.SetBinding(ItemsControl.ItemsSourceProperty, subTypeSource);
 					c.cbbCompareEntry.SetBinding(Selector.SelectedValueProperty, subTypeSelectionTwoWay);
 			}
 			// Removing the handler before adding it keeps exactly one subscription, however often
