@@ -549,15 +549,15 @@ namespace DentalConfig.GenericLibrary
 									// Each child element is copied into its own stream and parsed
 									// as a document, so the child's Read sees it as the root
 									// element.
-									using (MemoryStream tsms = new MemoryStream())
+									using (MemoryStream tmpStream = new MemoryStream())
 									{
-										using (StreamWriter tmpWriter = new StreamWriter(tsms))
+										using (StreamWriter tmpWriter = new StreamWriter(tmpStream))
 										{
 											tmpWriter.Write(transNode.OuterXml);
 											tmpWriter.Flush();
-											tsms.Seek(0, SeekOrigin.Begin);
+											tmpStream.Seek(0, SeekOrigin.Begin);
 
-											this.AddSubType(default(T)).Read(tsms, depth + 1);
+											this.AddSubType(default(T)).Read(tmpStream, depth + 1);
 										}
 									}
 								}
