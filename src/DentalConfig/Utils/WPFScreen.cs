@@ -460,13 +460,13 @@ namespace DentalConfig.Utils
         #region Comparing & HashCode
         public override bool Equals(object obj)
         {
-            var otherWPFScree = obj as WPFScreen;
-            if (otherWPFScree == null)
+            var otherScreen = obj as WPFScreen;
+            if (otherScreen == null)
                 return false;
 
             // Equality follows the wrapped Screen, matching GetHashCode below; anything that is
             // not a WPFScreen is unequal.
-            return screen.Equals(otherWPFScree.screen);
+            return screen.Equals(otherScreen.screen);
         }
  
         public override int GetHashCode()
