@@ -484,10 +484,10 @@ namespace DentalConfig.Utils
         {
             return new Rect()
             {
-                X = (double)value.X,
-                Y = (double)value.Y,
-                Width = (double)value.Width,
-                Height = (double)value.Height
+                X = value.X,
+                Y = value.Y,
+                Width = value.Width,
+                Height = value.Height
             };
         }
  
