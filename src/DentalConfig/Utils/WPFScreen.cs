@@ -139,11 +139,10 @@ namespace DentalConfig.Utils
         {
             WindowInteropHelper interopHelper = new WindowInteropHelper(window);
             Screen screen = Screen.FromHandle(interopHelper.Handle);
-            WPFScreen wpfScreen = new WPFScreen(screen);
             
             
             
-            return wpfScreen;
+            return new WPFScreen(screen);
         }
  
         public static WPFScreen GetScreenFrom(Point windowPoint)
