@@ -214,8 +214,7 @@ namespace DentalConfig.Reporting.Printing
                     // package.
                     document.Close();
                     container.Close();
-                    var bytes = stream.ToArray();
-                    return bytes;
+                    return stream.ToArray();
                 }
             }
             catch (Exception e)
