@@ -55,8 +55,7 @@ namespace DentalConfig.Services
 		{
 			// For a window of another thread this returns without waiting, so the window may still
 			// be open afterwards.
-			var result = SendNotifyMessageA(hWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
-			return result;
+			return SendNotifyMessageA(hWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
 		}
 	}
 }
