@@ -129,9 +129,8 @@ namespace DentalConfig.Utils {
 				}
 				
 				byte[] data = memStream.ToArray();
-				string asText = System.Text.Encoding.UTF8.GetString(data);
 				
-				return asText;
+				return System.Text.Encoding.UTF8.GetString(data);
 			}
 			catch
 			{
