@@ -106,10 +106,10 @@ namespace DentalConfig.Utils
 
 					// The element is read again with its own name as the root so the inner
 					// serializer accepts it. That serializer also resolves nested synonyms.
-					XmlSynonymSerializer deserilaizer = new XmlSynonymSerializer(type, new XmlRootAttribute(e.Element.Name));
+					XmlSynonymSerializer deserializer = new XmlSynonymSerializer(type, new XmlRootAttribute(e.Element.Name));
 					using (StringReader sr = new StringReader(e.Element.OuterXml))
 					{
-						val = deserilaizer.Deserialize(sr);
+						val = deserializer.Deserialize(sr);
 					}
 
 					if (mi is FieldInfo fieldInfo2)
