@@ -39,14 +39,14 @@ namespace DentalConfig.Utils
 			}
 
 			MemberInfo mi = SynonymsAttribute.GetMember(e.ObjectBeingDeserialized, e.Attr.Name);
-			Type type2;
+			Type type;
 			if (mi is FieldInfo fieldInfo)
 			{
-				type2 = fieldInfo.FieldType;
+				type = fieldInfo.FieldType;
 			}
 			else if (mi is PropertyInfo propInfo)
 			{
-				type2 = propInfo.PropertyType;
+				type = propInfo.PropertyType;
 			}
 			else
 			{
