@@ -313,9 +313,8 @@ namespace DentalConfig.Utils
 			var result = new GradientStopCollection ();
 			// Gives 7 stops, one at each 60° of hue. Hue 0 and 1 are both red, so the two ends
 			// match.
-			const int steps = 6;
-			for (var i = 0; i <= steps; i++) {
-				var val = (float)i / (float)steps;
+			for (var i = 0; i <= HUE_GRADIENT_STEPS_COUNT; i++) {
+				var val = (float)i / (float)HUE_GRADIENT_STEPS_COUNT;
 				result.Add (new GradientStop (ColorFromHSL (val, saturation, lightness), val));
 			}
 
