@@ -110,7 +110,7 @@ namespace DentalConfig.GenericLibrary
             {
                 MemberInfo targetMember = member;
                 // Check if the member has the attribute
-                ViewerObjectAttribute viewAttr = ((member as MemberInfo)
+                ViewerObjectAttribute viewAttr = (member
                     .GetCustomAttribute(typeof(ViewerObjectAttribute), true)) as ViewerObjectAttribute;
 
                 // If the attribute is given and the PropertyWithFilename not empty,
