@@ -26,24 +26,24 @@ namespace DentalConfig.GenericLibrary
             _KeywordOfLevel = new Dictionary<int, System.Reflection.PropertyInfo>();
             // If two properties share a level, the one enumerated last wins. _MaxLevel is the
             // highest level of either attribute, and 0 if none is marked.
-            foreach (var i in typeof(T).GetProperties().Where(p => Attribute.IsDefined(p, typeof(DisplayInformationAttribute))))
+            foreach (var property in typeof(T).GetProperties().Where(p => Attribute.IsDefined(p, typeof(DisplayInformationAttribute))))
             {
-                DisplayInformationAttribute aD = (DisplayInformationAttribute)i.GetCustomAttribute(typeof(DisplayInformationAttribute),false);
+                DisplayInformationAttribute displayInfoAttr = (DisplayInformationAttribute)property.GetCustomAttribute(typeof(DisplayInformationAttribute),false);
 
-                _DisplayInformationOfLevel[aD.Level] = i;
-                if (aD.Level > _MaxLevel)
+                _DisplayInformationOfLevel[displayInfoAttr.Level] = property;
+                if (displayInfoAttr.Level > _MaxLevel)
                 {
-                    _MaxLevel = aD.Level;
+                    _MaxLevel = displayInfoAttr.Level;
                 }
             }
-            foreach (var i in typeof(T).GetProperties().Where(p => Attribute.IsDefined(p, typeof(KeywordAttribute))))
+            foreach (var property in typeof(T).GetProperties().Where(p => Attribute.IsDefined(p, typeof(KeywordAttribute))))
             {
-                KeywordAttribute aK = (KeywordAttribute)i.GetCustomAttribute(typeof(KeywordAttribute), false);
+                KeywordAttribute keywordAttr = (KeywordAttribute)property.GetCustomAttribute(typeof(KeywordAttribute), false);
 
-                _KeywordOfLevel[aK.Level] = i;
-                if (aK.Level > _MaxLevel)
+                _KeywordOfLevel[keywordAttr.Level] = property;
+                if (keywordAttr.Level > _MaxLevel)
                 {
-                    _MaxLevel = aK.Level;
+                    _MaxLevel = keywordAttr.Level;
                 }
             }
 
