@@ -120,7 +120,7 @@ namespace DentalConfig.Utils
 			var buffer = new byte[4096];
 			int bytesRead;
 
-			while ((bytesRead = inputStream.Read (buffer, 0, 4096)) > 0) {
+			while ((bytesRead = inputStream.Read (buffer, 0, buffer.Length)) > 0) {
 				HashCore (buffer, 0, bytesRead);
 			}
 
