@@ -150,8 +150,8 @@ public class FilterableComboBox : VirtualizingComboBox
             // block reattaches it, including after the early return.
             EditableTextBox.TextChanged -= EditableTextBox_TextChanged;
 
-            int startIndex = EditableTextBox.SelectionLength;
-            int lengthIndex = EditableTextBox.SelectionStart;
+            int selectionLength = EditableTextBox.SelectionLength;
+            int selectionStart = EditableTextBox.SelectionStart;
 
             // No filtering happens while text is selected, or when the caret is at 0 and the text
             // is not blank.
@@ -211,8 +211,8 @@ public class FilterableComboBox : VirtualizingComboBox
 
             EditableTextBox.Text = filter;
 
-            EditableTextBox.SelectionStart = lengthIndex;
-            EditableTextBox.SelectionLength = startIndex;
+            EditableTextBox.SelectionStart = selectionStart;
+            EditableTextBox.SelectionLength = selectionLength;
 
             if (e is not null)
             {
