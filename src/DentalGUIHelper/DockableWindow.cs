@@ -805,8 +805,8 @@ namespace DentalGUIHelper
                 if ((IsMouseCaptured || IsMouseOver) // the window is being dragged
                     && Mouse.LeftButton == MouseButtonState.Pressed)
                 {
-                    Point currentWindowPos = CursorPosOnWindow;
-                    if (double.IsNaN(currentWindowPos.X) || double.IsNaN(currentWindowPos.Y))
+                    Point cursorPosOnWindow = CursorPosOnWindow;
+                    if (double.IsNaN(cursorPosOnWindow.X) || double.IsNaN(cursorPosOnWindow.Y))
                     {
                         return;
                     }
@@ -814,15 +814,15 @@ namespace DentalGUIHelper
                     int magneticThreshold = DentalConfig.ConfigBase.ApplicationSettings.DockableToolWindowMagneticThreshold;
 
                     // cursor position on window
-                    bool isOnTheWindow = currentWindowPos.X > -magneticThreshold &&
-                        currentWindowPos.Y > -magneticThreshold &&
-                        currentWindowPos.X < ActualWidth + magneticThreshold &&
-                        currentWindowPos.Y < ActualHeight + magneticThreshold;
+                    bool isOnTheWindow = cursorPosOnWindow.X > -magneticThreshold &&
+                        cursorPosOnWindow.Y > -magneticThreshold &&
+                        cursorPosOnWindow.X < ActualWidth + magneticThreshold &&
+                        cursorPosOnWindow.Y < ActualHeight + magneticThreshold;
 
-                    bool isOnTopEdgePlusThreshold = currentWindowPos.X > -magneticThreshold &&
-                        currentWindowPos.Y > -magneticThreshold &&
-                        currentWindowPos.X < ActualWidth + magneticThreshold &&
-                        currentWindowPos.Y < this.TitleBarHeight + magneticThreshold;
+                    bool isOnTopEdgePlusThreshold = cursorPosOnWindow.X > -magneticThreshold &&
+                        cursorPosOnWindow.Y > -magneticThreshold &&
+                        cursorPosOnWindow.X < ActualWidth + magneticThreshold &&
+                        cursorPosOnWindow.Y < this.TitleBarHeight + magneticThreshold;
 
                     // local state changing flags. 
                     // This is necesasry to avoid displaying unanchored windows as anchored in event processing
@@ -900,27 +900,27 @@ namespace DentalGUIHelper
                     {
                         evaluateAnchorFromWindowPositionValue = false;
                         double dockableWindowMoveXDistance = 0;
-                        if (currentWindowPos.X < 0)
+                        if (cursorPosOnWindow.X < 0)
                         {
                             // Cursor is on the left of top of window. let's move the window left to compensate
-                            dockableWindowMoveXDistance = currentWindowPos.X;
+                            dockableWindowMoveXDistance = cursorPosOnWindow.X;
 
                         }
-                        else if (currentWindowPos.X > ActualWidth)
+                        else if (cursorPosOnWindow.X > ActualWidth)
                         {// Cursor is on the right of top of window. let's move the window right to compensate
 
-                            dockableWindowMoveXDistance = currentWindowPos.X - ActualWidth;
+                            dockableWindowMoveXDistance = cursorPosOnWindow.X - ActualWidth;
                         }
 
                         double dockableWindowMoveYDistance = 0;
-                        if (currentWindowPos.Y < 0)
+                        if (cursorPosOnWindow.Y < 0)
                         {
-                            dockableWindowMoveYDistance = currentWindowPos.Y;
+                            dockableWindowMoveYDistance = cursorPosOnWindow.Y;
 
                         }
-                        else if (currentWindowPos.Y > TitleBarHeight)
+                        else if (cursorPosOnWindow.Y > TitleBarHeight)
                         {
-                            dockableWindowMoveYDistance = currentWindowPos.Y - TitleBarHeight;
+                            dockableWindowMoveYDistance = cursorPosOnWindow.Y - TitleBarHeight;
                         }
 
                         if (dockableWindowMoveXDistance != 0 || dockableWindowMoveYDistance != 0)
