@@ -45,16 +45,16 @@ public class JawFilterSet
                 {
                     // A jaw type other than LowerJaw, UpperJaw or Unspecified matches none of the
                     // branches below, so that file is not added anywhere.
-                    FileNameParser.JawTypes jt = FileNameParser.ParseJawType(file, _fim.ProjectId);
-                    if(jt == FileNameParser.JawTypes.LowerJaw)
+                    FileNameParser.JawTypes jawType = FileNameParser.ParseJawType(file, _fim.ProjectId);
+                    if(jawType == FileNameParser.JawTypes.LowerJaw)
                     {
                         FilterInfoModel.CreateFileFilterModel(_fim, _ffmL, file, _fg, false, false);
                     }
-                    if(jt == FileNameParser.JawTypes.UpperJaw)
+                    if(jawType == FileNameParser.JawTypes.UpperJaw)
                     {
                         FilterInfoModel.CreateFileFilterModel(_fim, _ffmU, file, _fg, false, false);
                     }
-                    if(jt == FileNameParser.JawTypes.Unspecified)
+                    if(jawType == FileNameParser.JawTypes.Unspecified)
                     {
                         FilterInfoModel.CreateFileFilterModel(_fim, _ffm, file, _fg, false, false);
                     }
@@ -75,16 +75,16 @@ public class JawFilterSet
             {
                 if(_fg.IsSeparateJaws)
                 {
-                    FileNameParser.JawTypes jt = FileNameParser.ParseJawType(file, _fim.ProjectId);
-                    if(jt == FileNameParser.JawTypes.LowerJaw)
+                    FileNameParser.JawTypes jawType = FileNameParser.ParseJawType(file, _fim.ProjectId);
+                    if(jawType == FileNameParser.JawTypes.LowerJaw)
                     {
                         FilterInfoModel.CreateFileFilterModel(_fim, _ffmL, file, _fg, true, false);
                     }
-                    if(jt == FileNameParser.JawTypes.UpperJaw)
+                    if(jawType == FileNameParser.JawTypes.UpperJaw)
                     {
                         FilterInfoModel.CreateFileFilterModel(_fim, _ffmU, file, _fg, true, false);
                     }
-                    if(jt == FileNameParser.JawTypes.Unspecified)
+                    if(jawType == FileNameParser.JawTypes.Unspecified)
                     {
                         FilterInfoModel.CreateFileFilterModel(_fim, _ffm, file, _fg, true, false);
                     }
@@ -150,15 +150,15 @@ public class JawFilterSet
                                 return;
                             }
                         }
-                        Func<bool> uiThreadFileExistsCheck = () => File.Exists(file);
+                        Func<bool> fileExistsCheck = () => File.Exists(file);
                         
                         bool fileExists;
                         if (useAwait) {
                             // The File.Exists call runs on the thread pool so that slow disk or
                             // network paths do not block the caller's thread.
-                            fileExists = await Task.Run(uiThreadFileExistsCheck);    
+                            fileExists = await Task.Run(fileExistsCheck);    
                         } else {
-                            fileExists = uiThreadFileExistsCheck();
+                            fileExists = fileExistsCheck();
                         }
                         if (useAwait) {
                             if (ct.IsCancellationRequested)
