@@ -155,11 +155,10 @@ public class CanvasHelper
                 if (parentCanvas == null) return;
 
                 bool hideOffScreen = (bool)changeEvent.NewValue;
-                // This is the previous HideOffScreen value, not a visibility; equal old and new
-                // values mean nothing to do.
-                bool oldVisibility = (bool)changeEvent.OldValue;
+                // Equal old and new values mean nothing to do.
+                bool oldHideOffScreen = (bool)changeEvent.OldValue;
 
-                if (oldVisibility == hideOffScreen)
+                if (oldHideOffScreen == hideOffScreen)
                     return;
 
                 FrameworkElement positionAndSizeTarget = GetPositionAndSizeTarget(element);
