@@ -13,17 +13,17 @@ namespace DentalGUIHelper
     {
         protected override Size ArrangeOverride(Size arrangeSize)
         {
-            var visibleChildren = InternalChildren;
-            int totalChildrenCount = visibleChildren.Count;
+            var children = InternalChildren;
+            int totalChildrenCount = children.Count;
             UIElement fillElement
-                = visibleChildren.Cast<UIElement>().LastOrDefault(e => e != null && e.Visibility == Visibility.Visible);
+                = children.Cast<UIElement>().LastOrDefault(e => e != null && e.Visibility == Visibility.Visible);
             double accumulatedLeft = 0.0;
             double accumulatedTop = 0.0;
             double accumulatedRight = 0.0;
             double accumulatedBottom = 0.0;
             for (int i = 0; i < totalChildrenCount; i++)
             {
-                UIElement element = visibleChildren[i];
+                UIElement element = children[i];
                 if (element != null)
                 {
                     Size desiredSize = element.DesiredSize;
