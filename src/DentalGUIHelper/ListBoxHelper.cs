@@ -34,7 +34,7 @@ namespace DentalGUIHelper
             obj.SetValue(IsSelectableProperty, value);
         }
 
-        static Dictionary<object, ListBox> itemSourceToListBox = new Dictionary<object, ListBox>();
+        static Dictionary<object, ListBox> generatorToListBox = new Dictionary<object, ListBox>();
         private static void IsSelectableChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ListBox lb = d as ListBox;
@@ -46,14 +46,14 @@ namespace DentalGUIHelper
             {
                 // The generator is the key because the StatusChanged sender is the generator, and
                 // the handler uses it to find its ListBox again.
-                itemSourceToListBox.Add(lb.ItemContainerGenerator, lb);
+                generatorToListBox.Add(lb.ItemContainerGenerator, lb);
                 lb.ItemContainerGenerator.StatusChanged -= ItemContainerGenerator_StatusChanged;
                 lb.ItemContainerGenerator.StatusChanged += ItemContainerGenerator_StatusChanged;
             }
             else if ((bool)e.NewValue && !(bool)e.OldValue)
             {
                 lb.ItemContainerGenerator.StatusChanged -= ItemContainerGenerator_StatusChanged;
-                itemSourceToListBox.Remove(lb.ItemContainerGenerator);
+                generatorToListBox.Remove(lb.ItemContainerGenerator);
             }
             UpdateEnabledStatus(lb);
         }
@@ -66,7 +66,7 @@ namespace DentalGUIHelper
             if (icg == null || icg.Status != GeneratorStatus.ContainersGenerated)
                 return;
             ListBox? lb = null;
-            itemSourceToListBox.TryGetValue(sender, out lb);
+            generatorToListBox.TryGetValue(sender, out lb);
             if (lb == null) return;
             UpdateEnabledStatus(lb);
         }
@@ -94,7 +94,7 @@ namespace DentalGUIHelper
         private static void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             ListBox? lb = null;
-            itemSourceToListBox.TryGetValue(sender, out lb);
+            generatorToListBox.TryGetValue(sender, out lb);
             if (lb == null) return;
             var isEnabled = GetIsSelectable(lb);
             for (int i = 0; i < lb.Items.Count; i++)
@@ -241,11 +241,11 @@ namespace DentalGUIHelper
                         Rect itemBounds = Rect.Empty;
 						Action<int> addBoundsOfIndex = (index) =>
 						                               {
-						                                   Rect? request = GetBoundsFromItemIndex(contentPresenter, listBox, index);
+						                                   Rect? bounds = GetBoundsFromItemIndex(contentPresenter, listBox, index);
 
-						                                   if (request.HasValue)
+						                                   if (bounds.HasValue)
 						                                   {
-						                                       Rect rect = request.GetValueOrDefault();
+						                                       Rect rect = bounds.GetValueOrDefault();
 						                                       itemBounds.Union(rect);
 						                                   }
 						                               };
@@ -288,12 +288,12 @@ namespace DentalGUIHelper
             if (listBox == null || index < 0 || listBox.Items.Count <= index || listBox.ItemContainerGenerator == null)
                 return null;
 
-            var request = listBox.ItemContainerGenerator.ContainerFromIndex(index) as ListBoxItem;
+            var container = listBox.ItemContainerGenerator.ContainerFromIndex(index) as ListBoxItem;
 
-            if (request == null)
+            if (container == null)
                 return null;
 
-            return new Rect(request.TranslatePoint(new Point(0, 0), relativeToElement), new Size(request.ActualWidth, request.ActualHeight));
+            return new Rect(container.TranslatePoint(new Point(0, 0), relativeToElement), new Size(container.ActualWidth, container.ActualHeight));
         }
     }
 }
