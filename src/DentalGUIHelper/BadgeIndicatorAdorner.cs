@@ -295,16 +295,16 @@ namespace DentalGUIHelper
             Double radiusY = ellipseRadiusY;
 
             // Detect extra length content and extend the ellipse size
-            if (int.TryParse(GetBadgeContent(AdornedElement), out int length))
+            if (int.TryParse(GetBadgeContent(AdornedElement), out int badgeNumber))
             {
                 // Exactly 99 also gets the widest badge, the same size as "99+".
-                if (length >= 99)
+                if (badgeNumber >= 99)
                 {
                     ellipseSizeWidth += (3 * 4 + 1);
                     radiusX = ellipseSizeWidth / 4;
                     radiusY = ellipseSizeWidth / 4;
                 }
-                else if (length > 9)
+                else if (badgeNumber > 9)
                 {
                     ellipseSizeWidth += (3 * 2 + 0);
                     radiusX = ellipseSizeWidth / 3;
