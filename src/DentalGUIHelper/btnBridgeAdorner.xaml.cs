@@ -83,18 +83,14 @@ namespace DentalGUIHelper
 			// bottom margins. For example, height 40 with margins 4 and 4 gives 32.
 			double translateAmountY = _popupPlacementTarget.ActualHeight - (_targetMargin.Top + _targetMargin.Bottom);
 
-			int w = _straightPartWidth;
-			int h = _arcRadius;
-			int ww = _bufferWidth;
-
 			// With the AddAdorner defaults 7, 2 and 2, totalWidth is 11. With a span of 32,
 			// totalHeight is 32 + 2 * 2 = 36.
-			int totalWidth = w + h + ww;
-			double totalHeight = translateAmountY + h * 2;
+			int totalWidth = _straightPartWidth + _arcRadius + _bufferWidth;
+			double totalHeight = translateAmountY + _arcRadius * 2;
 
 			// Y is moved up by the arc radius so the upper arc starts above the popup's top
 			// margin. Only Y is kept, because X is replaced on the next line.
-			var point = _popupPlacementTarget.TranslatePoint(new Point(0, _targetMargin.Top - h + _placementOffset.Top), AdornedElement);
+			var point = _popupPlacementTarget.TranslatePoint(new Point(0, _targetMargin.Top - _arcRadius + _placementOffset.Top), AdornedElement);
 			
 			// Left places the shape past the right edge of the adorned element. For example, width
 			// 100, totalWidth 11 and Left offset 0 give X = 111. Right uses the Right offset as X.
@@ -157,12 +153,12 @@ namespace DentalGUIHelper
 					// what they touch.
 					pathFigure.StartPoint = new Point(0, 0);
 
-					LineSegment lineSeg1 = new LineSegment(new Point(ww, 0), false);
-					ArcSegment arc1 = new ArcSegment(new Point(ww + h, h), new Size(h, h), 0, false, SweepDirection.Counterclockwise, true);
-					LineSegment lineSeg2 = new LineSegment(new Point(totalWidth, h), true);
-					LineSegment lineSeg3 = new LineSegment(new Point(totalWidth, h + translateAmountY), false);
-					LineSegment lineSeg4 = new LineSegment(new Point(ww + h, h + translateAmountY), true);
-					ArcSegment arc2 = new ArcSegment(new Point(ww, totalHeight), new Size(h, h), 0, false, SweepDirection.Counterclockwise, true);
+					LineSegment lineSeg1 = new LineSegment(new Point(_bufferWidth, 0), false);
+					ArcSegment arc1 = new ArcSegment(new Point(_bufferWidth + _arcRadius, _arcRadius), new Size(_arcRadius, _arcRadius), 0, false, SweepDirection.Counterclockwise, true);
+					LineSegment lineSeg2 = new LineSegment(new Point(totalWidth, _arcRadius), true);
+					LineSegment lineSeg3 = new LineSegment(new Point(totalWidth, _arcRadius + translateAmountY), false);
+					LineSegment lineSeg4 = new LineSegment(new Point(_bufferWidth + _arcRadius, _arcRadius + translateAmountY), true);
+					ArcSegment arc2 = new ArcSegment(new Point(_bufferWidth, totalHeight), new Size(_arcRadius, _arcRadius), 0, false, SweepDirection.Counterclockwise, true);
 					LineSegment lineSeg5 = new LineSegment(new Point(0, totalHeight), false);
 					LineSegment lineSeg6 = new LineSegment(new Point(0, 0), false);
 
@@ -178,15 +174,15 @@ namespace DentalGUIHelper
 				}
 				else
 				{
-					pathFigure.StartPoint = new Point(0, h);
+					pathFigure.StartPoint = new Point(0, _arcRadius);
 
-					LineSegment lineSeg1 = new LineSegment(new Point(w, h), true);
-					ArcSegment arc1 = new ArcSegment(new Point(w + h, 0), new Size(h,h), 0, false, SweepDirection.Counterclockwise, true);
+					LineSegment lineSeg1 = new LineSegment(new Point(_straightPartWidth, _arcRadius), true);
+					ArcSegment arc1 = new ArcSegment(new Point(_straightPartWidth + _arcRadius, 0), new Size(_arcRadius,_arcRadius), 0, false, SweepDirection.Counterclockwise, true);
 					LineSegment lineSeg2 = new LineSegment(new Point(totalWidth, 0), false);
 					LineSegment lineSeg3 = new LineSegment(new Point(totalWidth, totalHeight), false);
-					LineSegment lineSeg4 = new LineSegment(new Point(w + h, totalHeight), false);
-					ArcSegment arc2 = new ArcSegment(new Point(w, h + translateAmountY), new Size(h,h), 0, false, SweepDirection.Counterclockwise, true);
-					LineSegment lineSeg5 = new LineSegment(new Point(0, h + translateAmountY), true);
+					LineSegment lineSeg4 = new LineSegment(new Point(_straightPartWidth + _arcRadius, totalHeight), false);
+					ArcSegment arc2 = new ArcSegment(new Point(_straightPartWidth, _arcRadius + translateAmountY), new Size(_arcRadius,_arcRadius), 0, false, SweepDirection.Counterclockwise, true);
+					LineSegment lineSeg5 = new LineSegment(new Point(0, _arcRadius + translateAmountY), true);
 					LineSegment lineSeg6 = new LineSegment(pathFigure.StartPoint, false);
 
 
