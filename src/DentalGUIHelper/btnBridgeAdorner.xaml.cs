@@ -64,7 +64,7 @@ namespace DentalGUIHelper
 
 		protected override void OnRender(DrawingContext drawingContext)
 		{
-			var rect_2 = new Rect(AdornedElement.RenderSize);
+			var adornedBounds = new Rect(AdornedElement.RenderSize);
 
 			// Fill order is the Fill property, then the named resource, then transparent, so a
 			// null bridgeFill still draws with the theme brush.
@@ -94,7 +94,7 @@ namespace DentalGUIHelper
 			
 			// Left places the shape past the right edge of the adorned element. For example, width
 			// 100, totalWidth 11 and Left offset 0 give X = 111. Right uses the Right offset as X.
-			point.X = _trueIfLeftFalseRight ? (rect_2.Width + totalWidth) + _placementOffset.Left : _placementOffset.Right;
+			point.X = _trueIfLeftFalseRight ? (adornedBounds.Width + totalWidth) + _placementOffset.Left : _placementOffset.Right;
 
 			PathGeometry pathGeometry = new PathGeometry();
 			PathFigure pathFigure = new PathFigure();
