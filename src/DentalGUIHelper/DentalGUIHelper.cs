@@ -186,7 +186,7 @@ public class SliderService : DependencyObject
                 // Detaching first keeps a reassigned collection from attaching the handlers twice.
                 // Removing a handler that was never added does nothing.
                 slider.ValueChanged -= SnapPoints_ValueChanged;
-                slider.PreviewMouseUp -= SnapPoints_StylusUp;
+                slider.PreviewMouseUp -= SnapPoints_PreviewMouseUp;
 
                 if (layer is not null
                     && GetCurrentSnapPointAdorner(slider) is { } oldSnapPointAdorner)
@@ -200,7 +200,7 @@ public class SliderService : DependencyObject
                 if (changeEvent.NewValue is SliderSnapPointsCollection { Count: > 0 })
                 {
                     slider.ValueChanged += SnapPoints_ValueChanged;
-                    slider.PreviewMouseUp += SnapPoints_StylusUp;
+                    slider.PreviewMouseUp += SnapPoints_PreviewMouseUp;
 
                     if (layer is not null)
                     {
@@ -255,7 +255,7 @@ public class SliderService : DependencyObject
         SetCurrentSnapTargetValue(slider, null);
     }
 
-    private static void SnapPoints_StylusUp(object sender, MouseButtonEventArgs e)
+    private static void SnapPoints_PreviewMouseUp(object sender, MouseButtonEventArgs e)
     {
         if (sender is not Slider slider
             || GetSnapPoints(slider) is not { Count: > 0 } snapPoints)
