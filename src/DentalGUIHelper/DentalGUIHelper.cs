@@ -510,11 +510,11 @@ public class SortableGridViewColumn : GridViewColumn
                                                      DependencyPropertyChangedEventArgs e)
     {
         if (sender is SortableGridViewColumn column
-            && e.NewValue is Visibility Visibility)
+            && e.NewValue is Visibility visibility)
         {
             var header = column.Header as GridViewColumnHeader;
 
-            if (Visibility != Visibility.Visible)
+            if (visibility != Visibility.Visible)
             {
                 // The width is stored only when positive, so hiding an already hidden column keeps
                 // the earlier width.
