@@ -1023,11 +1023,11 @@ namespace DentalGUIHelper
             {
                 // Controls that wrap other content expose the wrapped element. Otherwise the
                 // control itself is returned.
-                var listManpulationControl = Control as IHostedContent;
+                var hostedContentControl = Control as IHostedContent;
 
-                if (listManpulationControl != null)
+                if (hostedContentControl != null)
                 {
-                    return listManpulationControl.HostedContent;
+                    return hostedContentControl.HostedContent;
                 }
                 return Control;
             }
