@@ -139,7 +139,6 @@ namespace DentalGUIHelper
         {
             get
             {
-                string title = TitleBeforeTranslation;
                 // A blank title falls back to the window-position keyword, so untitled windows
                 // such as the hotkeys list still get a distinct automation name.
                 string typestr = string.IsNullOrWhiteSpace(TitleBeforeTranslation) ? KeywordWindowPosition : TitleBeforeTranslation;
@@ -757,7 +756,6 @@ namespace DentalGUIHelper
         // Mouse drag
         protected void OnTitleBarMouseDown(object sender, MouseButtonEventArgs e)
         {
-            Point p = e.GetPosition(this);
             // Only a single left click starts a drag. Double clicks are ignored, and WPF's
             // DragMove requires the left button to be down.
             if (e.ChangedButton == MouseButton.Left && e.ClickCount == 1)
