@@ -225,11 +225,11 @@ namespace DentalGUIHelper
                 // The edge is read from the grip's x:Name, so every grip name must contain
                 // right/left and/or top/bottom; "right" is tested before "left", and a name with
                 // neither leaves that axis unchanged.
-                if (((FrameworkElement)rect).Name.Contains("right", StringComparison.InvariantCultureIgnoreCase))
+                if (rect.Name.Contains("right", StringComparison.InvariantCultureIgnoreCase))
                 {
                     sizeDelta.X = positionDifference.X;
                 }
-                else if (((FrameworkElement)rect).Name.Contains("left", StringComparison.InvariantCultureIgnoreCase))
+                else if (rect.Name.Contains("left", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Moving the left edge by -10 shifts Left by -10 and grows Width by 10, so the
                     // right edge stays put.
@@ -237,11 +237,11 @@ namespace DentalGUIHelper
                     sizeDelta.X = -positionDifference.X;
                 }
 
-                if (((FrameworkElement)rect).Name.Contains("bottom", StringComparison.InvariantCultureIgnoreCase))
+                if (rect.Name.Contains("bottom", StringComparison.InvariantCultureIgnoreCase))
                 {
                     sizeDelta.Y = positionDifference.Y;
                 }
-                else if (((FrameworkElement)rect).Name.Contains("top", StringComparison.InvariantCultureIgnoreCase))
+                else if (rect.Name.Contains("top", StringComparison.InvariantCultureIgnoreCase))
                 {
                     positionDelta.Y = positionDifference.Y;
                     sizeDelta.Y = -positionDifference.Y;
