@@ -24,15 +24,15 @@ namespace DentalGUIHelper
             {
                 PropertyChangedCallback = (s, e) =>
                 {
-                    var group = (DockedSecondaryWindowResizeBorderHelper)s;
+                    var helper = (DockedSecondaryWindowResizeBorderHelper)s;
                     if (e.OldValue is Window ow)
-                        ow.StateChanged -= group.TargetWindow_StateChanged;
+                        ow.StateChanged -= helper.TargetWindow_StateChanged;
                     if (e.NewValue is Window nw)
                     {
                         // Removing before adding keeps a single subscription even if
                         // AddTargetWindowStateChangedHandler already attached it.
-                        nw.StateChanged -= group.TargetWindow_StateChanged;
-                        nw.StateChanged += group.TargetWindow_StateChanged;
+                        nw.StateChanged -= helper.TargetWindow_StateChanged;
+                        nw.StateChanged += helper.TargetWindow_StateChanged;
                     }
                 }
             });
