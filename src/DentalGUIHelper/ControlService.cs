@@ -661,7 +661,7 @@ DependencyProperty.RegisterAttached("EvaluateClick", typeof(bool), typeof(Contro
     {
         // Shrinking is ignored; growing, or a change that keeps the height, scrolls the element
         // that reported the size change into view.
-        if (!(((RoutedEventArgs)e).OriginalSource is FrameworkElement requestor) || (e.PreviousSize.Height > e.NewSize.Height))
+        if (!(e.OriginalSource is FrameworkElement requestor) || (e.PreviousSize.Height > e.NewSize.Height))
         {
             return;
         }
