@@ -305,7 +305,7 @@ namespace DentalGUIHelper
 
 			if (target is Window window)
             {
-				target = GetHighestVisualAdornerDecorator((target as Window)?.Content as UIElement);
+				target = GetHighestVisualAdornerDecorator(window.Content as UIElement);
 			}
 
 			return target;
@@ -325,7 +325,7 @@ namespace DentalGUIHelper
             {
 				if(currParent is AdornerDecorator adornerDecorator)
                 {
-					attachedAdornerDecorator = currParent as AdornerDecorator;
+					attachedAdornerDecorator = adornerDecorator;
 				}
 
 				currParent = VisualTreeHelper.GetParent(currParent) as UIElement;
