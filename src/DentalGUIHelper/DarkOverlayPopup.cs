@@ -736,7 +736,6 @@ namespace DentalGUIHelper
 			{
 				this.DataContext = dataContext;
 
-				ControlTemplate t = new ControlTemplate() { TargetType = typeof(DarkOverlayContentControl) };
 				StringReader sr = new StringReader(CreateControlTemplate());
 				XmlReader xr = XmlReader.Create(sr);
 				this.Template = System.Windows.Markup.XamlReader.Load(xr) as ControlTemplate;
