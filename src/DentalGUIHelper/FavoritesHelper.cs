@@ -636,11 +636,11 @@ namespace DentalGUIHelper
                             };
                             attachedProperties.SetCollectionViewCollectionChangedHandler(internalBoolProperty, collectionViewCollectionChangedHandler);
                         }
-                        ((INotifyCollectionChanged)parentCollectionView).CollectionChanged -= collectionViewCollectionChangedHandler;
+                        parentCollectionView.CollectionChanged -= collectionViewCollectionChangedHandler;
 
                         if (attachedProperties.GetValue(internalBoolProperty))
                         {
-                            ((INotifyCollectionChanged)parentCollectionView).CollectionChanged += collectionViewCollectionChangedHandler;
+                            parentCollectionView.CollectionChanged += collectionViewCollectionChangedHandler;
                         }
                     }
 
@@ -1953,7 +1953,7 @@ namespace DentalGUIHelper
                         parentCollectionView.CollectionChanged += (obj, e) => {
                             ItemContainerGenerator generator = itemsControl.ItemContainerGenerator;
                             Trace.WriteLine("------------------------------------------------------------------------------------------");
-                            Trace.WriteLine("ItemsControl.Items ICollectionView.CollectionChanged; " + ((object)itemsControl).GetType()?.ToString() + "; NewItems.Count: " + e.NewItems?.Count.ToString());
+                            Trace.WriteLine("ItemsControl.Items ICollectionView.CollectionChanged; " + itemsControl.GetType()?.ToString() + "; NewItems.Count: " + e.NewItems?.Count.ToString());
                             Trace.WriteLine("ItemsControl ItemContainerGenerator.Items.Count: " + generator.Items?.Count.ToString() + "; Status: " + generator.Status.ToString());
                         };
                     }
@@ -1964,7 +1964,7 @@ namespace DentalGUIHelper
                         definitelyParentItemsControlsCollectionView.CollectionChanged += (obj, e) => {
                             ItemContainerGenerator generator = itemsControl.ItemContainerGenerator;
                             Trace.WriteLine("------------------------------------------------------------------------------------------");
-                            Trace.WriteLine("ItemsControl.ItemsSource ICollectionView.CollectionChanged; " + ((object)itemsControl).GetType()?.ToString() + "; NewItems.Count: " + e.NewItems?.Count.ToString());
+                            Trace.WriteLine("ItemsControl.ItemsSource ICollectionView.CollectionChanged; " + itemsControl.GetType()?.ToString() + "; NewItems.Count: " + e.NewItems?.Count.ToString());
                             Trace.WriteLine("ItemsControl ItemContainerGenerator.Items.Count: " + generator.Items?.Count.ToString() + "; Status: " + generator.Status.ToString());
                         };
                     }
@@ -1975,7 +1975,7 @@ namespace DentalGUIHelper
                         parentCombbox.DropDownOpened += (obj, e) => {
                             ItemContainerGenerator generator = itemsControl.ItemContainerGenerator;
                             Trace.WriteLine("------------------------------------------------------------------------------------------");
-                            Trace.WriteLine("ComboBox.DropDownOpened;" + ((object)itemsControl).GetType()?.ToString());
+                            Trace.WriteLine("ComboBox.DropDownOpened;" + itemsControl.GetType()?.ToString());
                             Trace.WriteLine("ItemsControl ItemContainerGenerator.Items.Count: " + generator.Items?.Count.ToString() + "; Status: " + generator.Status.ToString());
                         };
                     }
@@ -1983,14 +1983,14 @@ namespace DentalGUIHelper
                     itemsControl.ItemContainerGenerator.ItemsChanged += (obj, e) => {
                         ItemContainerGenerator generator = obj as ItemContainerGenerator;
                         Trace.WriteLine("------------------------------------------------------------------------------------------");
-                        Trace.WriteLine("ItemContainerGenerator.ItemsChanged;" + ((object)itemsControl).GetType()?.ToString());
+                        Trace.WriteLine("ItemContainerGenerator.ItemsChanged;" + itemsControl.GetType()?.ToString());
                         Trace.WriteLine("ItemsControl ItemContainerGenerator.Items.Count: " + generator?.Items?.Count.ToString() + "; Status: " + generator?.Status);
                     };
 
                     itemsControl.ItemContainerGenerator.StatusChanged += (obj, e) => {
                         ItemContainerGenerator generator = obj as ItemContainerGenerator;
                         Trace.WriteLine("------------------------------------------------------------------------------------------");
-                        Trace.WriteLine("ItemContainerGenerator.StatusChanged; " + ((object)itemsControl).GetType()?.ToString());
+                        Trace.WriteLine("ItemContainerGenerator.StatusChanged; " + itemsControl.GetType()?.ToString());
                         Trace.WriteLine("ItemsControl ItemContainerGenerator.Items.Count: " + generator?.Items?.Count.ToString() + "; Status: " + generator?.Status);
                     };
                 }
