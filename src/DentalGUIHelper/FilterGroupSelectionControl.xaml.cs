@@ -74,9 +74,9 @@ namespace DentalGUIHelper
         /// </summary>
         public static IEnumerable<string> ShowAsResizableDialog(string title, IEnumerable<FilterGroup> filterGroups, string baseDir, string projectId, bool selectionOptional, Window owner)
         {
-            var tl = new FilterGroupSelectionControl(filterGroups, baseDir, projectId, selectionOptional);
+            var selectionControl = new FilterGroupSelectionControl(filterGroups, baseDir, projectId, selectionOptional);
 
-            var w = new DentalToolWindowBase(owner, tl, title)
+            var w = new DentalToolWindowBase(owner, selectionControl, title)
             {
                 ResizeMode = ResizeMode.CanResizeWithGrip,
                 MinWidth = 400d,
@@ -92,7 +92,7 @@ namespace DentalGUIHelper
             // cancel.
             if (isOkd.GetValueOrDefault())
             {
-                return tl.SelectedFilterGroups;
+                return selectionControl.SelectedFilterGroups;
             }
             else
             {
