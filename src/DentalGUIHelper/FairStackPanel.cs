@@ -42,16 +42,16 @@ public class FairStackPanel : Panel
 
     protected override Size ArrangeOverride(Size availableSize)
     {
-        var q = new Point(0, 0);
+        var position = new Point(0, 0);
         foreach (var element in Children.Cast<UIElement>())
         {
             // Every child but the last takes its desired width and the last fills the rest. At
             // width 400 with desired widths 50 and 100, the last child gets 350.
             var w = element == Children[Children.Count - 1]
-                ? availableSize.Width - q.X
+                ? availableSize.Width - position.X
                 : element.DesiredSize.Width;
-            element.Arrange(new Rect(q, new Size(w, element.DesiredSize.Height)));
-            q.X += w;
+            element.Arrange(new Rect(position, new Size(w, element.DesiredSize.Height)));
+            position.X += w;
         }
         return availableSize;
     }
