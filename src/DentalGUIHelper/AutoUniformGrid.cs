@@ -166,12 +166,12 @@ namespace DentalGUIHelper
         /// </summary>
         protected override Size MeasureOverride(Size constraint)
         {
-            Size currentSize = new Size();
+            Size largestChildSize = new Size();
             int visibleChildrenCount = 0;
             foreach (UIElement child in Children.Cast<UIElement>())
             {
                 child.Measure(constraint);
-                currentSize = new Size(Math.Max(currentSize.Width, child.DesiredSize.Width), Math.Max(currentSize.Height, child.DesiredSize.Height));
+                largestChildSize = new Size(Math.Max(largestChildSize.Width, child.DesiredSize.Width), Math.Max(largestChildSize.Height, child.DesiredSize.Height));
                 // A collapsed child reports a zero desired size; a child with either dimension
                 // zero is treated as hidden and left out of the line count.
                 if (child.DesiredSize.Width > 0 && child.DesiredSize.Height > 0)
@@ -191,10 +191,10 @@ namespace DentalGUIHelper
             // widest child 100 give 3, or 4 columns of 87.5 each. An unbounded extent puts every
             // visible child in one line; a zero cell size leaves 0, which UniformGrid computes
             // itself from the child count.
-            if (ArrangementMode == Mode.Columns && currentSize.Width != 0)
-                desiredLineCount = double.IsInfinity(constraint.Width) ? visibleChildrenCount : (int)(constraint.Width / currentSize.Width) + (ScaleItemsDown ? 1 : 0);
-            else if (ArrangementMode == Mode.Rows && currentSize.Height != 0)
-                desiredLineCount = double.IsInfinity(constraint.Height) ? visibleChildrenCount : (int)(constraint.Height / currentSize.Height) + (ScaleItemsDown ? 1 : 0);
+            if (ArrangementMode == Mode.Columns && largestChildSize.Width != 0)
+                desiredLineCount = double.IsInfinity(constraint.Width) ? visibleChildrenCount : (int)(constraint.Width / largestChildSize.Width) + (ScaleItemsDown ? 1 : 0);
+            else if (ArrangementMode == Mode.Rows && largestChildSize.Height != 0)
+                desiredLineCount = double.IsInfinity(constraint.Height) ? visibleChildrenCount : (int)(constraint.Height / largestChildSize.Height) + (ScaleItemsDown ? 1 : 0);
             desiredLineCount = SetAlignment(desiredLineCount, visibleChildrenCount);
             if (ArrangementMode == Mode.Columns)
             {
