@@ -102,9 +102,9 @@ public partial class HotkeysGroupBox : UserControl, INotifyPropertyChanged, IDis
         {
             foreach (Hotkey hotkey in Hotkeys)
             {
-                HotkeyGroup hG = new(hotkey.Title, [hotkey]);
+                HotkeyGroup hotkeyGroup = new(hotkey.Title, [hotkey]);
 
-                HotkeyGroup.Add(hG);
+                HotkeyGroup.Add(hotkeyGroup);
             }
         }
         else
@@ -114,9 +114,9 @@ public partial class HotkeysGroupBox : UserControl, INotifyPropertyChanged, IDis
             foreach (Hotkey groupItem in groupedHotkeys)
             {
                 List<Hotkey> hotkeyList = [.. Hotkeys.Where(item => item.Title == groupItem.Title)];
-                HotkeyGroup hG = new(groupItem.Title, hotkeyList);
+                HotkeyGroup hotkeyGroup = new(groupItem.Title, hotkeyList);
 
-                HotkeyGroup.Add(hG);
+                HotkeyGroup.Add(hotkeyGroup);
             }
         }
 
