@@ -201,7 +201,7 @@ namespace DentalGUIHelper
 
 
 
-            var arrowShow = new DoubleAnimation()
+            var rightArrowFadeIn = new DoubleAnimation()
             {
                 To = 1d,
                 BeginTime = ts,
@@ -209,7 +209,7 @@ namespace DentalGUIHelper
                 FillBehavior = FillBehavior.Stop
             };
 
-            var arrowHide = new DoubleAnimation()
+            var leftArrowFadeOut = new DoubleAnimation()
             {
                 To = 0d,
                 BeginTime = ts,
@@ -217,13 +217,13 @@ namespace DentalGUIHelper
                 FillBehavior = FillBehavior.Stop
             };
 
-            var stackShow = new DoubleAnimation()
+            var leftArrowFadeIn = new DoubleAnimation()
             {
                 To = 1d,
                 BeginTime = ts,
                 Duration = du,
                 FillBehavior = FillBehavior.Stop
-            }; var stackHide = new DoubleAnimation()
+            }; var rightArrowFadeOut = new DoubleAnimation()
             {
                 To = 0d,
                 BeginTime = ts,
@@ -279,20 +279,20 @@ namespace DentalGUIHelper
             Storyboard.SetTarget(objLeftAniOnShow, LeftArrow);
             Storyboard.SetTargetProperty(objLeftAniOnShow, ppVis);
 
-            Storyboard.SetTarget(stackShow, LeftArrow);
-            Storyboard.SetTargetProperty(stackShow, ppOpac);
+            Storyboard.SetTarget(leftArrowFadeIn, LeftArrow);
+            Storyboard.SetTargetProperty(leftArrowFadeIn, ppOpac);
 
             //Visible -> Hidden
-            Storyboard.SetTarget(arrowHide, LeftArrow);
-            Storyboard.SetTargetProperty(arrowHide, ppOpac);
+            Storyboard.SetTarget(leftArrowFadeOut, LeftArrow);
+            Storyboard.SetTargetProperty(leftArrowFadeOut, ppOpac);
 
             Storyboard.SetTarget(objLeftAniOnHide, LeftArrow);
             Storyboard.SetTargetProperty(objLeftAniOnHide, ppVis);
 
             _showLeftArrow.Children.Add(objLeftAniOnShow);
-            _showLeftArrow.Children.Add(stackShow);
+            _showLeftArrow.Children.Add(leftArrowFadeIn);
 
-            _hideLeftArrow.Children.Add(arrowHide);
+            _hideLeftArrow.Children.Add(leftArrowFadeOut);
             _hideLeftArrow.Children.Add(objLeftAniOnHide);
             #endregion
 
@@ -301,20 +301,20 @@ namespace DentalGUIHelper
             Storyboard.SetTarget(objRightAniOnShow, RightArrow);
             Storyboard.SetTargetProperty(objRightAniOnShow, ppVis);
 
-            Storyboard.SetTarget(arrowShow, RightArrow);
-            Storyboard.SetTargetProperty(arrowShow, ppOpac);
+            Storyboard.SetTarget(rightArrowFadeIn, RightArrow);
+            Storyboard.SetTargetProperty(rightArrowFadeIn, ppOpac);
 
             //Visible -> Hidden
-            Storyboard.SetTarget(stackHide, RightArrow);
-            Storyboard.SetTargetProperty(stackHide, ppOpac);
+            Storyboard.SetTarget(rightArrowFadeOut, RightArrow);
+            Storyboard.SetTargetProperty(rightArrowFadeOut, ppOpac);
 
             Storyboard.SetTarget(objRightAniOnHide, RightArrow);
             Storyboard.SetTargetProperty(objRightAniOnHide, ppVis);
 
             _showRightArrow.Children.Add(objRightAniOnShow);
-            _showRightArrow.Children.Add(arrowShow);
+            _showRightArrow.Children.Add(rightArrowFadeIn);
 
-            _hideRightArrow.Children.Add(stackHide);
+            _hideRightArrow.Children.Add(rightArrowFadeOut);
             _hideRightArrow.Children.Add(objRightAniOnHide);
             #endregion
 
