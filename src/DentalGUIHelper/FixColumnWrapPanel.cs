@@ -87,9 +87,7 @@ public class FixColumnWrapPanel : WrapPanel
         // rows 100×20 and 80×30 give 100×50.
         actualWidth = Math.Max(actualWidth, rowWidth);
         // The base result is returned only when there are no children.
-        Size resultSize = Children.Count == 0 ? base.MeasureOverride(availableSize) : new Size();
-
-        return Children.Count == 0 ? resultSize : new Size(actualWidth, point.Y + rowHeight);
+        return Children.Count == 0 ? base.MeasureOverride(availableSize) : new Size(actualWidth, point.Y + rowHeight);
     }
 
     #endregion
