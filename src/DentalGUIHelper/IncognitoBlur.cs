@@ -51,10 +51,10 @@ namespace DentalGUIHelper
             }
             else
             {
-                var tempEffect = GetOldEffect(element);
-                if (tempEffect != null)
+                var oldEffect = GetOldEffect(element);
+                if (oldEffect != null)
                 {
-                    element.Effect = tempEffect;
+                    element.Effect = oldEffect;
                 }
                 else
                 {
