@@ -188,7 +188,7 @@ namespace DentalGUIHelper
                     // WorkingDirectory.
                     FileName = GetFileNameWithExtension(chosenFilename);
 
-                    // Ask if overwrite when the file already exists and overwrite is allowed. #34675
+                    // Ask if overwrite when the file already exists and overwrite is allowed.
                     if (OverwritePrompt && File.Exists(Path.Combine(WorkingDirectory, FileName)))
                     {
                         // Answering No keeps the window open, with FileName already replaced.
@@ -308,7 +308,7 @@ namespace DentalGUIHelper
             if (!string.IsNullOrWhiteSpace(fileName) && cbSaveAsType is { SelectedItem: FileFilterInfo })
             {
                 chosenFilename = fileName;
-                // Hat der Benutzer eine Dateiendung angegeben? Wenn nicht, die generische #35226
+                // Hat der Benutzer eine Dateiendung angegeben? Wenn nicht, die generische
                 var wcard = (cbSaveAsType.SelectedItem as FileFilterInfo).Wildcard[0];
                 // Für multi punkt extensions muss spitz words index of gesucht werden
                 var pos = this.SupportMultiDottedExtensions ? wcard.IndexOf('.') : wcard.LastIndexOf('.');
