@@ -282,10 +282,10 @@ namespace DentalGUIHelper
         {
             // With no selection, Enter commits the first visible item. The commit handler takes
             // null arguments because it never reads them.
-            if (e.Key == Key.Enter && this.ItemsSource != null && ((ListBox)SuggestionsList).Items.Count > 0)
+            if (e.Key == Key.Enter && this.ItemsSource != null && SuggestionsList.Items.Count > 0)
             {
-                if (((ListBox)SuggestionsList).SelectedItem == null)
-                    ((ListBox)SuggestionsList).SelectedItem = ((ListBox)SuggestionsList).Items[0];
+                if (SuggestionsList.SelectedItem == null)
+                    SuggestionsList.SelectedItem = SuggestionsList.Items[0];
 
                 SearchBox__PreviewMouseLeftButtonDown(null, null);
                 return;
@@ -296,13 +296,13 @@ namespace DentalGUIHelper
                 // Up from the first item, or from no selection (-1), goes to the last. With 3
                 // items, Up from 0 gives 2.
                 case Key.Up:
-                    if (((ListBox)SuggestionsList).SelectedIndex <= 0)
+                    if (SuggestionsList.SelectedIndex <= 0)
                     {
-                        ((ListBox)SuggestionsList).SelectedIndex = ((ListBox)SuggestionsList).Items.Count - 1;
+                        SuggestionsList.SelectedIndex = SuggestionsList.Items.Count - 1;
                     }
                     else
                     {
-                        ((ListBox)SuggestionsList).SelectedIndex--;
+                        SuggestionsList.SelectedIndex--;
                     }
                     break;
                 // Losing focus runs TextBox_LostKeyboardFocus, which also closes the list.
@@ -311,13 +311,13 @@ namespace DentalGUIHelper
                     break;
                 // Down from the last item goes to the first. With 3 items, Down from 2 gives 0.
                 case Key.Down:
-                    if (((ListBox)SuggestionsList).SelectedIndex != ((ListBox)SuggestionsList).Items.Count - 1)
+                    if (SuggestionsList.SelectedIndex != SuggestionsList.Items.Count - 1)
                     {
-                        ((ListBox)SuggestionsList).SelectedIndex++;
+                        SuggestionsList.SelectedIndex++;
                     }
                     else
                     {
-                        ((ListBox)SuggestionsList).SelectedIndex = 0;
+                        SuggestionsList.SelectedIndex = 0;
                     }
                     break;
                 default:
@@ -327,7 +327,7 @@ namespace DentalGUIHelper
                     return;
             }
 
-            this.SuggestionsList.ScrollIntoView(((ListBox)SuggestionsList).SelectedItem);
+            this.SuggestionsList.ScrollIntoView(SuggestionsList.SelectedItem);
             e.Handled = true;
         }
 
