@@ -120,7 +120,7 @@ namespace DentalGUIHelper
             // PasswordChanged. It is rehooked afterwards.
             passwordBox.PasswordChanged -= PasswordChanged;
 
-            if (!(bool)GetIsUpdating(passwordBox))
+            if (!GetIsUpdating(passwordBox))
             {
                 passwordBox.Password = (string)e.NewValue;
             }
@@ -132,7 +132,7 @@ namespace DentalGUIHelper
             PasswordBox passwordBox = sender as PasswordBox;
             passwordBox.PasswordChanged -= PasswordChanged;
 
-            if (!(bool)GetIsUpdating(passwordBox))
+            if (!GetIsUpdating(passwordBox))
             {
                 SecureString newPass = (SecureString)e.NewValue;
                 // Null or empty clears the box.
