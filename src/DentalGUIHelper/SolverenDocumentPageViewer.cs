@@ -35,7 +35,7 @@ namespace DentalGUIHelper
         /// </summary>
         protected static readonly System.Windows.DependencyPropertyKey PageCountPropertyKey =
            System.Windows.DependencyProperty.RegisterReadOnly("PageCount", typeof(int),
-               typeof(SolverenDocumentPageViewer), new System.Windows.FrameworkPropertyMetadata((object)0));
+               typeof(SolverenDocumentPageViewer), new System.Windows.FrameworkPropertyMetadata(0));
 
         /// <summary>
         /// Public identifier for binding and reading. Writes need PageCountPropertyKey, which only
@@ -48,35 +48,35 @@ namespace DentalGUIHelper
         /// </summary>
         public static readonly System.Windows.DependencyProperty ZoomProperty =
             System.Windows.DependencyProperty.Register("Zoom", typeof(double), typeof(SolverenDocumentPageViewer),
-                new System.Windows.FrameworkPropertyMetadata((object)1.0, (System.Windows.PropertyChangedCallback)(null), CoerceZoom));
+                new System.Windows.FrameworkPropertyMetadata(1.0, null, CoerceZoom));
 
         /// <summary>
         /// The <see cref="DependencyProperty"/> for the max zoom property.
         /// </summary>
         public static readonly System.Windows.DependencyProperty MaxZoomProperty =
             System.Windows.DependencyProperty.Register("MaxZoom", typeof(double), typeof(SolverenDocumentPageViewer),
-              new System.Windows.FrameworkPropertyMetadata((object)3.0));
+              new System.Windows.FrameworkPropertyMetadata(3.0));
 
         /// <summary>
         /// The <see cref="DependencyProperty"/> for the min zoom property.
         /// </summary>
         public static readonly System.Windows.DependencyProperty MinZoomProperty =
             System.Windows.DependencyProperty.Register("MinZoom", typeof(double), typeof(SolverenDocumentPageViewer),
-              new System.Windows.FrameworkPropertyMetadata((object).4));
+              new System.Windows.FrameworkPropertyMetadata(.4));
 
         /// <summary>
         /// The <see cref="DependencyProperty"/> for the zoom increment property.
         /// </summary>
         public static readonly System.Windows.DependencyProperty ZoomIncrementProperty =
           System.Windows.DependencyProperty.Register("ZoomIncrement", typeof(double), typeof(SolverenDocumentPageViewer),
-              new System.Windows.FrameworkPropertyMetadata((object).1));
+              new System.Windows.FrameworkPropertyMetadata(.1));
 
         /// <summary>
         /// The <see cref="DependencyProperty"/> for the master page number property.
         /// </summary>
         public static readonly System.Windows.DependencyProperty MasterPageNumberProperty =
             System.Windows.DependencyProperty.Register("MasterPageNumber", typeof(int), typeof(SolverenDocumentPageViewer),
-      new System.Windows.FrameworkPropertyMetadata((object)0, (System.Windows.PropertyChangedCallback)(null),
+      new System.Windows.FrameworkPropertyMetadata(0, null,
               new System.Windows.CoerceValueCallback(CoerceMasterPageNumber)));
 
         /// <summary>
