@@ -156,7 +156,7 @@ namespace DentalGUIHelper
             if (CloseButton != null)
             {
                 Binding isPressedBinding = new Binding("IsPressed");
-                isPressedBinding.Source = (ButtonBase)CloseButton;
+                isPressedBinding.Source = CloseButton;
                 SetBinding(CloseIsPressedProperty, isPressedBinding);
                 // Releasing the mouse on the close button takes the full collapse path: popup
                 // closed, Collapsed raised, expander reset.
