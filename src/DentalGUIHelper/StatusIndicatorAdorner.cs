@@ -404,8 +404,8 @@ namespace DentalGUIHelper
 			return new IconBrushes
 			{
 				// Override has top priority
-				BrushCircle = GetCircleBrushOverride(AdornedElement) as Brush ?? GetResourceBrush(circleResourceKey, circleFallback),
-				BrushIcon = GetIconBrushOverride(AdornedElement) as Brush ?? GetResourceBrush(iconResourceKey, iconFallback)
+				BrushCircle = GetCircleBrushOverride(AdornedElement) ?? GetResourceBrush(circleResourceKey, circleFallback),
+				BrushIcon = GetIconBrushOverride(AdornedElement) ?? GetResourceBrush(iconResourceKey, iconFallback)
 			};
 		}
 
