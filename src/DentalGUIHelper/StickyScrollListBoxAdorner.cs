@@ -282,7 +282,7 @@ public class StickyScrollListBoxAdorner : ControlAdorner
             adornerHostScroll.RemoveHandler(ScrollViewer.ScrollChangedEvent, previousScrollChangedHandler);
         }
 
-        ScrollViewer targetScrollViewer = adornerHostScroll as ScrollViewer ?? UIHelper.FindChild<ScrollViewer>(targetListBox);
+        ScrollViewer targetScrollViewer = adornerHostScroll ?? UIHelper.FindChild<ScrollViewer>(targetListBox);
 
         if (targetScrollViewer != null)
         {
