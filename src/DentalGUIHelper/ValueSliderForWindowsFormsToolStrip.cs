@@ -157,9 +157,9 @@ namespace DentalGUIHelper
             // The width is raised only when the base width is positive. A NaN MinWidth fails the
             // comparison and changes nothing. Example: base width 80 and MinWidth 120.6 give 120,
             // because the cast truncates.
-            if (ret.Width > 0 && ((FrameworkElement)vs).MinWidth > ret.Width)
+            if (ret.Width > 0 && vs.MinWidth > ret.Width)
             {
-                ret.Width = (int)((FrameworkElement)vs).MinWidth;
+                ret.Width = (int)vs.MinWidth;
             }
             return ret;
         }
