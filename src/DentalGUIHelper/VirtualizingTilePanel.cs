@@ -300,7 +300,7 @@ namespace DentalGUIHelper
 
             var itemsControl = ItemsControl.GetItemsOwner(this);
 
-            int itemCount = itemsControl.HasItems ? ((System.Windows.Data.CollectionView)itemsControl.Items).Count : 0;
+            int itemCount = itemsControl.HasItems ? itemsControl.Items.Count : 0;
 
             int id = 0;
 
@@ -357,7 +357,7 @@ namespace DentalGUIHelper
 
                 var itemsControl = ItemsControl.GetItemsOwner(this);
 
-                itemCount = itemsControl.HasItems ? ((System.Windows.Data.CollectionView)itemsControl.Items).Count : 0;
+                itemCount = itemsControl.HasItems ? itemsControl.Items.Count : 0;
 
                 if (itemCount == 0)
                 {
@@ -454,7 +454,7 @@ namespace DentalGUIHelper
         {
             var itemsControl = ItemsControl.GetItemsOwner(this);
 
-            int itemCount = itemsControl.HasItems ? ((System.Windows.Data.CollectionView)itemsControl.Items).Count : 0;
+            int itemCount = itemsControl.HasItems ? itemsControl.Items.Count : 0;
 
             var extent = CalculateExtent(availableSize, itemCount);
 
