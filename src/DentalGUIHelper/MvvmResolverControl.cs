@@ -78,11 +78,10 @@ namespace DentalGUIHelper {
             else {
                 viewModel = (frameworkElement.DataContext as IViewModel);
             }
-            IViewModel viewModel2 = viewModel;
-            if (viewModel2 == null) {
+            if (viewModel == null) {
                 return;
             }
-            viewModel2.Unload();
+            viewModel.Unload();
             Content = null;
         }
 
