@@ -172,12 +172,11 @@ namespace DentalGUIHelper
         /// </summary>
         public void AddCustomPlace(string projectDir)
         {
-            string str = projectDir;
             try
             {
-                if (!string.IsNullOrEmpty(str) && Directory.Exists(str))
+                if (!string.IsNullOrEmpty(projectDir) && Directory.Exists(projectDir))
                 {
-                    sd.CustomPlaces.Add(str);
+                    sd.CustomPlaces.Add(projectDir);
                 }
             }
             catch
