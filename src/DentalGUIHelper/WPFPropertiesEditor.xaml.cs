@@ -597,7 +597,7 @@ namespace DentalGUIHelper
 
             if (e.RemovedItems.Contains(tiSettings))
             {
-                var res1 = await WriteSettings();
+                await WriteSettings();
             }
         }
 
