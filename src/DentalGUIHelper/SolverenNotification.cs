@@ -665,7 +665,6 @@ namespace DentalGUIHelper
             string tempSessionStartGuid1 = StartGuid;
 
             string tempActiveReportGuid1 = ErrorReporting.GetMetaData("ErrorReportGuid");
-            string tempActiveReportGuid2 = tempActiveReportGuid1;
             DateTime tempActiveReportTime = DateTime.Now;
 
             // GetEntryAssembly is null when the process was not started from a managed executable;
@@ -674,7 +673,7 @@ namespace DentalGUIHelper
             string tempExeVersion = tempExe.GetName().Name + " " + tempExe.GetName().Version;
             string tempReport =
                 "welnodorNotification" +
-                $"&ER={tempActiveReportGuid2}" +
+                $"&ER={tempActiveReportGuid1}" +
                 $"&ERT={tempActiveReportTime.ToUniversalTime().ToString("yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture)}" +
                 $"&S={tempSessionStartGuid1}" +
                 $"&ST={tempSessionStartTime1.ToUniversalTime().ToString("yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture)}" +
