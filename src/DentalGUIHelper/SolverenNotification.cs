@@ -661,10 +661,10 @@ namespace DentalGUIHelper
         /// </summary>
         public static string QRCodeGenerateSolverenNotificationQRAlwaysShow(string message, string title, string iconKeyword, IDictionary<string, string> furtherInfoInfix = null)
         {
-            DateTime tempSessionStartTime1 = StartTime;
-            string tempSessionStartGuid1 = StartGuid;
+            DateTime tempSessionStartTime = StartTime;
+            string tempSessionStartGuid = StartGuid;
 
-            string tempActiveReportGuid1 = ErrorReporting.GetMetaData("ErrorReportGuid");
+            string tempActiveReportGuid = ErrorReporting.GetMetaData("ErrorReportGuid");
             DateTime tempActiveReportTime = DateTime.Now;
 
             // GetEntryAssembly is null when the process was not started from a managed executable;
@@ -673,15 +673,15 @@ namespace DentalGUIHelper
             string tempExeVersion = tempExe.GetName().Name + " " + tempExe.GetName().Version;
             string tempReport =
                 "welnodorNotification" +
-                $"&ER={tempActiveReportGuid1}" +
+                $"&ER={tempActiveReportGuid}" +
                 $"&ERT={tempActiveReportTime.ToUniversalTime().ToString("yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture)}" +
-                $"&S={tempSessionStartGuid1}" +
-                $"&ST={tempSessionStartTime1.ToUniversalTime().ToString("yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture)}" +
+                $"&S={tempSessionStartGuid}" +
+                $"&ST={tempSessionStartTime.ToUniversalTime().ToString("yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture)}" +
                 $"&EX={HttpUtility.UrlEncode(tempExeVersion)}";
 
-            string tempWebPortal = GetMetaData("WebPortalClient.LoginStatus");
-            string tempWebPortal2 = GetMetaData("WebPortalClient.LoginUserHash");
-            if (String.IsNullOrWhiteSpace(tempWebPortal2))
+            string tempLoginStatus = GetMetaData("WebPortalClient.LoginStatus");
+            string tempLoginUserHash = GetMetaData("WebPortalClient.LoginUserHash");
+            if (String.IsNullOrWhiteSpace(tempLoginUserHash))
             {
                 // In normal online user mode, when license client to server negotiation does not work, 
                 // "WebPortalClient.LoginUserHash" is null since no user was reported.
@@ -689,22 +689,22 @@ namespace DentalGUIHelper
                 // but based on the metadata "WebPortalClient.LoginUserHash" is null and
                 // the user is sounded as not determined...
                 // However still, there is the last one used... It has to be used. The user would work with it ...
-                tempWebPortal2 = GetMetaData("WebPortalClient.LoginUserHashLast");
-                if (!String.IsNullOrWhiteSpace(tempWebPortal2))
+                tempLoginUserHash = GetMetaData("WebPortalClient.LoginUserHashLast");
+                if (!String.IsNullOrWhiteSpace(tempLoginUserHash))
                 {
                     // Only the last known hash is available here, so the status is reported as
                     // logged out.
-                    tempWebPortal = "false";
+                    tempLoginStatus = "false";
                 }
             }
 
             // LH and LS are left out when no hash exists. LS is "1" only for a status of "true" in
             // any letter case, otherwise "0".
-            if (!String.IsNullOrWhiteSpace(tempWebPortal2))
+            if (!String.IsNullOrWhiteSpace(tempLoginUserHash))
             {
-                if (tempWebPortal?.ToLowerInvariant() == "true") tempWebPortal = "1"; else tempWebPortal = "0";
-                tempReport += $"&LH={tempWebPortal2}";
-                tempReport += $"&LS={tempWebPortal}";
+                if (tempLoginStatus?.ToLowerInvariant() == "true") tempLoginStatus = "1"; else tempLoginStatus = "0";
+                tempReport += $"&LH={tempLoginUserHash}";
+                tempReport += $"&LS={tempLoginStatus}";
             }
 
             {
