@@ -327,10 +327,10 @@ namespace DentalGUIHelper
                 return max;
             }
 
-            double num2 = ((SolverenDocumentPageViewer)d).MinZoom;
-            if (num2 > zoom)
+            double min = ((SolverenDocumentPageViewer)d).MinZoom;
+            if (min > zoom)
             {
-                return num2;
+                return min;
             }
 
             return value;
