@@ -54,11 +54,11 @@ namespace DentalGUIHelper
                         richTextBox.Document = new FlowDocument();
                         BindFlowDocumentSizeToRichTextBox(richTextBox);
                     }
-                    richTextBox.TextChanged += delegate (object obj2, TextChangedEventArgs e2)
+                    richTextBox.TextChanged += delegate (object sender, TextChangedEventArgs args)
                     {
-                        RichTextBox richTextBox2 = obj2 as RichTextBox;
-                        if (richTextBox2 != null && richTextBox2.Document != null)
-                            SetBindableDocument(richTextBox, richTextBox2.Document);
+                        RichTextBox changedTextBox = sender as RichTextBox;
+                        if (changedTextBox != null && changedTextBox.Document != null)
+                            SetBindableDocument(richTextBox, changedTextBox.Document);
                     };
                 }));
 
