@@ -36,7 +36,7 @@ namespace DentalGUIHelper
 		{
 			if (Application.Current.TryFindResource(typeof(TouchScreenButton)) is Style tsbStyle)
 			{
-				TouchScreenButton style = new TouchScreenButton
+				TouchScreenButton button = new TouchScreenButton
 				{
 					TopText = topText,
 					BottomText = bottomText,
@@ -45,14 +45,14 @@ namespace DentalGUIHelper
 				};
 
 				Viewbox viewBox = new Viewbox();
-				viewBox.Child = style;
+				viewBox.Child = button;
 				// Infinite space lets the button take its natural size. Arranging at that desired
 				// size gives the Viewbox an actual size to report through controlSize.
 				viewBox.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-				viewBox.Arrange(new Rect(style.DesiredSize));
+				viewBox.Arrange(new Rect(button.DesiredSize));
 
 				controlSize = new Size(viewBox.ActualWidth, viewBox.ActualHeight);
-				return ImageHelper.RenderFrameworkElement(style, null, null, true);
+				return ImageHelper.RenderFrameworkElement(button, null, null, true);
 			}
 
 			controlSize = new Size();
