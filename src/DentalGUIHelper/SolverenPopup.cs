@@ -439,7 +439,7 @@ namespace DentalGUIHelper
         /// <summary>
         /// Redraws the bridge, or rebuilds it if the target has changed.
         /// </summary>
-        private void PlacementTarget_SizeChanged(object sender, SizeChangedEventArgs sc_e)
+        private void PlacementTarget_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             ForceBridgePlacementCalculation();
         }
