@@ -98,8 +98,8 @@ namespace DentalGUIHelper
 
         private void UpdateVisibility()
         {
-            // Despite its name, setting this flag to true collapses the button.
-            bool visible = false;
+            // Setting this flag to true collapses the button.
+            bool hide = false;
             if (OpenManual)
             {
                 if (ConfigBase.ApplicationSettings.HideOfflineHelpButtonIfManualMissing)
@@ -108,44 +108,44 @@ namespace DentalGUIHelper
                     // neither the local nor the English manual is present.
                     if ((ConfigBase.ApplicationSettings.LanguageId == "english") && (!UserManualManagerService.IsEnglishUserManualAvailable))
                     {
-                        visible = true;
+                        hide = true;
                     }
                     else if ((!UserManualManagerService.IsLocalUserManualAvailable) && (!UserManualManagerService.IsEnglishUserManualAvailable))
                     {
-                        visible = true;
+                        hide = true;
                     }
                 }
-                if (!visible && !string.IsNullOrWhiteSpace(ConfigBase.ApplicationSettings.EnableOfflineHelpButtonOnlyForTheseLanguageIDs))
+                if (!hide && !string.IsNullOrWhiteSpace(ConfigBase.ApplicationSettings.EnableOfflineHelpButtonOnlyForTheseLanguageIDs))
                 {
                     // The setting is a ';'-separated list of language ids, for example
                     // "english;german".
                     var allowedLanguageIdValues = ConfigBase.ApplicationSettings.EnableOfflineHelpButtonOnlyForTheseLanguageIDs.Split(';');
                     if ((UserManualManagerService.IsLocalUserManualAvailable) && (!allowedLanguageIdValues.Contains(ConfigBase.ApplicationSettings.LanguageId)))
                     {
-                        visible = true;
+                        hide = true;
                     }
                     else if ((!UserManualManagerService.IsLocalUserManualAvailable) && (!allowedLanguageIdValues.Contains("english")))
                     {
-                        visible = true;
+                        hide = true;
                     }
                 }
                 // Even with a manual available, a keyword that has no offline translation hides
                 // the button.
                 if (string.IsNullOrWhiteSpace(PDFKeyword))
                 {
-                    visible = true;
+                    hide = true;
                 }
             }
             else
             {
                 if (string.IsNullOrWhiteSpace(URLTranslation))
                 {
-                    visible = true;
+                    hide = true;
                 }
             }
             // HideHelpButton wins over every other check.
             Visibility = ConfigBase.ApplicationSettings.HideHelpButton ||
-                         visible
+                         hide
                 ? Visibility.Collapsed
                 : Visibility.Visible;
         }
