@@ -58,14 +58,14 @@ namespace DentalGUIHelper
             // Offset 0 is the gradient's start point, which every frame cell places on its side
             // facing the centre. Its colour comes from Background with parameter 1.0, and the
             // binding replaces the Transparent set here.
-            var transparentStopStyle =
+            var opaqueStopStyle =
                 new GradientStop
                 {
                     Color = Colors.Transparent,
                     Offset = 0
                 };
 
-            BindingOperations.SetBinding(transparentStopStyle, GradientStop.ColorProperty, brushToOpacity1BrushBinding);
+            BindingOperations.SetBinding(opaqueStopStyle, GradientStop.ColorProperty, brushToOpacity1BrushBinding);
 
             var brushToOpacity0BrushBinding =
                 new Binding
@@ -78,14 +78,14 @@ namespace DentalGUIHelper
 
             // Offset 1 is the end point, on the outer side of each frame cell. Its colour comes
             // from Background with parameter 0.
-            var opaqueStopStyle =
+            var transparentStopStyle =
                 new GradientStop
                 {
                     Color = Colors.Transparent,
                     Offset = 1
                 };
 
-            BindingOperations.SetBinding(opaqueStopStyle, GradientStop.ColorProperty, brushToOpacity0BrushBinding);
+            BindingOperations.SetBinding(transparentStopStyle, GradientStop.ColorProperty, brushToOpacity0BrushBinding);
 
             // This is a 3 x 3 grid: the outer rows and columns form the frame, and the middle cell
             // holds the centre.
@@ -168,15 +168,15 @@ namespace DentalGUIHelper
             // corner. Each start point touches the centre cell: the top-left corner runs from
             // (1,1) to (0,0), and the top edge runs from its bottom (0,1) to its top (0,0). All
             // eight brushes share the same two stop objects, so they use the same pair of colours.
-            gridFactory.AppendChild(GetGridElementFactory(opaqueStopStyle, transparentStopStyle, new Point(1, 1), new Point(0, 0), 0, 0));
-            gridFactory.AppendChild(GetGridElementFactory(opaqueStopStyle, transparentStopStyle, new Point(0, 1), new Point(0, 0), 1, 0));
-            gridFactory.AppendChild(GetGridElementFactory(opaqueStopStyle, transparentStopStyle, new Point(0, 1), new Point(1, 0), 2, 0));
+            gridFactory.AppendChild(GetGridElementFactory(transparentStopStyle, opaqueStopStyle, new Point(1, 1), new Point(0, 0), 0, 0));
+            gridFactory.AppendChild(GetGridElementFactory(transparentStopStyle, opaqueStopStyle, new Point(0, 1), new Point(0, 0), 1, 0));
+            gridFactory.AppendChild(GetGridElementFactory(transparentStopStyle, opaqueStopStyle, new Point(0, 1), new Point(1, 0), 2, 0));
 
-            gridFactory.AppendChild(GetGridElementFactory(opaqueStopStyle, transparentStopStyle, new Point(0, 0), new Point(1, 0), 2, 1));
-            gridFactory.AppendChild(GetGridElementFactory(opaqueStopStyle, transparentStopStyle, new Point(0, 0), new Point(1, 1), 2, 2));
-            gridFactory.AppendChild(GetGridElementFactory(opaqueStopStyle, transparentStopStyle, new Point(0, 0), new Point(0, 1), 1, 2));
-            gridFactory.AppendChild(GetGridElementFactory(opaqueStopStyle, transparentStopStyle, new Point(1, 0), new Point(0, 1), 0, 2));
-            gridFactory.AppendChild(GetGridElementFactory(opaqueStopStyle, transparentStopStyle, new Point(1, 0), new Point(0, 0), 0, 1));
+            gridFactory.AppendChild(GetGridElementFactory(transparentStopStyle, opaqueStopStyle, new Point(0, 0), new Point(1, 0), 2, 1));
+            gridFactory.AppendChild(GetGridElementFactory(transparentStopStyle, opaqueStopStyle, new Point(0, 0), new Point(1, 1), 2, 2));
+            gridFactory.AppendChild(GetGridElementFactory(transparentStopStyle, opaqueStopStyle, new Point(0, 0), new Point(0, 1), 1, 2));
+            gridFactory.AppendChild(GetGridElementFactory(transparentStopStyle, opaqueStopStyle, new Point(1, 0), new Point(0, 1), 0, 2));
+            gridFactory.AppendChild(GetGridElementFactory(transparentStopStyle, opaqueStopStyle, new Point(1, 0), new Point(0, 0), 0, 1));
 
             var controlTemplate =
                 new ControlTemplate(typeof(StickyScrollNeighborOverlayControl))
