@@ -299,7 +299,7 @@ namespace DentalGUIHelper
             {
                 // The window starts invisible (Opacity 0) so that it does not flash at the owner's
                 // centre before it is moved next to the bell.
-                var debugInfoWindow = new DentalToolWindowBase(
+                var historyWindow = new DentalToolWindowBase(
                     history.HistoryWindowOwner as Window, history,
                     ConfigBase.Translation["NotificationHistory"])
                 {
@@ -309,13 +309,13 @@ namespace DentalGUIHelper
                 };
 
                 // Removing before adding makes sure the handler is attached at most once.
-                debugInfoWindow.Closing -= HistoryWindow_Closing;
-                debugInfoWindow.Closing += HistoryWindow_Closing;
+                historyWindow.Closing -= HistoryWindow_Closing;
+                historyWindow.Closing += HistoryWindow_Closing;
                 // Show must come before the move, because ActualWidth and ActualHeight are zero
                 // until the window has been laid out.
-                debugInfoWindow.Show();
+                historyWindow.Show();
 
-                TryMoveHistoryBoxToNotificationBell(debugInfoWindow, bell);
+                TryMoveHistoryBoxToNotificationBell(historyWindow, bell);
             }
         }
 
