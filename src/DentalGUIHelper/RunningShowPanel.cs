@@ -263,14 +263,14 @@ namespace DentalGUIHelper
             if (allKeywords.IsNullOrEmpty()) return;
             foreach (var keyword in allKeywords)
             {
-                var panel = new System.Windows.Controls.TextBlock();
+                var textBlock = new System.Windows.Controls.TextBlock();
                 // Starts hidden. Only the show animation makes it visible.
-                panel.Opacity = 0;
-                panel.Text = DentalConfig.ConfigBase.Translation[keyword];
-                panel.TextWrapping = TextWrapping.Wrap;
-                panel.Tag = new SourceTranslationKeywordTag();
+                textBlock.Opacity = 0;
+                textBlock.Text = DentalConfig.ConfigBase.Translation[keyword];
+                textBlock.TextWrapping = TextWrapping.Wrap;
+                textBlock.Tag = new SourceTranslationKeywordTag();
 
-                Children.Add(panel);
+                Children.Add(textBlock);
             }
             StartNextShowAnimation();
         }
@@ -403,10 +403,10 @@ namespace DentalGUIHelper
         /// </summary>
         protected override Size ArrangeOverride(Size finalSize)
         {
-            foreach (System.Windows.UIElement childs in Children.Cast<UIElement>())
+            foreach (System.Windows.UIElement child in Children.Cast<UIElement>())
             {
-                var rect = new System.Windows.Rect(childs.DesiredSize);
-                if (childs is FrameworkElement frameworkElement)
+                var rect = new System.Windows.Rect(child.DesiredSize);
+                if (child is FrameworkElement frameworkElement)
                 {
                     switch (this.VerticalContentAlignment)
                     {
@@ -443,7 +443,7 @@ namespace DentalGUIHelper
                     }
                 }
 
-                childs.Arrange(rect);
+                child.Arrange(rect);
             }
             return finalSize;
         }
