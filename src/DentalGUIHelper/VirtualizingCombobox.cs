@@ -263,12 +263,12 @@ namespace DentalGUIHelper
                 {
 		
                     string entryStr = entry.ToString();
-                    double characterCount = 0;
-                    characterCount = measure(entryStr);
+                    double entryWidth = 0;
+                    entryWidth = measure(entryStr);
 
-					if (characterCount > maxEntriesWidth)
+					if (entryWidth > maxEntriesWidth)
                     {
-                        maxEntriesWidth = characterCount;
+                        maxEntriesWidth = entryWidth;
                     }
 				}
 			}
