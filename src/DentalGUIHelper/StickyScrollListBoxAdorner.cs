@@ -506,14 +506,14 @@ public class StickyScrollListBoxAdorner : ControlAdorner
             // The calculation below assumes that items lay out end-to-end in a
             // horizontal or vertical direction, which holds true for a ListBox
             // using the default ItemsPanel, i.e. VirtualizingStackPanel.
-            var selectedIndex = (double)listBox.SelectedIndex / listBox.Items.Count;
+            var selectedIndexRatio = (double)listBox.SelectedIndex / listBox.Items.Count;
             // Max(1, ...) avoids dividing by zero when the content fits the viewport. The ratio
             // then equals the offset, and at offset 0 the copy goes to the far edge.
             var selectedOffsetHorizontalRatio = scrollViewer.HorizontalOffset / Math.Max(1, scrollViewer.ExtentWidth - scrollViewer.ViewportWidth);
             var selectedOffsetVerticalRatio = scrollViewer.VerticalOffset / Math.Max(1, scrollViewer.ExtentHeight - scrollViewer.ViewportHeight);
             Margin = new Thickness(
-                    selectedIndex < selectedOffsetHorizontalRatio ? 0 : Math.Max(0, scrollViewer.ViewportWidth - ActualWidth),
-                    selectedIndex < selectedOffsetVerticalRatio ? 0 : Math.Max(0, scrollViewer.ViewportHeight - ActualHeight),
+                    selectedIndexRatio < selectedOffsetHorizontalRatio ? 0 : Math.Max(0, scrollViewer.ViewportWidth - ActualWidth),
+                    selectedIndexRatio < selectedOffsetVerticalRatio ? 0 : Math.Max(0, scrollViewer.ViewportHeight - ActualHeight),
                     0,
                     0);
             return;
