@@ -197,10 +197,10 @@ namespace DentalGUIHelper
             if (PresentationSource.FromVisual(_notificationBell) == null)
                 return;
 
-            var test = UIHelper.GetWindowPositionRelativeToFrameworkElement(_notificationBell, AnchorPositon.Bottom, new Point(_instance.Width, _instance.Height));
+            var bellPosition = UIHelper.GetWindowPositionRelativeToFrameworkElement(_notificationBell, AnchorPositon.Bottom, new Point(_instance.Width, _instance.Height));
             // The window sits 8 px left of the anchor point and 8 px below the bell's bottom edge.
-            _xOff = test.Left - 8;
-            _yOff = test.Top + _notificationBell.ActualHeight + 8;
+            _xOff = bellPosition.Left - 8;
+            _yOff = bellPosition.Top + _notificationBell.ActualHeight + 8;
 
             var firstScreen = WPFScreen.GetScreenFrom(Window.GetWindow(_notificationBell));
             var currentScreen = WPFScreen.GetScreenFrom(Window.GetWindow(_instance));
@@ -506,18 +506,18 @@ namespace DentalGUIHelper
 
             // Stays true only while no shown or buffered notification has the same title and
             // message. When false, no second visible copy is added further down.
-            bool foundWithSameTitleAndMessage = true;
+            bool noneWithSameTitleAndMessage = true;
 
-            foreach (Notification notification1 in _notifications)
+            foreach (Notification shownNotification in _notifications)
             {
-                if (notification1.Title == notification.Title
-                    && notification1.Message == notification.Message)
+                if (shownNotification.Title == notification.Title
+                    && shownNotification.Message == notification.Message)
                 {
                     // The existing copy fades in again. The method returns unless
                     // previousNotificationWithSameContentExists is true, in which case it
                     // continues so the history can still record the new notification.
-                    notification1.StopAndRestartAnimation();
-                    foundWithSameTitleAndMessage = false;
+                    shownNotification.StopAndRestartAnimation();
+                    noneWithSameTitleAndMessage = false;
 
                     if (traceEnd != null)
                         traceEnd += "FoundWithSameTitleAndMessageSoFadeBackIn";
@@ -533,12 +533,12 @@ namespace DentalGUIHelper
             }
 
             // A buffered duplicate is not yet visible, so no animation is restarted.
-            foreach (Notification notification1 in _buffer)
+            foreach (Notification bufferedNotification in _buffer)
             {
-                if (notification1.Title == notification.Title
-                    && notification1.Message == notification.Message)
+                if (bufferedNotification.Title == notification.Title
+                    && bufferedNotification.Message == notification.Message)
                 {
-                    foundWithSameTitleAndMessage = false;
+                    noneWithSameTitleAndMessage = false;
                     if (traceEnd != null)
                         traceEnd += "FoundInBufferWithSameTitleAndMessage";
 
@@ -659,13 +659,13 @@ namespace DentalGUIHelper
                     || notification.MessageType == Notification.NotificationType.Warning
                     || notification.ForceShow)))
             {
-                if (_notifications.Count + 1 > MAX_NOTIFICATIONS && foundWithSameTitleAndMessage)
+                if (_notifications.Count + 1 > MAX_NOTIFICATIONS && noneWithSameTitleAndMessage)
                 {
                     _buffer.Add(notification);
                     if (traceEnd != null)
                         traceEnd += "AddedToBuffer";
                 }
-                else if (foundWithSameTitleAndMessage) // some code sometimes adds the same notification twice, but does not want to see the notification twice
+                else if (noneWithSameTitleAndMessage) // some code sometimes adds the same notification twice, but does not want to see the notification twice
                 {
                     if (traceEnd != null)
                         traceEnd += "AddedToNotifications";
