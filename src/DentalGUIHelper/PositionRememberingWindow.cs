@@ -212,13 +212,13 @@ namespace DentalGUIHelper
 		/// </summary>
 		protected override void OnContentRendered(EventArgs e)
 		{
-			const string keywordForToolWindowRenderForthTime = "ToolWindowRenderForFirstTime(";
+			const string keywordForToolWindowRenderForFirstTime = "ToolWindowRenderForFirstTime(";
 			;
 			if(!_PositionRememberingWindowContentRenderedOnce)
 			{
 				try
 				{
-					DentalConfig.ErrorReporting.AddSessionEvent(keywordForToolWindowRenderForthTime + "Title=" + this.Title + ", Keyword=" + this.KeywordWindowPosition + ")");
+					DentalConfig.ErrorReporting.AddSessionEvent(keywordForToolWindowRenderForFirstTime + "Title=" + this.Title + ", Keyword=" + this.KeywordWindowPosition + ")");
 				}
 				catch
 				{
@@ -896,10 +896,10 @@ namespace DentalGUIHelper
 					catch(FileNotFoundException)
 					{
 					}
-					catch(Exception eee)
+					catch(Exception ex)
 					{
-						System.Diagnostics.Trace.WriteLine("PositionRememberingWindowLoadError:" + eee + " FileName:" + this.WindowPositionFile);
-						DentalConfig.ErrorReporting.AddSessionEvent("PositionRememberingWindowLoadError:" + eee.Message + " FileName: " + this.WindowPositionFile);
+						System.Diagnostics.Trace.WriteLine("PositionRememberingWindowLoadError:" + ex + " FileName:" + this.WindowPositionFile);
+						DentalConfig.ErrorReporting.AddSessionEvent("PositionRememberingWindowLoadError:" + ex.Message + " FileName: " + this.WindowPositionFile);
 					}
 				}
 				catch(Exception e)
