@@ -441,26 +441,26 @@ namespace DentalGUIHelper
         }
 
         /// <summary>
-        /// Sorts list1 by each element's position in list2. With Items [A,B,C] and selection [C,A],
+        /// Sorts selectedItems by each element's position in items. With Items [A,B,C] and selection [C,A],
         /// the result is [A,C]. OrderBy is stable, so ties keep selection order.
         /// </summary>
-        private List<object> SortSelectedItemsBasedOnItemsSource(List<object> list1, List<object> list2)
+        private List<object> SortSelectedItemsBasedOnItemsSource(List<object> selectedItems, List<object> items)
         {
-            // Create a dictionary to map each element to its index in list2
-            Dictionary<object, int> indexMap = list2.Select((value, index) => new { value, index })
+            // Create a dictionary to map each element to its index in items
+            Dictionary<object, int> indexMap = items.Select((value, index) => new { value, index })
                                                     .Where(item => item.value != null)
                                                     .GroupBy(item => item.value)
                                                     .ToDictionary(group => group.Key, group => group.First().index);
 
-            // Sort list1 based on the index of its elements in list2
-            return list1.OrderBy(item =>
+            // Sort selectedItems based on the index of its elements in items
+            return selectedItems.OrderBy(item =>
             {
-                // Nulls sort first. Elements missing from list2 take the last index and land at
+                // Nulls sort first. Elements missing from items take the last index and land at
                 // the end, or among the last item's ties.
                 if (item == null) return -1;
                 if (indexMap.TryGetValue(item, out int index)) return index;
-                // Assign a default value to handle items not found in list2
-                return list2.Count - 1;
+                // Assign a default value to handle selected items missing from items
+                return items.Count - 1;
             })
             .ToList();
         }
