@@ -393,8 +393,8 @@ namespace DentalGUIHelper
         {
             if (e.NewValue is TreeViewItem)
             {
-                FrameworkElement newFrameworkElements = (e.NewValue as TreeViewItem).Tag as FrameworkElement;
-                if (newFrameworkElements != null)
+                FrameworkElement newFrameworkElement = (e.NewValue as TreeViewItem).Tag as FrameworkElement;
+                if (newFrameworkElement != null)
                 {
                     // Both timers are stopped before the selection switches, so a pending tick
                     // cannot work on the element being left.
@@ -414,8 +414,8 @@ namespace DentalGUIHelper
                             _lastSelectedUIElement.TryRemoveAdorners<SelectedUIElementAdorner>();
                         }
 
-                        FrameworkElement layer = newFrameworkElements;
-                        FrameworkElement elementForAdorner = newFrameworkElements;
+                        FrameworkElement layer = newFrameworkElement;
+                        FrameworkElement elementForAdorner = newFrameworkElement;
                         Shape visual = new Rectangle { Stroke = Brushes.Red };
 
                         layer.TryAddAdorner(new SelectedUIElementAdorner(elementForAdorner, visual));
@@ -425,7 +425,7 @@ namespace DentalGUIHelper
                     // refer to the old element.
                     HandleTabItemsOnSelectedFrameworkElementChanged();
 
-                    _lastSelectedUIElement = newFrameworkElements;
+                    _lastSelectedUIElement = newFrameworkElement;
 
                     if (_visualTreeUpdateTimer != null)
                     {
@@ -1301,21 +1301,21 @@ namespace DentalGUIHelper
         /// Counts all descendants, not only direct children, including owned windows. For example,
         /// two children with one child each gives 4.
         /// </summary>
-        private void CountVisualChildren(DependencyObject current, ref int indentLevel)
+        private void CountVisualChildren(DependencyObject current, ref int descendantCount)
         {
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(current); i++)
             {
                 DependencyObject d = VisualTreeHelper.GetChild(current, i);
-                indentLevel++;
-                CountVisualChildren(d, ref indentLevel);
+                descendantCount++;
+                CountVisualChildren(d, ref descendantCount);
             }
 
             if (current is Window)
             {
                 foreach (var item in (current as Window).OwnedWindows)
                 {
-                    indentLevel++;
-                    CountVisualChildren(item as DependencyObject, ref indentLevel);
+                    descendantCount++;
+                    CountVisualChildren(item as DependencyObject, ref descendantCount);
                 }
             }
         }
@@ -1341,8 +1341,8 @@ namespace DentalGUIHelper
 
         private void AddElementToVisualTree(DependencyObject elem, int indentLevel)
         {
-            int cVisNum = 0;
-            CountVisualChildren(elem, ref cVisNum);
+            int descendantCount = 0;
+            CountVisualChildren(elem, ref descendantCount);
 
             TreeViewItem topItem = new TreeViewItem();
             topItem.Tag = elem;
@@ -1350,7 +1350,7 @@ namespace DentalGUIHelper
             // descendants produce "[003] Button (btnOk)  (004)".
             topItem.Header = "[" + indentLevel.ToString("D3") + "] " + elem.GetType().ToString().Split('.').Last()
                 + ((elem is FrameworkElement && !string.IsNullOrEmpty((elem as FrameworkElement).Name)) ? " (" + (elem as FrameworkElement).Name + ") " : "")
-                + (cVisNum > 0 ? " (" + cVisNum.ToString("D3") + ")" : "");
+                + (descendantCount > 0 ? " (" + descendantCount.ToString("D3") + ")" : "");
 
             // Elements are added depth-first, so the item one level up that was added most
             // recently is the parent, and the scan keeps the last match. Each add scans every key,
@@ -1372,7 +1372,7 @@ namespace DentalGUIHelper
             _visualTree[topItem] = indentLevel;
         }
 
-        private void CountLogicalChildren(DependencyObject current, ref int indentLevel)
+        private void CountLogicalChildren(DependencyObject current, ref int descendantCount)
         {
             if (current == null)
             {
@@ -1383,21 +1383,21 @@ namespace DentalGUIHelper
             // not descended into.
             foreach (var item in LogicalTreeHelper.GetChildren(current))
             {
-                indentLevel++;
-                CountLogicalChildren(item as DependencyObject, ref indentLevel);
+                descendantCount++;
+                CountLogicalChildren(item as DependencyObject, ref descendantCount);
             }
         }
 
         private void AddElementToLogicalTree(object elem, int indentLevel)
         {
-            int cLogNum = 0;
-            CountLogicalChildren(elem as DependencyObject, ref cLogNum);
+            int descendantCount = 0;
+            CountLogicalChildren(elem as DependencyObject, ref descendantCount);
 
             TreeViewItem topItem = new TreeViewItem();
             topItem.Tag = elem;
             topItem.Header = "[" + indentLevel.ToString("D3") + "] " + elem.GetType().ToString().Split('.').Last()
                 + ((elem is FrameworkElement && !string.IsNullOrEmpty((elem as FrameworkElement).Name)) ? " (" + (elem as FrameworkElement).Name + ") " : "")
-                + (cLogNum > 0 ? " (" + cLogNum.ToString("D3") + ")" : "");
+                + (descendantCount > 0 ? " (" + descendantCount.ToString("D3") + ")" : "");
 
             TreeViewItem viewParent = null;
             foreach (var item in _logicalTree.Keys)
