@@ -112,8 +112,8 @@ namespace DentalGUIHelper
                 return;
 
             // The Content of the window has to be a element that uses FrameworkElement as base.
-            var _content = window.Content as FrameworkElement;
-            if (_content == null)
+            var content = window.Content as FrameworkElement;
+            if (content == null)
                 return;
 
             if (active)
@@ -132,7 +132,7 @@ namespace DentalGUIHelper
                 // A fresh ScaleTransform is required, because MakeContentFitScreen returns unless
                 // LayoutTransform is a ScaleTransform. A layout transform also shrinks the size
                 // layout reserves.
-                _content.LayoutTransform = new ScaleTransform();
+                content.LayoutTransform = new ScaleTransform();
                 MakeContentFitScreen(window);
             }
             else
@@ -145,7 +145,7 @@ namespace DentalGUIHelper
                 window.DpiChanged -= Window_DpiChanged;
 
                 // Identity removes the scale.
-                _content.LayoutTransform = Transform.Identity;
+                content.LayoutTransform = Transform.Identity;
             }
             
         }
@@ -159,20 +159,20 @@ namespace DentalGUIHelper
 
         private static void MakeContentFitScreen(object sender)
         {
-            var _window = sender as Window;
-            var _content = _window.Content as FrameworkElement;
-            if (_content == null || _window == null)
+            var window = sender as Window;
+            var content = window.Content as FrameworkElement;
+            if (content == null || window == null)
                 return;
 
             // Scaling applies only while the transform installed on activation is still in place.
-            var _scaleTransfrom = _content.LayoutTransform as ScaleTransform;
-            if (_scaleTransfrom == null)
+            var scaleTransform = content.LayoutTransform as ScaleTransform;
+            if (scaleTransform == null)
                 return;
 
             // Scaling factor when using the display with 100% as reference
-            SolverenSystemHelper.GetDPISettingsForWindow(out double logicalDpiX, out double logicalDpiY, _window);
+            SolverenSystemHelper.GetDPISettingsForWindow(out double logicalDpiX, out double logicalDpiY, window);
 
-            var myScreen = WPFScreen.GetScreenFrom(_window);
+            var myScreen = WPFScreen.GetScreenFrom(window);
 
             // The working area of the screen is given in display scaling independent resolution.
             // Reason:  https://learn.microsoft.com/en-us/dotnet/framework/winforms/high-dpi-support-in-windows-forms
@@ -193,28 +193,28 @@ namespace DentalGUIHelper
             workingArea.Height *= 96.0 / logicalDpiY;
 
             // If the fraction is less than 1 = too large. Is fraction more than 1 = too small.
-            var fitFraction = Math.Min(Math.Min(workingArea.Width / GetOldMinWidth(_window), workingArea.Height / GetOldMinHeight(_window)), 1);
+            var fitFraction = Math.Min(Math.Min(workingArea.Width / GetOldMinWidth(window), workingArea.Height / GetOldMinHeight(window)), 1);
             if (fitFraction < 1)
             {
                 // Both tests compare the saved minimum, so an earlier pinning does not affect
                 // them. An axis whose minimum exceeds the working area is
                 // pinned to it; the other axis gets its saved limits.
-                _window.MaxWidth = GetOldMinWidth(_window) >= workingArea.Width ? workingArea.Width : GetOldMaxWidth(_window);
-                _window.MaxHeight = GetOldMinHeight(_window) >= workingArea.Height ? workingArea.Height : GetOldMaxHeight(_window);
-                _window.MinWidth = GetOldMinWidth(_window) >= workingArea.Width ? workingArea.Width : GetOldMinWidth(_window);
-                _window.MinHeight = GetOldMinHeight(_window) >= workingArea.Height ? workingArea.Height : GetOldMinHeight(_window);
+                window.MaxWidth = GetOldMinWidth(window) >= workingArea.Width ? workingArea.Width : GetOldMaxWidth(window);
+                window.MaxHeight = GetOldMinHeight(window) >= workingArea.Height ? workingArea.Height : GetOldMaxHeight(window);
+                window.MinWidth = GetOldMinWidth(window) >= workingArea.Width ? workingArea.Width : GetOldMinWidth(window);
+                window.MinHeight = GetOldMinHeight(window) >= workingArea.Height ? workingArea.Height : GetOldMinHeight(window);
             }
             else
             {
-                _window.MinWidth = GetOldMinWidth(_window);
-                _window.MinHeight = GetOldMinHeight(_window);
-                _window.MaxWidth = GetOldMaxWidth(_window);
-                _window.MaxHeight = GetOldMaxHeight(_window);
+                window.MinWidth = GetOldMinWidth(window);
+                window.MinHeight = GetOldMinHeight(window);
+                window.MaxWidth = GetOldMaxWidth(window);
+                window.MaxHeight = GetOldMaxHeight(window);
             }
 
             // The same factor on both axes keeps the aspect ratio. It is 1 when the content fits.
-            _scaleTransfrom.ScaleX = fitFraction;
-            _scaleTransfrom.ScaleY = fitFraction;
+            scaleTransform.ScaleX = fitFraction;
+            scaleTransform.ScaleY = fitFraction;
         }
     }
 }
