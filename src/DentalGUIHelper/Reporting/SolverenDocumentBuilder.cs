@@ -407,11 +407,11 @@ namespace DentalGUIHelper.Reporting
             settings.NamespaceHandling = NamespaceHandling.OmitDuplicates;
             using (XmlWriter xmlWriter = XmlWriter.Create(sb, settings))
             {
-                var din = new System.Windows.Markup.XamlDesignerSerializationManager(xmlWriter);
+                var serializationManager = new System.Windows.Markup.XamlDesignerSerializationManager(xmlWriter);
                 // Expression mode keeps bindings as markup expressions instead of their current
                 // values.
-                din.XamlWriterMode = System.Windows.Markup.XamlWriterMode.Expression;
-                System.Windows.Markup.XamlWriter.Save(el, din);
+                serializationManager.XamlWriterMode = System.Windows.Markup.XamlWriterMode.Expression;
+                System.Windows.Markup.XamlWriter.Save(el, serializationManager);
                 return sb.ToString();
             }
         }
