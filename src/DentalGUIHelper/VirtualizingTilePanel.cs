@@ -168,9 +168,9 @@ namespace DentalGUIHelper
                 // GenerateNext then returns with newlyRealized false.
                 using (generator.StartAt(startPos, GeneratorDirection.Forward, true))
                 {
-                    // GenerateNext advances one item per call, so colObj only counts the items
+                    // GenerateNext advances one item per call, so itemIndex only counts the items
                     // from startIndex to endIndex and is not passed to the generator.
-                    for (int colObj = startIndex; colObj <= endIndex; colObj++, childIndex++)
+                    for (int itemIndex = startIndex; itemIndex <= endIndex; itemIndex++, childIndex++)
                     {
                         bool newlyRealized;
 
