@@ -191,13 +191,13 @@ namespace DentalGUIHelper
         {
             if (strings != null)
             {
-                foreach (string str2 in strings)
+                foreach (string place in strings)
                 {
                     try
                     {
-                        if (!string.IsNullOrEmpty(str2) && Directory.Exists(str2))
+                        if (!string.IsNullOrEmpty(place) && Directory.Exists(place))
                         {
-                            sd.CustomPlaces.Add(str2);
+                            sd.CustomPlaces.Add(place);
                         }
                     }
                     catch
