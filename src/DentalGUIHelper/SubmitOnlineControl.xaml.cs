@@ -99,7 +99,7 @@ namespace DentalGUIHelper
         /// The post is awaited in the caller's context, so the outcome notifications below run
         /// after it finishes. The report is sent even without a user comment.
         /// </summary>
-        private async void SubmitOnline(object a)
+        private async void SubmitOnline(object parameter)
         {
             string StartGuid = DentalConfig.ErrorReporting.StartGuid;
             // Both are null when no error data is set. Interpolated into the session events, they
@@ -108,24 +108,24 @@ namespace DentalGUIHelper
             string ErrorTime = SubmitOnlineErrorData?.Get("NowTimeStampUtc");
 
             SolverenAppInfo.StatisticsLogUsage(nameof(SubmitOnlineControl));
-            var testText = "";
+            var submittedText = "";
             // A blank or whitespace-only comment counts as none. A fixed marker is then sent, so
             // the report still shows that the user added no text.
             if (!string.IsNullOrWhiteSpace(SubmitOnlineUserText))
             {
                 SolverenAppInfo.StatisticsLogUsage($"{nameof(SubmitOnlineControl)}.WithText");
-                testText = $"{nameof(SubmitOnlineControl)}_UserSubmitOnlineText: {SubmitOnlineUserText}";
+                submittedText = $"{nameof(SubmitOnlineControl)}_UserSubmitOnlineText: {SubmitOnlineUserText}";
             }
             else
             {
-                testText = $"{nameof(SubmitOnlineControl)}_UserSubmitOnlineWithoutText";
+                submittedText = $"{nameof(SubmitOnlineControl)}_UserSubmitOnlineWithoutText";
             }  
-            DentalConfig.ErrorReporting.AddSessionEvent($"{nameof(SubmitOnlineControl)}_UserSubmitOnlineText(ErrorGuid=\"{ErrorGuid}\", ErrorTime=\"{ErrorTime}\", Text=\"{testText}\")");
+            DentalConfig.ErrorReporting.AddSessionEvent($"{nameof(SubmitOnlineControl)}_UserSubmitOnlineText(ErrorGuid=\"{ErrorGuid}\", ErrorTime=\"{ErrorTime}\", Text=\"{submittedText}\")");
 
             // The hourglass stays until the outcome notification has been shown and logged.
             using (new HourGlassHolder())
             {
-                if (!await DentalConfig.ErrorReporting.DoPostErrorInformationManuallyAsync(SubmitOnlineErrorData, testText))
+                if (!await DentalConfig.ErrorReporting.DoPostErrorInformationManuallyAsync(SubmitOnlineErrorData, submittedText))
                 {
                     // The start, error and time identifiers go into the message so the user sees
                     // which report the result refers to.
@@ -135,7 +135,7 @@ namespace DentalGUIHelper
                         MessageBoxImage.Error,
                         true);
                     SolverenAppInfo.StatisticsLogUsage($"{nameof(SubmitOnlineControl)}.Failed");
-                    DentalConfig.ErrorReporting.AddSessionEvent($"{nameof(SubmitOnlineControl)}_UserSubmitOnlineTextFailed(ErrorGuid=\"{ErrorGuid}\", ErrorTime=\"{ErrorTime}\", Text=\"{testText}\")");
+                    DentalConfig.ErrorReporting.AddSessionEvent($"{nameof(SubmitOnlineControl)}_UserSubmitOnlineTextFailed(ErrorGuid=\"{ErrorGuid}\", ErrorTime=\"{ErrorTime}\", Text=\"{submittedText}\")");
                 }
                 else
                 {
@@ -145,7 +145,7 @@ namespace DentalGUIHelper
                         MessageBoxImage.Information,
                         true);
                     SolverenAppInfo.StatisticsLogUsage($"{nameof(SubmitOnlineControl)}.Succeeded");
-                    DentalConfig.ErrorReporting.AddSessionEvent($"{nameof(SubmitOnlineControl)}_UserSubmitOnlineTextSucceeded(ErrorGuid=\"{ErrorGuid}\", ErrorTime=\"{ErrorTime}\", Text=\"{testText}\")");
+                    DentalConfig.ErrorReporting.AddSessionEvent($"{nameof(SubmitOnlineControl)}_UserSubmitOnlineTextSucceeded(ErrorGuid=\"{ErrorGuid}\", ErrorTime=\"{ErrorTime}\", Text=\"{submittedText}\")");
                 }
             }
         }
