@@ -260,8 +260,8 @@ namespace DentalGUIHelper
 
             // Handled on button up, by which time the ListBox has already selected the clicked
             // item, so that item is the one committed.
-            SuggestionsList.PreviewMouseLeftButtonUp -= SearchBox__PreviewMouseLeftButtonDown;
-            SuggestionsList.PreviewMouseLeftButtonUp += SearchBox__PreviewMouseLeftButtonDown;
+            SuggestionsList.PreviewMouseLeftButtonUp -= SuggestionsList_PreviewMouseLeftButtonUp;
+            SuggestionsList.PreviewMouseLeftButtonUp += SuggestionsList_PreviewMouseLeftButtonUp;
 
             Loaded -= SearchBox_Loaded;
             Loaded += SearchBox_Loaded;
@@ -287,7 +287,7 @@ namespace DentalGUIHelper
                 if (SuggestionsList.SelectedItem == null)
                     SuggestionsList.SelectedItem = SuggestionsList.Items[0];
 
-                SearchBox__PreviewMouseLeftButtonDown(null, null);
+                SuggestionsList_PreviewMouseLeftButtonUp(null, null);
                 return;
             }
 
@@ -331,7 +331,7 @@ namespace DentalGUIHelper
             e.Handled = true;
         }
 
-        private void SearchBox__PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void SuggestionsList_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             RaiseSelectionChanged();
         }
