@@ -6,7 +6,7 @@ namespace dorlaNia.Model
     /// This class is only to simplify initialization of scan types with
     /// hard coded values (example: return new ScanTypeCollection(ScanType.xyz);)
     /// </summary>
-    #region --> VP-875 JIRA Customer adjustments -SPF-870
+    #region --> Scan type collections given in code
 
     public class ScanTypeCollection : List<ScanType>
     {
