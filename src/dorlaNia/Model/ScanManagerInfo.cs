@@ -49,7 +49,6 @@ namespace dorlaNia.Model
         [XmlArray("Scans"), XmlArrayItem("Scan")]
         public List<ScanData> Scans { get; set; }
 
-        // [ CUSTOMER REQUEST VP-51]
         // save static information and optional build information to help with error handling - do not log this information
         public string StaticInfo;
         /// <summary>
@@ -886,7 +885,7 @@ namespace dorlaNia.Model
         #endregion
     }
 
-    // [ VP-51 2.5.0 000]
+    // added in 2.5.0 000
     // information on versions - used for storing history in scan info and output files
     public class ScanInfoHistoryToken
     {
