@@ -52,14 +52,14 @@ namespace dorlaNia
                 scanDataTypes.Add(ScanDataType.Registration);
             }
 
-            // pr-29340 hack to set as much of the scandef as possible that is needed later on
+            // set as much of the scandef as possible that is needed later on
             foreach (var def in scanDefinitions)
                 def.ProjectName = WorkingCopy.ProjectName;
 
             // 3.0: Rename based on generator
             PostProcessScanDefinitionNaming(scanDefinitions);
 
-            // pr-29340 sort implant scans to the end
+            // sort implant scans to the end
             // generalized function is useful across multiple different scenarios
             if (!WorkingCopy.IsMultiDieTreatment)
             {
