@@ -128,8 +128,8 @@ namespace dorlaNia.Model
         {
             int number = tooth.Number;
             // Neighbours are looked up by tooth number, not by position in the list.
-            int prevNumber = ToothServices.TOOTH_NUMBER_NEXT(number);
-            return ToothInBlock.Count(t => t.Number == prevNumber) > 0;
+            int nextNumber = ToothServices.TOOTH_NUMBER_NEXT(number);
+            return ToothInBlock.Count(t => t.Number == nextNumber) > 0;
         }
         public Tooth GetNext(Tooth tooth)
         {
