@@ -733,48 +733,47 @@ namespace dorlaNia
             // Teeth in both jaws count here only for MushBite cases. A jaw without reconstructions
             // is then scanned as a bite impression and typed as antagonist data.
             bool teethInBothJaws = WorkingCopy.AntagonistType == AntagonistType.MushBite && WorkingCopy.TeethInBothJaws;
-            ExtendedScanDefinition scanDefUpperJaw;
+            ExtendedScanDefinition jawScanDef;
             if (WorkingCopy.AnyToothInUpperJaw)
             {
                 bool overviewFailed = teethInBothJaws && !WorkingCopy.UpperContainsReconstructions;
 
-                scanDefUpperJaw = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-upperjaw" + MESH_EXT };
-                scanDefUpperJaw.Teeth = WorkingCopy.TeethInUpperJaw;
+                jawScanDef = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-upperjaw" + MESH_EXT };
+                jawScanDef.Teeth = WorkingCopy.TeethInUpperJaw;
                 if (overviewFailed)
                 {
-                    scanDefUpperJaw.Strategy = ScanType.BiteImpressionScan;
+                    jawScanDef.Strategy = ScanType.BiteImpressionScan;
                     string teethLoc = ListUtils.ListAsString(IScanDefinitionGenerator.GetTeethNumberLocalized(WorkingCopy.TeethInUpperJaw), " ");
-                    scanDefUpperJaw.Description = string.Format(ConfigBase.Translation["InsertBiteImpression.Upper"], teethLoc);
-                    scanDefUpperJaw.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.BiteImpressionScan.Upper"], teethLoc);
-                    scanDefUpperJaw.ScanDataType = ScanDataType.Antagonist;
+                    jawScanDef.Description = string.Format(ConfigBase.Translation["InsertBiteImpression.Upper"], teethLoc);
+                    jawScanDef.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.BiteImpressionScan.Upper"], teethLoc);
+                    jawScanDef.ScanDataType = ScanDataType.Antagonist;
                 }
                 else
                 {
                     // Strategy and file name label come from the treatment, so the same overview
                     // can be labelled differently per treatment.
-                    scanDefUpperJaw.Strategy = IScanDefinitionGenerator.GetScanTypeForUpper(Treatment, ScanType.OverviewScan);
+                    jawScanDef.Strategy = IScanDefinitionGenerator.GetScanTypeForUpper(Treatment, ScanType.OverviewScan);
                     if (_settings.UseExtraJawScanMarkerForScanPerUnit)
-                        scanDefUpperJaw.IsSingleDieInCenter = false;
-                    scanDefUpperJaw.Description = ConfigBase.Translation["InsertFullModel.Upper"];
-                    scanDefUpperJaw.FileNameUserFriendly = ConfigBase.Translation[IScanDefinitionGenerator.GetScanDescriptionForUpper(Treatment, "FileName.OverviewScan.Upper")];
-                    scanDefUpperJaw.ScanDataType = ScanDataType.Overview;
+                        jawScanDef.IsSingleDieInCenter = false;
+                    jawScanDef.Description = ConfigBase.Translation["InsertFullModel.Upper"];
+                    jawScanDef.FileNameUserFriendly = ConfigBase.Translation[IScanDefinitionGenerator.GetScanDescriptionForUpper(Treatment, "FileName.OverviewScan.Upper")];
+                    jawScanDef.ScanDataType = ScanDataType.Overview;
                 }
-                scanDefList.Add(scanDefUpperJaw);
+                scanDefList.Add(jawScanDef);
             }
 
             if (WorkingCopy.AnyToothInLowerJaw)
             {
                 bool overviewFailed = teethInBothJaws && !WorkingCopy.LowerContainsReconstructions;
-                // The variable name says upper, but this definition is the lower jaw scan.
-                scanDefUpperJaw = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-lowerjaw" + MESH_EXT };
-                scanDefUpperJaw.Teeth = WorkingCopy.TeethInLowerJaw;
+                jawScanDef = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-lowerjaw" + MESH_EXT };
+                jawScanDef.Teeth = WorkingCopy.TeethInLowerJaw;
                 if (overviewFailed)
                 {
-                    scanDefUpperJaw.Strategy = ScanType.BiteImpressionScan;
+                    jawScanDef.Strategy = ScanType.BiteImpressionScan;
                     string teethLoc = ListUtils.ListAsString(IScanDefinitionGenerator.GetTeethNumberLocalized(WorkingCopy.TeethInLowerJaw), " ");
-                    scanDefUpperJaw.Description = string.Format(ConfigBase.Translation["InsertBiteImpression.Lower"], teethLoc);
-                    scanDefUpperJaw.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.BiteImpressionScan.Lower"], teethLoc);
-                    scanDefUpperJaw.ScanDataType = ScanDataType.Antagonist;
+                    jawScanDef.Description = string.Format(ConfigBase.Translation["InsertBiteImpression.Lower"], teethLoc);
+                    jawScanDef.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.BiteImpressionScan.Lower"], teethLoc);
+                    jawScanDef.ScanDataType = ScanDataType.Antagonist;
                 }
                 else
                 {
@@ -782,20 +781,20 @@ namespace dorlaNia
                     // and not for a real articulator jig scan. The jig scan instead forces the
                     // unregistered origin.
                     bool transferPlate = UseTransferPlateForArti && !IsRealArticulatorScan;
-                    scanDefUpperJaw.Strategy = GetScanTypeForLower(Treatment, ScanType.OverviewScan);
+                    jawScanDef.Strategy = GetScanTypeForLower(Treatment, ScanType.OverviewScan);
                     if (_settings.UseExtraJawScanMarkerForScanPerUnit)
-                        scanDefUpperJaw.IsSingleDieInCenter = false;
-                    scanDefUpperJaw.Description = ConfigBase.Translation[transferPlate ? "InsertFullModel.LowerWithPlate" : "InsertFullModel.Lower"];
-                    scanDefUpperJaw.FileNameUserFriendly = ConfigBase.Translation[transferPlate ? "FileName.OverviewScan.LowerWithPlate" : IScanDefinitionGenerator.GetScanDescriptionForLower(Treatment, "FileName.OverviewScan.Lower")];
-                    scanDefUpperJaw.ScanDataType = ScanDataType.Overview;
+                        jawScanDef.IsSingleDieInCenter = false;
+                    jawScanDef.Description = ConfigBase.Translation[transferPlate ? "InsertFullModel.LowerWithPlate" : "InsertFullModel.Lower"];
+                    jawScanDef.FileNameUserFriendly = ConfigBase.Translation[transferPlate ? "FileName.OverviewScan.LowerWithPlate" : IScanDefinitionGenerator.GetScanDescriptionForLower(Treatment, "FileName.OverviewScan.Lower")];
+                    jawScanDef.ScanDataType = ScanDataType.Overview;
                     if (transferPlate)
-                        scanDefUpperJaw.UserScanHelpImageString = ModelWithArtiPlateLower;
+                        jawScanDef.UserScanHelpImageString = ModelWithArtiPlateLower;
                     else if (IsRealArticulatorScan)
                     {
-                        scanDefUpperJaw.ForcedOrigin = Origin.Unregistered;
+                        jawScanDef.ForcedOrigin = Origin.Unregistered;
                     }
                 }
-                scanDefList.Add(scanDefUpperJaw);
+                scanDefList.Add(jawScanDef);
             }
         }
 
