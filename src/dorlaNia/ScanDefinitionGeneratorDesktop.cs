@@ -802,23 +802,23 @@ namespace dorlaNia
 
         private void CreateScanAbutmentScanDefinitions(List<ExtendedScanDefinition> scanDefList)
         {
-            ExtendedScanDefinition scanDefLower;
+            ExtendedScanDefinition abutmentScanDef;
             if (WorkingCopy.IsMultiDieTreatment)
             {
                 if (WorkingCopy.IsSeparateScanAbutmentScanRequiredLower)
                 {
                     // Multi-die cases take scan-abutment teeth only from the lower-jaw list. The
                     // teeth are shown by display die id.
-                    scanDefLower = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-marker" + MESH_EXT };
-                    scanDefLower.Strategy = ScanType.MultidieScan;
-                    scanDefLower.Teeth = WorkingCopy.SeparateScanAbutmentScanTeethLower;
-                    IList<string> teethLoc = scanDefLower.ToothNumber.Select(id => DisplayDieIdFromDieId(id)).ToList();
+                    abutmentScanDef = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-marker" + MESH_EXT };
+                    abutmentScanDef.Strategy = ScanType.MultidieScan;
+                    abutmentScanDef.Teeth = WorkingCopy.SeparateScanAbutmentScanTeethLower;
+                    IList<string> teethLoc = abutmentScanDef.ToothNumber.Select(id => DisplayDieIdFromDieId(id)).ToList();
                     int cnt = teethLoc.Count;
-                    scanDefLower.Description = string.Format(ConfigBase.Translation[cnt == 1 ? "InsertScanAbutmentSingle" : "InsertScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
-                    scanDefLower.FileNameUserFriendly = string.Format(ConfigBase.Translation[cnt == 1 ? "FileName.ScanAbutmentSingle" : "FileName.ScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
-                    scanDefLower.ColorKeyForAll = "Scan.ScanAbutment";
-                    scanDefLower.ScanDataType = ScanDataType.ScanAbutment;
-                    scanDefList.Add(scanDefLower);
+                    abutmentScanDef.Description = string.Format(ConfigBase.Translation[cnt == 1 ? "InsertScanAbutmentSingle" : "InsertScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
+                    abutmentScanDef.FileNameUserFriendly = string.Format(ConfigBase.Translation[cnt == 1 ? "FileName.ScanAbutmentSingle" : "FileName.ScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
+                    abutmentScanDef.ColorKeyForAll = "Scan.ScanAbutment";
+                    abutmentScanDef.ScanDataType = ScanDataType.ScanAbutment;
+                    scanDefList.Add(abutmentScanDef);
                 }
             }
             else if (_settings.IsImplantReferenceScanner || _settings.IsImplantPositionScanner)
@@ -845,30 +845,30 @@ namespace dorlaNia
             {
                 if (WorkingCopy.IsSeparateScanAbutmentScanRequiredUpper)
                 {
-                    scanDefLower = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-upperjaw-marker" + MESH_EXT };
-                    scanDefLower.Strategy = ScanType.ScanAbutmentScan;
-                    scanDefLower.Teeth = WorkingCopy.SeparateScanAbutmentScanTeethUpper;
+                    abutmentScanDef = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-upperjaw-marker" + MESH_EXT };
+                    abutmentScanDef.Strategy = ScanType.ScanAbutmentScan;
+                    abutmentScanDef.Teeth = WorkingCopy.SeparateScanAbutmentScanTeethUpper;
                     IList<string> teethLoc = IScanDefinitionGenerator.GetTeethNumberLocalized(WorkingCopy.SeparateScanAbutmentScanTeethUpper);
                     bool single = teethLoc.Count == 1;
-                    scanDefLower.Description = string.Format(ConfigBase.Translation[single ? "InsertScanAbutmentSingle" : "InsertScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
-                    scanDefLower.FileNameUserFriendly = string.Format(ConfigBase.Translation[single ? "FileName.ScanAbutmentSingle" : "FileName.ScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
-                    scanDefLower.ColorKeyForAll = "Scan.ScanAbutment";
-                    scanDefLower.ScanDataType = ScanDataType.ScanAbutment;
-                    scanDefList.Add(scanDefLower);
+                    abutmentScanDef.Description = string.Format(ConfigBase.Translation[single ? "InsertScanAbutmentSingle" : "InsertScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
+                    abutmentScanDef.FileNameUserFriendly = string.Format(ConfigBase.Translation[single ? "FileName.ScanAbutmentSingle" : "FileName.ScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
+                    abutmentScanDef.ColorKeyForAll = "Scan.ScanAbutment";
+                    abutmentScanDef.ScanDataType = ScanDataType.ScanAbutment;
+                    scanDefList.Add(abutmentScanDef);
                 }
 
                 if (WorkingCopy.IsSeparateScanAbutmentScanRequiredLower)
                 {
-                    scanDefLower = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-lowerjaw-marker" + MESH_EXT };
-                    scanDefLower.Strategy = ScanType.ScanAbutmentScan;
-                    scanDefLower.Teeth = WorkingCopy.SeparateScanAbutmentScanTeethLower;
+                    abutmentScanDef = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-lowerjaw-marker" + MESH_EXT };
+                    abutmentScanDef.Strategy = ScanType.ScanAbutmentScan;
+                    abutmentScanDef.Teeth = WorkingCopy.SeparateScanAbutmentScanTeethLower;
                     IList<string> teethLoc = IScanDefinitionGenerator.GetTeethNumberLocalized(WorkingCopy.SeparateScanAbutmentScanTeethLower);
                     bool single = teethLoc.Count == 1;
-                    scanDefLower.Description = string.Format(ConfigBase.Translation[single ? "InsertScanAbutmentSingle" : "InsertScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
-                    scanDefLower.FileNameUserFriendly = string.Format(ConfigBase.Translation[single ? "FileName.ScanAbutmentSingle" : "FileName.ScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
-                    scanDefLower.ScanDataType = ScanDataType.ScanAbutment;
-                    scanDefLower.ColorKeyForAll = "Scan.ScanAbutment";
-                    scanDefList.Add(scanDefLower);
+                    abutmentScanDef.Description = string.Format(ConfigBase.Translation[single ? "InsertScanAbutmentSingle" : "InsertScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
+                    abutmentScanDef.FileNameUserFriendly = string.Format(ConfigBase.Translation[single ? "FileName.ScanAbutmentSingle" : "FileName.ScanAbutmentPlural"], ListUtils.ListAsString(teethLoc, " "));
+                    abutmentScanDef.ScanDataType = ScanDataType.ScanAbutment;
+                    abutmentScanDef.ColorKeyForAll = "Scan.ScanAbutment";
+                    scanDefList.Add(abutmentScanDef);
                 }
             }
         }
