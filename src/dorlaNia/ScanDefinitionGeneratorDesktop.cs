@@ -1135,7 +1135,7 @@ namespace dorlaNia
 
         private void CreateGingivaScanDefinitions(List<ExtendedScanDefinition> scanDefList)
         {
-            ExtendedScanDefinition situ;
+            ExtendedScanDefinition gingivaScanDef;
             IList<string> teethLoc = new List<string>();
             if (WorkingCopy.IsMultiDieTreatment)
             {
@@ -1143,43 +1143,43 @@ namespace dorlaNia
                 // without a jaw suffix.
                 if (WorkingCopy.IsSeparateGingivaScanRequiredLower)
                 {
-                    situ = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-gingiva" + MESH_EXT };
-                    situ.Strategy = ScanType.MultidieScan;
-                    situ.Teeth = WorkingCopy.SeparateGingivaScanTeethLower;
-                    situ.ColorKeyForAll = "Scan.Gingiva";
-                    teethLoc = situ.ToothNumber.Select(id => DisplayDieIdFromDieId(id)).ToList();
-                    situ.Description = ConfigBase.Translation["InsertGingiva.MultiDie"];
-                    situ.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.GingivaScan.MultiDie"], ListUtils.ListAsString(teethLoc, " "));
-                    situ.ScanDataType = ScanDataType.Gingiva;
-                    scanDefList.Add(situ);
+                    gingivaScanDef = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-gingiva" + MESH_EXT };
+                    gingivaScanDef.Strategy = ScanType.MultidieScan;
+                    gingivaScanDef.Teeth = WorkingCopy.SeparateGingivaScanTeethLower;
+                    gingivaScanDef.ColorKeyForAll = "Scan.Gingiva";
+                    teethLoc = gingivaScanDef.ToothNumber.Select(id => DisplayDieIdFromDieId(id)).ToList();
+                    gingivaScanDef.Description = ConfigBase.Translation["InsertGingiva.MultiDie"];
+                    gingivaScanDef.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.GingivaScan.MultiDie"], ListUtils.ListAsString(teethLoc, " "));
+                    gingivaScanDef.ScanDataType = ScanDataType.Gingiva;
+                    scanDefList.Add(gingivaScanDef);
                 }
             }
             else
             {
                 if (WorkingCopy.IsSeparateGingivaScanRequiredUpper)
                 {
-                    situ = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-upperjaw-gingiva" + MESH_EXT };
-                    situ.Strategy = ScanType.StandardScan;
-                    situ.Teeth = WorkingCopy.SeparateGingivaScanTeethUpper;
-                    teethLoc = IScanDefinitionGenerator.GetTeethNumberLocalized(situ.Teeth);
-                    situ.Description = ConfigBase.Translation["InsertGingiva.Upper"];
-                    situ.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.GingivaScan.Upper"], ListUtils.ListAsString(teethLoc, " "));
-                    situ.ColorKeyForAll = "Scan.Gingiva";
-                    situ.ScanDataType = ScanDataType.Gingiva;
-                    scanDefList.Add(situ);
+                    gingivaScanDef = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-upperjaw-gingiva" + MESH_EXT };
+                    gingivaScanDef.Strategy = ScanType.StandardScan;
+                    gingivaScanDef.Teeth = WorkingCopy.SeparateGingivaScanTeethUpper;
+                    teethLoc = IScanDefinitionGenerator.GetTeethNumberLocalized(gingivaScanDef.Teeth);
+                    gingivaScanDef.Description = ConfigBase.Translation["InsertGingiva.Upper"];
+                    gingivaScanDef.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.GingivaScan.Upper"], ListUtils.ListAsString(teethLoc, " "));
+                    gingivaScanDef.ColorKeyForAll = "Scan.Gingiva";
+                    gingivaScanDef.ScanDataType = ScanDataType.Gingiva;
+                    scanDefList.Add(gingivaScanDef);
                 }
 
                 if (WorkingCopy.IsSeparateGingivaScanRequiredLower)
                 {
-                    situ = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-lowerjaw-gingiva" + MESH_EXT };
-                    situ.Strategy = ScanType.StandardScan;
-                    situ.Teeth = WorkingCopy.SeparateGingivaScanTeethLower;
-                    situ.ColorKeyForAll = "Scan.Gingiva";
-                    teethLoc = IScanDefinitionGenerator.GetTeethNumberLocalized(situ.Teeth);
-                    situ.Description = ConfigBase.Translation["InsertGingiva.Lower"];
-                    situ.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.GingivaScan.Lower"], ListUtils.ListAsString(teethLoc, " "));
-                    situ.ScanDataType = ScanDataType.Gingiva;
-                    scanDefList.Add(situ);
+                    gingivaScanDef = new ExtendedScanDefinition() { OutputFilename = WorkingCopy.ProjectPath + "\\" + WorkingCopy.ProjectName + "-lowerjaw-gingiva" + MESH_EXT };
+                    gingivaScanDef.Strategy = ScanType.StandardScan;
+                    gingivaScanDef.Teeth = WorkingCopy.SeparateGingivaScanTeethLower;
+                    gingivaScanDef.ColorKeyForAll = "Scan.Gingiva";
+                    teethLoc = IScanDefinitionGenerator.GetTeethNumberLocalized(gingivaScanDef.Teeth);
+                    gingivaScanDef.Description = ConfigBase.Translation["InsertGingiva.Lower"];
+                    gingivaScanDef.FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.GingivaScan.Lower"], ListUtils.ListAsString(teethLoc, " "));
+                    gingivaScanDef.ScanDataType = ScanDataType.Gingiva;
+                    scanDefList.Add(gingivaScanDef);
                 }
             }
         }
