@@ -445,14 +445,14 @@ namespace dorlaNia
             if(treatment.IsMultiDieTreatment)
                 return null;
             Tooth tooth = treatment.Teeth != null && treatment.Teeth.FirstOrDefault(a => a.Number == toothId) != null ? treatment.Teeth.FirstOrDefault(a => a.Number == toothId) : new Tooth() { Number = toothId };
-            string tooothString = IScanDefinitionGenerator.GetTeethNumberLocalized(tooth);
+            string toothString = IScanDefinitionGenerator.GetTeethNumberLocalized(tooth);
             ExtendedScanDefinition scanDef = new ExtendedScanDefinition()
                 {
                     OutputFilename = treatment.ProjectPath + "\\" + treatment.ProjectName + "-" + toothId.ToString() + MESH_EXT,
                     Strategy = ScanType.PreparationScan,
                     Teeth = new List<Tooth>() { tooth},
-                    Description = string.Format(ConfigBase.Translation["InsertTooth"], tooothString),
-                    FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.PreparationScanSingle"], tooothString)
+                    Description = string.Format(ConfigBase.Translation["InsertTooth"], toothString),
+                    FileNameUserFriendly = string.Format(ConfigBase.Translation["FileName.PreparationScanSingle"], toothString)
                 };
             return scanDef;
         }
