@@ -308,11 +308,11 @@ namespace dorlaNia
         {
             ExtendedScanDefinition singleScan;
 
-            Func<Tooth, bool> isToothContraOrPonticOrMissing = t => !t.ScanAbutmentScan && t.PreparationType == PreparationTypes.Healthy || t.PreparationType == PreparationTypes.Inlay;
+            Func<Tooth, bool> isToothHealthyWithoutScanAbutmentOrInlay = t => !t.ScanAbutmentScan && t.PreparationType == PreparationTypes.Healthy || t.PreparationType == PreparationTypes.Inlay;
 
             // The query is lazy and is evaluated again for Any, Select and ToList. Jaw lists must
             // not change in between.
-            var teethUpper = WorkingCopy.TeethInUpperJaw.Where(isToothContraOrPonticOrMissing);
+            var teethUpper = WorkingCopy.TeethInUpperJaw.Where(isToothHealthyWithoutScanAbutmentOrInlay);
             if (teethUpper.Any())
             {
                 var toothNums = teethUpper.Select(tooth => tooth.Number.ToString() ?? "").ToArray();
@@ -330,7 +330,7 @@ namespace dorlaNia
                 scanDefList.Add(singleScan);
             }
 
-            var teethLower = WorkingCopy.TeethInLowerJaw.Where(isToothContraOrPonticOrMissing);
+            var teethLower = WorkingCopy.TeethInLowerJaw.Where(isToothHealthyWithoutScanAbutmentOrInlay);
             if (teethLower.Any())
             {
                 var toothNums = teethLower.Select(tooth => tooth.Number.ToString() ?? "").ToArray();
@@ -537,7 +537,7 @@ namespace dorlaNia
         /// </summary>
         private void CreateHealthyScanDefinitions(List<ExtendedScanDefinition> scanDefList)
         {
-            Func<Tooth, bool> isToothContraOrPonticOrMissing = t => (t.PreparationType == PreparationTypes.Healthy);
+            Func<Tooth, bool> isToothHealthy = t => (t.PreparationType == PreparationTypes.Healthy);
 
             List<IList<Tooth>> IList2DetectContraAndPontic = new List<IList<Tooth>>();
             if (WorkingCopy.TeethInUpperJaw != null)
@@ -549,7 +549,7 @@ namespace dorlaNia
 
             foreach (var IList2SearchIn in IList2DetectContraAndPontic)
             {
-                var bloecke = GetBlocksInJawWithPredicate(IList2SearchIn, isToothContraOrPonticOrMissing);
+                var bloecke = GetBlocksInJawWithPredicate(IList2SearchIn, isToothHealthy);
                 if (_settings.UseScanPerUnit)
                 {
                     foreach (var toothBlock in bloecke)
