@@ -334,28 +334,28 @@ public class ExtendedScanDefinition : ScanDefinition
         // is null, replaces the normal candidates. Only when neither has one are the unregistered,
         // registered and preregistered names checked across all extensions. Any existing file
         // means no scan is required.
-        var textRec = new List<string>();
+        var candidateFileNames = new List<string>();
         // used prior to processing and transfer
         if (ScanData != null && !string.IsNullOrEmpty(ScanData.TemporaryFilenameWithDir))
         {
-            textRec.Add(ScanData.TemporaryFilenameWithDir);
+            candidateFileNames.Add(ScanData.TemporaryFilenameWithDir);
         }
         
         if (ScanData == null && DowngradableScan != null && !string.IsNullOrEmpty(DowngradableScan.TemporaryFilenameWithDir))
         {
-            textRec.Add(DowngradableScan.TemporaryFilenameWithDir);
+            candidateFileNames.Add(DowngradableScan.TemporaryFilenameWithDir);
         }
         
-        if (textRec.Count == 0)
+        if (candidateFileNames.Count == 0)
         {
-            textRec.AddRange(GetPossibleOutputFileNamesUnregistered());
-            textRec.AddRange(GetPossibleOutputFileNamesRegistered());
-            textRec.AddRange(GetPossibleOutputFileNamesPreregistered());
+            candidateFileNames.AddRange(GetPossibleOutputFileNamesUnregistered());
+            candidateFileNames.AddRange(GetPossibleOutputFileNamesRegistered());
+            candidateFileNames.AddRange(GetPossibleOutputFileNamesPreregistered());
         }
 
-        foreach (var textRecElement in textRec)
+        foreach (var candidateFileName in candidateFileNames)
         {
-            if (File.Exists(textRecElement))
+            if (File.Exists(candidateFileName))
             {
                 return false;
             }
@@ -466,26 +466,26 @@ public class ExtendedScanDefinition : ScanDefinition
         // unregistered output, the registered name; then the bite-register fallback below. The
         // first existing path wins. If none exists, the output name is returned even though it is
         // not on disk.
-        var outputNamesTextRec = GetPossibleOutputFileNames();
+        var outputNameCandidates = GetPossibleOutputFileNames();
         var alreadyExists = false;
-        foreach (var textRecElement in outputNamesTextRec)
+        foreach (var candidateFileName in outputNameCandidates)
         {
-            alreadyExists |= File.Exists(textRecElement);
+            alreadyExists |= File.Exists(candidateFileName);
             if (alreadyExists)
             {
-                return textRecElement;
+                return candidateFileName;
             }
         }
 
         if (OutputFilenameIsUnregistered.GetValueOrDefault())
         {
             alreadyExists = false;
-            foreach (var textRecElement in GetPossibleOutputFileNamesRegistered())
+            foreach (var candidateFileName in GetPossibleOutputFileNamesRegistered())
             {
-                alreadyExists |= File.Exists(textRecElement);
-                if (File.Exists(textRecElement))
+                alreadyExists |= File.Exists(candidateFileName);
+                if (File.Exists(candidateFileName))
                 {
-                    return textRecElement;
+                    return candidateFileName;
                 }
             }
         }
@@ -506,12 +506,12 @@ public class ExtendedScanDefinition : ScanDefinition
             {
                 nameToCheck = OutputFilename.Replace("biteregister", "lowerjaw-biteregister");
             }
-            foreach (var textRecElement in GetPossibleFileNamesForExt(nameToCheck, GetExtensionsToCheck()))
+            foreach (var candidateFileName in GetPossibleFileNamesForExt(nameToCheck, GetExtensionsToCheck()))
             {
-                alreadyExists |= File.Exists(textRecElement);
-                if (File.Exists(textRecElement))
+                alreadyExists |= File.Exists(candidateFileName);
+                if (File.Exists(candidateFileName))
                 {
-                    return textRecElement;
+                    return candidateFileName;
                 }
             }
 
@@ -527,12 +527,12 @@ public class ExtendedScanDefinition : ScanDefinition
                     nameToCheck = OutputFilenameRegisteredRaw.Replace("biteregister", "lowerjaw-biteregister");
                 }
             
-                foreach (var textRecElement in GetPossibleFileNamesForExt(nameToCheck, GetExtensionsToCheck()))
+                foreach (var candidateFileName in GetPossibleFileNamesForExt(nameToCheck, GetExtensionsToCheck()))
                 {
-                    alreadyExists |= File.Exists(textRecElement);
-                    if (File.Exists(textRecElement))
+                    alreadyExists |= File.Exists(candidateFileName);
+                    if (File.Exists(candidateFileName))
                     {
-                        return textRecElement;
+                        return candidateFileName;
                     }
                 }
             }
