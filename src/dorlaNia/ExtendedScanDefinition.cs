@@ -644,7 +644,7 @@ public class ExtendedScanDefinition : ScanDefinition
                         var matches = matchRegex.Matches(OutputFilename);
                         if (matches.Count > 0)
                         {
-                            jawMarker = ((new System.Collections.ArrayList(matches))[matches.Count - 1] as System.Text.RegularExpressions.Match)!.Value;
+                            jawMarker = matches[matches.Count - 1].Value;
                         }
                     }
                 }
