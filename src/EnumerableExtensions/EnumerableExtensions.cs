@@ -28,9 +28,9 @@ namespace EnumerableExtensions
         public static void ForEach<T>(this IEnumerable<T> enumerable, Action<T> action)
         {
             // This runs at once, not deferred. A null sequence throws as soon as it is enumerated.
-            foreach (var loop in enumerable)
+            foreach (var item in enumerable)
             {
-                action(loop);
+                action(item);
             }
         }
 
@@ -91,9 +91,9 @@ namespace EnumerableExtensions
             predicate ??= _ => true;
             // Two items are enough to tell one match from several, so enumeration stops there.
             // Zero matches and two or more matches both give null.
-            var arr = source.Where(predicate).Take(2).ToList();
+            var matches = source.Where(predicate).Take(2).ToList();
 
-            return arr.Count == 1 ? arr[0] : null;
+            return matches.Count == 1 ? matches[0] : null;
         }
     }
 }
