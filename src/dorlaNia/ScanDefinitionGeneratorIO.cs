@@ -191,7 +191,6 @@ namespace dorlaNia {
             ExtendedScanDefinition scanDef = null;
             IList<string> teethNames = new List<string>();
             if (isUpper) {
-                var dummyUpper = Treatment.TeethInUpperJaw.Select(t => t.Number).ToList();
                 scanDef = new ExtendedScanDefinition { OutputFilename = Treatment.ProjectPath + "\\" + Treatment.ProjectName + "-upperjaw" + DentalProjectNaming.MESH_EXT };
                 scanDef.Strategy = ScanType.StandardScan;
                 scanDef.Teeth = Treatment.TeethInUpperJaw;
@@ -204,7 +203,6 @@ namespace dorlaNia {
             }
 
             if (isLower) {
-                var dummyLower = Treatment.TeethInLowerJaw.Select(t => t.Number).ToList();
                 scanDef = new ExtendedScanDefinition { OutputFilename = Treatment.ProjectPath + "\\" + Treatment.ProjectName + "-lowerjaw" + DentalProjectNaming.MESH_EXT };
                 scanDef.Strategy = ScanType.StandardScan;
                 scanDef.Teeth = Treatment.TeethInLowerJaw;
