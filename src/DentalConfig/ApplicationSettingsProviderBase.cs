@@ -437,14 +437,14 @@ namespace DentalConfig
                     return null;
                 }
                 // The raw type name is returned when there is no translation.
-                string result1;
+                string translation;
                 // The translation key is "AntagonistType.Value." plus the type, for example
                 // "AntagonistType.Value.RegisteredJaws".
-                if (!ConfigBase.Translation.TryTranslate("AntagonistType.Value." + antagonistType, out result1))
+                if (!ConfigBase.Translation.TryTranslate("AntagonistType.Value." + antagonistType, out translation))
                 {
-                    result1 = antagonistType;
+                    translation = antagonistType;
                 }
-                return result1;
+                return translation;
             }
         }
 
@@ -956,18 +956,18 @@ namespace DentalConfig
         {
             get
             {
-                string result1 = CommandLine;
+                string commandLine = CommandLine;
                 // A blank command line is returned unchanged.
-                if (string.IsNullOrWhiteSpace(result1))
+                if (string.IsNullOrWhiteSpace(commandLine))
                 {
-                    return result1;
+                    return commandLine;
                 }
                 try
                 {
                     string processFileName = CommandLineProcessFileName;
                     // The prefix match ignores case, but cutting is done on the original string so
                     // the case of the arguments is kept.
-                    string commandLineLower = result1.ToLowerInvariant();
+                    string commandLineLower = commandLine.ToLowerInvariant();
                     if (!string.IsNullOrEmpty(processFileName) && commandLineLower.Length >= processFileName.Length)
                     {
                         string processFileNameLower = processFileName.ToLowerInvariant();
@@ -975,22 +975,22 @@ namespace DentalConfig
                         {
                             // The unquoted executable path is cut. The leading space before the
                             // first argument stays.
-                            result1 = result1.Substring(processFileName.Length);
+                            commandLine = commandLine.Substring(processFileName.Length);
                         }
                         else if (commandLineLower.StartsWith("\"" + processFileNameLower + "\""))
                         {
                             // For a quoted path the two quote characters are cut as well. Example:
                             // "\"C:\App\x.exe\" /a" becomes " /a".
-                            result1 = result1.Substring(processFileName.Length + 2);
+                            commandLine = commandLine.Substring(processFileName.Length + 2);
                         }
                     }
-                    return result1;
+                    return commandLine;
                 }
                 catch (Exception ex)
                 {
                     // Any failure returns the command line unchanged rather than throwing.
-                    Trace.WriteLine("CommandLineWithoutProcessExeName crash for cmdLine: " + result1 + " Exc:" + ex);
-                    return result1;
+                    Trace.WriteLine("CommandLineWithoutProcessExeName crash for cmdLine: " + commandLine + " Exc:" + ex);
+                    return commandLine;
                 }
             }
         }
@@ -1201,9 +1201,9 @@ namespace DentalConfig
                                 listDirs2.Add(subdir1);
                                 if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck()) break;
                             }
-                            foreach (string subdir2 in Directory.EnumerateFiles(subdir))
+                            foreach (string file in Directory.EnumerateFiles(subdir))
                             {
-                                listFiles2.Add(subdir2);
+                                listFiles2.Add(file);
                                 if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck()) break;
                             }
                             if (_PrefetchAppDirFolderStructureToWindowsCacheOnStartCancelCheck()) break;
@@ -1294,20 +1294,20 @@ namespace DentalConfig
                 if (_CommandLineFiles != null) return _CommandLineFiles;
                 else
                 {
-                    List<string> result1 = new List<string>();
+                    List<string> files = new List<string>();
                     bool forceFirstToBeExecutableDefault = true;
                     {
-                        foreach (string a2 in GetCommandLineArgs())
+                        foreach (string arg in GetCommandLineArgs())
                         {
                             // The first element is the executable and is skipped.
                             if (forceFirstToBeExecutableDefault) { forceFirstToBeExecutableDefault = false; continue; }
                             // Every remaining argument that does not start with "/" counts as a
                             // file. Switches are left out.
-                            if (!a2.StartsWith("/")) result1.Add(a2);
+                            if (!arg.StartsWith("/")) files.Add(arg);
                         }
                     }
-                    _CommandLineFiles = result1;
-                    return result1;
+                    _CommandLineFiles = files;
+                    return files;
                 }
             }
             set
@@ -1386,52 +1386,52 @@ namespace DentalConfig
         {
             get
             {
-                string result1 = GeneratedProductVersionTemplate;
+                string productVersion = GeneratedProductVersionTemplate;
 
                 // The template must be non-blank and contain at least one placeholder, otherwise
                 // an exception is thrown.
-                if (string.IsNullOrWhiteSpace(result1)) throw new Exception("Empty GeneratedProductVersionTemplate");
-                if (!result1.Contains("%")) throw new Exception("GeneratedProductVersionTemplate requires %:" + GeneratedProductVersionTemplate);
+                if (string.IsNullOrWhiteSpace(productVersion)) throw new Exception("Empty GeneratedProductVersionTemplate");
+                if (!productVersion.Contains("%")) throw new Exception("GeneratedProductVersionTemplate requires %:" + GeneratedProductVersionTemplate);
 
                 // Example: assembly version 3.2.8000 with marketing name "Elefsina" turns
                 // "%Major.%Minor %MarketingName %EngineBuild" into "3.2 Elefsina 8000".
-                Version version1 = AssemblyForVersion.GetName().Version;
-                result1 = result1.Replace("%Major", version1.Major.ToString());
-                result1 = result1.Replace("%Minor", version1.Minor.ToString());
+                Version assemblyVersion = AssemblyForVersion.GetName().Version;
+                productVersion = productVersion.Replace("%Major", assemblyVersion.Major.ToString());
+                productVersion = productVersion.Replace("%Minor", assemblyVersion.Minor.ToString());
 
-                result1 = result1.Replace("%EngineBuild", version1.Build.ToString());
+                productVersion = productVersion.Replace("%EngineBuild", assemblyVersion.Build.ToString());
 
                 if (!string.IsNullOrWhiteSpace(this.HardCodedMarketingName))
                 {
-                    result1 = result1.Replace("%MarketingName", this.HardCodedMarketingName);
+                    productVersion = productVersion.Replace("%MarketingName", this.HardCodedMarketingName);
                 }
                 else
                 {
                     // When there is no marketing name, the placeholder is removed together with
                     // its leading space, so no double space is left.
-                    result1 = result1.Replace(" %MarketingName", "");
-                    result1 = result1.Replace("%MarketingName", "");
+                    productVersion = productVersion.Replace(" %MarketingName", "");
+                    productVersion = productVersion.Replace("%MarketingName", "");
                 }
 
                 // The build number is read as days since 2000-01-01. Example: build 8000 gives
                 // %YYYY=2021, %MM=11, %DD=26.
-                DateTime dt1 = new DateTime(2000,1,1);
-                dt1 = dt1.AddDays(version1.Build);
-                result1 = result1.Replace("%YYYY", dt1.Year.ToString("D4"));
-                result1 = result1.Replace("%MM", dt1.Month.ToString("D2"));
-                result1 = result1.Replace("%DD", dt1.Day.ToString("D2"));
+                DateTime buildDate = new DateTime(2000,1,1);
+                buildDate = buildDate.AddDays(assemblyVersion.Build);
+                productVersion = productVersion.Replace("%YYYY", buildDate.Year.ToString("D4"));
+                productVersion = productVersion.Replace("%MM", buildDate.Month.ToString("D2"));
+                productVersion = productVersion.Replace("%DD", buildDate.Day.ToString("D2"));
 
                 // Any "%" left after substitution means an unknown placeholder, and an exception
                 // is thrown.
-                if (result1.Contains("%")) throw new Exception("GeneratedProductVersionTemplate could not resolve all % : " + GeneratedProductVersionTemplate);
+                if (productVersion.Contains("%")) throw new Exception("GeneratedProductVersionTemplate could not resolve all % : " + GeneratedProductVersionTemplate);
 
                 // Internal builds always get " Internal Developer Version" added at the end.
                 if (IsInternalBuild)
                 {
-                    result1 = result1 + " Internal Developer Version";
+                    productVersion = productVersion + " Internal Developer Version";
                 }
 
-                return result1;
+                return productVersion;
             }
         }
 
@@ -1439,13 +1439,13 @@ namespace DentalConfig
         { 
             get
             {
-                Version version1 = AssemblyForVersion.GetName().Version;
+                Version assemblyVersion = AssemblyForVersion.GetName().Version;
                 // Release branches get a name only for version 3.2. Every other release version
                 // gets "UndefinedMarketingName". Non-release builds always get
                 // "WelnodorDevelopmentVersion".
                 if(AppHelper._BuildInfo_CheckForReleaseBranch(true))
                 {
-                    if (version1.Major == 3 && version1.Minor == 2) return "Elefsina";
+                    if (assemblyVersion.Major == 3 && assemblyVersion.Minor == 2) return "Elefsina";
                     else return "UndefinedMarketingName";
                         
                 }
@@ -1461,10 +1461,10 @@ namespace DentalConfig
             {
                 // The year comes from the build number read as days since 2000-01-01. Example:
                 // build 8000 gives "2021".
-                Version version1 = AssemblyForVersion.GetName().Version;
-                DateTime dt1 = new DateTime(2000, 1, 1);
-                dt1 = dt1.AddDays(version1.Build);
-                return dt1.Year.ToString();
+                Version assemblyVersion = AssemblyForVersion.GetName().Version;
+                DateTime buildDate = new DateTime(2000, 1, 1);
+                buildDate = buildDate.AddDays(assemblyVersion.Build);
+                return buildDate.Year.ToString();
             }
         }
 
@@ -1534,20 +1534,20 @@ namespace DentalConfig
                 }
                 else
                 {
-                    string result1 = Path.GetDirectoryName(Environment.ProcessPath);
+                    string appDir = Path.GetDirectoryName(Environment.ProcessPath);
                     // Trailing build folder names are removed one at a time. Example:
                     // "C:\Src\App\bin\Release\net6.0-windows" becomes "C:\Src\App".
-                    while (!string.IsNullOrWhiteSpace(result1))
+                    while (!string.IsNullOrWhiteSpace(appDir))
                     {
-                        string name1 = Path.GetFileName(result1);
-                        if (string.IsNullOrWhiteSpace(name1) || !cutFromAppdir.Any(x => string.Equals(x, name1, StringComparison.InvariantCultureIgnoreCase))) break;
-                        result1 = Path.GetDirectoryName(result1);
+                        string folderName = Path.GetFileName(appDir);
+                        if (string.IsNullOrWhiteSpace(folderName) || !cutFromAppdir.Any(x => string.Equals(x, folderName, StringComparison.InvariantCultureIgnoreCase))) break;
+                        appDir = Path.GetDirectoryName(appDir);
                     }
-                    result1 = Path.GetFullPath(result1);
+                    appDir = Path.GetFullPath(appDir);
                     // The stripped result is cached. Later changes to the process path are not
                     // seen.
-                    _AppDirStaticStrippedCache = result1;
-                    return result1;
+                    _AppDirStaticStrippedCache = appDir;
+                    return appDir;
                 }
             }
             set
@@ -1573,11 +1573,11 @@ namespace DentalConfig
         {
             get
             {
-                using (System.Security.Cryptography.MD5 md51 = System.Security.Cryptography.MD5.Create())
+                using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
                 {
                     // ASCII encoding turns every non-ASCII character in the path into '?'. The
                     // result is always 32 uppercase hex characters.
-                    byte[] data = md51.ComputeHash(Encoding.ASCII.GetBytes(AppDir));
+                    byte[] data = md5.ComputeHash(Encoding.ASCII.GetBytes(AppDir));
                     string result = BitConverter.ToString(data).Replace("-", "").ToUpperInvariant();
                     return result;
                 }
@@ -1728,12 +1728,12 @@ namespace DentalConfig
 
                 if (!string.IsNullOrEmpty(SkinFile))
                 {
-                    string result2 = SkinFile;
+                    string skinFileName = SkinFile;
                     if (SkinFile.Contains("/") || SkinFile.Contains("\\"))
                     {
-                        result2 = SkinFile.Substring(SkinFile.LastIndexOfAny("/\\".ToCharArray()) + 1);
+                        skinFileName = SkinFile.Substring(SkinFile.LastIndexOfAny("/\\".ToCharArray()) + 1);
                     }
-                    return Path.Combine(SkinSubDirInDLL, result2);
+                    return Path.Combine(SkinSubDirInDLL, skinFileName);
                 }
                 // With no SkinFile the result is "generic\Theme.xaml", or the same file under the
                 // configured subfolder.
@@ -2142,25 +2142,25 @@ namespace DentalConfig
         {
             get
             {
-                List<string> result1 = new List<string>();
+                List<string> folders = new List<string>();
                 // Order: the 64-bit folder, then the x86 folder, then the SpecialFolder value.
                 // Duplicates and missing folders are skipped.
                 string programFiles64 = Environment.GetEnvironmentVariable("ProgramW6432");
                 if (programFiles64 != null && Directory.Exists(programFiles64))
                 {
-                    result1.Add(programFiles64);
+                    folders.Add(programFiles64);
                 }
                 string programFiles86 = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
-                if (programFiles86 != null && !result1.Contains(programFiles86) && Directory.Exists(programFiles86))
+                if (programFiles86 != null && !folders.Contains(programFiles86) && Directory.Exists(programFiles86))
                 {
-                    result1.Add(programFiles86);
+                    folders.Add(programFiles86);
                 }
                 string programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-                if (programFiles != null && !result1.Contains(programFiles) && Directory.Exists(programFiles))
+                if (programFiles != null && !folders.Contains(programFiles) && Directory.Exists(programFiles))
                 {
-                    result1.Add(programFiles);
+                    folders.Add(programFiles);
                 }
-                return result1;
+                return folders;
             }
         }
 
