@@ -1278,8 +1278,7 @@ namespace DentalConfig
             // split by CommandLineUtils, after its executable part is removed.
             if (string.IsNullOrEmpty(_CommandLine))
                 return Environment.GetCommandLineArgs();
-            string text1 = CommandLineWithoutProcessFileName;
-            return CommandLineUtils.GetCommandLineArgsForCustomCommandLine(text1);
+            return CommandLineUtils.GetCommandLineArgsForCustomCommandLine(CommandLineWithoutProcessFileName);
         }
 
         [XmlIgnore]
@@ -1578,8 +1577,7 @@ namespace DentalConfig
                     // ASCII encoding turns every non-ASCII character in the path into '?'. The
                     // result is always 32 uppercase hex characters.
                     byte[] data = md5.ComputeHash(Encoding.ASCII.GetBytes(AppDir));
-                    string result = BitConverter.ToString(data).Replace("-", "").ToUpperInvariant();
-                    return result;
+                    return BitConverter.ToString(data).Replace("-", "").ToUpperInvariant();
                 }
             }
         }
