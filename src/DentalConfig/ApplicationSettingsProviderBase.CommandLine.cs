@@ -24,7 +24,7 @@ namespace DentalConfig
         public static Dictionary<string, object> ApplyCommandLineToApplicationSettings_InternalReadAndApply(ApplicationSettingsProviderBase ap, string CustomCommandLineWithoutProcessFileName,
             Dictionary<string, KeyValuePair<string, object>> _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue)
         {
-            Dictionary<string, object> result1 = new Dictionary<string, object>();
+            Dictionary<string, object> appliedValues = new Dictionary<string, object>();
             var propNamesReflecion = XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.GetMemberInfosByNameForXmlDeserializationPurposes(ap.GetType(), true);
             Dictionary<string, string> queries = new Dictionary<string, string>();
             foreach (var kv in CommandLineUtils.GetCommandLineKeyValueForCustomCommandLine(CustomCommandLineWithoutProcessFileName))
@@ -61,23 +61,23 @@ namespace DentalConfig
                                 //ignore command line, because it is forced.
                                 continue;
                             }
-                            string r1 = queries[pt];
-                            object r2 = null;
-                            Type t2 = null;
+                            string valueText = queries[pt];
+                            object value = null;
+                            Type memberType = null;
                             if (mi is FieldInfo)
                             {
                                 FieldInfo fi = mi as FieldInfo;
-                                t2 = fi.FieldType;
+                                memberType = fi.FieldType;
                                 // Private and readonly fields are never set from the command line.
                                 if (fi.IsPrivate) continue;
                                 if (fi.IsInitOnly) continue;
                             }
                             else if (mi is PropertyInfo)
                             {
-                                PropertyInfo fi = mi as PropertyInfo;
-                                t2 = fi.PropertyType;
+                                PropertyInfo pi = mi as PropertyInfo;
+                                memberType = pi.PropertyType;
                                 // Properties need a public setter.
-                                if (!fi.CanWrite || fi.GetSetMethod() == null || !fi.GetSetMethod().IsPublic) continue;
+                                if (!pi.CanWrite || pi.GetSetMethod() == null || !pi.GetSetMethod().IsPublic) continue;
                             }
                             else continue;
 
@@ -85,34 +85,34 @@ namespace DentalConfig
                             {
                                 // For nullable types the text "null", in any case and with
                                 // surrounding spaces, sets null.
-                                if (Nullable.GetUnderlyingType(t2) != null
-                                    && r1 != null
-                                    && r1.ToLowerInvariant().Trim() == "null")
+                                if (Nullable.GetUnderlyingType(memberType) != null
+                                    && valueText != null
+                                    && valueText.ToLowerInvariant().Trim() == "null")
                                 {
-                                    r2 = null;
+                                    value = null;
                                 }
-                                else if (t2 == (true).GetType() || t2 == typeof(bool?))
+                                else if (memberType == (true).GetType() || memberType == typeof(bool?))
                                 {
-                                    r1 = r1.ToUpperInvariant();
+                                    valueText = valueText.ToUpperInvariant();
                                     bool v = false;
                                     // Only TRUE, YES and 1 mean true. Any other text means false.
                                     // Example: "no" and "off" both give false.
-                                    if (r1 == "TRUE" || r1 == "YES" || r1 == "1") v = true;
+                                    if (valueText == "TRUE" || valueText == "YES" || valueText == "1") v = true;
 
-                                    if (t2 == typeof(bool?))
+                                    if (memberType == typeof(bool?))
                                     {
                                         bool? b = v;
                                         // For bool? the upper-cased text "NULL" gives null.
-                                        if (r1 == "NULL") b = null;
-                                        r2 = b;
+                                        if (valueText == "NULL") b = null;
+                                        value = b;
                                     }
                                     else
                                     {
-                                        r2 = v;
+                                        value = v;
                                     }
 
                                 }
-                                else if (t2 == "".GetType())
+                                else if (memberType == "".GetType())
                                 {
                                     bool mustExpandFullPath;
                                     bool mustExpandPath;
@@ -124,7 +124,7 @@ namespace DentalConfig
                                     {
                                         try
                                         {
-                                            r2 = ReplacePlaceHoldersAndGetFullPathStatic(VariableSubstitutor.Environment, r1, mustExpandFullPath);
+                                            value = ReplacePlaceHoldersAndGetFullPathStatic(VariableSubstitutor.Environment, valueText, mustExpandFullPath);
                                         }
                                         catch (EnvironmentVariablePathExpansionException ex)
                                         {
@@ -133,29 +133,29 @@ namespace DentalConfig
                                     }
                                     else
                                     {
-                                        r2 = r1;
+                                        value = valueText;
                                     }
                                 }
-                                else if (t2 == (1).GetType() || t2 == typeof(int?))
+                                else if (memberType == (1).GetType() || memberType == typeof(int?))
                                 {
                                     // int.Parse uses the current culture, while double and float
                                     // below use the invariant culture. Example: "0.5" always
                                     // parses as one half.
-                                    r2 = int.Parse(r1);
+                                    value = int.Parse(valueText);
                                 }
-                                else if (t2 == 1.0.GetType() || t2 == typeof(double?))
+                                else if (memberType == 1.0.GetType() || memberType == typeof(double?))
                                 {
-                                    r2 = double.Parse(r1, NumberStyles.Number, NumberFormatInfo.InvariantInfo);
+                                    value = double.Parse(valueText, NumberStyles.Number, NumberFormatInfo.InvariantInfo);
                                 }
-                                else if (t2 == 1.0F.GetType() || t2 == typeof(float?))
+                                else if (memberType == 1.0F.GetType() || memberType == typeof(float?))
                                 {
-                                    r2 = float.Parse(r1, NumberStyles.Number, NumberFormatInfo.InvariantInfo);
+                                    value = float.Parse(valueText, NumberStyles.Number, NumberFormatInfo.InvariantInfo);
                                 }
                                 else
                                 {
                                     // All other types go through their TypeDescriptor converter.
                                     // When there is none, an exception is thrown and caught below.
-                                    r2 = TypeDescriptor.GetConverter(t2).ConvertFrom(r1);
+                                    value = TypeDescriptor.GetConverter(memberType).ConvertFrom(valueText);
                                 }
 
                             }
@@ -174,15 +174,15 @@ namespace DentalConfig
                             try
                             {
                                 if (mi is FieldInfo)
-                                    (mi as FieldInfo).SetValue(ap, r2);
+                                    (mi as FieldInfo).SetValue(ap, value);
                                 if (mi is PropertyInfo)
-                                    (mi as PropertyInfo).SetValue(ap, r2, null);
+                                    (mi as PropertyInfo).SetValue(ap, value, null);
 
-                                result1[pt] = r2;
+                                appliedValues[pt] = value;
                                 // Names that contain "passw" or "usern" are applied but not
                                 // recorded, so they never reach the value report.
                                 if (!pt.ToLowerInvariant().Contains("passw") && !pt.ToLowerInvariant().Contains("usern"))
-                                    _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue[mi.Name] = new KeyValuePair<string, object>("CommandLine", r2);
+                                    _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue[mi.Name] = new KeyValuePair<string, object>("CommandLine", value);
                             }
                             catch (Exception ex)
                             {
@@ -194,7 +194,7 @@ namespace DentalConfig
                     }
                 }
             }
-            return result1;
+            return appliedValues;
         }
 
 
@@ -203,7 +203,7 @@ namespace DentalConfig
         /// </summary>
         public static Dictionary<string, object> ApplyCommandLineToApplicationSettings(ApplicationSettingsProviderBase ap, string CustomCommandLineWithoutProcessFileName = null)
         {
-            Dictionary<string, object> result1 = new Dictionary<string, object>();
+            Dictionary<string, object> appliedValues = new Dictionary<string, object>();
 
             if(CustomCommandLineWithoutProcessFileName == null)
             {
@@ -216,7 +216,7 @@ namespace DentalConfig
                 {
                     using (BenchmarkToken bt2 = new BenchmarkToken(ap.GetType().ToString() + ".ApplyCommandLineToApplicationSettings_InternalReadAndApply"))
                     {
-                        result1 = ApplyCommandLineToApplicationSettings_InternalReadAndApply(ap, CustomCommandLineWithoutProcessFileName, _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue);
+                        appliedValues = ApplyCommandLineToApplicationSettings_InternalReadAndApply(ap, CustomCommandLineWithoutProcessFileName, _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue);
                     }
 
                     {
@@ -326,7 +326,7 @@ namespace DentalConfig
             }
             
 
-            return result1;
+            return appliedValues;
         }
 
         /// <summary>
@@ -342,9 +342,9 @@ namespace DentalConfig
             }
             ApplicationSettingsProviderBase ap = this;
             var memberInfos = XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.GetMemberInfosByNameForXmlDeserializationPurposes(ap.GetType(), true);
-            foreach (string name1 in memberInfos.Keys)
+            foreach (string memberName in memberInfos.Keys)
             {
-                MemberInfo mi = memberInfos[name1];
+                MemberInfo mi = memberInfos[memberName];
                 ApplicationSettingForceValueInReleasedNonPrototypeBuilds forceAttribute = mi.GetCustomAttribute(typeof(ApplicationSettingForceValueInReleasedNonPrototypeBuilds), false) as ApplicationSettingForceValueInReleasedNonPrototypeBuilds;
                 if (forceAttribute == null) continue;
                 try
@@ -359,7 +359,7 @@ namespace DentalConfig
                 {
                     // When one member fails, the error is reported and the remaining members are
                     // still processed.
-                    ErrorReporting.HandleException(new Exception("ApplicationSettingForceValueInReleasedNonPrototypeBuildsCrashedForMember" + name1, ex));
+                    ErrorReporting.HandleException(new Exception("ApplicationSettingForceValueInReleasedNonPrototypeBuildsCrashedForMember" + memberName, ex));
                 }
             }
         }
@@ -381,7 +381,7 @@ namespace DentalConfig
             {
                 return null;
             }
-            Dictionary<MemberInfo, MemberInfo> result1 = new Dictionary<MemberInfo, MemberInfo>();
+            Dictionary<MemberInfo, MemberInfo> copiedMembers = new Dictionary<MemberInfo, MemberInfo>();
             lock (_LoadedOrUpdatedApplicationSettingValuesToSourceAndValue)
             {
                 try
@@ -393,11 +393,11 @@ namespace DentalConfig
 
                     foreach (FieldInfo fi in Fields_ap)
                     {
-                        string name1 = fi.Name;
+                        string name = fi.Name;
                         // The include list limits the copy to the listed names. The exclude list
                         // is then applied to what is left.
-                        if (includeNamesOrNull != null && !includeNamesOrNull.Contains(name1)) continue;
-                        if (excludeNamesOrNull != null && excludeNamesOrNull.Contains(name1)) continue;
+                        if (includeNamesOrNull != null && !includeNamesOrNull.Contains(name)) continue;
+                        if (excludeNamesOrNull != null && excludeNamesOrNull.Contains(name)) continue;
                         if (publicOnly && !fi.IsPublic) continue;
                         // Readonly fields are never copied.
                         if (fi.IsInitOnly) continue;
@@ -410,12 +410,12 @@ namespace DentalConfig
                             try
                             {
                                 fi.SetValue(ap, matchingSourceFieldInfo.GetValue(apSource));
-                                result1[fi] = matchingSourceFieldInfo;
+                                copiedMembers[fi] = matchingSourceFieldInfo;
                                 continue;
                             }
                             catch (Exception ex)
                             {
-                                throw new Exception("Error Reading or Writing Field:" + name1, ex);
+                                throw new Exception("Error Reading or Writing Field:" + name, ex);
                             }
                         }
 
@@ -425,60 +425,60 @@ namespace DentalConfig
                             try
                             {
                                 fi.SetValue(ap, matchingSourcePropertyInfo.GetValue(apSource));
-                                result1[fi] = matchingSourcePropertyInfo;
+                                copiedMembers[fi] = matchingSourcePropertyInfo;
                             }
                             catch (Exception ex)
                             {
-                                throw new Exception("Error Reading or Writing Field<-Property:" + name1, ex);
+                                throw new Exception("Error Reading or Writing Field<-Property:" + name, ex);
                             }
                         }
                     }
-                    foreach (PropertyInfo fi in Properties_ap)
+                    foreach (PropertyInfo pi in Properties_ap)
                     {
-                        string name1 = fi.Name;
-                        if (includeNamesOrNull != null && !includeNamesOrNull.Contains(name1)) continue;
-                        if (excludeNamesOrNull != null && excludeNamesOrNull.Contains(name1)) continue;
+                        string name = pi.Name;
+                        if (includeNamesOrNull != null && !includeNamesOrNull.Contains(name)) continue;
+                        if (excludeNamesOrNull != null && excludeNamesOrNull.Contains(name)) continue;
                         // Only properties with both a getter and a setter are copied. With
                         // publicOnly, both must be public.
-                        if (fi.GetSetMethod() == null) continue;
-                        if (fi.GetGetMethod() == null) continue;
-                        MethodInfo getMethod = fi.GetGetMethod();
-                        MethodInfo setMethod = fi.GetSetMethod();
+                        if (pi.GetSetMethod() == null) continue;
+                        if (pi.GetGetMethod() == null) continue;
+                        MethodInfo getMethod = pi.GetGetMethod();
+                        MethodInfo setMethod = pi.GetSetMethod();
                         if (publicOnly && (getMethod.IsPublic == false || setMethod.IsPublic == false)) continue;
 
                         {
                             //readable property
-                            if (fi.CanWrite == false)
+                            if (pi.CanWrite == false)
                             {
                                 continue; //not writeable, so no processing. Valid
                             }
 
-                            PropertyInfo matchingSourcePropertyInfo = Properties_apSource.FirstOrDefault(f => f.Name == fi.Name && f.PropertyType == fi.PropertyType && f.GetGetMethod() != null);
+                            PropertyInfo matchingSourcePropertyInfo = Properties_apSource.FirstOrDefault(f => f.Name == pi.Name && f.PropertyType == pi.PropertyType && f.GetGetMethod() != null);
                             if (matchingSourcePropertyInfo != null)
                             {
                                 try
                                 {
-                                    fi.SetValue(ap, matchingSourcePropertyInfo.GetValue(apSource));
-                                    result1[fi] = matchingSourcePropertyInfo;
+                                    pi.SetValue(ap, matchingSourcePropertyInfo.GetValue(apSource));
+                                    copiedMembers[pi] = matchingSourcePropertyInfo;
                                     continue;
                                 }
                                 catch (Exception ex)
                                 {
-                                    throw new Exception("Error Reading or Writing Field->Property:" + name1, ex);
+                                    throw new Exception("Error Reading or Writing Field->Property:" + name, ex);
                                 }
                             }
 
-                            FieldInfo matchingSourceFieldInfo = Fields_apSource.FirstOrDefault(f => f.Name == fi.Name && f.FieldType == fi.PropertyType);
+                            FieldInfo matchingSourceFieldInfo = Fields_apSource.FirstOrDefault(f => f.Name == pi.Name && f.FieldType == pi.PropertyType);
                             if (matchingSourceFieldInfo != null)
                             {
                                 try
                                 {
-                                    fi.SetValue(ap, matchingSourceFieldInfo.GetValue(apSource));
-                                    result1[fi] = matchingSourceFieldInfo;
+                                    pi.SetValue(ap, matchingSourceFieldInfo.GetValue(apSource));
+                                    copiedMembers[pi] = matchingSourceFieldInfo;
                                 }
                                 catch (Exception ex)
                                 {
-                                    throw new Exception("Error Reading or Writing Field:" + name1, ex);
+                                    throw new Exception("Error Reading or Writing Field:" + name, ex);
                                 }
                             }
 
@@ -495,7 +495,7 @@ namespace DentalConfig
                     ErrorReporting.HandleException(new Exception("ApplicationSettingsProvider.CopyApplicationSettingPropertiesAndFields crashed while copying from " + apSource.GetType()?.ToString() + " to " + ap.GetType()?.ToString(), ex), false);
                 }
             }
-            return result1;
+            return copiedMembers;
         }
 
         public bool? IsDPIAwarePerMonitor
@@ -623,30 +623,30 @@ namespace DentalConfig
             {
                 return pathToResolve;
             }
-            string result1 = varSubstitutor.Replace(pathToResolve);
+            string expandedPath = varSubstitutor.Replace(pathToResolve);
             // After substitution, invalid path characters and the wildcards '?' and '*' are
             // rejected.
-            if (result1.IndexOfAny(InvalidPathCharactersWithQuestionMarkAndAsterisk) > -1)
+            if (expandedPath.IndexOfAny(InvalidPathCharactersWithQuestionMarkAndAsterisk) > -1)
             {
-                throw new EnvironmentVariablePathExpansionException("expanded path contains invalid characters", pathToResolve, result1);
+                throw new EnvironmentVariablePathExpansionException("expanded path contains invalid characters", pathToResolve, expandedPath);
             }
-            if (rootPathIfNotRooted && !Path.IsPathRooted(result1))
+            if (rootPathIfNotRooted && !Path.IsPathRooted(expandedPath))
             {
                 try
                 {
                     // Relative results are rooted at AppDir, not at the working directory.
-                    result1 = Path.GetFullPath(Path.Combine(ConfigBase.ApplicationSettings.AppDir, result1));
+                    expandedPath = Path.GetFullPath(Path.Combine(ConfigBase.ApplicationSettings.AppDir, expandedPath));
                 }
                 catch (Exception ex)
                 {
-                    Trace.WriteLine("An error occurred resolving full path " + pathToResolve + " # " + result1 + " # " + ex.Message);
+                    Trace.WriteLine("An error occurred resolving full path " + pathToResolve + " # " + expandedPath + " # " + ex.Message);
                     if (!string.IsNullOrEmpty(pathToResolve))
                     {
-                        throw new EnvironmentVariablePathExpansionException("resolving full path for expanded path failed", pathToResolve, result1, ex);
+                        throw new EnvironmentVariablePathExpansionException("resolving full path for expanded path failed", pathToResolve, expandedPath, ex);
                     }
                 }
             }
-            return result1;
+            return expandedPath;
         }
 
         private static void ExtractExpandVariableInfos(MemberInfo memberInfo, out bool expandPathVariablesToFullPathAttributeDefined, out bool expandPathVariablesAttributeDefined)
