@@ -377,7 +377,7 @@ namespace DentalConfig
         {
             ApplicationSettingsProviderBase ap = this;
             // Null or the same instance returns null, not an empty map.
-            if (apSource == null || ap == (ApplicationSettingsProviderBase)apSource)
+            if (apSource == null || ap == apSource)
             {
                 return null;
             }
