@@ -150,9 +150,9 @@ namespace DentalConfig
             lock (_LoadedOrUpdatedApplicationSettingValuesToSourceAndValue)
             {
                 var result = new Dictionary<string, object>();
-                foreach (var g1 in _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue.Keys)
+                foreach (var name in _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue.Keys)
                 {
-                    result[g1] = _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue[g1].Value;
+                    result[name] = _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue[name].Value;
                 }
                 return result;
             }
@@ -249,21 +249,21 @@ namespace DentalConfig
                                                 depth++;
                                                 if (depth == 1)
                                                 {
-                                                    string name1 = reader.Name;
+                                                    string elementName = reader.Name;
                                                     // In the user settings file, a plain ThemeFile tag
                                                     // is handled as the theme preference tag.
-                                                    if (isUserSettingsFile && name1 == "ThemeFile")
+                                                    if (isUserSettingsFile && elementName == "ThemeFile")
                                                     {
-                                                        name1 = themeXmlKeyword;
+                                                        elementName = themeXmlKeyword;
                                                     }
-                                                    if ("EnvironmentVariableDefaults" == name1)
+                                                    if ("EnvironmentVariableDefaults" == elementName)
                                                     {
                                                         // EnvironmentVariableDefaults is moved to the front.
                                                         // Its variables are then set before the path
                                                         // expansion of later settings.
-                                                        settingNames.Insert(0, name1);
+                                                        settingNames.Insert(0, elementName);
                                                     }
-                                                    else if (themeXmlKeyword == name1)
+                                                    else if (themeXmlKeyword == elementName)
                                                     {
                                                         // The theme preference is only used when themes are
                                                         // selectable and the tag holds text. Otherwise it is
@@ -323,7 +323,7 @@ namespace DentalConfig
                                                     }
                                                     else
                                                     {
-                                                        settingNames.Add(name1);
+                                                        settingNames.Add(elementName);
                                                     }
                                                 }
                                                 if (reader.IsEmptyElement)
@@ -380,12 +380,12 @@ namespace DentalConfig
                                                 // object and written to the target by name. Other
                                                 // members of the target are left alone.
                                                 PropertyInfo loadedProperty = loadedSettings.GetType().GetProperty(mi.Name);
-                                                object value1 = loadedProperty.GetValue(loadedSettings, null);
+                                                object loadedValue = loadedProperty.GetValue(loadedSettings, null);
                                                 if ((mustExpandFullPath || mustExpandPath) && loadedProperty.PropertyType == typeof(string))
                                                 {
                                                     try
                                                     {
-                                                        value1 = ReplacePlaceHoldersAndGetFullPathStatic(VariableSubstitutor.Environment, (string)value1, mustExpandFullPath);
+                                                        loadedValue = ReplacePlaceHoldersAndGetFullPathStatic(VariableSubstitutor.Environment, (string)loadedValue, mustExpandFullPath);
                                                     }
                                                     catch (EnvironmentVariablePathExpansionException ex)
                                                     {
@@ -395,31 +395,31 @@ namespace DentalConfig
                                                 PropertyInfo targetProperty = MyApplicationSettings.GetType().GetProperty(mi.Name);
                                                 if (targetProperty.CanWrite)
                                                 {
-                                                    targetProperty.SetValue(MyApplicationSettings, value1, null);
+                                                    targetProperty.SetValue(MyApplicationSettings, loadedValue, null);
                                                     // Names that contain "passw" or "usern" are applied
                                                     // but not recorded.
                                                     if (!settingName.ToLowerInvariant().Contains("passw") && !settingName.ToLowerInvariant().Contains("usern"))
-                                                        _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue[mi.Name] = new KeyValuePair<string, object>(sourceName, value1);
+                                                        _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue[mi.Name] = new KeyValuePair<string, object>(sourceName, loadedValue);
                                                 }
                                             }
                                             else if (mi is FieldInfo)
                                             {
                                                 FieldInfo loadedField = loadedSettings.GetType().GetField(mi.Name);
-                                                object value1 = loadedField.GetValue(loadedSettings);
+                                                object loadedValue = loadedField.GetValue(loadedSettings);
                                                 if ((mustExpandFullPath || mustExpandPath) && loadedField.FieldType == typeof(string))
                                                 {
                                                     try
                                                     {
-                                                        value1 = ReplacePlaceHoldersAndGetFullPathStatic(VariableSubstitutor.Environment, (string)value1, mustExpandFullPath);
+                                                        loadedValue = ReplacePlaceHoldersAndGetFullPathStatic(VariableSubstitutor.Environment, (string)loadedValue, mustExpandFullPath);
                                                     }
                                                     catch (EnvironmentVariablePathExpansionException ex)
                                                     {
                                                         throw new ApplicationSettingsPropertyExpandException(settingsType, mi.Name, ex);
                                                     }
                                                 }
-                                                MyApplicationSettings.GetType().GetField(mi.Name).SetValue(MyApplicationSettings, value1);
+                                                MyApplicationSettings.GetType().GetField(mi.Name).SetValue(MyApplicationSettings, loadedValue);
                                                 if (!settingName.ToLowerInvariant().Contains("passw") && !settingName.ToLowerInvariant().Contains("usern"))
-                                                    _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue[mi.Name] = new KeyValuePair<string, object>(sourceName, value1);
+                                                    _LoadedOrUpdatedApplicationSettingValuesToSourceAndValue[mi.Name] = new KeyValuePair<string, object>(sourceName, loadedValue);
                                             }
                                         }
                                         catch (ApplicationSettingsPropertyExpandException)
