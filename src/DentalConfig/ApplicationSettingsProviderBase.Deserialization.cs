@@ -122,12 +122,12 @@ namespace DentalConfig
 
                 // The root element is the alias when given, otherwise the type name. Reading an
                 // empty element loads the serializer assemblies ahead of time.
-                string rootNodeNameIfAliasGiven = (!string.IsNullOrWhiteSpace((string) aliasOrNull))
-                    ? (string)aliasOrNull :
+                string rootNodeNameIfAliasGiven = (!string.IsNullOrWhiteSpace(aliasOrNull))
+                    ? aliasOrNull :
                     settingsType.Name;
                 using (StringReader stringReader = new StringReader("<" + rootNodeNameIfAliasGiven + "></" + rootNodeNameIfAliasGiven + ">"))
                 {
-                    serializer.Deserialize((TextReader)stringReader);
+                    serializer.Deserialize(stringReader);
                 }
             }
             catch (Exception ex)
