@@ -436,7 +436,7 @@ namespace DentalConfig
 					}
 
 					//Parse data
-					int bitCount = 0, gc = 0;
+					int bitCount = 0, groupCount = 0;
 
 					List<CPUCoreInfo> cpuCoreInfos = new List<CPUCoreInfo>();
 					List<GroupInfo> groupInfos = new List<GroupInfo>();
@@ -447,11 +447,11 @@ namespace DentalConfig
 						itemIndex++;
 						//Base info
 						if (item.Relationship == LOGICAL_PROCESSOR_RELATIONSHIP.RelationProcessorPackage) {
-							// gc is overwritten for each package entry, so it ends up holding the
+							// groupCount is overwritten for each package entry, so it ends up holding the
 							// group count of the last package.
-							gc = item.RelationUnion.Processor.GroupCount;
-							GROUP_AFFINITY[] groupMasks = ReadEntryArray<GROUP_AFFINITY>(itemPtrs[itemIndex], typeof(PROCESSOR_RELATIONSHIP), "_GroupMask", gc);
-							for (int i = 0; i < gc; i++) {
+							groupCount = item.RelationUnion.Processor.GroupCount;
+							GROUP_AFFINITY[] groupMasks = ReadEntryArray<GROUP_AFFINITY>(itemPtrs[itemIndex], typeof(PROCESSOR_RELATIONSHIP), "_GroupMask", groupCount);
+							for (int i = 0; i < groupCount; i++) {
 								// bitCount sums the set bits of every package's group masks. This
 								// becomes LogicalCoreCount.
 								bitCount += groupMasks[i].MaskSize;
@@ -506,7 +506,7 @@ namespace DentalConfig
 
 					// The buffer is released only after every entry has been copied out of it.
 					Marshal.FreeHGlobal(outBuffer);
-					outCPUInfo = new CPUInfo(bitCount, gc,
+					outCPUInfo = new CPUInfo(bitCount, groupCount,
 											cpuCoreInfos.ToArray(), groupInfos.ToArray(),
 											cacheInfos.ToArray(), numaInfos.ToArray());
 					return true;
@@ -608,19 +608,19 @@ namespace DentalConfig
 				List<uint> procList = new List<uint>();
 				List<uint> sysList = new List<uint>();
 
-				UInt64 procT = (ulong)procAff;
-				UInt64 sysT = (ulong)sysAff;
+				UInt64 procMask = (ulong)procAff;
+				UInt64 sysMask = (ulong)sysAff;
 				for (uint c = 0; c < UIntPtr.Size * 8; c++) {
-					if ((procT & 0b1) == 0b1) {
+					if ((procMask & 0b1) == 0b1) {
 						procList.Add(c);
 					}
 
-					if ((sysT & 0b1) == 0b1) {
+					if ((sysMask & 0b1) == 0b1) {
 						sysList.Add(c);
 					}
 
-					procT >>= 1;
-					sysT >>= 1;
+					procMask >>= 1;
+					sysMask >>= 1;
 				}
 
 				processAffinity = procList.ToArray();
@@ -637,15 +637,15 @@ namespace DentalConfig
 		/// throws.
 		/// </summary>
 		public static string ArrayToString<T>(T[] array) {
-			string query = "[";
+			string text = "[";
 			if (array.Length > 0) {
-				query += array[0].ToString();
+				text += array[0].ToString();
 				for (int i = 1; i < array.Length; i++) {
-					query += ", " + array[i].ToString();
+					text += ", " + array[i].ToString();
 				}
 			}
-			query += "]";
-			return query;
+			text += "]";
+			return text;
 		}
 	}
 }
