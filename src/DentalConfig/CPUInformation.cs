@@ -431,8 +431,7 @@ namespace DentalConfig
 						itemList.Add(item);
 						itemPtrs.Add(IntPtr.Add(outBuffer, offset));
 						
-						int itemSize = (int)item.Size;
-						offset += itemSize;
+						offset += (int)item.Size;
 					}
 
 					//Parse data
@@ -459,7 +458,7 @@ namespace DentalConfig
 						}
 
 						//Core info
-						if ((uint)item.Relationship == (uint)LOGICAL_PROCESSOR_RELATIONSHIP.RelationProcessorCore) {
+						if (item.Relationship == LOGICAL_PROCESSOR_RELATIONSHIP.RelationProcessorCore) {
 							bool isMultiThreaded = item.RelationUnion.Processor.IsMultiThreaded;
 							int efficiencyClass = item.RelationUnion.Processor.EfficiencyClass;
 							// Only the first group mask is read, since a core lies within one
@@ -471,7 +470,7 @@ namespace DentalConfig
 						}
 
 						//Group info
-						if ((uint)item.Relationship == (uint)LOGICAL_PROCESSOR_RELATIONSHIP.RelationGroup) {
+						if (item.Relationship == LOGICAL_PROCESSOR_RELATIONSHIP.RelationGroup) {
 							PROCESSOR_GROUP_INFO[] groupInfoArray = ReadEntryArray<PROCESSOR_GROUP_INFO>(itemPtrs[itemIndex], typeof(GROUP_RELATIONSHIP), "_GroupInfo", item.RelationUnion.Group.ActiveGroupCount);
 							for (int i = 0; i < item.RelationUnion.Group.ActiveGroupCount; i++) {
 								int activeProcessorCount = groupInfoArray[i].ActiveProcessorCount;
@@ -483,7 +482,7 @@ namespace DentalConfig
 						}
 
 						//Cache Info
-						if ((uint)item.Relationship == (uint)LOGICAL_PROCESSOR_RELATIONSHIP.RelationCache) {
+						if (item.Relationship == LOGICAL_PROCESSOR_RELATIONSHIP.RelationCache) {
 							byte associativity = item.RelationUnion.Cache.Associativity;
 							uint cacheSize = item.RelationUnion.Cache.CacheSize;
 							byte level = item.RelationUnion.Cache.Level;
@@ -496,7 +495,7 @@ namespace DentalConfig
 						}
 
 						//NUMA Info
-						if ((uint)item.Relationship == (uint)LOGICAL_PROCESSOR_RELATIONSHIP.RelationNumaNode) {
+						if (item.Relationship == LOGICAL_PROCESSOR_RELATIONSHIP.RelationNumaNode) {
 							UInt32 nodeNumber = item.RelationUnion.NumaNode.NodeNumber;
 							List<UInt32> cpuIDs = new List<UInt32>(item.RelationUnion.NumaNode.GroupMask.AffinitizedProcessors);
 							NumaInfo cpuNumaInfo = new NumaInfo(nodeNumber, cpuIDs.ToArray());
