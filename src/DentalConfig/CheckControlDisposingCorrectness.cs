@@ -287,23 +287,23 @@ namespace DentalConfig
                 return;
             }
 
-            var referenceCreationCounter = new List<WeakReference>();
+            var references = new List<WeakReference>();
             if (dtwb != null)
             {
-                referenceCreationCounter.Add(new WeakReference(dtwb));
+                references.Add(new WeakReference(dtwb));
                 if (dtwb.Control != null)
                 {
-                    referenceCreationCounter.Add(new WeakReference(dtwb.Control));
+                    references.Add(new WeakReference(dtwb.Control));
                 }
 
                 if (dtwb.Control is IHostedContent)
                 {
-                    referenceCreationCounter.Add(new WeakReference(dtwb.ControlContent));
+                    references.Add(new WeakReference(dtwb.ControlContent));
 
                     var item = dtwb.ControlContent as IProcessorControlProcessor;
                     if (item != null && item.GetProcessor() != null)
                     {
-                        referenceCreationCounter.Add(new WeakReference(item.GetProcessor()));
+                        references.Add(new WeakReference(item.GetProcessor()));
                     }
                 }
             }
@@ -321,9 +321,9 @@ namespace DentalConfig
                 }
             }
 
-            if (referenceCreationCounter.Count > 0)
+            if (references.Count > 0)
             {
-                _registredReferences[elementDesc] = referenceCreationCounter;
+                _registredReferences[elementDesc] = references;
             }
 
             // No creation message is written for this page type.
