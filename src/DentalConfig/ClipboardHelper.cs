@@ -102,22 +102,22 @@ namespace DentalConfig
             }
             if(showErrorMessage && i == 10)
             {
-                string wT = OpenClipboardWindowText;
+                string windowText = OpenClipboardWindowText;
                 string message = "";
-                if(string.IsNullOrEmpty(wT))
+                if(string.IsNullOrEmpty(windowText))
                     message = ConfigBase.Translation["ErrorCopyingtoclipboard.Unknown"];
                 else
                 {
                     Process openClipboardProcess = OpenClipboardProcess;
-                    string pId = "-";
+                    string processName = "-";
                     // "-" is shown when the process or its path cannot be read, for example when
                     // MainModule is denied.
-                    string pPath = "-";
+                    string processPath = "-";
                     if(openClipboardProcess != null)
                     {
                         try
                         {
-                            pId = openClipboardProcess.ProcessName;
+                            processName = openClipboardProcess.ProcessName;
                         }
                         catch
                         {
@@ -125,14 +125,14 @@ namespace DentalConfig
                         }
                         try
                         {
-                            pPath = openClipboardProcess.MainModule.FileName;
+                            processPath = openClipboardProcess.MainModule.FileName;
                         }
                         catch
                         {
                             //ignore
                         }
                     }
-                    message = string.Format(ConfigBase.Translation["ErrorCopyingtoclipboard.Locked"], pId, pPath, OpenClipboardWindowText);
+                    message = string.Format(ConfigBase.Translation["ErrorCopyingtoclipboard.Locked"], processName, processPath, OpenClipboardWindowText);
                 }
                 SolverenMessageBox.Show(message);
             }
@@ -194,16 +194,16 @@ namespace DentalConfig
         {
             get
             {
-                IntPtr intPtr = IntPtr.Zero;
+                IntPtr windowHandle = IntPtr.Zero;
                 try
                 {
-                    intPtr = GetOpenClipboardWindow();
+                    windowHandle = GetOpenClipboardWindow();
                 }
                 catch
                 {
                     //ignore this
                 }
-                if (intPtr == IntPtr.Zero)
+                if (windowHandle == IntPtr.Zero)
                 {
                     return "";
                 }
@@ -213,7 +213,7 @@ namespace DentalConfig
                 {
                     // ToInt32 throws if the handle does not fit in 32 bits; the catch then leaves
                     // the text empty.
-                    GetWindowText(intPtr.ToInt32(), stringBuilder, 500);
+                    GetWindowText(windowHandle.ToInt32(), stringBuilder, 500);
                 }
                 catch
                 {
