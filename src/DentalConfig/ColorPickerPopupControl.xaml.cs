@@ -94,11 +94,11 @@ namespace DentalConfig {
             Style buttonStyle = (Style)Application.Current.TryFindResource( "MaterialDesignRaisedButton" );
 
             // Colorsettings
-            for ( int columns = 0; columns < builtinPresets.Count; columns++ ) {
+            for ( int row = 0; row < builtinPresets.Count; row++ ) {
                 RowDefinition rowDefinition = new RowDefinition( );
                 defaultColorGrid.RowDefinitions.Add( rowDefinition );
 
-                Media.Color startColor = builtinPresets[columns];
+                Media.Color startColor = builtinPresets[row];
                 float max = Math.Max( startColor.R / 255f, Math.Max( startColor.G / 255f, startColor.B / 255f ) );
                 float min = Math.Min( startColor.R / 255f, Math.Min( startColor.G / 255f, startColor.B / 255f ) );
                 float hue = ColorUtil.ToWinformsColor( startColor ).GetHue( );
@@ -111,7 +111,7 @@ namespace DentalConfig {
                 float SStep = c == 0 ? 1 - v : s;
                 SStep /= 5;
 
-                for ( int rows = 0; rows < 5; rows++ ) {
+                for ( int column = 0; column < 5; column++ ) {
                     float sAdded = 0;
                     if ( c == 0 ) {
                         // In the grey case sAdded stays 0, so chroma is 0 and every shade is a
@@ -120,7 +120,7 @@ namespace DentalConfig {
                     } else {
                         // Saturation falls from s to s minus 4 steps; e.g. s = 1 gives 1, 0.8,
                         // 0.6, 0.4, 0.2.
-                        sAdded = s - rows * SStep;
+                        sAdded = s - column * SStep;
                     }
 
                     float chroma = v * sAdded;
@@ -169,7 +169,7 @@ namespace DentalConfig {
                     // The object initialisers leave A at 0, so alpha is set to opaque here.
                     startColor.A = 255;
 
-                    if ( columns == 0 ) {
+                    if ( row == 0 ) {
                         ColumnDefinition columnDefinition = new ColumnDefinition( );
                         defaultColorGrid.ColumnDefinitions.Add( columnDefinition );
                     }
@@ -191,8 +191,8 @@ namespace DentalConfig {
                     button.Width = 24;
                     button.Height = 24;
                     button.Background = new SolidColorBrush( startColor );
-                    Grid.SetColumn( button, rows );
-                    Grid.SetRow( button, columns );
+                    Grid.SetColumn( button, column );
+                    Grid.SetRow( button, row );
                     defaultColorGrid.Children.Add( button );
 
                 }
@@ -205,15 +205,15 @@ namespace DentalConfig {
         /// conversion, so Convert.ToByte cannot overflow.
         /// </summary>
         private void RebuildColor() {
-            int.TryParse( rBox.Text, out int Cache );
-            Cache = Cache.Clamp( 0, 255 );
-            byte r = Convert.ToByte( Cache );
-            int.TryParse( gBox.Text, out Cache );
-            Cache = Cache.Clamp( 0, 255 );
-            byte g = Convert.ToByte( Cache );
-            int.TryParse( bBox.Text, out Cache );
-            Cache = Cache.Clamp( 0, 255 );
-            byte b = Convert.ToByte( Cache );
+            int.TryParse( rBox.Text, out int value );
+            value = value.Clamp( 0, 255 );
+            byte r = Convert.ToByte( value );
+            int.TryParse( gBox.Text, out value );
+            value = value.Clamp( 0, 255 );
+            byte g = Convert.ToByte( value );
+            int.TryParse( bBox.Text, out value );
+            value = value.Clamp( 0, 255 );
+            byte b = Convert.ToByte( value );
             colorPicker.Color = new Media.Color( ) {
                 A = 255,
                 R = r,
@@ -223,8 +223,8 @@ namespace DentalConfig {
         }
 
         private void SetHTMLColor(Media.Color color) {
-            var cachedColor = ColorProvider.GetColorSystemDrawing( color );
-            string htmlcode = System.Drawing.ColorTranslator.ToHtml( cachedColor  );
+            var drawingColor = ColorProvider.GetColorSystemDrawing( color );
+            string htmlcode = System.Drawing.ColorTranslator.ToHtml( drawingColor  );
             htmlTextbox.Text = ( htmlcode );
         }
 
@@ -368,25 +368,25 @@ namespace DentalConfig {
         /// </summary>
         private void topRBtn_Checked(object sender, RoutedEventArgs e) {
             ChangingSecondaryColor = false;
-            Media.Color x = colorPicker.Color;
+            Media.Color previousColor = colorPicker.Color;
             colorPicker.OnColorChanged -= ColorPicker_OnColorChanged;
             colorPicker.Color = nonActiveCurrentColor;
             SetHTMLColor( nonActiveCurrentColor );
             UpdateColorPickerTextBoxes( nonActiveCurrentColor );
             colorPicker.OnColorChanged += ColorPicker_OnColorChanged;
-            nonActiveCurrentColor = x;
+            nonActiveCurrentColor = previousColor;
         }
 
         private void topRBtn_Unchecked(object sender, RoutedEventArgs e) {
             ChangingSecondaryColor = true;
 
-            Media.Color x = colorPicker.Color;
+            Media.Color previousColor = colorPicker.Color;
             colorPicker.OnColorChanged -= ColorPicker_OnColorChanged;
             colorPicker.Color = nonActiveCurrentColor;
             SetHTMLColor( nonActiveCurrentColor );
             UpdateColorPickerTextBoxes( nonActiveCurrentColor );
             colorPicker.OnColorChanged += ColorPicker_OnColorChanged;
-            nonActiveCurrentColor = x;
+            nonActiveCurrentColor = previousColor;
         }
 
         private void gradientChkBox_Checked(object sender, RoutedEventArgs e) {
