@@ -61,12 +61,12 @@ public class ColorProvider : IColorProvider
 			{
 				throw new Exception("Config file " + xmlFile + " has invalid format.");
 			}
-			HashSet<string> hashSet = new HashSet<string>();
+			HashSet<string> seenTypes = new HashSet<string>();
 			foreach (ColorDefinition colorDefinition in list)
 			{
 				// Duplicates are detected only inside this one file and by Type without the
 				// postfix. Entries read before the duplicate have already been stored.
-				if (!hashSet.Add(colorDefinition.Type))
+				if (!seenTypes.Add(colorDefinition.Type))
 				{
 					throw new Exception("Config file " + xmlFile + " has duplicate entry: " + colorDefinition.Type);
 				}
@@ -282,12 +282,12 @@ public class ColorProvider : IColorProvider
 		{
 			return 0;
 		}
-		byte[] array = System.IO.Hashing.Crc32.Hash(System.Text.Encoding.UTF8.GetBytes(s));
+		byte[] hash = System.IO.Hashing.Crc32.Hash(System.Text.Encoding.UTF8.GetBytes(s));
 		try
 		{
 			// The first four hash bytes are read in the machine's byte order. Fewer than four
 			// bytes gives 0.
-			return BitConverter.ToUInt32(array, 0);
+			return BitConverter.ToUInt32(hash, 0);
 		}
 		catch 
 		{
@@ -439,8 +439,8 @@ public class ColorProvider : IColorProvider
 		}
 		// The index is capped by the smaller of the two counts. With 5 colors, a setting of 3 and
 		// hash 10, this picks index 1.
-		int num = System.Convert.ToInt32((this.GetStringHashForColorIndices(hashablePartOfKeyForSelectionFromColorCollection) % System.Math.Min(colorCollection.Count, appSettingColorCount)));
-		c = colorCollection[num];
+		int index = System.Convert.ToInt32((this.GetStringHashForColorIndices(hashablePartOfKeyForSelectionFromColorCollection) % System.Math.Min(colorCollection.Count, appSettingColorCount)));
+		c = colorCollection[index];
 		return true;
 	}
 
@@ -529,12 +529,12 @@ public class ColorProvider : IColorProvider
 		Color? color = this.FindColor(key, fallbackKeys);
 		if (!color.HasValue)
 		{
-			Color? color2 = this.FindColor(DefaultFallbackKey);
-			if (!color2.HasValue)
+			Color? fallbackColor = this.FindColor(DefaultFallbackKey);
+			if (!fallbackColor.HasValue)
 			{
 				return Color.White;
 			}
-			return color2.GetValueOrDefault();
+			return fallbackColor.GetValueOrDefault();
 		}
 		else
 		{
