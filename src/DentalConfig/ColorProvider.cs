@@ -257,7 +257,7 @@ public class ColorProvider : IColorProvider
 	}
 	public static System.Drawing.Color GetColorSystemDrawing(System.Windows.Media.Color col)
 	{
-		return System.Drawing.Color.FromArgb((int)col.A, (int)col.R, (int)col.G, (int)col.B);
+		return System.Drawing.Color.FromArgb(col.A, col.R, col.G, col.B);
 	}
 	public static string GetColorHTML(System.Drawing.Color col)
 	{
@@ -478,7 +478,7 @@ public class ColorProvider : IColorProvider
 	}
 	public void SetWindowsMediaColor(string key, System.Windows.Media.Color color)
 	{
-		this.SetColor(key, System.Drawing.Color.FromArgb((int)color.A, (int)color.R, (int)color.G, (int)color.B));
+		this.SetColor(key, System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B));
 	}
 	/// <summary>
 	/// Sets only the main type color. Selected, freeform, opacity and shine entries are left as
