@@ -422,12 +422,12 @@ namespace DentalConfig {
 				try {
 					// Resolved at runtime, so the call is silently skipped where user32 lacks the
 					// export.
-					IntPtr pDll = GetProcAddress(LoadLibrary("user32.dll"), "DisableProcessWindowsGhosting");
-					if (pDll.ToInt64() == 0) {
+					IntPtr procAddress = GetProcAddress(LoadLibrary("user32.dll"), "DisableProcessWindowsGhosting");
+					if (procAddress.ToInt64() == 0) {
 						return;
 					}
 
-					var disableProcessWindowsGhosting = (DisableProcessWindowsGhostingDelegateFunc)(Marshal.GetDelegateForFunctionPointer(pDll, typeof(DisableProcessWindowsGhostingDelegateFunc)));
+					var disableProcessWindowsGhosting = (DisableProcessWindowsGhostingDelegateFunc)(Marshal.GetDelegateForFunctionPointer(procAddress, typeof(DisableProcessWindowsGhostingDelegateFunc)));
 					if (disableProcessWindowsGhosting != null) {
 						disableProcessWindowsGhosting();
 					}
@@ -776,20 +776,20 @@ namespace DentalConfig {
 				var appdir = ApplicationSettings.AppDir;
 				var xmlsAssembly = typeOfSerializationObject.Assembly;
 
-				string libname2 = xmlsAssembly.Location;
+				string libraryPath = xmlsAssembly.Location;
 
 				// With an xmlRoot alias, the prebuilt serializers are looked up in a sibling
 				// "<assembly>.XmlRoots" library instead of the type's own assembly.
 				if (xmlRoot != null) {
 					Trace.WriteLine("Processing alias " + xmlRoot);
 					var assemblyName = xmlsAssembly.GetName();
-					libname2 = Path.ChangeExtension(xmlsAssembly.Location, ".XmlRoots.dll");
+					libraryPath = Path.ChangeExtension(xmlsAssembly.Location, ".XmlRoots.dll");
 				}
 
 				// Prebuilt serializer libraries are only tried for assemblies in the same folder
 				// as the settings provider's assembly. Types loaded from anywhere else always get
 				// a serializer generated at runtime.
-				if (Path.GetDirectoryName(libname2) == Path.GetDirectoryName(ApplicationSettings.GetType().Assembly.Location)) {
+				if (Path.GetDirectoryName(libraryPath) == Path.GetDirectoryName(ApplicationSettings.GetType().Assembly.Location)) {
 					// now Check Serializer DLL:
 					var transferkey = typeOfSerializationObject.Name;
 
@@ -797,44 +797,44 @@ namespace DentalConfig {
 						transferkey = string.Format("{0}_{1}", xmlRoot, transferkey);
 					}
 
-					libname2 = Path.ChangeExtension(libname2, ".XmlSerializers.dll");
+					libraryPath = Path.ChangeExtension(libraryPath, ".XmlSerializers.dll");
 					//New Example output:
 					//d:\GIT\2.7\Bin\Debug\DentalConfig.XmlSerializers.dll
 					//This is done at compile time using the flag:
 					//GenerateSerializationAssemblies=On
 
-					Assembly xmlS = null;
+					Assembly serializerAssembly = null;
 					// A failed or missing library is cached as null as well, so each library path
 					// is probed and loaded at most once per process.
-					if (!_XmlSerializerMap_libs.TryGetValue(libname2, out xmlS)) {
-						Trace.WriteLine("Looking for assembly " + libname2);
-						if (File.Exists(libname2)) {
+					if (!_XmlSerializerMap_libs.TryGetValue(libraryPath, out serializerAssembly)) {
+						Trace.WriteLine("Looking for assembly " + libraryPath);
+						if (File.Exists(libraryPath)) {
 							try {
 								//Keeping the serializer Assembly inmemory
 								//will speed up the loading of all XML things
-								Trace.WriteLine("Assembly found, loading assembly " + libname2);
-								xmlS = Assembly.LoadFrom(libname2);
-								Trace.WriteLine("Loaded XMLSerializer Assembly " + libname2 + " due to type:" + transferkey + ". Load time=" + (DateTime.Now - time).TotalMilliseconds + "ms");
+								Trace.WriteLine("Assembly found, loading assembly " + libraryPath);
+								serializerAssembly = Assembly.LoadFrom(libraryPath);
+								Trace.WriteLine("Loaded XMLSerializer Assembly " + libraryPath + " due to type:" + transferkey + ". Load time=" + (DateTime.Now - time).TotalMilliseconds + "ms");
 							} catch (Exception) {
 								//Standart XML-Parsing error:
-								Trace.WriteLine("Invalid DLL-Serializer file:" + libname2 + " for type:" + transferkey);
+								Trace.WriteLine("Invalid DLL-Serializer file:" + libraryPath + " for type:" + transferkey);
 							}
 						}
-						_XmlSerializerMap_libs[libname2] = xmlS;
+						_XmlSerializerMap_libs[libraryPath] = serializerAssembly;
 					}
 
-					if (xmlS != null) {
+					if (serializerAssembly != null) {
 						var classname = "Microsoft.Xml.Serialization.GeneratedAssembly." + transferkey + "Serializer";
 						Trace.WriteLine("Looking for type " + classname);
 						try {
-							var xmls = xmlS.GetType(classname);
-							if (xmls != null) {
-								retVal = Activator.CreateInstance(xmls) as XmlSerializer;
-								Trace.WriteLine("Using XMLSerializer: " + classname + " from " + libname2 + ". Load time=" + (DateTime.Now - time).TotalMilliseconds + "ms");
+							var serializerType = serializerAssembly.GetType(classname);
+							if (serializerType != null) {
+								retVal = Activator.CreateInstance(serializerType) as XmlSerializer;
+								Trace.WriteLine("Using XMLSerializer: " + classname + " from " + libraryPath + ". Load time=" + (DateTime.Now - time).TotalMilliseconds + "ms");
 							}
 						} catch (Exception) {
 							//Standart XML-Parsing error:
-							Trace.WriteLine("Invalid DLL-Serializer file:" + libname2 + " for type CreateInstance failed:" + transferkey);
+							Trace.WriteLine("Invalid DLL-Serializer file:" + libraryPath + " for type CreateInstance failed:" + transferkey);
 						}
 					}
 				}
