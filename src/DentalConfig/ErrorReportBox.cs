@@ -71,15 +71,15 @@ namespace DentalConfig
 
             // Taken and cleared before running, so the action runs at most once even if Shown
             // fires again. Its exceptions are swallowed so they cannot break the dialog.
-            Action ahead = ActionToDoASAP;
+            Action action = ActionToDoASAP;
             ActionToDoASAP = null;
-            if (ahead != null)
+            if (action != null)
             {
                 void safeActionToDoASAP()
                 {
                     try
                     {
-                        ahead();
+                        action();
                     }
                     catch (Exception) { }
                 }
@@ -697,11 +697,11 @@ namespace DentalConfig
                     }
 
                     var nl = Environment.NewLine;
-                    var press = escErrorText + Uri.EscapeDataString(nl + nl + @"User comment:" + nl) + escUserText;
+                    var body = escErrorText + Uri.EscapeDataString(nl + nl + @"User comment:" + nl) + escUserText;
                     mailToProcessStart = string.Format("mailto:{0}?subject={1}&body={2}",
                         ErrorReporting.ErrorEmail,
                         @"Error",
-                        press);
+                        body);
                     Process.Start(new ProcessStartInfo(mailToProcessStart) { UseShellExecute = true });
                     break;
                 }
