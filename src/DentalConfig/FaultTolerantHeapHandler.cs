@@ -67,27 +67,27 @@ public static class FaultTolerantHeapHandler
 			}
 			if (hasLMFaultTolerantEntry)
 			{
-				string newRegEntry = "-";
+				string newRegEntryLM = "-";
 				if (!regEntryLM.IsNullOrEmpty())
 				{
 					// Removes the flag only as a whole space-separated token, so "~
 					// FAULTTOLERANTHEAP HIGHDPIAWARE" becomes "~ HIGHDPIAWARE".
-					newRegEntry = $"\"{Regex.Replace(regEntryLM, "(\\s|\\A)FAULTTOLERANTHEAP(\\s|\\Z)", " ", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)}\"";
+					newRegEntryLM = $"\"{Regex.Replace(regEntryLM, "(\\s|\\A)FAULTTOLERANTHEAP(\\s|\\Z)", " ", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)}\"";
 				}
 				stringBuilder.AppendLine("[HKEY_LOCAL_MACHINE\\Software\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers]");
 				// In .reg syntax every backslash in a value name must be doubled.
-				stringBuilder.AppendLine($"\"{appPath.AddSlashes()}\"={newRegEntry}");
+				stringBuilder.AppendLine($"\"{appPath.AddSlashes()}\"={newRegEntryLM}");
 				stringBuilder.AppendLine();
 			}
 			if (hasCUFaultTolerantEntry)
 			{
-				string newRegEntry2 = "-";
+				string newRegEntryHKCU = "-";
 				if (!regEntryHKCU.IsNullOrEmpty())
 				{
-					newRegEntry2 = $"\"{Regex.Replace(regEntryHKCU, "(\\s|\\A)FAULTTOLERANTHEAP(\\s|\\Z)", " ", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)}\"";
+					newRegEntryHKCU = $"\"{Regex.Replace(regEntryHKCU, "(\\s|\\A)FAULTTOLERANTHEAP(\\s|\\Z)", " ", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)}\"";
 				}
 				stringBuilder.AppendLine("[HKEY_CURRENT_USER\\Software\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers]");
-				stringBuilder.AppendLine($"\"{appPath.AddSlashes()}\"={newRegEntry2}");
+				stringBuilder.AppendLine($"\"{appPath.AddSlashes()}\"={newRegEntryHKCU}");
 			}
 			if (stringBuilder.Length > 0 && SolverenMessageBox.Show(mainWindow, ConfigBase.Translation["FTHCheck.FTHEntryFound"], ApplicationTitle, MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
 			{
