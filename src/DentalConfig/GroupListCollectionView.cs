@@ -41,17 +41,17 @@ namespace DentalConfig
             // an ordered copy is returned instead.
             get
             {
-                var x = (ReadOnlyObservableCollection<object>?)base.Groups;
-                if (x != null)
+                var groups = (ReadOnlyObservableCollection<object>?)base.Groups;
+                if (groups != null)
                 {
-                    if (!ReferenceEquals(x, _source))
+                    if (!ReferenceEquals(groups, _source))
                     {
                         if (_source != null)
                             ((INotifyCollectionChanged)_source).CollectionChanged -= OnSourceGroupsChanged;
-                        _source = x;
+                        _source = groups;
                         _sorted = new ObservableCollection<object>();
                         _sortedView = new ReadOnlyObservableCollection<object>(_sorted);
-                        ((INotifyCollectionChanged)x).CollectionChanged += OnSourceGroupsChanged;
+                        ((INotifyCollectionChanged)groups).CollectionChanged += OnSourceGroupsChanged;
                         Resync();
                     }
                     return _sortedView;
