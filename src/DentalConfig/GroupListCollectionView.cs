@@ -41,7 +41,7 @@ namespace DentalConfig
             // an ordered copy is returned instead.
             get
             {
-                var groups = (ReadOnlyObservableCollection<object>?)base.Groups;
+                var groups = base.Groups;
                 if (groups != null)
                 {
                     if (!ReferenceEquals(groups, _source))
