@@ -22,34 +22,34 @@ namespace DentalConfig
             }
         }
 
-        private static Bitmap RotateImage(System.Drawing.Image b, float Angle)
+        private static Bitmap RotateImage(System.Drawing.Image image, float angle)
         {
             //create a new empty bitmap to hold rotated image
-            float wHalf = b.Width / 2f;
-            float hHalf = b.Height / 2f;
+            float wHalf = image.Width / 2f;
+            float hHalf = image.Height / 2f;
 
             // Negated so this corner math turns the same way as Graphics.RotateTransform, which is
             // clockwise on screen for a positive angle.
-            var angleRad = -(float)(Angle / 180d * Math.PI);
+            var angleRad = -(float)(angle / 180d * Math.PI);
 
-            var rect = new PointF[] {new PointF(-wHalf, -hHalf), new PointF(wHalf, -hHalf), new PointF(wHalf, hHalf), new PointF(-wHalf, hHalf)};
+            var corners = new PointF[] {new PointF(-wHalf, -hHalf), new PointF(wHalf, -hHalf), new PointF(wHalf, hHalf), new PointF(-wHalf, hHalf)};
 
             //Calculate the rotation
             for (int i = 0; i < 4; i++)
             {
-                var pt = rect[i];
-                var rectI = new PointF((float) (pt.X * Math.Cos(angleRad) - pt.Y * Math.Sin(angleRad)), (float) (pt.X * Math.Sin(angleRad) + pt.Y * Math.Cos(angleRad)));
-                rect[i] = rectI;
+                var pt = corners[i];
+                var rotatedCorner = new PointF((float) (pt.X * Math.Cos(angleRad) - pt.Y * Math.Sin(angleRad)), (float) (pt.X * Math.Sin(angleRad) + pt.Y * Math.Cos(angleRad)));
+                corners[i] = rotatedCorner;
             }
 
             //calc bbox
-            float minX = rect[0].X;
+            float minX = corners[0].X;
             float maxX = minX;
-            float minY = rect[0].Y;
+            float minY = corners[0].Y;
             float maxY = minY;
             for (int i = 1; i < 4; i++)
             {
-                var pt = rect[i];
+                var pt = corners[i];
                 minX = Math.Min(minX, pt.X);
                 maxX = Math.Max(maxX, pt.X);
                 minY = Math.Min(minY, pt.Y);
@@ -57,24 +57,24 @@ namespace DentalConfig
             }
 
             //rotated and oriented width/height
-            var rowh = new SizeF(maxX - minX, maxY - minY);
+            var rotatedSize = new SizeF(maxX - minX, maxY - minY);
             // The canvas is the rotated bounding box, e.g. a 100x50 image at 90 degrees needs
             // 50x100.
-            Bitmap returnBitmap = new Bitmap((int) Math.Ceiling(rowh.Width), (int) Math.Ceiling(rowh.Height));
+            Bitmap returnBitmap = new Bitmap((int) Math.Ceiling(rotatedSize.Width), (int) Math.Ceiling(rotatedSize.Height));
             // Keeps the source DPI so the printed size is unchanged.
-            returnBitmap.SetResolution(b.HorizontalResolution, b.VerticalResolution);
+            returnBitmap.SetResolution(image.HorizontalResolution, image.VerticalResolution);
 
             //create a new graphics context from empty image and rotate it
             using (Graphics g = Graphics.FromImage(returnBitmap))
             {
                 //set rotation point to center of image.
-                g.TranslateTransform(rowh.Width / 2f, rowh.Height / 2f);
+                g.TranslateTransform(rotatedSize.Width / 2f, rotatedSize.Height / 2f);
                 //rotate
-                g.RotateTransform(Angle);
+                g.RotateTransform(angle);
                 //put back image on it's center point.
-                g.TranslateTransform(-b.Width / 2f, -b.Height / 2f);
+                g.TranslateTransform(-image.Width / 2f, -image.Height / 2f);
                 //paint current image into graphics area. (rotate it)
-                g.DrawImage(b, 0, 0);
+                g.DrawImage(image, 0, 0);
             }
 
             //return new image, with just the original image on it, rotated as specified by angle passed into function call.
