@@ -115,9 +115,7 @@ namespace DentalConfig
         {
             // In order to work correctly all tools with hover effect need a BMP as source, but WPF UI framework only supplies
             // bitmap images and icons as BitmapSource directly (i.e as WPF BitmapImage object)
-            PngBitmapEncoder encoder = new PngBitmapEncoder();
-            BitmapEncoder bitmapEncoder = encoder;
-            bitmapEncoder = encoder;
+            BitmapEncoder bitmapEncoder = new PngBitmapEncoder();
             System.Drawing.Bitmap bmp = null;
             using (MemoryStream memStream = new MemoryStream())
             {
