@@ -85,13 +85,13 @@ namespace DentalConfig
 
             try
             {
-                foreach (string resourcename in assembly.GetManifestResourceNames())
+                foreach (string resourcesName in assembly.GetManifestResourceNames())
                 {
                     // Only compiled .resx containers are opened, and the base name drops the
                     // suffix for the ResourceManager. Plain embedded files are skipped.
-                    if (resourcename.ToLowerInvariant().Contains(".resources"))
+                    if (resourcesName.ToLowerInvariant().Contains(".resources"))
                     {
-                        ResourceManager resourceManager = new ResourceManager(resourcename.Replace(".resources", ""), assembly);
+                        ResourceManager resourceManager = new ResourceManager(resourcesName.Replace(".resources", ""), assembly);
                         ResourceSet resourceSet = resourceManager.GetResourceSet(CultureInfo.CurrentCulture, createIfNotExists: true, tryParents: true);
                         IDictionaryEnumerator enumerator = resourceSet.GetEnumerator();
 
@@ -101,11 +101,11 @@ namespace DentalConfig
                             // extension check.
                             if (regex == null || regex.IsMatch(enumerator.Key.ToString()))
                             {
-                                string resourceName = resourcename;
+                                string shortName = resourcesName;
                                 // The entry is kept only when the key ends in one of the
                                 // configured image extensions; the dictionary key is then the file
                                 // name without its extension.
-                                if (ResourceStringContainsImage(enumerator.Key.ToString(), out resourceName))
+                                if (ResourceStringContainsImage(enumerator.Key.ToString(), out shortName))
                                 {
                                     Stream s = enumerator.Value as Stream;
 
@@ -114,7 +114,7 @@ namespace DentalConfig
                                         : BitmapSourceFromStream(s);
 
                                     if (bIcon != null)
-                                        icons[fullNameToShortName ? resourceName : resourcename] = bIcon;
+                                        icons[fullNameToShortName ? shortName : resourcesName] = bIcon;
                                 }
                             }
                         }
@@ -226,17 +226,17 @@ namespace DentalConfig
             Bitmap bmpRes = null;
             try
             {
-                using (var mystream = new MemoryStream())
+                using (var stream = new MemoryStream())
                 {
                     enc.Frames.Add(BitmapFrame.Create(bitmap));
-                    enc.Save(mystream);
+                    enc.Save(stream);
 
 
                     // A copy is made so that the result no longer reads from the memory stream,
                     // which is disposed at the end of the using block. A GDI+ Bitmap built from a
                     // stream needs that stream for as long as it lives.
-                    Bitmap bit = new Bitmap(mystream);
-                    bmpRes = new Bitmap(bit);
+                    Bitmap streamBitmap = new Bitmap(stream);
+                    bmpRes = new Bitmap(streamBitmap);
                 }
             }
             catch (Exception e)
@@ -778,7 +778,7 @@ namespace DentalConfig
             // Crop bounds in the order left, top, right, bottom. They start at extremes so each
             // scan line can only tighten them by min or max; a side that never sees a non-border
             // pixel keeps its extreme value.
-            int[] lout = { int.MaxValue, int.MaxValue, int.MinValue, int.MinValue };
+            int[] cropBounds = { int.MaxValue, int.MaxValue, int.MinValue, int.MinValue };
 
             Bitmap bmp = new Bitmap(image);
             var data = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, bmp.PixelFormat);
@@ -801,7 +801,7 @@ namespace DentalConfig
 
             // The top-left pixel defines the border color; every scan compares against it by exact
             // 32-bit value, alpha included, so a one-step difference already counts as content.
-            int name = colorAt(0, 0);
+            int borderColor = colorAt(0, 0);
             for (int assumption = 1; assumption < numberOfAssumptionsHorizontal; assumption++)
             {
                 for (int x = 0; x < width; x++)
@@ -809,17 +809,17 @@ namespace DentalConfig
                     // Scans row height / n * assumption from both ends at once. Example: height
                     // 300 and n=3 gives rows 100 and 200, so the outer rows and columns are never
                     // sampled.
-                    var color1 = (name == colorAt(x, height / numberOfAssumptionsHorizontal * assumption));
-                    var color2 = (name == colorAt(width - x - 1, height / numberOfAssumptionsHorizontal * assumption));
+                    var startMatchesBorder = (borderColor == colorAt(x, height / numberOfAssumptionsHorizontal * assumption));
+                    var endMatchesBorder = (borderColor == colorAt(width - x - 1, height / numberOfAssumptionsHorizontal * assumption));
 
                     //Color start border.
-                    if (trigger_y_lookout_start && !color1 && !trigger_x_lookout_start)
+                    if (trigger_y_lookout_start && !startMatchesBorder && !trigger_x_lookout_start)
                     {
                         #region set lookout x
 
-                        if (lout[0] > x)
+                        if (cropBounds[0] > x)
                         {
-                            lout[0] = x;
+                            cropBounds[0] = x;
                         }
 
                         trigger_x_lookout_start = true;
@@ -828,16 +828,16 @@ namespace DentalConfig
                     }
 
                     //Color end border.
-                    if (trigger_y_lookout_end && !color2 && !trigger_x_lookout_end)
+                    if (trigger_y_lookout_end && !endMatchesBorder && !trigger_x_lookout_end)
                     {
                         #region set lookout x2
 
                         // The right edge is stored as an exclusive bound width - x, so the crop
                         // width is right - left. When x is 0 the rightmost pixel already differs
                         // and width - 1 is used instead.
-                        if (lout[2] < width - x)
+                        if (cropBounds[2] < width - x)
                         {
-                            lout[2] = x != 0 ? width - x : width - x - 1;
+                            cropBounds[2] = x != 0 ? width - x : width - x - 1;
                         }
 
                         trigger_x_lookout_end = true;
@@ -854,8 +854,8 @@ namespace DentalConfig
                     // The start and end flags only stay armed while the previous pixel matched the
                     // border color, so only the first transition from border to content on each
                     // side is recorded.
-                    trigger_y_lookout_start = color1;
-                    trigger_y_lookout_end = color2;
+                    trigger_y_lookout_start = startMatchesBorder;
+                    trigger_y_lookout_end = endMatchesBorder;
                 }
 
                 // Re-arms the flags so each sample line is judged on its own. The same flags are
@@ -869,17 +869,17 @@ namespace DentalConfig
             {
                 for (int y = 0; y < height; y++)
                 {
-                    var color1 = (name == colorAt(width / numberOfAssumptionsVertical.Value * assumption, y));
-                    var color2 = (name == colorAt(width / numberOfAssumptionsVertical.Value * assumption, height - y - 1));
+                    var startMatchesBorder = (borderColor == colorAt(width / numberOfAssumptionsVertical.Value * assumption, y));
+                    var endMatchesBorder = (borderColor == colorAt(width / numberOfAssumptionsVertical.Value * assumption, height - y - 1));
 
                     //Color start border.
-                    if (trigger_y_lookout_start && !color1 && !trigger_x_lookout_start)
+                    if (trigger_y_lookout_start && !startMatchesBorder && !trigger_x_lookout_start)
                     {
                         #region set lookout y
 
-                        if (lout[1] > y)
+                        if (cropBounds[1] > y)
                         {
-                            lout[1] = y;
+                            cropBounds[1] = y;
                         }
 
                         trigger_x_lookout_start = true;
@@ -888,13 +888,13 @@ namespace DentalConfig
                     }
 
                     //Color end border.
-                    if (trigger_y_lookout_end && !color2 && !trigger_x_lookout_end)
+                    if (trigger_y_lookout_end && !endMatchesBorder && !trigger_x_lookout_end)
                     {
                         #region set lookout y2
 
-                        if (lout[3] < height - y)
+                        if (cropBounds[3] < height - y)
                         {
-                            lout[3] = y != 0 ? height - y : height - y - 1;
+                            cropBounds[3] = y != 0 ? height - y : height - y - 1;
                         }
 
                         trigger_x_lookout_end = true;
@@ -908,8 +908,8 @@ namespace DentalConfig
                         break;
                     }
 
-                    trigger_y_lookout_start = color1;
-                    trigger_y_lookout_end = color2;
+                    trigger_y_lookout_start = startMatchesBorder;
+                    trigger_y_lookout_end = endMatchesBorder;
                 }
 
                 trigger_y_lookout_start = true;
@@ -920,7 +920,7 @@ namespace DentalConfig
 
             // The rectangle is built from the four bounds. Example: left 10, top 5, right 90,
             // bottom 70 gives a crop of 80 by 65 starting at (10,5).
-            var destRect = new Rectangle(lout[0], lout[1], lout[2] - lout[0], lout[3] - lout[1]);
+            var destRect = new Rectangle(cropBounds[0], cropBounds[1], cropBounds[2] - cropBounds[0], cropBounds[3] - cropBounds[1]);
             var destImage = new Bitmap(destRect.Size.Width, destRect.Size.Height);
 
             using (Graphics g = Graphics.FromImage(destImage))
@@ -973,7 +973,7 @@ namespace DentalConfig
         /// <param name="color">The color.</param>
         public static Bitmap GetScaledAndColoredXamlIconAsBitmap(string key, int size, System.Drawing.Color color)
         {
-            var keyToUse = key;
+            var unsuffixedKey = key;
             // A key without an 'x' gets a size suffix. Example: "save" with size 128 becomes
             // "save_128x128". A key that already contains an 'x' is used as it is.
             if (!key.Contains('x'))
@@ -1006,7 +1006,7 @@ namespace DentalConfig
             }
 
             // When no sized variant exists, the unsuffixed key is used instead, uncolored.
-            return ImageHelper.BitmapWPFToBitmap(ConfigBase.Icon[keyToUse]);
+            return ImageHelper.BitmapWPFToBitmap(ConfigBase.Icon[unsuffixedKey]);
         }
 
         /// <summary>
