@@ -219,9 +219,7 @@ namespace DentalConfig
         /// </summary>
         public static Bitmap BitmapWPFToBitmap(BitmapSource bitmap)
         {
-            PngBitmapEncoder enc1 = new PngBitmapEncoder();
-            BitmapEncoder enc = enc1;
-            enc = enc1;
+            BitmapEncoder enc = new PngBitmapEncoder();
 
             Bitmap bmpRes = null;
             try
@@ -293,8 +291,7 @@ namespace DentalConfig
                     {
                         Rectangle rect = new Rectangle(0, 0, image.Width, image.Height);
                         BitmapData sourceData = sourceBitmap.LockBits(rect, ImageLockMode.ReadOnly, image.PixelFormat);
-                        Rectangle rect2 = new Rectangle(0, 0, image.Width, image.Height);
-                        BitmapData bitmapData = bitmap.LockBits(rect2, ImageLockMode.WriteOnly, image.PixelFormat);
+                        BitmapData bitmapData = bitmap.LockBits(rect, ImageLockMode.WriteOnly, image.PixelFormat);
                         IntPtr source = sourceData.Scan0;
                         IntPtr destination = bitmapData.Scan0;
                         // Stride times height covers the whole buffer, including the padding at
