@@ -222,13 +222,13 @@ namespace DentalConfig
                     return null;
                 }
 
-                var q = this.Where(a => a.Key.Equals(s)).FirstOrDefault();
-                if (q == null)
+                var entry = this.Where(a => a.Key.Equals(s)).FirstOrDefault();
+                if (entry == null)
                 {
                     return null;
                 }
 
-                return q.Value;
+                return entry.Value;
             }
         }
 
@@ -240,12 +240,12 @@ namespace DentalConfig
                 // list. Returns null when from is past the end.
                 if ((this.Count == 0) || (from >= this.Count))
                     return null;
-                var q = this.Skip(from).Where(a => a.Key.Equals(s)).FirstOrDefault();
-                if (q == null)
+                var entry = this.Skip(from).Where(a => a.Key.Equals(s)).FirstOrDefault();
+                if (entry == null)
                 {
                     return null;
                 }
-                return q.Value;
+                return entry.Value;
             }
         }
 
@@ -257,11 +257,11 @@ namespace DentalConfig
             if (key == null)
                 throw new ArgumentNullException("arg cannot be null");
 
-            var q = from a in this
+            var values = from a in this
                     where a.Key.Equals(key)
                     select a.Value;
 
-            return q.ToList();
+            return values.ToList();
         }
 
         /// <summary>
