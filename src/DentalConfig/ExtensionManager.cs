@@ -528,7 +528,7 @@ namespace DentalConfig
         private static bool IsFlagSet(ExtDataType mask, ExtDataType flag) => (mask & flag) != 0;
 
         /// <summary>
-        /// Hack to change default app association (open with doubleclick) for pretty tree (Reference # 558).
+        /// Lets the user change the default app association (open with doubleclick) of the extension shown on the toggle button.
         /// This method will trigger an OS dialog that allows changing the default file extension association on some systems
         /// </summary>
         public static void ChangeDefaultAppAssociationUsingFileProperties(ToggleButton? sender)
