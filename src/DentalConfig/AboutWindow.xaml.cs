@@ -80,15 +80,15 @@ namespace DentalConfig
 		{
 			get
 			{
-				DateTime now = BuildDate;
-				string retval = now.Year.ToString() + "-";
+				DateTime buildDate = BuildDate;
+				string retval = buildDate.Year.ToString() + "-";
 				// Month and day are padded to two digits, giving yyyy-MM-dd whatever the culture.
-				if (now.Month.ToString().Length < 2)
+				if (buildDate.Month.ToString().Length < 2)
 					retval += "0";
-				retval += now.Month.ToString() + "-";
-				if (now.Day.ToString().Length < 2)
+				retval += buildDate.Month.ToString() + "-";
+				if (buildDate.Day.ToString().Length < 2)
 					retval += "0";
-				retval += now.Day.ToString();
+				retval += buildDate.Day.ToString();
 				return retval;
 			}
 		}
