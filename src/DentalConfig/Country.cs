@@ -21,21 +21,21 @@ namespace DentalConfig
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			Country _cast = obj as Country;
+			Country other = obj as Country;
 
-			if (_cast == null)
+			if (other == null)
 			{
 				return false;
 			}
 
-			else if (object.ReferenceEquals(this, _cast) == true)
+			else if (object.ReferenceEquals(this, other) == true)
 			{
 				return true;
 			}
 			else
 			{
 				string _shortNameFirst = this._shortName;
-				string _shortNameSecond = _cast.ShortName;
+				string _shortNameSecond = other.ShortName;
 
 				if ((_shortNameFirst == null && _shortNameSecond != null)
 					|| (_shortNameFirst != null && _shortNameSecond == null))
