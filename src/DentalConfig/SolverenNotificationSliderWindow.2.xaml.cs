@@ -110,12 +110,7 @@ namespace DentalConfig
 
             // Restarting the timer gives the popup a full display period after each update; a
             // running fade is cancelled as well.
-            if (FadeOutBoard != null)
-            {
-                FadeOutBoard.Completed -= this.storyBoard_Completed;
-                FadeOutBoard.Stop();
-                FadeOutBoard = null;
-            }
+            this.CancelFadeOut();
             Timer.Stop();
             Timer.Start();
 
@@ -171,12 +166,7 @@ namespace DentalConfig
         /// </summary>
         private void SolverenSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (FadeOutBoard != null)
-            {
-                FadeOutBoard.Completed -= this.storyBoard_Completed;
-                FadeOutBoard.Stop();
-                FadeOutBoard = null;
-            }
+            this.CancelFadeOut();
             Timer.Stop();
             Timer.Start();
             if (ValueChangedHandler != null)
@@ -207,14 +197,23 @@ namespace DentalConfig
         /// </summary>
         private void MouseEvent(object sender, MouseEventArgs e)
         {
+            this.CancelFadeOut();
+            Timer.Stop();
+            Timer.Start();
+        }
+
+        /// <summary>
+        /// Cancels a running fade: detaching Completed keeps the window from closing, and Stop
+        /// drops the animation so opacity returns to 1.
+        /// </summary>
+        private void CancelFadeOut()
+        {
             if (FadeOutBoard != null)
             {
                 FadeOutBoard.Completed -= this.storyBoard_Completed;
                 FadeOutBoard.Stop();
                 FadeOutBoard = null;
             }
-            Timer.Stop();
-            Timer.Start();
         }
 
         /// <summary>

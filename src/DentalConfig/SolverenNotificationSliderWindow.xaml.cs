@@ -103,12 +103,7 @@ namespace DentalConfig
             // window in place.
             UpdatePosition();
             // A running fade is cancelled as well, so the reused window stays open.
-            if (FadeOutBoard != null)
-            {
-                FadeOutBoard.Completed -= storyBoard_Completed;
-                FadeOutBoard.Stop();
-                FadeOutBoard = null;
-            }
+            CancelFadeOut();
             // Stopping first makes the pause start over from its full length.
             Timer.Stop();
             Timer.Start();
@@ -161,14 +156,7 @@ namespace DentalConfig
 
         private void SolverenSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            // Cancels a running fade. Detaching Completed keeps the window from closing, and Stop
-            // drops the animation so opacity returns to 1.
-            if (FadeOutBoard != null)
-            {
-                FadeOutBoard.Completed -= storyBoard_Completed;
-                FadeOutBoard.Stop();
-                FadeOutBoard = null;
-            }
+            CancelFadeOut();
             Timer.Stop();
             Timer.Start();
             if (ValueChangedHandler != null)
@@ -203,14 +191,23 @@ namespace DentalConfig
         /// </summary>
         private void MouseEvent(object sender, MouseEventArgs e)
         {
+            CancelFadeOut();
+            Timer.Stop();
+            Timer.Start();
+        }
+
+        /// <summary>
+        /// Cancels a running fade: detaching Completed keeps the window from closing, and Stop
+        /// drops the animation so opacity returns to 1.
+        /// </summary>
+        private void CancelFadeOut()
+        {
             if (FadeOutBoard != null)
             {
                 FadeOutBoard.Completed -= storyBoard_Completed;
                 FadeOutBoard.Stop();
                 FadeOutBoard = null;
             }
-            Timer.Stop();
-            Timer.Start();
         }
 
         /// <summary>
