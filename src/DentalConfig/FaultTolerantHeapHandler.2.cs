@@ -102,10 +102,7 @@ namespace DentalConfig
                         fixedValueWithoutFth = $"\"{Regex.Replace(valueMachine, "(\\s|\\A)FAULTTOLERANTHEAP(\\s|\\Z)", " ", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)}\"";
                     }
 
-                    // The machine-derived value is written under HKEY_CURRENT_USER and the
-                    // user-derived value under HKEY_LOCAL_MACHINE; the hive headers here are
-                    // paired opposite to the flag names.
-                    sb.AppendLine(@"[HKEY_CURRENT_USER\Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers]");
+                    sb.AppendLine(@"[HKEY_LOCAL_MACHINE\Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers]");
                     // Backslashes in the path must be escaped inside a quoted .reg value name.
                     sb.AppendLine($"\"{currentEndpoint.AddSlashes()}\"={fixedValueWithoutFth}");
                     sb.AppendLine();
@@ -120,7 +117,7 @@ namespace DentalConfig
                         fixedValueWithoutFth = $"\"{Regex.Replace(value, "(\\s|\\A)FAULTTOLERANTHEAP(\\s|\\Z)", " ", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)}\"";
                     }
 
-                    sb.AppendLine($@"[HKEY_LOCAL_MACHINE\Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers]");
+                    sb.AppendLine($@"[HKEY_CURRENT_USER\Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers]");
                     sb.AppendLine($"\"{currentEndpoint.AddSlashes()}\"={fixedValueWithoutFth}");
                 }
 
