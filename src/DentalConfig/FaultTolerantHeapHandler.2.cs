@@ -55,7 +55,7 @@ namespace DentalConfig
                     sb.AppendLine();
 
                     // Add exlcusion to [HKEY_LOCAL_MACHINE\Software\Microsoft\FTH\ExclusionList]
-                    var regEditFth = new RegistryEditorBase(@"Software\Microsoft\FTH\", true);
+                    var regEditFth = new RegistryEditorBase(@"Software\Microsoft\FTH\");
                     // ExclusionList is read as a multi-string value; any other type yields null
                     // and is treated as an empty list.
                     var exclusionList = regEditFth.GetObject("ExclusionList") as string[];
