@@ -32,7 +32,7 @@ namespace DentalConfig
                 // of the .reg text can be exercised on a machine without the layer.
                 var debugMode = Environment.CommandLine.Contains("/DebugCheckFaultTolerantHeapSimulateHit");
 
-                var regeditorMachine = new RegistryEditorBase(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers\");
+                var regeditorMachine = new RegistryEditorBase(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers\", asLocalMachine: true);
                 // Same key path as above; the second argument selects the other registry hive, and
                 // the two readings are kept apart so each hive's entry is fixed independently.
                 var regeditor = new RegistryEditorBase(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers\", true);

@@ -29,7 +29,7 @@ public static class FaultTolerantHeapHandler
 			// This command-line switch forces the dialog path even without a registry hit. In that
 			// case only the exclusion-list section is written.
 			bool isTestRun = System.Environment.CommandLine.Contains("/DebugCheckFaultTolerantHeapSimulateHit");
-			var registryLM = new RegistryEditorBase(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers\");
+			var registryLM = new RegistryEditorBase(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers\", asLocalMachine: true);
 			var registryHKCU = new RegistryEditorBase(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers\", asCurrentUser: true);
 			var appPath = Path.GetFullPath(System.Environment.ProcessPath);
 			string regEntryLM = registryLM.GetString(appPath);

@@ -7,7 +7,8 @@ namespace DentalConfig
     /// Reads and writes the values of one registry key. Values are written under
     /// HKEY_CURRENT_USER (a user may not write the machine's keys); they are read from there, or,
     /// when the user has no such value, from the same key under HKEY_LOCAL_MACHINE, which holds
-    /// the machine-wide values. With asCurrentUser only HKEY_CURRENT_USER is read. Reading a
+    /// the machine-wide values. With asCurrentUser only HKEY_CURRENT_USER is read, with
+    /// asLocalMachine only HKEY_LOCAL_MACHINE. Reading a
     /// missing key or value gives null (or the given default); writing creates the key.
     /// </summary>
     public class RegistryEditorBase
@@ -16,10 +17,10 @@ namespace DentalConfig
         private readonly RegistryKey _baseKey = Registry.CurrentUser;
         private readonly RegistryKey[] _readKeys;
 
-        public RegistryEditorBase(string subKey, bool asCurrentUser = false)
+        public RegistryEditorBase(string subKey, bool asCurrentUser = false, bool asLocalMachine = false)
         {
             _subKey = (subKey ?? "").Trim('\\');
-            _readKeys = asCurrentUser ? new[] { Registry.CurrentUser } : new[] { Registry.CurrentUser, Registry.LocalMachine };
+            _readKeys = asCurrentUser ? new[] { Registry.CurrentUser } : asLocalMachine ? new[] { Registry.LocalMachine } : new[] { Registry.CurrentUser, Registry.LocalMachine };
         }
 
         public object GetObject(string name)
