@@ -188,8 +188,8 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
             // Extensions is set before ProgramGroupName, so the group name setter reloads the
             // checked state of the new items.
             Extensions = extensions;
-            ProgramGroupName = programGroupName;
             ExecutablePath = executablePath;
+            ProgramGroupName = programGroupName;
         }
 
         /// <summary>
@@ -199,8 +199,8 @@ namespace DentalConfig.SolverenDentalApplicationRegisterer
             : this()
         {
             Extensions = extensions;
-            ProgramGroupName = programGroupName;
             ExecutablePath = executablePath;
+            ProgramGroupName = programGroupName;
             IsActionsPanelVisible = isActionsPanelVisible;
         }
 
