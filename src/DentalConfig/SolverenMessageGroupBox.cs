@@ -126,9 +126,8 @@ namespace DentalConfig
             // The owner may be replaced, hence the ref.
             EnsureVisibleOwner(ref owner);
 
-            // Returns OK whatever buttons were requested, so Yes/No callers never see No or
-            // Cancel.
-            if (ConfigBase.ApplicationSettings.ShowMessageBoxesWithOkOrYesButtonAsNotification)
+            // Only an OK-only dialog is shown as a notification, which returns OK.
+            if (ConfigBase.ApplicationSettings.ShowMessageBoxesWithOkOrYesButtonAsNotification && button == MessageBoxButton.OK)
             {
                 ErrorReporting.AddSessionEvent("ShowMessageGroupBoxesWithOkOrYesButtonAsNotification: " + content2 + " [" + title + "]");
                 SolverenNotification.Show(content2, title, true);
