@@ -64,7 +64,7 @@ namespace DentalConfig
                 {
                     title = "";
                 }
-                return MessageBox.Show(content2, title, MessageBoxButton.OK, SolverenMessageBoxWindow.IconKeywordToMessageBoxImage(""), MessageBoxResult.OK, MessageBoxOptions.None);
+                return MessageBox.Show(content2, title, button, SolverenMessageBoxWindow.IconKeywordToMessageBoxImage(""), MessageBoxResult.OK, MessageBoxOptions.None);
             }
 
             if (!Application.Current.Dispatcher.CheckAccess())
