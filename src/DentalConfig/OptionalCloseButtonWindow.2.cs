@@ -269,8 +269,7 @@ namespace DentalConfig
 		}
 
 		/// <summary>
-		/// Hides Window.Hide but never actually hides the window; it only records the keep-hidden
-		/// flag.
+		/// Hides Window.Hide; it records the keep-hidden flag, then hides the window.
 		/// </summary>
 		new public void Hide()
 		{
@@ -279,6 +278,7 @@ namespace DentalConfig
 		new public void Hide(bool KeepHiddenIfWasHiddenWhenMainWindowVisibilityIsRestored)
 		{
 			_KeepHiddenIfWasHiddenWhenMainWindowVisibilityIsRestored = KeepHiddenIfWasHiddenWhenMainWindowVisibilityIsRestored;
+			base.Hide();
 		}
 
 		/// <summary>

@@ -299,12 +299,13 @@ namespace DentalConfig
         }
 
         /// <summary>
-        /// Only stores the flag; visibility is left as it is. The parameter shadows the property,
-        /// so the assignment goes to the field.
+        /// Stores the flag, then hides the window. The parameter shadows the property, so the
+        /// assignment goes to the field.
         /// </summary>
         public void Hide(bool KeepHiddenIfWasHiddenWhenMainWindowVisibilityIsRestored)
         {
             _KeepHiddenIfWasHiddenWhenMainWindowVisibilityIsRestored = KeepHiddenIfWasHiddenWhenMainWindowVisibilityIsRestored;
+            base.Hide();
         }
 
         /// <summary>
