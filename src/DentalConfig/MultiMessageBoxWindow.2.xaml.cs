@@ -228,21 +228,17 @@ namespace DentalConfig
                 }
                 else // basic textbutton, or fallback if Image button is not resolvable
                 {
-                    // The counter advances only for text buttons, so picture items get no result
-                    // index and the next text button reuses the picture's counter value.
                     MultiMessageBoxItem item2 = new MultiMessageBoxItem(item);
                     _buttonMapping.Add(item2.Button, c);
                     buttonPanel.Children.Add(item2);
                     item2.Button.Click += Button_Click;
-                    // The counter is incremented before the automation id is bound, so in this
-                    // overload a text button's automation suffix is one higher than its result
-                    // index.
-                    c++;
 
-                    // The automation id therefore ends in ".Selection1" for the first text button
-                    // even though its result is 0.
                     item2.SetBinding(AutomationProperties.AutomationIdProperty, GetSelectionAutomationIdBinding(c));
                 }
+
+                // The counter advances for picture items too, so result indices and automation
+                // ids match positions in the selectionKeywords list.
+                c++;
             }
             ApplyAdditionalOptions(additionalOptionsOrNull);
         }

@@ -192,10 +192,10 @@ namespace DentalConfig
             }
             messageIcon.Source = ConfigBase.Icon[iconKeyword];
             int counter = 0;
-            // A keyword with a ".Picture" icon becomes a plain image that cannot be clicked, is
-            // not put in the button mapping and does not advance the counter, so results count
-            // buttons only. For keywords A (with picture), B and C, clicking B returns 0 and C
-            // returns 1.
+            // A keyword with a ".Picture" icon becomes a plain image that cannot be clicked and is
+            // not put in the button mapping. The counter advances for images as well as buttons,
+            // so a result is the index into selectionKeywords. For keywords A (with picture), B
+            // and C, clicking B returns 1 and C returns 2.
             foreach (string keyword in selectionKeywords)
             {
                 if (ConfigBase.Icon[keyword + ".Picture"] != null)
@@ -213,9 +213,9 @@ namespace DentalConfig
                     _buttonMapping.Add(newItem.Button, counter);
                     buttonPanel.Children.Add(newItem);
                     newItem.Button.Click += Button_Click;
-                    counter += 1;
                     newItem.SetBinding(AutomationProperties.AutomationIdProperty, GetSelectionAutomationIdBinding(counter));
                 }
+                counter += 1;
             }
             ApplyAdditionalOptions(additionalOptionsOrNull);
         }
