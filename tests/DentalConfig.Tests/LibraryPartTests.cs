@@ -311,6 +311,24 @@ public class LibraryPartImplant : ILibraryEntryWithSignature
     LibraryFileLoadedFromDisk ILibraryFileLoadedFromDisk.LoadedFromFileInfo => null;
 }
 
+public class LibraryPartKeyedImplant : IValidatable
+{
+    public LibraryPartKeyedImplant() { }
+    public LibraryPartKeyedImplant(LibraryFileLoadedFromDisk file, GenericLibraryEntry<LibraryPartKeyedImplant> entry) { }
+
+    [DisplayInformation(0)] public string Maker { get; set; }
+    public bool MakerSpecified => Maker != null;
+    [DisplayInformation(1)] public string Line { get; set; }
+    public bool LineSpecified => Line != null;
+
+    public string[] Keywords => [Maker, Line];
+    public string CAMDescriptorForSelected => Maker + " " + Line;
+    public string DisplayInformationDescriptorForSelected => CAMDescriptorForSelected;
+    public string DisplayInformationDescriptorForSelectedWithoutKeywords => "";
+    public string DRMName => "";
+    public ValidateResult Validate(object scene, ref HashSet<string> files, ref HashSet<string> keywords) => throw new NotSupportedException();
+}
+
 public class GenericLibraryPartTests
 {
     private const string LibraryXml = """
@@ -346,6 +364,19 @@ public class GenericLibraryPartTests
         Assert.Equal(7u, root.RequiredInfoSignature.Version);
         Assert.False(new GenericLibraryEntry<LibraryPartImplant>("Screws").LoadFromFile(path));
         File.Delete(path);
+    }
+
+    [Fact]
+    public void GenericLibraryDropsOnlyTheSiblingThatRepeatsAKeyword()
+    {
+        var root = new GenericLibraryEntry<LibraryPartKeyedImplant>(new LibraryPartKeyedImplant { Maker = "Acme" }, "Implants");
+        foreach (var line in new[] { "Short", "Short", "Long" })
+            root.AddSubType(new LibraryPartKeyedImplant { Line = line });
+
+        var parts = root.BuildLibrary(out var duplicates).ToList();
+
+        Assert.Equal(new[] { "Short", "Long" }, parts.Select(p => p.Line));
+        Assert.Equal("Short", Assert.Single(duplicates).Line);
     }
 }
 

@@ -303,17 +303,17 @@ namespace DentalConfig.GenericLibrary
 			{
                 // remove duplicates!
                 IValidatable childIValidatable = child.TargetDataStructure as IValidatable;
+                // A duplicate top-level entry routes all its children; otherwise only a repeating sibling.
+                bool childIsDuplicate = emptyAfterRemovingDuplicates;
                 if (childIValidatable != null)
                 {
                     if (availableCAMDescriptors.Contains(childIValidatable.Keywords[child.Level]))
                     {
-                        // Once one sibling repeats a keyword, the flag stays set. Every later
-                        // sibling, duplicate or not, is then routed into duplicateEntries.
-                        emptyAfterRemovingDuplicates = true;
+                        childIsDuplicate = true;
                     }
                     availableCAMDescriptors.Add(childIValidatable.Keywords[child.Level]);
                 }
-				if (emptyAfterRemovingDuplicates)
+				if (childIsDuplicate)
 				{
 					// The recursive call already adds duplicate leaves to the same list, and
 					// AddRange then adds that subtree's regular leaves as well.
