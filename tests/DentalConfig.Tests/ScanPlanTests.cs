@@ -56,6 +56,20 @@ public class ScanPlanTests
         Assert.Equal(PreparationTypes.Pontic, copy.PreparationType);
     }
 
+    [Fact]
+    public void AnAntagonistTypeChangedAfterLoadIsSavedAndReadBack()
+    {
+        var xser = new System.Xml.Serialization.XmlSerializer(typeof(Treatment));
+        var loaded = (Treatment)xser.Deserialize(new StringReader("<Treatment><AntagonistType>MushBite</AntagonistType></Treatment>"));
+        Assert.Equal(AntagonistType.MushBite, loaded.AntagonistType);
+
+        loaded.AntagonistType = AntagonistType.RegisteredJaws;
+        var saved = new StringWriter();
+        xser.Serialize(saved, loaded);
+
+        Assert.Equal(AntagonistType.RegisteredJaws, ((Treatment)xser.Deserialize(new StringReader(saved.ToString()))).AntagonistType);
+    }
+
     private static ExtendedScanDefinition Scan(ScanDataType type, params int[] teeth) =>
         new ExtendedScanDefinition { ScanDataType = type, Teeth = teeth.Select(n => new Tooth { Number = n }).ToList() };
 

@@ -31,10 +31,11 @@ namespace dorlaNia.Model
         public List<Tooth> Teeth { get; set; }
 
         /// <summary>
-        /// This holds the raw string from the XML; while it is set, the getter returns it in
-        /// preference to the enum.
+        /// This holds the raw string from the XML; while it is set and AntagonistType still holds
+        /// the value read from it (_AntagonistTypeFromXml), the getter returns it in preference to the enum.
         /// </summary>
         string _AntagonistTypeForXmlDeserialization = null;
+        AntagonistType _AntagonistTypeFromXml;
 
         /// <summary>
         /// Gets the name of the project this work belongs to (if <see cref="Treatment.FullFileName"/> is set).
@@ -111,12 +112,12 @@ namespace dorlaNia.Model
         {
             get
             {
-                if (!String.IsNullOrWhiteSpace(this._AntagonistTypeForXmlDeserialization))
+                if (!String.IsNullOrWhiteSpace(this._AntagonistTypeForXmlDeserialization) && this.AntagonistType == this._AntagonistTypeFromXml)
                 {
                     return this._AntagonistTypeForXmlDeserialization;
                 }
-                // The raw text from the file takes precedence over the enum on write, so a value
-                // that could not be mapped is written back unchanged rather than being lost.
+                // The raw text from the file takes precedence over the enum on write until the enum
+                // is changed, so a value that could not be mapped is written back unchanged rather than being lost.
                 return this.AntagonistType.ToString();
             }
             set
@@ -164,6 +165,7 @@ namespace dorlaNia.Model
                         DentalConfig.ErrorReporting.HandleException(new System.Exception("Unknown AntagonistType=" + this._AntagonistTypeForXmlDeserialization));
                     }
                 }
+                this._AntagonistTypeFromXml = this.AntagonistType;
             }
         }
 
