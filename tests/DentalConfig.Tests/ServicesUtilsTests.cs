@@ -47,6 +47,14 @@ public class ServicesUtilsTests
         Assert.False(UrlHelper.IsValidUrl("no url at all", false, null, out _));
     }
 
+    [Fact]
+    public void ImageUtilsInvertsARotationWithFlipByItself()
+    {
+        // Rotation then flip is a reflection, which undoes itself.
+        Assert.Equal(System.Drawing.RotateFlipType.Rotate90FlipX, Utils.ImageUtils.GetRotateFlipTypeInverse(System.Drawing.RotateFlipType.Rotate90FlipX));
+        Assert.Equal(System.Drawing.RotateFlipType.Rotate270FlipX, Utils.ImageUtils.GetRotateFlipTypeInverse(System.Drawing.RotateFlipType.Rotate270FlipX));
+    }
+
     public class ScanSetting
     {
         [XmlSynonymSerializer.Synonyms("ScannerName", "Scanner")]

@@ -102,7 +102,7 @@ public class ImageUtils
                 }
             case RotateFlipType.Rotate90FlipX:
                 {
-                    return RotateFlipType.Rotate270FlipX;
+                    return RotateFlipType.Rotate90FlipX;
                 }
             case RotateFlipType.Rotate180FlipX:
                 {
@@ -110,7 +110,7 @@ public class ImageUtils
                 }
             case RotateFlipType.Rotate270FlipX:
                 {
-                    return RotateFlipType.Rotate90FlipX;
+                    return RotateFlipType.Rotate270FlipX;
                 }
             // The enum's remaining names are aliases of the eight values above, so only undefined
             // casts reach this branch.
