@@ -112,6 +112,18 @@ public class FileContentInSubdirectoriesCache : FileContentInSubdirectoriesCache
     // caches all loaded caches
     static readonly Dictionary<string, FileContentInSubdirectoriesCache> _loadedCaches = new();
 
+    // Binds only the types the cache writes. Any other type in a cache file throws, so Open
+    // treats the file as invalid and the cache is built anew.
+    private sealed class CacheTypesBinder : System.Runtime.Serialization.SerializationBinder
+    {
+        static readonly Type[] _cacheTypes = { typeof(FileContentInSubdirectoriesCache), typeof(FileContentInSubdirectoriesCacheDirectoryEntry), typeof(FileContentInSubdirectoriesCacheFileEntry), typeof(FileContentInSubdirectoriesCachePreviewFileEntry), typeof(List<FileContentInSubdirectoriesCacheDirectoryEntry>), typeof(List<FileContentInSubdirectoriesCacheFileEntry>) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            return _cacheTypes.FirstOrDefault(t => t.FullName == typeName) ?? throw new System.Runtime.Serialization.SerializationException("FileContentInSubdirectoriesCache: type not allowed in the cache file (" + typeName + ")");
+        }
+    }
+
     private static FileContentInSubdirectoriesCache Open(string directoryName, string fullCacheFileName, string EngineBuildString)
     {
         var DebugFileContentInSubdirectoriesCacheOutput = ConfigBase.ApplicationSettings.Debug_FileContentInSubdirectoriesCacheTraceLogLevel > 1;
@@ -126,7 +138,7 @@ public class FileContentInSubdirectoriesCache : FileContentInSubdirectoriesCache
                 var DiskLoadWatch = new System.Diagnostics.Stopwatch();
                 DiskLoadWatch.Start();
 
-                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bIn = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple };
+                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bIn = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple, Binder = new CacheTypesBinder() };
                 using (Stream fStream = new FileStream(fullCacheFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (System.IO.Compression.DeflateStream decompressionStream = new System.IO.Compression.DeflateStream(fStream, System.IO.Compression.CompressionMode.Decompress))
                 {

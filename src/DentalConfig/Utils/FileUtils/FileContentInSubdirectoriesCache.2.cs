@@ -26,6 +26,25 @@ namespace DentalConfig.Utils.FileUtils
 
         #region internalImplementation
         private static Dictionary<string, FileContentInSubdirectoriesCache> _loadedCaches = new Dictionary<string, FileContentInSubdirectoriesCache>();
+
+        /// <summary>
+        /// Binds only the types the cache writes. Any other type in a cache file throws, so Open
+        /// treats the file as invalid and the cache is built anew.
+        /// </summary>
+        private sealed class CacheTypesBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            private static readonly Type[] _cacheTypes = new Type[] { typeof(FileContentInSubdirectoriesCache), typeof(FileContentInSubdirectoriesCacheDirectoryEntry), typeof(FileContentInSubdirectoriesCacheFileEntry), typeof(FileContentInSubdirectoriesCachePreviewFileEntry), typeof(FileContentInSubdirectoriesCacheResizedImageFileEntry), typeof(List<FileContentInSubdirectoriesCacheDirectoryEntry>), typeof(List<FileContentInSubdirectoriesCacheFileEntry>) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = _cacheTypes.FirstOrDefault(t => t.FullName == typeName);
+                if (type == null)
+                {
+                    throw new System.Runtime.Serialization.SerializationException("FileContentInSubdirectoriesCache: type not allowed in the cache file (" + typeName + ")");
+                }
+                return type;
+            }
+        }
         #endregion
 
         #region public
@@ -127,6 +146,7 @@ namespace DentalConfig.Utils.FileUtils
                     w.Start();
                     BinaryFormatter binaryFormatter = new BinaryFormatter();
                     binaryFormatter.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
+                    binaryFormatter.Binder = new CacheTypesBinder();
 
                     using (FileStream fileStream = new FileStream(fullCacheFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     using (var deflate = new DeflateStream(fileStream, CompressionMode.Decompress))
