@@ -100,6 +100,30 @@ public class ServicesUtilsTests
         public int Teeth;
     }
 
+    [Flags]
+    public enum ScanSides { None = 0, Upper = 1, Lower = 2 }
+
+    public class ScanPoint
+    {
+        [XmlAttribute] public bool? Done;
+        [XmlAttribute] public int? Count;
+        [XmlAttribute] public ScanMode Mode;
+        [XmlAttribute] public ScanSides Sides;
+        [XmlAttribute] public decimal Factor;
+        [XmlText] public double Depth;
+    }
+
+    public class ScanLabel
+    {
+        [XmlText] public ScanMode Mode;
+    }
+
+    public class ScanTrack
+    {
+        public long[] Ids;
+        public short[] Steps;
+    }
+
     [Fact]
     public void ReflectionXmlDeserializerReadsAttributesAliasesArraysAndEnums()
     {
@@ -134,6 +158,32 @@ public class ServicesUtilsTests
             typeof(ScanResult), new MemoryStream(Encoding.UTF8.GetBytes("<ScanResult><Label>upper</Label><Teeth>14</Teeth></ScanResult>")));
         Assert.Equal("none", result.Label);
         Assert.Equal(14, result.Teeth);
+
+        // Nullable and enum attributes, and numbers in attributes and text, read culture-invariantly.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        try
+        {
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            var point = (ScanPoint)XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(typeof(ScanPoint),
+                new MemoryStream(Encoding.UTF8.GetBytes("<ScanPoint Done=\"true\" Count=\"3\" Mode=\"Fine\" Sides=\"Upper Lower\" Factor=\"1.5\">2.5</ScanPoint>")));
+            Assert.Equal((true, 3, ScanMode.Fine, ScanSides.Upper | ScanSides.Lower, 1.5m, 2.5), (point.Done, point.Count, point.Mode, point.Sides, point.Factor, point.Depth));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+
+        // XmlSerializer's own long and short array items, and its enum text, read back.
+        var track = new MemoryStream();
+        new XmlSerializer(typeof(ScanTrack)).Serialize(track, new ScanTrack { Ids = [5000000000, 7], Steps = [3, -4] });
+        track.Position = 0;
+        var readTrack = (ScanTrack)XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(typeof(ScanTrack), track);
+        Assert.Equal(new long[] { 5000000000, 7 }, readTrack.Ids);
+        Assert.Equal(new short[] { 3, -4 }, readTrack.Steps);
+        var label = new MemoryStream();
+        new XmlSerializer(typeof(ScanLabel)).Serialize(label, new ScanLabel { Mode = ScanMode.Fine });
+        label.Position = 0;
+        Assert.Equal(ScanMode.Fine, ((ScanLabel)XmlDeserializerBasedOnReflectionWithoutMicrosoftXmlSerializer.DeserializeXmlObjectDirect(typeof(ScanLabel), label)).Mode);
     }
 
     public class ScanNote

@@ -269,11 +269,11 @@ namespace DentalConfig.Utils
                     }
                     else if (itemTypeWithoutNullable.IsPrimitive)
                     {
-                        // Every primitive whose type name starts with "Int" (Int16, Int32, Int64
-                        // and so on) is matched against the item name "int".
+                        // Primitives whose type name starts with "Int" take XmlSerializer's item
+                        // names: "long" for Int64, "short" for Int16 and "int" for the rest.
                         if (itemTypeWithoutNullable.Name.StartsWith("Int") || itemTypeWithoutNullable.Name.StartsWith("int"))
                         {
-                            itemTypeName = "int";
+                            itemTypeName = itemTypeWithoutNullable == typeof(long) ? "long" : itemTypeWithoutNullable == typeof(short) ? "short" : "int";
                         }
                         else
                         {
@@ -432,6 +432,7 @@ namespace DentalConfig.Utils
                                         try
                                         {
                                             object? obj = null;
+                                            var memberTypeWithoutNullable = Nullable.GetUnderlyingType(memberType) ?? memberType;
                                             // Booleans accept "true" and "false" in any case, and
                                             // any integer: "1" and "-3" give true, "0" gives
                                             // false. Other text gives null for bool? and false for
@@ -461,14 +462,16 @@ namespace DentalConfig.Utils
                                                         }
                                                     }
                                                 }
-                                                obj = Convert.ChangeType(obj, memberType);
+                                                obj = obj == null ? null : Convert.ChangeType(obj, memberTypeWithoutNullable);
                                             }
                                             else
                                             {
-                                                // Every other type is converted with
-                                                // Convert.ChangeType, which uses the current culture
-                                                // for numbers.
-                                                obj = Convert.ChangeType(strval, memberType);
+                                                // Enums are parsed by name, flags written with
+                                                // spaces between names as XmlSerializer does. Every
+                                                // other type is converted with Convert.ChangeType
+                                                // to the type without Nullable, culture-invariantly
+                                                // as XML writes numbers.
+                                                obj = memberTypeWithoutNullable.IsEnum ? Enum.Parse(memberTypeWithoutNullable, strval.Replace(' ', ',')) : Convert.ChangeType(strval, memberTypeWithoutNullable, System.Globalization.CultureInfo.InvariantCulture);
                                             }
 
 
@@ -559,9 +562,11 @@ namespace DentalConfig.Utils
                                                 if (hasSetTextPropertyValue) throw new Exception("Unexpected Text-XmlNodeType for complex Type that has more than one XmlText-Attribute (it should be unique):" + reader.ReadInnerXml());
                                                 try
                                                 {
-                                                    // The raw text is converted to the member type with
-                                                    // Convert.ChangeType.
-                                                    object? val = Convert.ChangeType(reader.Value, memberType);
+                                                    // The raw text is converted as an attribute value
+                                                    // is: enums by name, else with Convert.ChangeType
+                                                    // to the type without Nullable, culture-invariantly.
+                                                    var textType = Nullable.GetUnderlyingType(memberType) ?? memberType;
+                                                    object? val = textType.IsEnum ? Enum.Parse(textType, reader.Value.Replace(' ', ',')) : Convert.ChangeType(reader.Value, textType, System.Globalization.CultureInfo.InvariantCulture);
                                                     if (memberInfo is PropertyInfo)
                                                     {
                                                         (memberInfo as PropertyInfo)!.SetValue(listItem, val);
