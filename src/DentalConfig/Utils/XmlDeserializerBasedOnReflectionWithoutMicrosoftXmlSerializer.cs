@@ -466,12 +466,7 @@ namespace DentalConfig.Utils
                                             }
                                             else
                                             {
-                                                // Enums are parsed by name, flags written with
-                                                // spaces between names as XmlSerializer does. Every
-                                                // other type is converted with Convert.ChangeType
-                                                // to the type without Nullable, culture-invariantly
-                                                // as XML writes numbers.
-                                                obj = memberTypeWithoutNullable.IsEnum ? Enum.Parse(memberTypeWithoutNullable, strval.Replace(' ', ',')) : Convert.ChangeType(strval, memberTypeWithoutNullable, System.Globalization.CultureInfo.InvariantCulture);
+                                                obj = ConvertAttributeOrTextValue(strval, memberTypeWithoutNullable);
                                             }
 
 
@@ -562,11 +557,8 @@ namespace DentalConfig.Utils
                                                 if (hasSetTextPropertyValue) throw new Exception("Unexpected Text-XmlNodeType for complex Type that has more than one XmlText-Attribute (it should be unique):" + reader.ReadInnerXml());
                                                 try
                                                 {
-                                                    // The raw text is converted as an attribute value
-                                                    // is: enums by name, else with Convert.ChangeType
-                                                    // to the type without Nullable, culture-invariantly.
-                                                    var textType = Nullable.GetUnderlyingType(memberType) ?? memberType;
-                                                    object? val = textType.IsEnum ? Enum.Parse(textType, reader.Value.Replace(' ', ',')) : Convert.ChangeType(reader.Value, textType, System.Globalization.CultureInfo.InvariantCulture);
+                                                    // The raw text is converted as an attribute value is.
+                                                    object? val = ConvertAttributeOrTextValue(reader.Value, Nullable.GetUnderlyingType(memberType) ?? memberType);
                                                     if (memberInfo is PropertyInfo)
                                                     {
                                                         (memberInfo as PropertyInfo)!.SetValue(listItem, val);
@@ -938,6 +930,15 @@ namespace DentalConfig.Utils
                     }
                 }
             }
+        }
+        /// <summary>
+        /// Converts an attribute or XmlText value to a type without Nullable: enums are parsed by
+        /// name, flags written with spaces between names as XmlSerializer does; every other type
+        /// is converted with Convert.ChangeType, culture-invariantly as XML writes numbers.
+        /// </summary>
+        static object ConvertAttributeOrTextValue(string value, Type typeWithoutNullable)
+        {
+            return typeWithoutNullable.IsEnum ? Enum.Parse(typeWithoutNullable, value.Replace(' ', ',')) : Convert.ChangeType(value, typeWithoutNullable, System.Globalization.CultureInfo.InvariantCulture);
         }
         /// <summary>
         /// Skips whitespace and comments. From the initial None state it reads once, and it throws
