@@ -138,7 +138,8 @@ namespace DentalConfig.Utils
                 var xmlWriterSettings = new XmlWriterSettings
                 {
                     Indent = false,
-                    OmitXmlDeclaration = true
+                    OmitXmlDeclaration = true,
+                    Encoding = new UTF8Encoding(false)
                 };
 
                 // The stream is read after the writer is disposed, which flushes all output into
@@ -155,7 +156,7 @@ namespace DentalConfig.Utils
                 }
 
                 // ToArray copies only the written bytes; UTF-8 decoding matches the writer's
-                // default encoding.
+                // encoding, which writes no byte order mark.
                 return Encoding.UTF8.GetString(stream.ToArray());
             }
             catch
