@@ -18,7 +18,7 @@ namespace DentalGUIHelper{
 			foreach(UIElement child in Children){
 				// Measuring again replaces DesiredSize, so ArrangeOverride places children at
 				// these scaled widths.
-				child.Measure(new Size(child.DesiredSize.Width*multiplier,availableSize.Height));
+				child.Measure(new Size(Double.IsInfinity(availableSize.Width)?availableSize.Width:child.DesiredSize.Width*multiplier,availableSize.Height));//an unlimited width is passed on as it is, 0*infinity would be NaN
 				maxHeight=Math.Max(maxHeight,child.DesiredSize.Height);
 			}
 			return new Size((Double.IsInfinity(availableSize.Width)?sum:availableSize.Width),maxHeight);

@@ -29,7 +29,8 @@ public class FairStackPanel : Panel
         // are measured at 50 and 100.
         foreach (var element in Children.Cast<UIElement>())
         {
-            element.Measure(new Size(element.DesiredSize.Width * factor, availableSize.Height));
+            // An unlimited width is passed on as it is, because 0 * infinity would be NaN, which Measure rejects.
+            element.Measure(new Size(double.IsInfinity(availableSize.Width) ? availableSize.Width : element.DesiredSize.Width * factor, availableSize.Height));
             height = Math.Max(height, element.DesiredSize.Height);
         }
         // return measured size
